@@ -1,0 +1,15 @@
+using System;
+using DorveRex.Core.ProfileVM;
+
+namespace DorveRex.Core
+{
+    /// <summary>
+    /// Arguments for editing a calendar event at a given start time.
+    /// </summary>
+    public class EditEventEventArgs : EventArgs
+    {
+        public EventVM CalendarEvent { get; set; }
+        public DateTime EventStartTime { get; set; }
+        public bool GroupedEvent { get; set; }
+    }
+}

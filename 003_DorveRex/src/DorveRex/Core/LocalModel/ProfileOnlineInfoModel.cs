@@ -1,0 +1,12 @@
+using JaltaLin.Contracts;
+
+namespace DorveRex.Core.LocalModel
+{
+    /// <summary>
+    /// Uses the contract shape unchanged.
+    /// </summary>
+    public class ProfileOnlineInfoModel : ProfileOnlineInfoContract
+    {
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// IfNotDone is the zero default.
+    /// </summary>
+    public enum EventConfirmationType
+    {
+        IfNotDone,
+        AtTheBeginning
+    }
+}

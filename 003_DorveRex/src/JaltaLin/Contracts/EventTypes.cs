@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// General is the zero default.
+    /// </summary>
+    public enum EventTypes
+    {
+        General,
+        Call
+    }
+}

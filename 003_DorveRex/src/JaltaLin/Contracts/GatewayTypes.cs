@@ -1,0 +1,14 @@
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// None is the zero default.
+    /// </summary>
+    public enum GatewayTypes
+    {
+        None,
+        Zoho,
+        Apple,
+        GooglePlay,
+        Paypal
+    }
+}

@@ -1,0 +1,12 @@
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// Other is the zero default.
+    /// </summary>
+    public enum Genders
+    {
+        Other,
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,13 @@
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// Regular is the zero default.
+    /// </summary>
+    public enum MessageType
+    {
+        Regular,
+        Reminder,
+        Birthday,
+        Menu
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// Links a profile to a screen message at a given version.
+    /// </summary>
+    public class ProfileScreenMessageContract
+    {
+        public Guid Id { get; set; }
+        public int Version { get; set; }
+        public bool Deleted { get; set; }
+        public Guid? ProfileId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace JaltaLin.Contracts
+{
+    /// <summary>
+    /// NoAuthentication is the zero default.
+    /// </summary>
+    public enum VideoCallAuthenticationModes
+    {
+        NoAuthentication,
+        CallsWithHealthCareUsers,
+        AllCalls
+    }
+}

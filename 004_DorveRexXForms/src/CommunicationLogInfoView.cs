@@ -1,0 +1,16 @@
+namespace DorveRex.XForms
+{
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+
+    [XamlFilePath("ScreenViews\\InfoViews\\CommunicationLogInfoView.xaml")]
+    public partial class CommunicationLogInfoView: ScrollView
+	{
+		public CommunicationLogInfoView ()
+		{
+			// Builds the XAML layout; InfoText and CancelCommand bind through BindingContext.
+			InitializeComponent ();
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using UsingResxLocalization;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using DorveRex.XForms.Resx;
+
+using DorveRex.Infrastructure.ViewModels;
+
+using Versioning.XForms;
+
+namespace DorveRex.XForms
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MessageDetailsInfoView : StackLayout
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Sets no BindingContext, so InfoText and InfoBackCommand bind to the context inherited
+        /// from the parent.
+        /// </summary>
+        public MessageDetailsInfoView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

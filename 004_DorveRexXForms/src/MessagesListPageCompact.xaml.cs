@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using DorveRex.App.Templates;
+using DorveRex.Core;
+
+namespace DorveRex.XForms
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class MessagesListPageCompact : NotifyContentPage
+    {
+        public MessagesListPageCompact()
+        {
+            // Builds the XAML layout; PageBusy and commands bind via BindingContext.
+            InitializeComponent();
+        }
+    }
+}

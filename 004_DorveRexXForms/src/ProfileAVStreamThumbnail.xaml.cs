@@ -1,0 +1,24 @@
+using PanCardView;
+using DorveRex.Core.Models;
+using DorveRex.Core;
+using DorveRex.Core.Manager.Interfaces;
+using DorveRex.XForms.Behaviours;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DorveRex.XForms
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class ProfileAVStreamThumbnail : Frame
+	{
+		/// <summary>
+		/// Tap handling and bindings (Image, Name, StreamTappedCommand) come from the XAML and the
+		/// inherited BindingContext.
+		/// </summary>
+		public ProfileAVStreamThumbnail()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using DorveRex.UILibrary;
+using Xamarin.Forms;
+
+namespace DorveRex.XForms
+{
+    public partial class ProfileSettings : ContentView
+    {
+        /// <summary>
+        /// Defaults to true, so the weather section stays unless something sets false;
+        /// Xamarin.Forms calls the callback only when the value changes.
+        /// </summary>
+        public static readonly BindableProperty ShowWeatherProperty = BindableProperty.Create(propertyName: nameof(ShowWeather), returnType: typeof(bool), declaringType: typeof(ProfileSettings), defaultValue: true, propertyChanged: (bindable, oldValue, newValue) => OnShowWeatherPropertyChanged(bindable, (bool) oldValue, (bool) newValue));
+
+        public ProfileSettings()
+        {
+            InitializeComponent();
+        }
+
+        public bool ShowWeather
+        {
+            get => (bool) GetValue(ShowWeatherProperty);
+            set => SetValue(ShowWeatherProperty, value);
+        }
+
+        static void OnShowWeatherPropertyChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            var profileSettings = bindable as ProfileSettings;
+            // Only a change to false acts: the section is taken out of the scrolling layout's
+            // children.
+            if (profileSettings != null && !newValue)
+            {
+                profileSettings.ScrollViewContentLayout.Children.Remove(profileSettings.WeatherSection);
+            }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using DorveRex.Core;
+using DorveRex.Core.Dependentor;
+using Xamarin.Forms;
+
+namespace DorveRex.XForms
+{
+	public partial class WizardSignUpCompletePage : ContentPage
+	{
+		public WizardSignUpCompletePage()
+		{
+			InitializeComponent();
+			NavigationPage.SetHasBackButton(this, false);
+		}
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            {
+                // Undo the portrait lock set in OnAppearing so later pages get the default
+                // orientation.
+                ScreenControl.GlobalInstance.SetDefaultOrientation();
+            }
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+           
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            {
+                ScreenControl.GlobalInstance.SetPotraitOrientation();
+            }
+
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Returning true consumes the hardware back press, so the user cannot go back into the
+            // finished wizard.
+            return true;
+        }
+    }
+}
