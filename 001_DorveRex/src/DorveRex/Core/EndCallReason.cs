@@ -23,5 +23,7 @@ namespace DorveRex.Core
         LocalRequiredAuthImageIsMissing,
         RejectNoPermission,
         RemoteRejectNoPermission,
+        IncompatibleVideoProvider,
+        RemoteVideoProviderUnavailable,
     }
 }

@@ -698,10 +698,10 @@ namespace DorveRex.Core
                 {
                     dbService.VideoSignalRejectBusy(incomingCallParams.FromVideoAccount, incomingCallParams.ConferenceId);
                 }
-                // The outcome maps to: a different conference gives AlreadyHaveCall; the same
-                // conference already active gives Notify; otherwise the call was newly taken in
-                // and the result is Notified.
-                return anotherCallOngoing ? IncomingCallResult.AlreadyHaveCall : anyCallOngoing ? IncomingCallResult.Notify : IncomingCallResult.Notified;
+                // The outcome maps to: a different conference gives AnotherCallOngoing; the same
+                // conference already active gives SameCallOngoing; otherwise the call was newly
+                // taken in and the result is NewIncomingCall.
+                return anotherCallOngoing ? IncomingCallResult.AnotherCallOngoing : anyCallOngoing ? IncomingCallResult.SameCallOngoing : IncomingCallResult.NewIncomingCall;
             }
         }
 
