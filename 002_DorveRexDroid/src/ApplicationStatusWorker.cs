@@ -6,7 +6,7 @@ using Android.Content;
 using Android.Runtime;
 using AndroidX.Work;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Utility;
 using DorveRex.Droid.Utils;
 

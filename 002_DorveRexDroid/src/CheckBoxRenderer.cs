@@ -3,7 +3,7 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Widget;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Droid;
 using DorveRex.XForms;
 using Xamarin.Forms;

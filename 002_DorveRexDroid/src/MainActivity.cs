@@ -16,7 +16,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.App;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.XForms;
 using Application = Android.App.Application;
 using Trace = System.Diagnostics.Trace;

@@ -12,7 +12,7 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Droid.BroadcastReceivers;
 using JaltaLin.Contracts;
 using Xamarin.Forms;

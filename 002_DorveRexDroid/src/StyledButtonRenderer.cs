@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Droid;
 using DorveRex.XForms;
 using System.ComponentModel;

@@ -8,7 +8,7 @@ namespace DorveRex.Droid
     using DorveRex.XForms;
     using Xamarin.Forms;
     using Xamarin.Forms.Platform.Android;
-    using DorveRex.Core.Dependentor;
+    using static DorveRex.Core.Dependentor;
 
     /// <summary>
     /// Date picker renderer that applies the optional background drawable and scales the font to

@@ -5,7 +5,7 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Droid;
 using DorveRex.XForms;
 using System;

@@ -1,5 +1,5 @@
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Droid;
 using DorveRex.XForms;
 using System;

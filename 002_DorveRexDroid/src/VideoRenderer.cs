@@ -6,7 +6,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Views;
 using Android.App;
 using DorveRex.XForms;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core;
 using View = Android.Views.View;
 

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorveRex.Core;
 using UsingResxLocalization;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.XForms
 {

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Input;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

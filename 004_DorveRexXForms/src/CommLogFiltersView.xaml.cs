@@ -1,4 +1,3 @@
-using DorveRex.Core.Dependentor.Platform;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using DorveRex.Core.Dependentor.Platform;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,4 @@
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using System.Reflection;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 using System;
 using DorveRex.Core;
 using Raygun4Xamarin.Forms;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Microsoft.AppCenter;
 using DorveRex.Core.Utility;
 using System.Linq;

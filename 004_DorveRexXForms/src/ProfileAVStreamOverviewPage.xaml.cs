@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using System.ComponentModel;
 using System.Reflection;
 using UsingResxLocalization;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Reflection;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

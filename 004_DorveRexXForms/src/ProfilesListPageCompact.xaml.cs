@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor.ApplicationState;
 using Xamarin.Forms;
 
 namespace DorveRex.XForms

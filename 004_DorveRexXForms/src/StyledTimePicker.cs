@@ -1,4 +1,4 @@
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Forms;
 
 namespace DorveRex.XForms

@@ -1,7 +1,7 @@
 using System;
 using DorveRex.Core;
 using System.ComponentModel;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Forms;
 using static DorveRex.Core.Configuration;
 

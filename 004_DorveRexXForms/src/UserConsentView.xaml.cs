@@ -3,7 +3,7 @@ using UsingResxLocalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.XForms
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 using Configuration = DorveRex.Core.Configuration;
 using CircleImage = DorveRex.XForms.CircleImage;

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.XForms
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows.Input;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using JaltaLin.Contracts.ProfileViewContract;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,6 @@
 using System.Reflection;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Forms;
 
 namespace DorveRex.XForms

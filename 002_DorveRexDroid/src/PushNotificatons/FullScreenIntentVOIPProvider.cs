@@ -10,7 +10,7 @@ using Android.Text.Style;
 using AndroidX.Core.App;
 using DorveRex.Core;
 using DorveRex.Core.App;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;
 using Cyvimex.Common.Video.Interfaces;

@@ -5,7 +5,7 @@ using Android.Gms.Common.Apis;
 using Com.Opentok.Android;
 using Core.Utility;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;
 using JaltaLin.Contracts;

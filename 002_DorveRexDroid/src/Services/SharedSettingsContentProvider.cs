@@ -5,7 +5,7 @@ using Android.Database;
 using Android.OS;
 
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Droid.Services
 {

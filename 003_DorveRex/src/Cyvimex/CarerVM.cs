@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
 using Xamarin.Essentials;
 

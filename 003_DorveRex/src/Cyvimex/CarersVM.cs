@@ -1,5 +1,5 @@
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;
 using System;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Cyvimex.Core;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.HelperModels;
 using DorveRex.Core.LocalModel;
 using DorveRex.Core.ViewModels.HelperModels;

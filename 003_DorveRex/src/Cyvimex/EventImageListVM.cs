@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;

@@ -4,10 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Windows.Input;
-using Cyvimex.Business;
 using DorveRex.Core;
 using DorveRex.Core.Business;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;
 

@@ -1,13 +1,11 @@
 using System.Globalization;
 using DorveRex.Core;
-using DorveRex.Core.InstitutionProfileNavigator;
 using System.Linq;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using Cyvimex.Common.Video.Contracts;
 using System;
 using System.ComponentModel;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using JaltaLin.Contracts;
 using Xamarin.Essentials;
 using DorveRex.Core.Utility;

@@ -6,10 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cyvimex.Core;
 using DorveRex.Core;
-using DorveRex.Core.Contract;
-using DorveRex.Core.Enum;
 using DorveRex.Core.LocalModel;
-using JaltaLin.ResponseModels;
 
 #endregion
 

@@ -4,7 +4,7 @@ using System.Linq;
 using DorveRex.Core;
 using DorveRex.Core.LocalModel;
 using System.Windows.Input;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex.Core;
 using System.Threading.Tasks;
 using System.IO;

@@ -1,5 +1,5 @@
 using DorveRex.Core.Configuration;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using System;
 using Xamarin.Forms;
 

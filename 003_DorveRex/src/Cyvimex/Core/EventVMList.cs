@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using JaltaLin;
 using JaltaLin.Contracts;
-using JaltaLin.Contracts.EventContract;
 using DorveRex.Core;
 using DorveRex.Core.LocalModel;
 

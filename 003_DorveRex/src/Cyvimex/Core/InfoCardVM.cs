@@ -5,7 +5,7 @@ using System.Windows.Input;
 using JaltaLin;
 using JaltaLin.Contracts;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Types;
 using DorveRex.Core.LocalModel;
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Windows.Input;
 using DorveRex.Core;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace Cyvimex.Core
 {

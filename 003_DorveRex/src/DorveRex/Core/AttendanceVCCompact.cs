@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using DorveRex.Core.Connectivity;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;
 using Cyvimex;

@@ -1,4 +1,3 @@
-using DorveRex.Core.DBModel;
 using DorveRex.Core.DBWrappper;
 
 using System;

@@ -1,7 +1,5 @@
 using Cyvimex;
-using Cyvimex.Common.Enums;
 using DorveRex.Core.HelperModels;
-using DorveRex.Core.UI.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using JaltaLin.Contracts;
 using DorveRex.Core.LocalModel;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LangResources.Countries;
 using System.Linq;
 

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using Cyvimex.Core;
-using Cyvimex.Core.AlertServices;
 using DorveRex.Core.LocalModel;
 
 namespace DorveRex.Core

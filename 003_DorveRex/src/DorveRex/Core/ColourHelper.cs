@@ -1,5 +1,5 @@
 using System;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

@@ -1,4 +1,4 @@
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.HelperModels;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;

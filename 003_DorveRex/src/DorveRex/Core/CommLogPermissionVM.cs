@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.MobileService.Helpers;
 using JaltaLin.Contracts;
 namespace DorveRex.Core {
     /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using DorveRex.Core.LocalModel;
 using JaltaLin;
-using CoreAbstraction;
-using Dependentor;
-using CyvimexMultiplatform.LocalModel;
+using static DorveRex.Core.Dependentor;
 using Newtonsoft.Json;
 using JaltaLin.Contracts;
 

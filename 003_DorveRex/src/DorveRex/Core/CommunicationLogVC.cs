@@ -2,7 +2,7 @@ using DorveRex.Core.LocalModel;
 using DorveRex.Core.HelperModels;
 using DorveRex.Core.Utility;
 using Cyvimex;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

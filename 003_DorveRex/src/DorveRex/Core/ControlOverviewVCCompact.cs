@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Cyvimex;
 using Cyvimex.Core;
-using Cyvimex.Core.AlertServices;
-using DorveRex.Core.ViewControllers;
 
 namespace DorveRex.Core
 {

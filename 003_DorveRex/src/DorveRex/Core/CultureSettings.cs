@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

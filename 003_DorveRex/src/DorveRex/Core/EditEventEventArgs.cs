@@ -1,5 +1,4 @@
 using System;
-using DorveRex.Core.ProfileVM;
 
 namespace DorveRex.Core
 {

@@ -1,9 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using Cyvimex.Core;
-using Cyvimex.Core.AlertServices;
 using JaltaLin.Contracts;
 using Xamarin.Essentials;
 

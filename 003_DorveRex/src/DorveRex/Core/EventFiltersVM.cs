@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dependentor.Drawing;
 using Cyvimex;
 using Cyvimex.Core;
 using DorveRex.Core.HelperModels;

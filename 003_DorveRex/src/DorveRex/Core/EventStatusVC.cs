@@ -1,4 +1,4 @@
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using JaltaLin.Contracts;
 using Cyvimex;
 using Cyvimex.Core;

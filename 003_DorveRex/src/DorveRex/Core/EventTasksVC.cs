@@ -5,10 +5,8 @@ using JaltaLin.Contracts;
 
 using Cyvimex;
 using Cyvimex.Core;
-using Cyvimex.ViewModels;
 using Xamarin.Essentials;
-using Dependentor;
-using Cyvimex.Exceptions;
+using static DorveRex.Core.Dependentor;
 using static DorveRex.Core.SettingsVM;
 
 namespace DorveRex.Core

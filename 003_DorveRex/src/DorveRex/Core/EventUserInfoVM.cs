@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
 using JaltaLin;
 using JaltaLin.Contracts;

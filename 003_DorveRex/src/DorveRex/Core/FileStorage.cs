@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.IO;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

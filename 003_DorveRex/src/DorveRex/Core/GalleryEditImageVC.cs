@@ -3,7 +3,7 @@ using Cyvimex;
 using System;
 using Cyvimex.Core;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

@@ -12,8 +12,6 @@ using System.Net.Http.Headers;
 
 namespace DorveRex.Core
 {
-    using Dependency;
-    using DependencyIf;
 
     /// <summary>
     /// View model behind the gallery photo editor. It raises events rather than driving pages, so

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyvimex;
-using Cyvimex.Exceptions;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Xamarin.Essentials;
 
 namespace DorveRex.Core

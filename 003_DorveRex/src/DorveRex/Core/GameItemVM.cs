@@ -1,7 +1,4 @@
-using CyvimexAppInsights;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.MobileService;
-using DorveRex.Core.MobileService.Helpers;
 using System;
 using JaltaLin.Contracts;
 using System.Windows.Input;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using Cyvimex;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Cyvimex;
-using CoreAbstraction;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

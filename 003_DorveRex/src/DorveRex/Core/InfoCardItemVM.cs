@@ -1,9 +1,5 @@
 using System;
-using CyvimexAppInsights;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.MobileService;
-using DorveRex.Core.MobileService.Helpers;
-using DorveRex.Core.Plugin.Interfaces;
 using System.ComponentModel;
 namespace DorveRex.Core {
     public class InfoCardItemVM : InfoCardModel, INotifyPropertyChanged {

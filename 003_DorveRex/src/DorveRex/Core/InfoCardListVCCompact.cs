@@ -1,8 +1,7 @@
 using System;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using Cyvimex.Core;
-using Cyvimex.Core.AlertServices;
 using DorveRex.Core.LocalModel;
 
 namespace DorveRex.Core

@@ -1,6 +1,4 @@
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.MobileService;
-using DorveRex.Core.MobileService.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ namespace DorveRex.Core
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Dependentor;
+    using static DorveRex.Core.Dependentor;
 
     /// <summary>
     /// Shows a selection dialog in case of multiple profiles and calls a callback with the selected profile.

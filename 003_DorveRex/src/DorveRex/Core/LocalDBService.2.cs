@@ -1,4 +1,3 @@
-using DorveRex.Contracts.Models.AppExtras;
 using System.Threading.Tasks;
 using System;
 using SQLite;
@@ -6,20 +5,14 @@ using DorveRex.Core.LocalModel;
 using Newtonsoft.Json;
 using JaltaLin.Contracts;
 using System.Linq;
-using DorveRex.Core.Services.CyvimexAPIServices;
 using Newtonsoft.Json.Linq;
 using Cyvimex.Common;
 using System.Collections.Generic;
 using Cyvimex.Common.Video.Interfaces;
 using System.Linq.Expressions;
-using DorveRex.Core.Handlers;
 using Xamarin.Essentials;
 using System.Runtime.CompilerServices;
-using Cyvimex.Common.Video.Models;
-using DorveRex.ViewModels;
 using Cyvimex.Common.Video;
-using Video.Common.Models;
-using DorveRex.Core.Extensions;
 
 namespace DorveRex.Core
 {

@@ -1,5 +1,4 @@
 using Cyvimex;
-using DorveRex.InterfaceLibrary;
 using DorveRex.Core.Utility;
 using System;
 using System.Threading.Tasks;

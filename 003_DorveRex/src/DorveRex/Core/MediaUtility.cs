@@ -5,7 +5,7 @@ namespace DorveRex.Core
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Dependentor;
+    using static DorveRex.Core.Dependentor;
 
     using JaltaLin.Contracts;
 

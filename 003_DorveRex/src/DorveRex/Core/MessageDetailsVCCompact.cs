@@ -1,6 +1,5 @@
 using System;
 using Cyvimex;
-using Cyvimex.Core.AlertServices;
 using JaltaLin.Contracts;
 using Xamarin.Essentials;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cyvimex;
 using Cyvimex.Common;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex.Core;
 using DorveRex.Core.Utility;
 using JaltaLin.Contracts;

@@ -5,12 +5,9 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Cyvimex;
 using Cyvimex.Core;
-using DorveRex.Core.Logging;
 using DorveRex.Core.LocalModel;
 using DorveRex.Core.Utility;
 using JaltaLin.Contracts;
-using Cyvimex.Common.Video.API;
-using Cyvimex.Common.Video.API.Contracts;
 
 #region alias
 using RESTModel = JaltaLin.Contracts;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Dependentor.Drawing;
 using Cyvimex;
 using DorveRex.Core.LocalModel;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DorveRex.Core.HelperModels;
 using System;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.Database;
 
 namespace DorveRex.Core
 {

@@ -1,5 +1,4 @@
 using Cyvimex;
-using DorveRex.Core.ViewControllers;
 using DorveRex.Core.ViewModels;
 
 namespace DorveRex.Core

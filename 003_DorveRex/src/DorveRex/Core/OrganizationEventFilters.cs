@@ -1,6 +1,5 @@
 using DorveRex.Core.HelperModels;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-using Dependentor;
-using Dependentor.Platform;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core;
 using DorveRex.Core.Business;
 using DorveRex.Core.LocalModel;

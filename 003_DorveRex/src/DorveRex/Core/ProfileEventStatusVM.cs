@@ -1,11 +1,10 @@
-using JaltaLin.Contracts.EventContract;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 namespace DorveRex.Core
 {
-    public class ProfileEventStatusVM : ProfileAssignment, INotifyPropertyChanged
+    public class ProfileEventStatusVM : JaltaLin.Contracts.EventContract.ProfileAssignment, INotifyPropertyChanged
     {
         public Action RefreshButtonsAction;
         bool _UserModifiedProfileDoneStatus;

@@ -1,14 +1,10 @@
-using DorveRex.Core.EventArgsParams.Profile;
 using DorveRex.Core.Utility;
-using DorveRex.Core.ValueMappers;
 using System;
 using System.Threading.Tasks;
 using Cyvimex;
 using System.Linq;
-using DorveRex.Core.EventArgs;
 using Name = DorveRex.Core.EventArgs.Name;
 using JaltaLin.Contracts.ProfileViewContract;
-using JaltaLin.Contracts.PaymentContract;
 using DorveRex.Core.LocalModel;
 using Xamarin.Essentials;
 using ContentType = DorveRex.Core.ContentType;

@@ -1,10 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Cyvimex;
-using Cyvimex.Common.Video.DataContracts;
 using Cyvimex.Common.Video.Interfaces;
-using DorveRex.Core.Check;
-using DorveRex.Core.DataModels;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;
 using JaltaLin.Contracts;

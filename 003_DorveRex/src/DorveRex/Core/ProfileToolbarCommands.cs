@@ -5,9 +5,7 @@ using System.Windows.Input;
 using Cyvimex;
 using JaltaLin.Contracts;
 using Cyvimex.Core;
-using Dependentor;
-using Cyvimex.Core.DB;
-using BRAMETRO.Assert;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

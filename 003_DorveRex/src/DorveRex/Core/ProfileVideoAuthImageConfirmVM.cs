@@ -5,10 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.Interfaces;
-using DorveRex.Core.Logging;
 using JaltaLin.Contracts;
 
 namespace DorveRex.Core

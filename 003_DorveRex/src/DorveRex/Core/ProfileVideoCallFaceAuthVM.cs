@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Dependentor;
-using Cyvimex.Common.VM;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
 using JaltaLin.API.Results;
 

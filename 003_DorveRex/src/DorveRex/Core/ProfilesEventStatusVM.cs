@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using System.Linq;
 using Cyvimex;
 using Cyvimex.Core;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;
 using static JaltaLin.API.Business.EventInfoHelper;
-using JaltaLin.Model;
 using JaltaLin.API.Business;
 using JaltaLin.API.Business.Contracts;
 

@@ -1,9 +1,5 @@
 using System.Threading.Tasks;
 using Cyvimex;
-using CyvimexLogic.Model;
-using CyvimexLogic.Services;
-using CyvimexLogic.ModelPerProject;
-using CyvimexResources;
 using Xamarin.Essentials;
 using JaltaLin.Contracts;
 

@@ -1,6 +1,4 @@
 using Cyvimex;
-using CyvimexLogic.Model;
-using CyvimexLogic.ModelPerProject;
 
 namespace DorveRex.Core
 {

@@ -1,7 +1,5 @@
 using System;
 using Cyvimex;
-using CyvimexLogic.Model;
-using CyvimexLogic.ModelPerProject;
 using Xamarin.Essentials;
 
 namespace DorveRex.Core

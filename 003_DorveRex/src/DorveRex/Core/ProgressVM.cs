@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.HelperModels;
 using Xamarin.Essentials;

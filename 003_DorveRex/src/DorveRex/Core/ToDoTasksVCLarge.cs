@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
 using Cyvimex;
-using CyvimexLogic.Model;
-using CyvimexLogic.Services;
 using System;
 
 namespace DorveRex.Core

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using static DorveRex.Core.Utility.Logger;
 using static DorveRex.Core.UserDialogsExtension;
 using System.Collections.Generic;
-using DorveRex.Core.Connection;
 
 namespace DorveRex.Core
 {

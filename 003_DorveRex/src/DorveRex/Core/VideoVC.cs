@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;

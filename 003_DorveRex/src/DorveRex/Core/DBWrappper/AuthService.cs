@@ -9,8 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DorveRex.Core.LocalModel;
-using Cyvimex.Common.DataContract.DomainData;
-using Cyvimex.Common.DataContract.ServiceInterfaces;
 using Newtonsoft.Json;
 
 namespace DorveRex.Core.DBWrappper

@@ -1,4 +1,3 @@
-using DorveRex.Core.Logging;
 
 using DorveRex.Core.Utility;
 

@@ -1,5 +1,4 @@
 using Cyvimex.Common.Video.Interfaces;
-using DorveRex.Core.DBService;
 using DorveRex.Core.LocalModel;
 using DorveRex.Core.LocalModel.ToDoTasks;
 using DorveRex.Core.Utility;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using Cyvimex.Common.Services;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;
 using Newtonsoft.Json;

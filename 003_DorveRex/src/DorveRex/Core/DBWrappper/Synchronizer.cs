@@ -5,11 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using DorveRex.Core.Business;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.LocalServices;
 using DorveRex.Core.Utility;
-using DorveRex.JaltaLin.Wrapper;
 using JaltaLin.Contracts;
 
 namespace DorveRex.Core.DBWrappper

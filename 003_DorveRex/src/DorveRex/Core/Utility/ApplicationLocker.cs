@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using JaltaLin.Contracts;
 using Cyvimex;
 

@@ -3,7 +3,7 @@ using Microsoft.AspNet.SignalR.Client;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core.Utility
 {

@@ -1,4 +1,4 @@
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.LocalModel;
 using DorveRex.XForms;
 using System;

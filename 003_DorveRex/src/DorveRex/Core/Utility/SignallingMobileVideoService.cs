@@ -1,10 +1,9 @@
 using Cyvimex.Common.Video.Interfaces;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
 using JaltaLin.Contracts;
 using BRAMETRO.Threading.Interfaces;
 using DorveRex.XForms;
-using DorveRex.Utilities;
 using System;
 using PlatformUtils = DorveRex.Utilities.PlatformUtils;
 

@@ -1,9 +1,8 @@
 using Cyvimex.Common.Video.Interfaces;
 using JaltaLin.Contracts;
 using BRAMETRO.Threading.Interfaces;
-using DorveRex.Core.Dependentor;
+using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
-using DorveRex.Utilities;
 using DorveRex.Core;
 using DorveRex.XForms;
 using System;

@@ -1,5 +1,4 @@
 using DorveRex.Core.Interfaces;
-using DorveRex.Utilities;
 using System;
 using DorveRex.XForms;
 using DorveRex.Core;

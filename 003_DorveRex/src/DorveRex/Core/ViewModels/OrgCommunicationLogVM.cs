@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.LocalModel;
 

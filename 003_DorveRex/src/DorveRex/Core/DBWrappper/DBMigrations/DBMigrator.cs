@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyvimex.DB;
 using DorveRex.Core.Business;
 using DorveRex.Core.LocalModel;
 using JaltaLin.Contracts;

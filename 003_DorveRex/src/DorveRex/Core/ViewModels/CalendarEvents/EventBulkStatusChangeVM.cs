@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.ViewModels.HelperModels;
 using JaltaLin.API.Business.Contracts;

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System;
 using Cyvimex;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.LocalModel.Auto;
 using JaltaLin.Contracts;
 
 namespace DorveRex.Core.ViewModels.HelperModels

@@ -5,11 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using Dependentor;
+using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.LocalModel.Auto;
-using DorveRex.Core.SignalRClient;
 using JaltaLin.Contracts;
 using Xamarin.Essentials;
 
