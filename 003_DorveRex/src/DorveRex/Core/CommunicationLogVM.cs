@@ -13,7 +13,7 @@ using DorveRex.Core.SharedVM;
 using JaltaLin.Contracts;
 namespace DorveRex.Core;
 
-public class CommunicationLogVM : ProfileModuleVM<LocalModel.Profile, IDBMultiProfileService>
+public class CommunicationLogVM : ProfileModuleVM<Profile, IDBMultiProfileService>
 {
 	#region Fields
 
@@ -88,7 +88,7 @@ public class CommunicationLogVM : ProfileModuleVM<LocalModel.Profile, IDBMultiPr
 
 	#region Constructors
 
-	public CommunicationLogVM(LocalModel.Profile profile, IDBMultiProfileService dbService) : base(dbService)
+	public CommunicationLogVM(Profile profile, IDBMultiProfileService dbService) : base(dbService)
 	{
 		Profile = profile;
 		this.dbService = dbService;

@@ -190,6 +190,11 @@ namespace DorveRex.Core
                 APIPath = "https://testapi.example/";
                 WebAppPath = "https://testweb.example/";
             }
+
+            // Paths stored in settings storage point the app at another server, such as a
+            // stand-in on this machine.
+            APIPath = storage.GetValue("APIPath") ?? APIPath;
+            WebAppPath = storage.GetValue("WebAppPath") ?? WebAppPath;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Cyvimex.Core;
 
 namespace DorveRex.Core
 {

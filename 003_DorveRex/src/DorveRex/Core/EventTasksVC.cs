@@ -7,7 +7,6 @@ using Cyvimex;
 using Cyvimex.Core;
 using Xamarin.Essentials;
 using static DorveRex.Core.Dependentor;
-using static DorveRex.Core.SettingsVM;
 
 namespace DorveRex.Core
 {

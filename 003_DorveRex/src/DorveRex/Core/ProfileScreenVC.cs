@@ -2,6 +2,7 @@ using DorveRex.Core.Utility;
 using System;
 using System.Threading.Tasks;
 using Cyvimex;
+using Cyvimex.Core;
 using System.Linq;
 using Name = DorveRex.Core.EventArgs.Name;
 using JaltaLin.Contracts.ProfileViewContract;

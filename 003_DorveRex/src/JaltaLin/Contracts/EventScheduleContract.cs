@@ -1,5 +1,3 @@
-using DorveRex.Core;
-using DorveRex.Core.DataBase;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -136,7 +136,7 @@ namespace DorveRex.Core.DBWrappper
 	            // Created on first use and reused after that. The per-profile copies are given
 	            // this same instance.
 	            return _PermissionRepository ??
-	                   (_PermissionRepository = new PermissionRepository(this, (int?) null));
+	                   (_PermissionRepository = new PermissionRepository(this, (LocalDBStateInfo) null));
 	        }
 	        set => _PermissionRepository = value;
 	    }

@@ -138,7 +138,7 @@ namespace DorveRex.Core.LocalModel
                 contract.EventInfoTasks.Where(e => e.Done || e.Checked).Count() == contract.EventInfoTasks.Count();
         }
 
-        public ProfileEventInfoContract ToContract(IEnumerable<EventInfoTaskModel> tasks)
+        public ProfileEventInfoContract ToContract(IEnumerable<EventInfoTaskModel> tasks = null)
         {
             var contract = new ProfileEventInfoContract();
 

@@ -1,7 +1,6 @@
 using System;
 using JaltaLin.Contracts;
 using SQLite;
-using Xamarin.Essentials;
 
 namespace DorveRex.Core.LocalModel
 {
