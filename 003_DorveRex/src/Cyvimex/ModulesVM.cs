@@ -218,7 +218,7 @@ namespace Cyvimex
             {
                 if (Profile != null)
                 {
-                    InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, selectedProfile =>
+                    Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, selectedProfile =>
                     {
                         ShowEventImagesClicked?.Invoke(this, new ProfileEventArgs { Profile = Profile });
                     });
@@ -814,7 +814,7 @@ namespace Cyvimex
 			{
                 // Info cards open for the profile the selector returns, which can differ from
                 // Profile.
-                InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, selectedProfile =>
+                Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, selectedProfile =>
 				{
 				    ShowInfoCards?.Invoke(this, new ProfileEventArgs { Profile = selectedProfile });
                 });

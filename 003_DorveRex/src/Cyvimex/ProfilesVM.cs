@@ -37,22 +37,22 @@ namespace Cyvimex
 
             this.loadEventsData = loadEventsData;
 
-            this.SortAscending = new DorveRex.Core.Command((p) =>
+            this.SortAscending = new Cyvimex.Command((p) =>
             {
                 this.SortProfAscending();
             }, (p) => true);
 
-            this.SortDescending = new DorveRex.Core.Command((p) =>
+            this.SortDescending = new Cyvimex.Command((p) =>
             {
                 this.SortProfDescending();
             }, (p) => true);
 
-            this.ProfileSelectedCommand = new DorveRex.Core.Command((p) =>
+            this.ProfileSelectedCommand = new Cyvimex.Command((p) =>
             {
                 this.ProfileSelectedEvent((DorveRex.Core.Profile)p);
             }, (p) => true);
 
-            this.CloseViewCommand = new DorveRex.Core.Command((p) =>
+            this.CloseViewCommand = new Cyvimex.Command((p) =>
             {
                 this.LicencePopupClosed?.Invoke(this, EventArgs.Empty);
             }, (p) => this.LicenceExpired);
@@ -230,7 +230,7 @@ namespace Cyvimex
                     }
                     // The command stays disabled until CheckProfilesToLink enables
                     // ProfileLinkEnabled. It passes null when no pending link matches.
-                    if (prof.InstitutionProfile) prof.ShowProfileLinkOptions = new DorveRex.Core.Command(p =>
+                    if (prof.InstitutionProfile) prof.ShowProfileLinkOptions = new Cyvimex.Command(p =>
                     {
                         this.OnShowProfileLinkOptions?.Invoke(ProfilesToLink.FirstOrDefault(pl => pl.SharedProfile?.Id == ((DorveRex.Core.Profile)p).ID.SingleId));
                     }, p => prof.ProfileLinkEnabled);
@@ -328,7 +328,7 @@ namespace Cyvimex
             {
                 if (!prof.InstitutionProfile)
                 {
-                    prof.ShowProfileLinkInfoCommand = new DorveRex.Core.Command(p => {
+                    prof.ShowProfileLinkInfoCommand = new Cyvimex.Command(p => {
                         ShowPopupMessage(new DorveRex.Core.ShowInfoDialogEventArgs
                         {
                             Message = AppResources.ThisPrivateProfileIsShared,
@@ -490,7 +490,7 @@ namespace Cyvimex
                 if (this._LicenceExpired != value)
                 {
                     _LicenceExpired = value;
-                    ((DorveRex.Core.Command)CloseViewCommand).CanActionInvalid();
+                    ((Cyvimex.Command)CloseViewCommand).CanActionInvalid();
                     this.NotifyPropertyChanged(nameof(LicenceExpired));
                 }
             }

@@ -1006,7 +1006,7 @@ namespace DorveRex.Core
 						AppResources.AddDisplayProfile,
 						AppResourcesDisplay.ThisProfileIsAlreadyRunning,
 						AppResourcesDisplay._OK);
-						Utility.Logger.Current.CreateSubLogger(Utility.EventLogName.General).LogError($"Cannot add next profile as it is already loaded, profile to add: {profileId}");
+						Utility.Logger.Current.CreateSubLogger(Utility.EventLogName.Generic).LogError($"Cannot add next profile as it is already loaded, profile to add: {profileId}");
 						return;
 					}
 				}

@@ -100,7 +100,7 @@ namespace DorveRex.Core
                 return;
 
             // A null result means no profile was chosen, so nothing is opened.
-            var singleProfile = await InteractiveProfileSelector.GlobalInstance.SelectProfile(profile);
+            var singleProfile = await Dependentor.InteractiveProfileSelector.GlobalInstance.SelectProfile(profile);
             if (singleProfile == null)
                 return;
 

@@ -214,7 +214,7 @@ namespace DorveRex.Core
 		/// <summary>
 		/// Passing a null profile id is allowed by the signature.
 		/// </summary>
-		Task<IEnumerable<ProfileCarerModel>> GetCarersAsync(Guid? profileId);
+		Task<IEnumerable<ProfileCarerModel>> GetCarersAsync(Guid? profileId = null);
 
 		Task<IEnumerable<ProfileViewModel>> GetProfileViewsAsync();
 

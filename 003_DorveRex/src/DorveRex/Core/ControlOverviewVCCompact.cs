@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Cyvimex;
 using Cyvimex.Core;
+using static DorveRex.Core.Dependentor;
 
 namespace DorveRex.Core
 {

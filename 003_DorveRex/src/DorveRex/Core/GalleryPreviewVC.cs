@@ -77,7 +77,7 @@ namespace DorveRex.Core
 			loadScreen(vc);
 		}
 
-		async void Model_ToolbarMoreSelected(object sender, Cyvimex.Core.ShowInfoDialogEventArgs e)
+		async void Model_ToolbarMoreSelected(object sender, ShowInfoDialogEventArgs e)
 		{
 			// Users without modify permission get no menu, except on large screens where it also
 			// holds navigation items.
@@ -144,7 +144,7 @@ namespace DorveRex.Core
 			}
 		}
 
-		void ShowInfoDialog(object sender, Cyvimex.Core.ShowInfoDialogEventArgs e)
+		void ShowInfoDialog(object sender, ShowInfoDialogEventArgs e)
 		{
 			if (!String.IsNullOrWhiteSpace(e.CancelText))
 			{
@@ -270,7 +270,7 @@ namespace DorveRex.Core
 		private void AddNewPhoto(bool fromCamera, System.Action<ImageSrcVM> completeAction)
 		{
 			// The user may have to pick a target profile first; a null selection aborts the add.
-			InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(profile, (selectedProfile) =>
+			Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(profile, (selectedProfile) =>
 			{
 				if (selectedProfile == null)
 					return;

@@ -56,7 +56,7 @@ namespace DorveRex.Core
 				{
 					// The handler runs once for the profile picked here, so ProfileId is that
 					// single profile's ID, not the ID of a multi-profile.
-					InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, (singleProfile) =>
+					Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, (singleProfile) =>
 					{
 						SignInClicked.Invoke(this, new GuestbookDayVM.GuestbookEntrySignEventArgs
 						{

@@ -73,7 +73,7 @@ namespace DorveRex.Core
         /// </summary>
         Task SetEventInfo(
             EventInfoModel eventInfoModel,
-            IEnumerable<EventInfoTaskModel> eventInfoTasks,
+            IEnumerable<EventInfoTaskModel> eventInfoTasks = null,
             bool skipJournalEntry = false, 
             bool skipReminders    = false);
 

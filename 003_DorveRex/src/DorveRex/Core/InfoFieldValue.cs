@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
 using Xamarin.Essentials;
-using static JaltaLin.Contracts.Constants;
 
 namespace DorveRex.Core
 {

@@ -139,7 +139,11 @@ namespace DorveRex.Core
             }
         }
 
-        public event EventHandler DataHasChanged;
+        public event EventHandler DataHasChanged
+        {
+            add => dbState.DataHasChanged += value;
+            remove => dbState.DataHasChanged -= value;
+        }
 
         public IPermissionRepository PermissionRepository
         {
@@ -155,6 +159,7 @@ namespace DorveRex.Core
         public async Task Logout(bool deleteLocalDBFile = true)
         {
             var path = dbService.DatabasePath;
+            dbState.Logout();
             dbService.Close();
             dbService = null;
             if (deleteLocalDBFile && File.Exists(path))

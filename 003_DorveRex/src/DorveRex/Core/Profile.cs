@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Cyvimex.Core;
 using DorveRex.Core.LocalModel;
+using DorveRex.Core.Utility;
 using JaltaLin.Contracts;
 
 namespace DorveRex.Core
@@ -21,6 +22,7 @@ namespace DorveRex.Core
         protected Profile(ProfileModel model)
         {
             ApplyProfileModel(model);
+            SortingName = model.ShortName;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -44,7 +46,7 @@ namespace DorveRex.Core
             TrialEndDate = model.TrialEndDate;
             LicenceEndDate = model.LicenceEndDate;
             IsPaymentSetup = model.IsPaymentSetup;
-            IsTrialLicence = model.LicenceId == null || (model.TrialEndDate != null && !model.IsPaymentSetup);
+            IsTrialLicence = new MobileSubscriptions(model.TrialEndDate, model.LicenceEndDate, model.LicenceStatus, DateTime.UtcNow).IsTrialLicence;
             HasCommunicationLog = model.HasCommunicationLog;
             HasLifeStory = model.HasLifeStory;
             InfoCards = model.InfoCards;
@@ -100,17 +102,12 @@ namespace DorveRex.Core
         public bool LicenceExpired { get; protected set; }
 
         /// <summary>
-        /// Institution profiles never expire; others once the trial (unpaid) or licence end date
-        /// has passed.
+        /// Institution profiles never expire; others once the trial or licence end date has passed
+        /// or the licence is marked expired.
         /// </summary>
         public bool IsLicenceExpired()
         {
-            if (InstitutionProfile)
-                return false;
-            var now = DateTime.UtcNow;
-            if (TrialEndDate != null && !IsPaymentSetup && LicenceEndDate == null)
-                return now >= TrialEndDate.Value;
-            return LicenceEndDate != null && now >= LicenceEndDate.Value;
+            return !InstitutionProfile && new MobileSubscriptions(TrialEndDate, LicenceEndDate, LicenceStatus, DateTime.UtcNow).IsExpired;
         }
 
         private string _LicenceExpiredText;

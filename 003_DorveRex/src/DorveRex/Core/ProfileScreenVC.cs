@@ -4,11 +4,9 @@ using System.Threading.Tasks;
 using Cyvimex;
 using Cyvimex.Core;
 using System.Linq;
-using Name = DorveRex.Core.EventArgs.Name;
-using JaltaLin.Contracts.ProfileViewContract;
+using static JaltaLin.Contracts.ProfileViewContract;
 using DorveRex.Core.LocalModel;
 using Xamarin.Essentials;
-using ContentType = DorveRex.Core.ContentType;
 
 namespace DorveRex.Core
 {

@@ -175,7 +175,7 @@ namespace DorveRex.Core
                         // RunOnSelectedProfile resolves which single profile to act on. The
                         // handler always receives that profile's DefaultSingleProfile, not Profile
                         // itself.
-                        InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
+                        Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
                         {
                             ShowProfileSettingsScreen(this, new SingleProfileEventArgs<string>
                             {
@@ -199,7 +199,7 @@ namespace DorveRex.Core
             {
                 if (ShowEventDetails != null && Profile != null)
                 {
-                    InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
+                    Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
                     {
                         ShowEventDetails(this,
                            new SingleProfileEventArgs<EventVM>
@@ -218,7 +218,7 @@ namespace DorveRex.Core
             {
                 if (ShowEventDetails != null && Profile != null)
                 {
-                    InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
+                    Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile =>
                     {
                         ShowEventDetails(this,
                            new SingleProfileEventArgs<EventVM>
@@ -234,7 +234,7 @@ namespace DorveRex.Core
             // override. The base version needs only Notes modify rights.
             AddMsgCommand = new Cyvimex.Command((p) =>
             {
-                InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
+                Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
                     // Guid.Empty marks a new message. Its target is the resolved single profile.
                     EditMessage(new MessageVM() { ID = Guid.Empty, ForProfile = singleProfile.DefaultSingleProfile });
                 });
@@ -256,14 +256,14 @@ namespace DorveRex.Core
             // AddCarerAction event receives EventArgs-typed data.
             AddCarerCommand = new Cyvimex.Command((p) =>
             {
-                InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
+                Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
                     AddCarerAction?.Invoke(this, new SingleProfileEventArgs() { Profile = singleProfile.DefaultSingleProfile });
                 });
             }, (p) => Profile != null && HasModifyCarersPermission);
 
             AddCommLogCommand = new Cyvimex.Command((p) =>
             {
-                InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
+                Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, singleProfile => {
                     AddCommLogAction?.Invoke(this, new SingleProfileEventArgs() { Profile = singleProfile.DefaultSingleProfile});
                 });
             },

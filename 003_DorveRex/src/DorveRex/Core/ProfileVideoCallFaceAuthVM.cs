@@ -37,7 +37,7 @@ namespace DorveRex.Core
             if (faceImageStream == null)
             {
                 StartPreview(false);
-                ShowErrorMessageAndFinishAuthentiction(AppResources.VideoCallAuthenticationFailedEndCall, AuthenticationResult.Failure);
+                ShowErrorMessageAndFinishAuthentiction(AppResources.VideoCallAuthenticationFailedEndCall, AuthenticationResult.Failed);
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace DorveRex.Core
                                 StartPreview(false);
                             });
 
-                            ShowErrorMessageAndFinishAuthentiction(AppResources.VideoCallAuthenticationFailedEndCall, AuthenticationResult.Failure);
+                            ShowErrorMessageAndFinishAuthentiction(AppResources.VideoCallAuthenticationFailedEndCall, AuthenticationResult.Failed);
                         }
                         else
                         {

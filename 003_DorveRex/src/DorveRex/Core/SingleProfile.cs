@@ -13,7 +13,6 @@ namespace DorveRex.Core
             : base(model)
         {
             ID = new SingleProfileID(model.Id);
-            SortingName = model.ShortName;
         }
 
         public override SingleProfile DefaultSingleProfile => this;

@@ -7,7 +7,6 @@ using DorveRex.Core.Interfaces;
 using System.Linq;
 using System.Diagnostics;
 using static DorveRex.Core.Utility.Logger;
-using static DorveRex.Core.UserDialogsExtension;
 using System.Collections.Generic;
 
 namespace DorveRex.Core

@@ -6,6 +6,10 @@ namespace JaltaLin.Contracts
     public enum EventConfirmationType
     {
         IfNotDone,
-        AtTheBeginning
+        AtTheBeginning,
+        /// <summary>
+        /// Same value as IfNotDone: confirmation asked at the end when not done.
+        /// </summary>
+        AtTheEnd = IfNotDone
     }
 }

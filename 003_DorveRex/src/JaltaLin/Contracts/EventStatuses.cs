@@ -8,6 +8,14 @@ namespace JaltaLin.Contracts
         Done,
         Cancelled,
         NotDone,
-        Missed
+        Missed,
+
+        /// <summary>
+        /// Other names used by callers for the same values.
+        /// </summary>
+        Validated = Done,
+        Confirmed = Done,
+        New = Done,
+        Pending = NotDone
     }
 }

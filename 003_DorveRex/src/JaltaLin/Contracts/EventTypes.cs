@@ -6,6 +6,10 @@ namespace JaltaLin.Contracts
     public enum EventTypes
     {
         General,
-        Call
+        Call,
+        /// <summary>
+        /// Same value as General.
+        /// </summary>
+        Event = General
     }
 }

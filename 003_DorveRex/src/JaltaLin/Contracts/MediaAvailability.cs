@@ -29,6 +29,13 @@ namespace JaltaLin.Contracts
         /// <summary>
         /// Media is not available at all
         /// </summary>
-        NotAvailable
+        NotAvailable,
+
+        /// <summary>
+        /// Same value as AvailableNoPermisionGranted: permission denied, or it can no longer be
+        /// requested, so only the device settings can grant it.
+        /// </summary>
+        AvailableButPermissionDenied = AvailableNoPermisionGranted,
+        AvailablePermissionNotRequestable = AvailableNoPermisionGranted
     }
 }

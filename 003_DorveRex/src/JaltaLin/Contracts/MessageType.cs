@@ -8,6 +8,11 @@ namespace JaltaLin.Contracts
         Regular,
         Reminder,
         Birthday,
-        Menu
+        Menu,
+        /// <summary>
+        /// Same values as Regular and Reminder.
+        /// </summary>
+        Normal = Regular,
+        EventReminder = Reminder
     }
 }

@@ -15,7 +15,17 @@ namespace JaltaLin.Contracts
             ClockAndList = 1,
             Clock = 2,
             Week = 3,
-            Month = 4
+            Month = 4,
+
+            /// <summary>
+            /// Other names used by callers for the same values; App is the app's default screen.
+            /// </summary>
+            App = ClockAndList,
+            Today = ClockAndList,
+            DateClock = Clock,
+            ClockDate = Clock,
+            Weekly = Week,
+            Monthly = Month
         }
 
         /// <summary>

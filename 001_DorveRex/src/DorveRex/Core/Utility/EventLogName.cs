@@ -5,6 +5,8 @@ namespace DorveRex.Core.Utility
         /// <summary>
         /// Category a sub-logger can be created for.
         /// </summary>
-        Generic, VideoCall, InAppPurchase
+        Generic, VideoCall, InAppPurchase,
+        VideoCalling, VideoCallRoot, VideoSession, VideoLog, Video, VIDEO, OpenTok, VOIPService,
+        Licences, LicencePage, EventsNotStored
     }
 }

@@ -76,7 +76,7 @@ namespace DorveRex.Core.DBWrappper
             dbState.ProfileHasChanged += LocalDBStateInfo_CurrentInfo_ProfileHasChanged;
             dbState.LoggedOut += LocalDBStateInfo_CurrentInfo_LoggedOut;
 
-            PushNotificationRegister.GlobalInstance.RegisterCallback(new SynchronizePushNotificationCallback(
+            Dependentor.PushNotificationRegister.GlobalInstance.RegisterCallback(new SynchronizePushNotificationCallback(
                                         PushNotificationPayload.refresh,
                                         async push =>
                                         {
@@ -285,10 +285,10 @@ namespace DorveRex.Core.DBWrappper
                         // Each id of a multi-profile selection is pulled separately, and any one
                         // reporting changes raises DataChanged once.
                         foreach (var profileId in currentProfileId.Ids)
-                            dataChanged |= await SyncRemoteToLocal(localConfig, profileId);
+                            dataChanged |= await SyncNow(profileId, localConfig);
                     }
                     else
-                        dataChanged |= await SyncRemoteToLocal(localConfig, null);
+                        dataChanged |= await SyncNow(null, localConfig);
 
                     if (dataChanged)
                         dbState.DataChanged();

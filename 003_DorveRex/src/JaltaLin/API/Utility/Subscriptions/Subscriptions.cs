@@ -29,7 +29,7 @@ namespace JaltaLin.API.Utility.Subscriptions
             this.IsFreeLicence = licenceId.HasValue && !licenceEndDate.HasValue && !trialEndDate.HasValue;
             // Grace period needs a paid licence, an end date later than checkAgainstDate, and
             // state InGracePeriod. A null licenceEndDate makes the comparison false.
-            this.IsInGracePeriod = !this.IsFreeLicence && !this.IsTrialLicence && licenceEndDate > checkAgainstDate && subState == SubscriptionState.InGracePeriod;
+            this.IsInGracePeriod = !this.IsFreeLicence && !this.IsTrialLicence && licenceEndDate > checkAgainstDate && subState == JaltaLin.Contracts.SubscriptionState.InGracePeriod;
         }
 
         public bool IsTrialLicence { get; private set; }
@@ -46,13 +46,13 @@ namespace JaltaLin.API.Utility.Subscriptions
 
         public SubscriptionState? SubscriptionState { get; private set; }
 
-        public bool IsPaymentPendingState => this.SubscriptionState == SubscriptionState.OnHoldPendingPayment || this.SubscriptionState == SubscriptionState.OnHold;
+        public bool IsPaymentPendingState => this.SubscriptionState == JaltaLin.Contracts.SubscriptionState.OnHoldPendingPayment || this.SubscriptionState == JaltaLin.Contracts.SubscriptionState.OnHold;
 
         /// <summary>
         /// A null end date compares false, so in that case only the Expired state counts. An end
         /// date exactly equal to checkAgainstDate counts as expired.
         /// </summary>
-        public bool IsExpired => this.LicenceEndDate <= this.checkAgainstDate || this.SubscriptionState == SubscriptionState.Expired;
+        public bool IsExpired => this.LicenceEndDate <= this.checkAgainstDate || this.SubscriptionState == JaltaLin.Contracts.SubscriptionState.Expired;
 
         /// <summary>
         /// Returns 0 with no end date or when the end date has passed. Otherwise whole days rounded
