@@ -292,7 +292,7 @@ namespace DorveRex.Core
             // The "All" tag is the first entry and is used as the default tag selection.
             TagList = new List<TagVM>()
             {
-                new TagVM(){Enabled = true, Name = AppResources.All, Global = false, Color = GlobalInstance.ColorTransparent, SingleSelectionMode = true},
+                new TagVM(){Enabled = true, Name = AppResources.All, Global = false, Color = Dependentor.Drawing.GlobalInstance.ColorTransparent, SingleSelectionMode = true},
             };
             AssistanceMapper = new Dictionary<AssistanceFilterOption, string>
             {

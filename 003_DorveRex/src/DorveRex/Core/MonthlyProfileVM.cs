@@ -94,10 +94,10 @@ namespace DorveRex.Core
                         _tmp.Add(new DayEventsVM()
                         {
                             Date = date,
-                            DateBackgroundColor = GlobalInstance.ColorFromRgb(137, 190, 68),
+                            DateBackgroundColor = Dependentor.Drawing.GlobalInstance.ColorFromRgb(137, 190, 68),
                             DayBackgroundColor = (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) ?
-                                                  GlobalInstance.ColorFromHex("#80FF0000") :
-                                                  _Month.Month == date.Month ? GlobalInstance.ColorWhite : GlobalInstance.ColorFromHex("#80B8B8B8"),
+                                                  Dependentor.Drawing.GlobalInstance.ColorFromHex("#80FF0000") :
+                                                  _Month.Month == date.Month ? Dependentor.Drawing.GlobalInstance.ColorWhite : Dependentor.Drawing.GlobalInstance.ColorFromHex("#80B8B8B8"),
                             DateLabel = $"{info.GetAbbreviatedDayName(date.DayOfWeek)} {date.Day} {info.GetAbbreviatedMonthName(date.Month)}"
                         });
                         // Placeholders are subscribed too, so tapping an empty day still clears
@@ -122,10 +122,10 @@ namespace DorveRex.Core
             var day_events = new DayEventsVM()
             {
                 Date = group.Key,
-                DateBackgroundColor = GlobalInstance.ColorFromRgb(137, 190, 68),
+                DateBackgroundColor = Dependentor.Drawing.GlobalInstance.ColorFromRgb(137, 190, 68),
                 DayBackgroundColor = (group.Key.DayOfWeek == DayOfWeek.Saturday || group.Key.DayOfWeek == DayOfWeek.Sunday) ?
-                                      GlobalInstance.ColorFromHex("#80FF0000") :
-                                      _Month.Month == group.Key.Month ? GlobalInstance.ColorWhite : GlobalInstance.ColorFromHex("#80B8B8B8"),
+                                      Dependentor.Drawing.GlobalInstance.ColorFromHex("#80FF0000") :
+                                      _Month.Month == group.Key.Month ? Dependentor.Drawing.GlobalInstance.ColorWhite : Dependentor.Drawing.GlobalInstance.ColorFromHex("#80B8B8B8"),
                 DateLabel = $"{info.GetAbbreviatedDayName(group.Key.DayOfWeek)} {group.Key.Day} {info.GetAbbreviatedMonthName(group.Key.Month)}",
                 DayEvents = group.Select(sev => CreateEventVM(sev)).ToList()
             };
@@ -188,13 +188,13 @@ namespace DorveRex.Core
                 Events = args.Day.DayEvents != null ? new System.Collections.ObjectModel.ObservableCollection<EventVM>(args.Day.DayEvents) : null;
                 // The new day is highlighted before SelectedDay is swapped. The previous day is
                 // then returned to its weekend, in-month or outside-month colour.
-                args.Day.DayBackgroundColor = GlobalInstance.ColorFromHex("#80FFFF00");
+                args.Day.DayBackgroundColor = Dependentor.Drawing.GlobalInstance.ColorFromHex("#80FFFF00");
                 args.Day.OnPropertyChanged(nameof(args.Day.DayBackgroundColor));
                 if (SelectedDay != null)
                 {
                     SelectedDay.DayBackgroundColor = (SelectedDay.Date.DayOfWeek == DayOfWeek.Saturday || SelectedDay.Date.DayOfWeek == DayOfWeek.Sunday) ?
-                                                     GlobalInstance.ColorFromHex("#80FF0000") :
-                                                     _Month.Month == SelectedDay.Date.Month ? GlobalInstance.ColorWhite : GlobalInstance.ColorFromHex("#80B8B8B8");
+                                                     Dependentor.Drawing.GlobalInstance.ColorFromHex("#80FF0000") :
+                                                     _Month.Month == SelectedDay.Date.Month ? Dependentor.Drawing.GlobalInstance.ColorWhite : Dependentor.Drawing.GlobalInstance.ColorFromHex("#80B8B8B8");
                     SelectedDay.OnPropertyChanged(nameof(SelectedDay.DayBackgroundColor));
                 }
                 SelectedDay = args.Day;

@@ -41,7 +41,6 @@ namespace DorveRex.Core
             model.OnQuestionnaireSaved = () => OnQuestionnaireUpdated?.Invoke();
             model.OnQuestionnaireLocked = () => locked = true;
             model.OnLockQuestionnaire = ConfirmLock;
-            model.OnShowMessageDialog = e => viewLoader.ShowAlertDialog(e.Title, e.Message, e.OkBtnText);
 
             var page = questionnaire.Locked ? CreateReadOnlyPage() : viewLoader.CreateProgressQuestionnairePage();
             viewLoader.BindModel(page, model);

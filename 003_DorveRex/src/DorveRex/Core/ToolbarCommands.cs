@@ -14,6 +14,11 @@ namespace DorveRex.Core
         /// </summary>
         public event EventHandler InfoScreen;
 
+        /// <summary>
+        /// Occurs when the user opens the toolbar's more menu
+        /// </summary>
+        public event EventHandler ToolbarMoreSelected;
+
         public ICommand InfoCommand { get; set; }
         public ICommand CancelCommand { get; set; }
         public ICommand CancelInfoScreenCommand { get; set; }
@@ -22,6 +27,7 @@ namespace DorveRex.Core
         public ToolbarCommands()
         {
             InfoCommand = new Cyvimex.Command(p => ShowInfoScreen());
+            MoreToolbarCommand = new Cyvimex.Command(p => ToolbarMoreSelected?.Invoke(this, EventArgs.Empty));
         }
 
         /// <summary>

@@ -350,7 +350,7 @@ namespace DorveRex.Core
 
         protected override void srvc_GetAllCalendarOccurrencesCompleted(Task<IEnumerable<WithProfileId<EventModel>>> task)
         {
-            GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 if (task.Status == TaskStatus.RanToCompletion)
                 {
@@ -476,7 +476,7 @@ namespace DorveRex.Core
                 // day.
                 userDaySelected = false;
                 dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate, true)
-                .ContinueWith(res => GlobalInstance.BeginInvokeOnMainThread(() =>
+                .ContinueWith(res => Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     srvc_GetAllCalendarOccurrencesCompleted(res);
                     OnPropertyChanged("DateRangeText");
