@@ -16,6 +16,8 @@ namespace DorveRex.Core
 
         public string Name { get; set; }
 
+        public bool Modified { get; set; }
+
         public static CarerPositionModel FromContract(CarerPositionContract contract)
         {
             var model = new CarerPositionModel();

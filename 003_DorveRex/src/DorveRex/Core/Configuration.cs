@@ -1052,6 +1052,11 @@ namespace DorveRex.Core
                 }
             }
         }
+
+        /// <summary>
+        /// Whether the current profile's data is held here; cleared when the server deletes it.
+        /// </summary>
+        public bool P2P_DataExistsForCurrentProfile { get; set; }
         #endregion
 
         #region Language

@@ -21,6 +21,8 @@ namespace DorveRex.Core
 
         public string Code { get; set; }
 
+        public bool IsGlobal { get; set; }
+
         public static GameModel FromContract(JaltaLin.Contracts.GameContract contract)
         {
             var model = new GameModel();

@@ -43,7 +43,7 @@ namespace DorveRex.Core
                         item.Tasks = dbService.Table<EventScheduleTaskModel>().Where(e => e.EventScheduleId == item.Id)
                                         .OrderBy(e => e.SortOrder).ToList();
                         item.Exceptions = dbService.Table<EventScheduleExceptionModel>()
-                                        .Where(e => e.EventScheduleId == item.Id).Select(e => e.Date).ToList();
+                                        .Where(e => e.EventScheduleId == item.Id).Select(e => e.DateTime.Value).ToList();
                         item.Tags = dbService.Table<EventScheduleTagModel>().Where(e => e.EventScheduleId == item.Id)
                                         .Select(e => e.TagId).ToList();
                         // A named carer takes precedence over a carer position. AssistanceCarer
@@ -80,7 +80,7 @@ namespace DorveRex.Core
                                                .Where(day => daysInvalid.Count(d => d.Date == day) == 0 &&
                                                                     s.FirstOccurrenceUTC.ToLocalTime() <= day &&
                                                              (s.LastOccurrenceUTC.ToLocalTime() >= day))
-                                               .SelectMany(day =>
+                                               .Select(day =>
                                                {
                                                    // Each day yields at most one occurrence. The
                                                    // dictionary key below relies on this.
@@ -118,7 +118,7 @@ namespace DorveRex.Core
                                                             HideTime = s.HideTime,
                                                             HideOnCalendar = s.HideOnCalendar,
                                                             DisableModification = s.DisableModification,
-                                                            EventTypeValue = s.EventTypeValue ?? 0,
+                                                            EventTypeValue = s.EventTypeValue,
                                                             Description   = s.Description,
                                                             EventSoundId  = s.EventSoundId,
                                                             Confirmed     = null,
@@ -170,7 +170,7 @@ namespace DorveRex.Core
                             if (schedule != null)
                             {
                                 schedule.Exceptions = dbService.Table<EventScheduleExceptionModel>()
-                                                            .Where(e => e.EventScheduleId == schedule.Id).Select(e => e.Date).ToList();
+                                                            .Where(e => e.EventScheduleId == schedule.Id).Select(e => e.DateTime.Value).ToList();
                                 schedule.Tags = dbService.Table<EventScheduleTagModel>().Where(e => e.EventScheduleId == schedule.Id)
                                                             .Select(e => e.TagId).ToList();
                                 schedule.Tasks = dbService.Table<EventScheduleTaskModel>().Where(e => e.EventScheduleId == schedule.Id)

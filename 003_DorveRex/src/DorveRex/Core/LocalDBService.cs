@@ -152,7 +152,7 @@ namespace DorveRex.Core
 
         public async Task<VideoConferenceStartCallContract> VideoSignalStartCall(string videoAccount, string conferenceId, string supportedVideoProvider, Guid? organizationUserId = null)
         {
-            return await Task.FromResult(new VideoConferenceStartCallContract { ConferenceId = conferenceId, Success = true });
+            return await Task.FromResult(new VideoConferenceStartCallContract { ConferenceId = conferenceId });
         }
 
         public async Task VideoSignalReject(string videoAccount, string conferenceId)

@@ -18,6 +18,8 @@ namespace DorveRex.Core
 
         public bool Selected { get; set; }
 
+        public bool IsGlobal { get; set; }
+
         [Ignore]
         public GameModel Game { get; set; }
 
@@ -36,6 +38,7 @@ namespace DorveRex.Core
             // is not stored with this row.
             GameId = contract.Id;
             Selected = contract.Selected;
+            IsGlobal = contract.IsGlobal;
             Game = GameModel.FromContract(contract);
         }
     }

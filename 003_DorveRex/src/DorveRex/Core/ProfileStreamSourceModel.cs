@@ -18,6 +18,8 @@ namespace DorveRex.Core
 
         public bool Selected { get; set; }
 
+        public bool IsGlobal { get; set; }
+
         [Ignore]
         public StreamSourceModel StreamSource { get; set; }
 
@@ -36,6 +38,7 @@ namespace DorveRex.Core
             // not stored with this row.
             StreamSourceId = contract.Id;
             Selected = contract.Selected;
+            IsGlobal = contract.IsGlobal;
             StreamSource = StreamSourceModel.FromContract(contract);
         }
     }

@@ -33,6 +33,8 @@ namespace DorveRex.Core
 
 		public string YouTube { get; set; }
 
+		public bool IsGlobal { get; set; }
+
 		public static StreamSourceModel FromContract(StreamSourceContract contract)
 		{
 			var model = new StreamSourceModel();

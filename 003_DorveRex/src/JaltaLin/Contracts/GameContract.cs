@@ -12,5 +12,9 @@ namespace JaltaLin.Contracts
         /// Per-profile choice flag sent with the shared game list.
         /// </summary>
         public bool Selected { get; set; }
+        /// <summary>
+        /// Shared by every profile rather than owned by this one.
+        /// </summary>
+        public bool IsGlobal { get; set; }
     }
 }

@@ -17,5 +17,9 @@ namespace JaltaLin.Contracts
 
         public bool Video { get; set; }
         public bool Selected { get; set; }
+        /// <summary>
+        /// Shared by every profile rather than owned by this one.
+        /// </summary>
+        public bool IsGlobal { get; set; }
     }
 }

@@ -219,7 +219,7 @@ namespace DorveRex.Core.DBWrappper
                         // returns stays in the local database.
                         foreach (var licence in licences)
                         {
-                            if (localLicences.FirstOrDefault(lic => lic.LicenceType == licence.LicenceType) != null)
+                            if (localLicences.FirstOrDefault(lic => lic.Id == licence.Id) != null)
                             {
                                 //Update
                                 await localDB.UpdateLicence(licence);
@@ -485,7 +485,7 @@ namespace DorveRex.Core.DBWrappper
                     var localCarers = await profile.AsMultiProfile().GetCarersAsync(null);
                     // Only local carers flagged IsModified are deleted when they are missing
                     // remotely. Other local carers are kept.
-                    var deleted = localCarers.Where(c => c.IsModified && !remoteCarers.Any(c2 => c2.CarerId == c.CarerId));
+                    var deleted = localCarers.Where(c => c.Modified && !remoteCarers.Any(c2 => c2.CarerId == c.CarerId));
 
                     var newCarers = remoteCarers.Where(c => !localCarers.Any(c2 => c2.CarerId == c.CarerId));
                     var modifiedCarers = remoteCarers.Where(c => localCarers.Any(c2 => c2.CarerId == c.CarerId));
@@ -520,7 +520,7 @@ namespace DorveRex.Core.DBWrappper
                     var localPositions = await localDB.GetCarerPositionsAsync();
                     // The same IsModified rule as for carers applies to positions when they are
                     // missing on the server.
-                    var deletedPositions = localPositions.Where(p => p.IsModified && !remotePositions.Any(rp => rp.CarerPositionId == p.Id));
+                    var deletedPositions = localPositions.Where(p => p.Modified && !remotePositions.Any(rp => rp.CarerPositionId == p.Id));
                     var newPositions = remotePositions.Where(rp => !localPositions.Any(p => p.Id == rp.CarerPositionId));
                     var modifiedPositions = remotePositions.Where(rp => localPositions.Any(p => p.Id == rp.CarerPositionId));
 
@@ -542,9 +542,9 @@ namespace DorveRex.Core.DBWrappper
                     var localGames = await localDB.GetGamesAsync();
                     // Global games are skipped on both sides, so syncing a profile never adds,
                     // changes or removes them.
-                    var newGames = remoteGames.Where(g => !g.IsGlobal && !localGames.Any(g2 => g2.Id == g.GameId)).Select(ec => GameModel.FromContract(ec));
-                    var modifiedgames = remoteGames.Where(g => !g.IsGlobal && localGames.Any(g2 => g2.Id == g.GameId)).Select(ec => GameModel.FromContract(ec));
-                    var removedGames = localGames.Where(g => !g.IsGlobal && !remoteGames.Any(rg => rg.GameId == g.Id));
+                    var newGames = remoteGames.Where(g => !g.IsGlobal && !localGames.Any(g2 => g2.Id == g.Id)).Select(ec => GameModel.FromContract(ec));
+                    var modifiedgames = remoteGames.Where(g => !g.IsGlobal && localGames.Any(g2 => g2.Id == g.Id)).Select(ec => GameModel.FromContract(ec));
+                    var removedGames = localGames.Where(g => !g.IsGlobal && !remoteGames.Any(rg => rg.Id == g.Id));
 
                     foreach (var game in newGames)
                     {
@@ -573,11 +573,11 @@ namespace DorveRex.Core.DBWrappper
 
                     // Profile-game links are built for all remote games, including global ones.
                     // Only non-global links that are missing remotely are removed.
-                    var remotePGames = remoteGames.Select(g => g.GameToProfileGameRemote(profile.ProfileId));
+                    var remotePGames = remoteGames.Select(g => ProfileGameModel.FromContract(g, profile.ProfileId));
                     var localProfileGames = await localDB.GetProfileGamesRecordsAsync(currentProfileId.Value);
                     var newPGames = remotePGames.Where(pg => !localProfileGames.Any(lpg => lpg.ProfileId == pg.ProfileId && lpg.GameId == pg.GameId));
                     var modifiedPGames = remotePGames.Where(pg => localProfileGames.Any(lpg => lpg.ProfileId == pg.ProfileId && lpg.GameId == pg.GameId));
-                    var removedPGames = localProfileGames.Where(lpg => !lpg.IsGlobal && !remoteGames.Any(rg => rg.GameId == lpg.GameId));
+                    var removedPGames = localProfileGames.Where(lpg => !lpg.IsGlobal && !remoteGames.Any(rg => rg.Id == lpg.GameId));
 
                     foreach (var pgame in newPGames)
                     {
@@ -630,7 +630,7 @@ namespace DorveRex.Core.DBWrappper
                         await localDB.DeleteStreamSourceAsync(streamSource.Id);
                     }
 
-                    var remoteProfileStreamSources = remoteStreamSources.Select(g => g.ToProfileStreamSourceRemote(profile.ProfileId));
+                    var remoteProfileStreamSources = remoteStreamSources.Select(g => ProfileStreamSourceModel.FromContract(g, profile.ProfileId));
                     var localProfileStreamSources = await localDB.GetProfileStreamSourcesRecordsAsync(currentProfileId.Value);
                     var newProfileStreamSources = remoteProfileStreamSources.Where(pg => !localProfileStreamSources.Any(lpg => lpg.ProfileId == pg.ProfileId && lpg.StreamSourceId == pg.StreamSourceId));
                     var modifiedProfileStreamSources = remoteProfileStreamSources.Where(pg => localProfileStreamSources.Any(lpg => lpg.ProfileId == pg.ProfileId && lpg.StreamSourceId == pg.StreamSourceId));

@@ -96,7 +96,7 @@ namespace DorveRex.Core.DBWrappper
             if (dbState.CurrentProfileId != null)
             {
                 dbState.Syncing();
-                if (NetworkControl.GlobalInstance.Connected() && !isUpdating)
+                if (Dependentor.NetworkControl.GlobalInstance.Connected() && !isUpdating)
                     SynchronizeNow(false).ContinueWith(t => { }).ConfigureAwait(false);
                 else
                     forceProfileSynch = true;
@@ -178,7 +178,7 @@ namespace DorveRex.Core.DBWrappper
             bool localDataWasChanged = false;
             try
             {
-                if (NetworkControl.GlobalInstance.Connected() && remoteDB.IsLoggedIn())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected() && remoteDB.IsLoggedIn())
                 {
                     ProfileID currentProfileId;
                     lock (dbState)
@@ -761,11 +761,11 @@ namespace DorveRex.Core.DBWrappper
                             if (image.Deleted)
                                 await localDB.DeleteOrganizationGalleryImageAsync(image.Id);
                             else
-                                await localDB.UpdateOrganizationGalleryImageAsync(OrganizationGalleryImageModel.FromContract(image, len: null));
+                                await localDB.UpdateOrganizationGalleryImageAsync(OrganizationGalleryImageModel.FromContract(image, null));
                         }
                         else if (!image.Deleted)//new from server
                         {
-                            await localDB.AddOrganizationGalleryImageAsync(OrganizationGalleryImageModel.FromContract(image, len: null));
+                            await localDB.AddOrganizationGalleryImageAsync(OrganizationGalleryImageModel.FromContract(image, null));
                             // Image data is downloaded eagerly only for the own profile; other
                             // profiles store metadata only.
                             if (Configuration.Current.IsCurrentOwnProfile(currentProfileId))//auto deploy

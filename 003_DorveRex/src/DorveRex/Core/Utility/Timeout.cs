@@ -13,12 +13,12 @@ namespace DorveRex.Core.Utility
         /// The values are set only here. ShowUpTime stays null unless one is given, and
         /// PreventExpiration defaults to false.
         /// </summary>
-        public Timeout(TimeSpan closeTimeOut, Action closeAction, DateTime? showUpTime = null, bool preventExpiration = false)
+        public Timeout(TimeSpan closeTimeOut, Action closeAction, DateTime? showUpTime = null, bool forceTill = false)
         {
             this.CloseTimeout = closeTimeOut;
             this.CloseAction = closeAction;
             this.ShowUpTime = showUpTime;
-            this.PreventExpiration = preventExpiration;
+            this.PreventExpiration = forceTill;
         }
     }
 }
