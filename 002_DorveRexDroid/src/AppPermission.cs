@@ -207,7 +207,7 @@ namespace DorveRex.Droid
         /// </summary>
         public static AppPermissionType GetPermissionTypeByName(string name)
         {
-            AppPermissionType appPermsissionType = AppPermissionType.None;
+            AppPermissionType appPermsissionType = AppPermissionType.Undefined;
             if (!string.IsNullOrWhiteSpace(name))
             {
                 if (name == Android.Manifest.Permission.Camera)

@@ -45,8 +45,8 @@ namespace DorveRex.Droid
             var withException = false;
 
             // Read once so every account reports the same app state and platform.
-            var isAppActive = Platform.GlobalInstance.IsAppActive;
-            var platform = Platform.GlobalInstance.VideoPushNotificationPlatform();
+            var isAppActive = Dependentor.Platform.GlobalInstance.IsAppActive;
+            var platform = Dependentor.Platform.GlobalInstance.VideoPushNotificationPlatform();
 
             System.Diagnostics.Trace.WriteLine($"Run, isAppActive: {isAppActive}, platform: {platform}", LogTag);
 
@@ -54,7 +54,7 @@ namespace DorveRex.Droid
             {
                 try
                 {
-                    var dbSrv = DBWrappper.WebAPIService.AuthenticateWebAPIUser(userLogin);
+                    var dbSrv = Core.DBWrappper.WebAPIService.AuthenticateWebAPIUser(userLogin);
 
                     System.Diagnostics.Trace.WriteLine($"PostDeviceOnlineStatus, dbSrv: {dbSrv != null},  DisplayProfileId: {userLogin.DisplayProfileId?.ToString() ?? null}", LogTag);
 
@@ -98,7 +98,7 @@ namespace DorveRex.Droid
                 }
             }
 
-            if (Platform.GlobalInstance.IsAppActive)
+            if (Dependentor.Platform.GlobalInstance.IsAppActive)
             {
                 System.Diagnostics.Trace.WriteLine($"Worker is on foreground, do nothing", LogTag);
 

@@ -14,7 +14,7 @@ namespace DorveRex.Droid
 	{
 		private readonly IDeviceSettingsCommandExecutor commandExecutor;
 
-		public PushNotificationPayload Payload => PushNotificationPayload.Command;
+		public PushNotificationPayload Payload => PushNotificationPayload.command;
 
 		public CommandsCallback(IDeviceSettingsCommandExecutor commandExecutor)
 		{

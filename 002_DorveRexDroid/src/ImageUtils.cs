@@ -7,6 +7,7 @@ using Android.Media;
 using Xamarin.Forms.Platform.Android;
 using DorveRex.Core;
 using ExifLib;
+using Stream = System.IO.Stream;
 
 namespace DorveRex.Droid
 {

@@ -4,7 +4,6 @@ using Android.Locations;
 using Android.OS;
 using Java.Interop;
 using Java.Lang;
-using Java.Net;
 using DorveRex.Core;
 using JaltaLin.Contracts;
 

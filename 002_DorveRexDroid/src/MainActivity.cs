@@ -20,6 +20,7 @@ using static DorveRex.Core.Dependentor;
 using DorveRex.XForms;
 using Application = Android.App.Application;
 using Trace = System.Diagnostics.Trace;
+using Timer = System.Timers.Timer;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using DorveRex.Core.Utility;
@@ -184,10 +185,10 @@ namespace DorveRex.Droid
 				Configuration.Current.ObsoleteNotificationSent = null;
 			}
 
-			if (DeviceDisplay.GlobalInstance.isTablet() || Configuration.Current.DisplayOnly)
+			if (Core.Dependentor.DeviceDisplay.GlobalInstance.isTablet() || Configuration.Current.DisplayOnly)
 				RequestedOrientation = ScreenOrientation.SensorLandscape;
 
-			Configuration.Current.EncryptLocalDB &= SecureStorage.GlobalInstance.IsSecureStorageSupported();
+			Configuration.Current.EncryptLocalDB &= Core.Dependentor.SecureStorage.GlobalInstance.IsSecureStorageSupported();
 
 			var app = new XForms.MainApplication();
 			viewLoader = new ViewLoader(p =>
@@ -263,7 +264,7 @@ namespace DorveRex.Droid
 		{
 			var videoIdata = intent.GetStringExtra("video");
 			var notifyData = intent.GetStringExtra("notify");
-			var doingAction = ApplicationController.Actions.NoAction;
+			var doingAction = ApplicationController.Actions.Default;
 			ILogger log = Logger.Current;
 			Dictionary<string, object> actionDict = new Dictionary<string, object>();
 
@@ -272,7 +273,7 @@ namespace DorveRex.Droid
 				log.LogInfo("Processing push notification");
 
 				var notification = JsonConvert.DeserializeObject<NotificationContract>(notifyData);
-				doingAction = ApplicationController.Actions.ShowNotification;
+				doingAction = ApplicationController.Actions.ShowNotificationData;
 				actionDict.Add("notification", notification);
 			}
 			else
@@ -293,7 +294,7 @@ namespace DorveRex.Droid
 
 							if (Configuration.Current.GetUserLogin(signal.ToUserId) != null)
 							{
-								doingAction = ApplicationController.Actions.StartVideo;
+								doingAction = ApplicationController.Actions.AnswerVideo;
 								actionDict.Add(VideoController.VideoDataDictKey, signal);
 								var isAccepted = intent.GetStringExtra("accepted") == "true";
 								actionDict.Add(VideoController.AutoAnswerDictKey, isAccepted);
@@ -305,11 +306,11 @@ namespace DorveRex.Droid
 							}
 							else
 							{
-								doingAction = ApplicationController.Actions.NoLogins;
+								doingAction = ApplicationController.Actions.Home;
 							}
 
 							break;
-						case VideoSignalContract.SignalType.AliveStatusRequest:
+						case VideoSignalContract.SignalType.AliveStatus:
 							{
 								if (!Configuration.Current.DisplayOnly)
 								{
@@ -337,7 +338,7 @@ namespace DorveRex.Droid
 						var userId = intent.Data.GetQueryParameter("userId");
 						var token = intent.Data.GetQueryParameter("token");
 
-						doingAction = ApplicationController.Actions.ActivateAccount;
+						doingAction = ApplicationController.Actions.ConfirmRegistration;
 						actionDict.Add("userId", userId);
 						actionDict.Add("token", token);
 					}
@@ -346,7 +347,7 @@ namespace DorveRex.Droid
 						var emailaddress = intent.Data.GetQueryParameter("email");
 						var token = intent.Data.GetQueryParameter("token");
 
-						doingAction = ApplicationController.Actions.RegisterInvite;
+						doingAction = ApplicationController.Actions.InvitedUser;
 						actionDict.Add("email", emailaddress);
 						actionDict.Add("token", token);
 					}
@@ -356,7 +357,7 @@ namespace DorveRex.Droid
 						var userId = intent.Data.GetQueryParameter("userId");
 						var token = intent.Data.GetQueryParameter("token");
 
-						doingAction = ApplicationController.Actions.ResetForgottenPassword;
+						doingAction = ApplicationController.Actions.ConfirmResetPassword;
 						actionDict.Add("userId", userId);
 						actionDict.Add("token", token);
 					}
@@ -365,7 +366,7 @@ namespace DorveRex.Droid
 				{
 					if (intent.Type != null && intent.Type.StartsWith("image/"))
 					{
-						doingAction = ApplicationController.Actions.PreparingforShare;
+						doingAction = ApplicationController.Actions.ShareImage;
 						try
 						{
 							var imageUri = (Android.Net.Uri)intent.GetParcelableExtra(Intent.ExtraStream);
@@ -390,7 +391,7 @@ namespace DorveRex.Droid
 				{
 					if (intent.Type != null && intent.Type.StartsWith("image/"))
 					{
-						doingAction = ApplicationController.Actions.PreparingforShare;
+						doingAction = ApplicationController.Actions.ShareImage;
 						try
 						{
 							var imageUri = intent.GetParcelableArrayListExtra(Intent.ExtraStream);
@@ -425,11 +426,11 @@ namespace DorveRex.Droid
 				}
 				else if (intent.Action == Intent.ActionMain)
 				{
-					doingAction = ApplicationController.Actions.ShowMainPage;
+					doingAction = ApplicationController.Actions.Home;
 				}
 			}
 
-			if (doingAction != ApplicationController.Actions.NoAction || firstIntent)
+			if (doingAction != ApplicationController.Actions.Default || firstIntent)
 			{
 				firstIntent = false;
 

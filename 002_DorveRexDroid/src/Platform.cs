@@ -6,6 +6,7 @@ using DorveRex.Core;
 using DorveRex.Core.Types;
 using ID = Android.Provider.Settings.Secure;
 using AndroidDevice = Android.OS.Build;
+using Timer = Java.Util.Timer;
 
 namespace DorveRex.Droid
 {

@@ -103,7 +103,7 @@ namespace DorveRex.Droid
                 mainActivity.SetShowWhenLocked(screenOn);
                 mainActivity.SetTurnScreenOn(screenOn);
 
-                if (screenOn && !Platform.GlobalInstance.IsDeviceSecure())
+                if (screenOn && !Dependentor.Platform.GlobalInstance.IsDeviceSecure())
                 {
                     var keyguardManager = (KeyguardManager)mainActivity.GetSystemService(Context.KeyguardService);
                     keyguardManager.RequestDismissKeyguard(mainActivity, null);

@@ -230,7 +230,7 @@ namespace DorveRex.Droid
 				}
 				catch (Android.Security.Keystore.KeyPermanentlyInvalidatedException invalidatedEx)
 				{
-					throw new SecureStorageException(invalidatedEx.Message) { Reasaon = SecureStorageExceptionReason.KeyPermanentlyInvalidated };
+					throw new SecureStorageException(invalidatedEx.Message) { Reasaon = SecureStorageExceptionReason.KeyIsNoMoreValid };
 				}
 				catch (Java.Lang.Exception)
 				{
@@ -271,7 +271,7 @@ namespace DorveRex.Droid
 								// the data cannot be read.
 								throw new SecureStorageException("Decrypt: no initialization vector found for the key: " + entryKey)
 								{
-									Reasaon = SecureStorageExceptionReason.InitializationVectorNotFound
+									Reasaon = SecureStorageExceptionReason.NoInitializationVectorFound
 								};
 							}
 
@@ -310,7 +310,7 @@ namespace DorveRex.Droid
 				}
 				catch (Android.Security.Keystore.KeyPermanentlyInvalidatedException invalidatedEx)
 				{
-					throw new SecureStorageException(invalidatedEx.Message) { Reasaon = SecureStorageExceptionReason.KeyPermanentlyInvalidated };
+					throw new SecureStorageException(invalidatedEx.Message) { Reasaon = SecureStorageExceptionReason.KeyIsNoMoreValid };
 				}
 				catch (Java.Lang.Exception)
 				{

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Android.Content;
-using Android.Renderscripts;
 using Xamarin.Forms.Platform.Android;
 using DorveRex.XForms;
 using Xamarin.Forms;

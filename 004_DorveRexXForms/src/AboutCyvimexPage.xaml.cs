@@ -1,4 +1,3 @@
-using DorveRex.Core.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

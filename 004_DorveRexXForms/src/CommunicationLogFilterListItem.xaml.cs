@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveRex.XForms
 {
-    [XamlFilePath("ScreenViews\\Common\\CommunicationLogFilterListItem.xaml")]
     public partial class CommunicationLogFilterListItem
     {
         public float FontNormalizedSize

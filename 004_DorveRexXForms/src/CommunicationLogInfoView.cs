@@ -4,7 +4,6 @@ namespace DorveRex.XForms
     using Xamarin.Forms.Xaml;
 
 
-    [XamlFilePath("ScreenViews\\InfoViews\\CommunicationLogInfoView.xaml")]
     public partial class CommunicationLogInfoView: ScrollView
 	{
 		public CommunicationLogInfoView ()

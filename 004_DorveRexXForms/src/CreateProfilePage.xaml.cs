@@ -1,6 +1,5 @@
 using DorveRex.Core;
 using static DorveRex.Core.Dependentor;
-using DorveRex.Core.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -17,7 +17,7 @@ namespace DorveRex.XForms
         /// </summary>
         public void OnAssistanceTypeClicked(object sender, EventArgs e)
         {
-            if (GlobalInstance.IsIOS)
+            if (Core.Dependentor.Platform.GlobalInstance.IsIOS)
             {
                 AssistanceTypePicker.Focus();
             }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using DorveRex.Utilities;
-using DorveRex.XForms.Resx;
+using System.Reflection;
+using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -97,9 +97,7 @@ namespace DorveRex.XForms
         #endregion
 
         /// <summary>
-        /// Order matters here: the template and clocks need the parts created by
-        /// InitializeComponent, and the module bar reads the current patient from
-        /// PermissionsHelper, which must already be set.
+        /// Order matters here: the template needs the parts created by InitializeComponent.
         /// </summary>
         public EventListTodayView()
         {
@@ -131,43 +129,76 @@ namespace DorveRex.XForms
 
             });
 
-            // Both clocks start from the same moment, so they show matching times when the view
-            // opens.
-            DayTimeInfoLayout.Hours = DateTime.Now;
+            // The clock starts from the current moment when the view opens.
             ClockLayout.Hours = DateTime.Now;
-
-            // The handler is added after the clock's first value is set, so setting that value
-            // does not fire it.
-            ClockLayout.PropertyChanged += OnClockLayoutPropertyChanged;
-
-            // The list takes the expiry flag from stored settings, not from the LicenceExpired
-            // bindable property.
-            list.LicenceExpired = ValueAccessor.GetSetting<bool>(SettingsKeys.HasLicenceExpired);
-            VCallButtton.IsVisible     = CheckServerVersionAndPermissions(new ProfilePage());
-            // This runs in the constructor, while LicenceExpired still holds its default of false,
-            // so the call button starts on; later changes go through the property's change
-            // handler.
-            VCallButtton.On            = !(LicenceExpired);
-
-            // Carer access is true only if one of the patient's server keys has the full-care
-            // request permission name.
-            VCallButtton.CarersAccess = PermissionsHelper.Instance().CurrentPatient.ServerKeys.Any(k => k.Action == ProfilePage.GetCarerRequestFullCarePermissionName());
-
-            ImWell.IsVisible           = SettingsManager.Current.IsImWellEnabled;
-
-            // No modules, or an empty module set, passes a null patient, so only the standard
-            // pages are shown; otherwise the patient is passed along with those pages.
-            if (PermissionsHelper.Instance().CurrentPatient.Modules == null || PermissionsHelper.Instance().CurrentPatient.Modules.ModuleSet.Count() == 0)
-            {
-                Messages.SetModules(PagesLoadManager.StandardPages.ToList(), null, new List<string>());
-            }
-            else
-                Messages.SetModules(PagesLoadManager.StandardPages.ToList(), PermissionsHelper.Instance().CurrentPatient, new List<string>());
-
-            // Checked once at construction, so older messages waiting for action are flagged as
-            // soon as the view appears.
-            HasOldMessagesToAct();
         }
+
+        #region Property changed handlers
+        private static void OnLicenceExpiredChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view)
+                view.LicenceExpiredImage.IsVisible = newValue;
+        }
+
+        private static void OnExpireLicenceMessageVisibleChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view)
+                view.ExpiredInfoView.IsVisible = newValue;
+        }
+
+        private static void OnShowSecretButtonsChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view)
+            {
+                view.TopLeftSecretLicenceBtn.IsVisible = newValue;
+                view.TopRightSecretLicenceBtn.IsVisible = newValue;
+            }
+        }
+
+        /// <summary>
+        /// The step view is shown in the wizard panel; a step that is not a view clears it.
+        /// </summary>
+        private static void OnProfileWizardCurrentViewChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (bindable is EventListTodayView view)
+                view.WizardCView.Content = newValue as View;
+        }
+
+        /// <summary>
+        /// After a while without touches the list goes back to the next event.
+        /// </summary>
+        private static void OnUserInactivityChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view && newValue && view.BindingContext != null)
+            {
+                object next = view.BindingContext.GetType().GetRuntimeProperty("NextEvent")?.GetValue(view.BindingContext);
+                if (next != null)
+                    view.list.ScrollTo(next, ScrollToPosition.Start, false);
+            }
+        }
+
+        private static void OnWeatherInfoVisibleChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view)
+                view.WeatherInfoLayout.IsVisible = newValue;
+        }
+
+        private static void OnProfilePhotoVisibleChanged(BindableObject bindable, bool oldValue, bool newValue)
+        {
+            if (bindable is EventListTodayView view)
+                view.Photo.IsVisible = newValue;
+        }
+
+        /// <summary>
+        /// Same rule as the other calendar lists: a tapped event runs its own ClickedCommand.
+        /// </summary>
+        private void OnTapped(object sender, ItemTappedEventArgs e)
+        {
+            ICommand command = e.Item?.GetType().GetRuntimeProperty("ClickedCommand")?.GetValue(e.Item) as ICommand;
+            if (command != null && command.CanExecute(e.Item))
+                command.Execute(e.Item);
+        }
+        #endregion
 
         #region Bindable properties set/get
         public bool LicenceExpired

@@ -5,6 +5,31 @@ namespace DorveRex.XForms
 {	
 	public partial class EventListTodayView : AbsoluteLayout
 	{	
+		private ProfileModulesBar ModulesBar;
+		private CircleImage Photo;
+		private ClockView ClockLayout;
+		private DayTimeInfo DayTimeInfoLayout;
+		private WeatherInfo WeatherInfoLayout;
+		private AbsoluteLayout RightPanel;
+		private StyledListView list;
+		private ProfileScreenButton VCallButtton;
+		private ProfileScreenButton WeekButtton;
+		private ProfileScreenButton TomorrowButtton;
+		private MessageBox Messages;
+		private SecretButton TopLeft;
+		private SecretButton BottomRight;
+		private SecretButton TopLeftPreview;
+		private SecretButton BottomRightPreview;
+		private ContentView WizardCView;
+		private StyledLabel DisplayPreview;
+		private ProfileGroupedEventDetails GroupedEventPopup;
+		private ProfileEventDetails EventPopup;
+		private DisplayQuickAddActionView QuickAddPopup;
+		private SecretButton TopLeftSecretLicenceBtn;
+		private SecretButton TopRightSecretLicenceBtn;
+		private Image LicenceExpiredImage;
+		private LicenceExpiredView ExpiredInfoView;
+
 		/// <summary>
 		/// Builds view tree in code; later children draw on top, screensaver last.
 		/// </summary>
@@ -90,7 +115,7 @@ namespace DorveRex.XForms
             RightPanel = new AbsoluteLayout();
             RightPanel.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(1.0, 0.03, 0.69, 0.79));
             RightPanel.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.All);
-            RightPanel.SetValue(Layout.PaddingProperty, new Thickness(2.0));
+            RightPanel.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(2.0));
 
             list = new StyledListView();
             list.SetBinding(ListView.ItemsSourceProperty, new Binding("EventsFiltered"));
@@ -100,19 +125,12 @@ namespace DorveRex.XForms
             list.SetValue(ListView.SeparatorColorProperty, FormsParams.ProfileScreenSecondaryTextColor);
             list.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(0.5, 0.0, 1.0, 0.85));
             list.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.All);
-            DataTemplate dataTemplate = new DataTemplate(() => {
-              ProfileUpcomingEvent upcomingEvent = new ProfileUpcomingEvent();
-              upcomingEvent.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(0.0, 0.0, 1.0, 70.0));
-              upcomingEvent.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.All);
-              return upcomingEvent;
-            });
-            list.SetValue(ListView.ItemTemplateProperty, dataTemplate);
             RightPanel.Children.Add(list);
 
             AbsoluteLayout rightBottom = new AbsoluteLayout();
             rightBottom.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(0.0, 1.0, 1.0, 0.15));
             rightBottom.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.All);
-            rightBottom.SetValue(Layout.PaddingProperty, new Thickness(0.0, 6.0, 0.0, 0.0));
+            rightBottom.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0, 6.0, 0.0, 0.0));
 
             VCallButtton = new ProfileScreenButton();
             VCallButtton.Style = (Style)Application.Current.Resources["ProfileScreen_Button"];
@@ -163,7 +181,7 @@ namespace DorveRex.XForms
             messagesLayout.SetBinding(VisualElement.BackgroundColorProperty, new Binding("DayBackgroundColour"));
             messagesLayout.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(1.0, 1.0, 1.0, 0.2));
             messagesLayout.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.All);
-            messagesLayout.SetValue(Layout.PaddingProperty, new Thickness(2.0));
+            messagesLayout.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(2.0));
 
             Messages = new MessageBox();
             Messages.SetValue(VisualElement.BackgroundColorProperty, FormsParams.ProfileScreenSecondaryBackgroundColor);

@@ -35,7 +35,7 @@ namespace DorveRex.XForms
 
 		public void OnProfileTapped(object sender, ItemTappedEventArgs e)
 		{
-			if (sender is ListView order)
+			if (sender is Xamarin.Forms.ListView order)
 			{
 				order.SelectedItem = null;
 			}

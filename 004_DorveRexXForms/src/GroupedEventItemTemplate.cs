@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using DorveRex.Core;
 
 namespace DorveRex.XForms {
-	[XamlFilePathAttribute("PatientViews\\Common\\GroupedEventItemTemplate.xaml")]
 	public partial class GroupedEventItemTemplate : ViewCell {
 		
 

@@ -8,7 +8,6 @@ namespace DorveRex.XForms
 	using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     
-    [XamlFilePath("ScreenViews\\Common\\Guestbook.xaml")]
 	public partial class Guestbook : Xamarin.Forms.StackLayout
     {
         /// <summary>

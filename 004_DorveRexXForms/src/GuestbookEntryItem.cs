@@ -43,13 +43,13 @@ namespace DorveRex.XForms
 			switch (newvalue)
 			{
 				case EventDoneStatus.Postponed:
-					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png", null); // postponed icon
+					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png"); // postponed icon
 					break;
 				case EventDoneStatus.Done:
-					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventDone.png", null); // done icon
+					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventDone.png"); // done icon
 					break;
 				case EventDoneStatus.Cancelled:
-					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventCancelled.png", null); // cancelled icon
+					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventCancelled.png"); // cancelled icon
 					break;
 				default:
 					// Any other status clears the image so a reused cell shows no stale icon.

@@ -26,7 +26,7 @@ namespace DorveRex.XForms
             ListView.SeparatorVisibility = SeparatorVisibility.None;
 
             // Frame settings which work only on Android 6 and earlier
-            ShowFrame = Device.RuntimePlatform == Device.Android && Platform.GlobalInstance.GetPlatformSDKVersion() <= 23;
+            ShowFrame = Device.RuntimePlatform == Device.Android && Core.Dependentor.Platform.GlobalInstance.GetPlatformSDKVersion() <= 23;
         }
 
         static void OnShowFrameChanged(BindableObject bindable, object oldValue, object newValue)

@@ -12,7 +12,6 @@ using DorveRex.Core.Interfaces;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Cyvimex.Common.Video;
 
 namespace DorveRex.XForms
 {

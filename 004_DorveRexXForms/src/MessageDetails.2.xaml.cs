@@ -347,7 +347,7 @@ namespace DorveRex.XForms
 			modifiedLabel.SetBinding(Label.TextProperty, new Binding("ModifiedText"));
 			root.Children.Add(modifiedLabel);
 
-			var nameScope = new Xamarin.Forms.Internals.NameScope();
+			Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
 			Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
 			nameScope.RegisterName("MsgEntry", MsgEntry);
 			nameScope.RegisterName("NoteEntry", NoteEntry);

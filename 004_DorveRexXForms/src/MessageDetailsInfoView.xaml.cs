@@ -3,11 +3,8 @@ using UsingResxLocalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DorveRex.XForms.Resx;
 
-using DorveRex.Infrastructure.ViewModels;
 
-using Versioning.XForms;
 
 namespace DorveRex.XForms
 {

@@ -8,7 +8,6 @@ using DorveRex.Core;
 
 namespace DorveRex.XForms
 {
-    [XamlFilePath("ScreenViews\\Common\\MessageList.xaml")]
     public partial class MessageList : StackLayout
     {
         public MessageList()

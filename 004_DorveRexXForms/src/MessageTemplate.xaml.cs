@@ -52,7 +52,7 @@ namespace DorveRex.XForms
                 // The value is a file name appended to "DorveRex.XForms.Images.", so the image must
                 // be an embedded resource under that path; null or empty clears the icon instead
                 // of loading a missing resource.
-                control.RecurenceImg.Source = !string.IsNullOrEmpty(newValue) ? ImageSource.FromResource("DorveRex.XForms.Images." + newValue, null) : null;
+                control.RecurenceImg.Source = !string.IsNullOrEmpty(newValue) ? ImageSource.FromResource("DorveRex.XForms.Images." + newValue) : null;
             }
         }
     }

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DorveRex.App.Templates;
 using DorveRex.Core;
 
 namespace DorveRex.XForms

@@ -1,12 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DorveRex.Client.Core;
 using DorveRex.Core;
-using DorveRex.Core.ScheduleMonitoring.ViewModels;
 using DorveRex.Core.ViewModels;
-using DorveRex.XForms.Converters;
-using DorveRex.XForms.Localization;
 
 namespace DorveRex.XForms
 {

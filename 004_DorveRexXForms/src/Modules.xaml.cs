@@ -81,6 +81,11 @@ namespace DorveRex.XForms
             {
                 view.BackgroundColor = Color.LightGray;
             }
+            // Set the icon and text opacity while touched
+            QuickAddImage.Opacity = 0.8;
+            // TestLabel overlays the header rows but is input-transparent, so touches reach the
+            // quick-add stack beneath it.
+            TestLabel.Opacity = 0.8;
         }
 
         private void TouchUp(object sender, MR.Gestures.DownUpEventArgs e)
@@ -91,6 +96,11 @@ namespace DorveRex.XForms
             {
                 view.BackgroundColor = FormsParams.AppDefaultBackgroundColor;
             }
+            // Restore the icon and text opacity when released
+            QuickAddImage.Opacity = 1.0;
+            // Restores exactly what TouchDown dimmed; without this, both stay at 0.8 after
+            // release.
+            TestLabel.Opacity = 1.0;
         }
 
         #endregion

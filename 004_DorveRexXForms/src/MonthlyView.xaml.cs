@@ -4,7 +4,6 @@ using System.Windows.Input;
 
 
 using DorveRex.Core;
-using Cyvimex.Common;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -20,7 +19,7 @@ namespace DorveRex.XForms
 		{
 			InitializeComponent ();
 
-            AddEventBtn.Source = ImageSource.FromResource("DorveRex.XForms.Images.AddBtn.png", null);
+            AddEventBtn.Source = ImageSource.FromResource("DorveRex.XForms.Images.AddBtn.png");
 
             // The fade duration is read before ReduceDisplayCornerButtonsTime runs, so this view
             // uses the current value and the reduced one applies only to views created later.

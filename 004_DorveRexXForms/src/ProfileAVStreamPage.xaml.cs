@@ -36,7 +36,7 @@ namespace DorveRex.XForms
             {
                 // The music picture covers the full web view area for audio only; a null source
                 // removes it again when the page switches to video.
-                control.BackgroundImg.Source =  newvalue ? ImageSource.FromResource("DorveRex.XForms.Images.DisplayListeningMusic.png", null) : null;
+                control.BackgroundImg.Source =  newvalue ? ImageSource.FromResource("DorveRex.XForms.Images.DisplayListeningMusic.png") : null;
                 control.webview.BackgroundColor = newvalue ? Color.White : Color.Black;
             }
         }

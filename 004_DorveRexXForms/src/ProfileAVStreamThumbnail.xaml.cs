@@ -1,8 +1,5 @@
 using PanCardView;
-using DorveRex.Core.Models;
 using DorveRex.Core;
-using DorveRex.Core.Manager.Interfaces;
-using DorveRex.XForms.Behaviours;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveRex.XForms
 {
-	[XamlFilePath("ScreenViews\\InfoViews\\ProfileCalendarInfoView.xaml")]
 	public partial class ProfileCalendarInfoView : StackLayout
 	{
 		/// <summary>

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace DorveRex.XForms
 {
-    [XamlFilePath("CustomForms\\ProfileConsentParentalApprovalView.xaml")]
     public partial class ProfileConsentParentalApprovalView : Frame
     {
         public static BindableProperty LargeFontsProperty = BindableProperty.Create("LargeFonts", typeof(bool), typeof(ProfileConsentParentalApprovalView), false, BindingMode.OneWay, null, (bindable, oldValue, newValue) =>

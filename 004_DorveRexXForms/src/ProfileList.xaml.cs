@@ -1,4 +1,3 @@
-using DorveRex.Models;
 using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

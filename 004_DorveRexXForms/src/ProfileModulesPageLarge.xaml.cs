@@ -1,15 +1,12 @@
 using System;
 using System.Linq;
 using DorveRex.Core;
-using DorveRex.XForms.Global;
-using DorveRex.XForms.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Reflection;
 
 namespace DorveRex.XForms
 {
-    [XamlFilePath("ScreenViews\\LargeScreen\\ProfileModulesPageLarge.xaml")]
     public partial class ProfileModulesPageLarge : NotifyContentPage
     {
         Guid? consentViewId;

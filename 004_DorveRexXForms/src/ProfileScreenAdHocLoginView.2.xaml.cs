@@ -7,6 +7,18 @@ namespace DorveRex.XForms
 {
 	public partial class ProfileScreenAdHocLoginView : AbsoluteLayout
 	{
+		private ModuleButton CalendarBtn;
+		private StyledLabel TitleLabel;
+		private ProfileScreenButton IslandLoginBtn;
+		private ProfileScreenButton LoginWithCyvimexBtn;
+		private StyledEntry UserNameEntry;
+		private StyledEntry OTPEntry;
+		private ProfileScreenButton LoginBtn1;
+		private ProfileScreenButton LoginBtn2;
+		private AbsoluteLayout QRCodeLayout;
+		private ProfileScreenButton LoginBtn3;
+		private StyledListView UsersList;
+
 		/// <summary>
 		/// Builds the login panel in code; visibility of each section is bound to view-model flags,
 		/// so the layout stays fixed.

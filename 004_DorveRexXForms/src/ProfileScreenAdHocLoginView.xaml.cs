@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows.Input;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 using ZXing;
@@ -28,14 +29,14 @@ namespace DorveRex.XForms
 
         #region Bindable Properties
 
-        public static BindableProperty QRCodeEnabledProperty = BindableProperty.Create(nameof(QRCodeEnabled), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, propertyChanged: OnQRCodeEnabledChanged);
-        public static BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, propertyChanged: OnIsScanningChanged);
+        public static BindableProperty QRCodeEnabledProperty = BindableProperty.Create(nameof(QRCodeEnabled), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnQRCodeEnabledChanged(bindable, (bool)oldValue, (bool)newValue));
+        public static BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnIsScanningChanged(bindable, (bool)oldValue, (bool)newValue));
         /// <summary>
         /// The change callback does not run for the default value, so the label keeps its XAML text
         /// until Title is set to a different value.
         /// </summary>
-        public static BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(ProfileScreenAdHocLoginView), "", propertyChanged: OnTitleChanged);
-        public static BindableProperty LoginWithCyvimexButtonVisibleProperty = BindableProperty.Create(nameof(LoginWithCyvimexButtonVisible), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, propertyChanged: OnLoginWithCyvimexButtonVisibleChanged);
+        public static BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(ProfileScreenAdHocLoginView), "", BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnTitleChanged(bindable, (string)oldValue, (string)newValue));
+        public static BindableProperty LoginWithCyvimexButtonVisibleProperty = BindableProperty.Create(nameof(LoginWithCyvimexButtonVisible), typeof(bool), typeof(ProfileScreenAdHocLoginView), false, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnLoginWithCyvimexButtonVisibleChanged(bindable, (bool)oldValue, (bool)newValue));
 
         #region Property objects
 
@@ -78,6 +79,25 @@ namespace DorveRex.XForms
         }
 
         #endregion
+
+        /// <summary>
+        /// Each user row is built in code rather than XAML; every row binds its label text to
+        /// the item itself, so the list's items are shown through their string form.
+        /// </summary>
+        private object LoadUsersListItemTemplate()
+        {
+            StyledLabel label = new StyledLabel();
+            label.TextColor = FormsParams.ProfileScreenPrimaryTextColor;
+            // The "." path binds to the whole item, not to one of its properties.
+            label.SetBinding(Label.TextProperty, new Binding("."));
+            label.FontNormalizedSize = 22;
+            label.Margin = new Thickness(4, 0, 4, 0);
+
+            ViewCell cell = new ViewCell();
+            NameScope.SetNameScope(cell, new NameScope()); // If not set, the binding doesn't work - reason unknown https://forums.xamarin.com/discussion/50080/bindingcontext-is-null-sometimes-when-it-should-be-set
+            cell.View = label;
+            return cell;
+        }
 
 		#region Events
 

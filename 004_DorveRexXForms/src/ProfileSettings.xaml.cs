@@ -1,4 +1,3 @@
-using DorveRex.UILibrary;
 using Xamarin.Forms;
 
 namespace DorveRex.XForms
@@ -6,10 +5,13 @@ namespace DorveRex.XForms
     public partial class ProfileSettings : ContentView
     {
         /// <summary>
-        /// Defaults to true, so the weather section stays unless something sets false;
-        /// Xamarin.Forms calls the callback only when the value changes.
+        /// Defaults to true, so the weather section shows until a binding sets false; TwoWay pushes
+        /// changes back to the source. Xamarin.Forms calls the callback only when the value changes.
         /// </summary>
-        public static readonly BindableProperty ShowWeatherProperty = BindableProperty.Create(propertyName: nameof(ShowWeather), returnType: typeof(bool), declaringType: typeof(ProfileSettings), defaultValue: true, propertyChanged: (bindable, oldValue, newValue) => OnShowWeatherPropertyChanged(bindable, (bool) oldValue, (bool) newValue));
+        public static readonly BindableProperty ShowWeatherProperty = BindableProperty.Create(
+            nameof(ShowWeather), typeof(bool), typeof(ProfileSettings), defaultValue: true, defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => OnShowWeatherPropertyChanged(bindable, (bool)oldValue, (bool)newValue)
+        );
 
         public ProfileSettings()
         {

@@ -1,4 +1,3 @@
-using DorveRex.Application;
 using UsingResxLocalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -2,9 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorveRex.Core;
-using DorveRex.Core.CarerWayApi;
 using System.Runtime.CompilerServices;
-using static DorveRex.Core.Helpers.ConstantVariables;
 using Xamarin.Forms.Internals;
 
 namespace DorveRex.XForms

@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Windows.Input;
-using Cyvimex.Common.Video;
 using DorveRex.Core;
 using Xamarin.Forms;
 

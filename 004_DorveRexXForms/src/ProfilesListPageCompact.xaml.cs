@@ -45,7 +45,7 @@ namespace DorveRex.XForms
                     return false;
                 }
 
-                GlobalInstance.SendAppToBackground();
+                Dependentor.ApplicationState.GlobalInstance.SendAppToBackground();
             }
 
             return true;

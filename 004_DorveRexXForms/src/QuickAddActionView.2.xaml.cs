@@ -6,6 +6,19 @@ namespace DorveRex.XForms
 {
     public partial class QuickAddActionView : ContentView
     {
+        private Image EventImage;
+        private Grid AddEventView;
+        private Image CallEventImage;
+        private Grid AddCallEventView;
+        private Image NoteImage;
+        private Grid AddNoteView;
+        private Image PhotoImage;
+        private Grid AddPhotoView;
+        private Image UserImage;
+        private Grid AddCarerView;
+        private Image CommLogImage;
+        private Grid AddCommLogView;
+
         /// <summary>
         /// Resources must be assigned before any row is built, because CreateActionRow and
         /// CreateActionFrame look their styles up by key.
@@ -26,7 +39,7 @@ namespace DorveRex.XForms
             resources.Add("ActionImage", actionImage);
 
             var actionFrame = new Style(typeof(MR.Gestures.Frame));
-            actionFrame.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(2d) });
+            actionFrame.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(2d) });
             actionFrame.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = true });
             actionFrame.Setters.Add(new Setter { Property = Frame.OutlineColorProperty, Value = Color.Transparent });
             actionFrame.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 6f });
@@ -40,7 +53,7 @@ namespace DorveRex.XForms
             actionFrameLabel.Setters.Add(new Setter { Property = Grid.ColumnProperty, Value = 1 });
             actionFrameLabel.Setters.Add(new Setter { Property = Grid.RowProperty, Value = 1 });
             actionFrameLabel.Setters.Add(new Setter { Property = Grid.RowSpanProperty, Value = 1 });
-            actionFrameLabel.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8d) });
+            actionFrameLabel.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8d) });
             resources.Add("ActionFrameLabel", actionFrameLabel);
 
             var gridStyle = new Style(typeof(Grid));

@@ -7,6 +7,8 @@ namespace DorveRex.XForms
 {
 	public partial class SettingsPage : NotifyContentPage
 	{
+		private Grid KnownAsGrid;
+
 		/// <summary>
 		/// Builds in code the layout a XAML file would declare; everything binds by property name
 		/// to the page's binding context.
@@ -14,12 +16,12 @@ namespace DorveRex.XForms
 		private void InitializeComponent()
 		{
 			var cellStyleSmall = new Style(typeof(StackLayout));
-			cellStyleSmall.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = FormsParams.SettingsCellPaddingSmall });
+			cellStyleSmall.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = FormsParams.SettingsCellPaddingSmall });
 			cellStyleSmall.Setters.Add(new Setter { Property = StackLayout.OrientationProperty, Value = StackOrientation.Horizontal });
 			cellStyleSmall.Setters.Add(new Setter { Property = StackLayout.SpacingProperty, Value = 4d });
 
 			var cellStyle = new Style(typeof(StackLayout));
-			cellStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = FormsParams.SettingsCellPadding });
+			cellStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = FormsParams.SettingsCellPadding });
 			cellStyle.Setters.Add(new Setter { Property = StackLayout.OrientationProperty, Value = StackOrientation.Horizontal });
 			cellStyle.Setters.Add(new Setter { Property = StackLayout.SpacingProperty, Value = 4d });
 
@@ -51,14 +53,14 @@ namespace DorveRex.XForms
 			Padding = new Thickness(4);
 
 			// Title bar
-			var backButton = new ImageButton
+			var backButton = new Xamarin.Forms.ImageButton
 			{
 				BackgroundColor = Color.Transparent,
 				Rotation = 90,
 				WidthRequest = 30,
 				Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "DorveRex.XForms.Images.IconArrowDown.png" }).ProvideValue(null)
 			};
-			backButton.SetBinding(ImageButton.CommandProperty, "CancelAndCloseCommand");
+			backButton.SetBinding(Xamarin.Forms.ImageButton.CommandProperty, "CancelAndCloseCommand");
 
 			var titleLabel = new StyledLabel
 			{

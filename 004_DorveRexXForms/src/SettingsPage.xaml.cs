@@ -4,12 +4,8 @@ using System.Reflection;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorveRex.XForms.ControlTemplates;
-using Cyvimex.XForms;
-using CyvimexRootTraining.XForms;
 using DorveRex.Core.ViewModels;
 using DorveRex.Core;
-using DorveRex.XForms.Classes;
 
 namespace DorveRex.XForms {
 	[XamlFilePath("ScreenViews\\Common\\SettingsPage.xaml")]

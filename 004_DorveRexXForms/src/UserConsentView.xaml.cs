@@ -37,7 +37,7 @@ namespace DorveRex.XForms
             {
                 CornerRadius = 10;
                 HasShadow = true;
-                if (!Platform.GlobalInstance.IsIOS)
+                if (!Dependentor.Platform.GlobalInstance.IsIOS)
                 {
                     // Half-transparent black border, applied everywhere except iOS.
                     BorderColor = Color.FromRgba(0, 0, 0, 128);

@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using DorveRex.Core;
-using DorveRex.Core.Common;
-using DorveRex.Core.Models;
 
 namespace DorveRex.XForms
 {

@@ -134,6 +134,18 @@ namespace DorveRex.XForms
             }
         }
 
+        private void Handle_Tapped(object sender, MR.Gestures.TapEventArgs e)
+        {
+            // The tapped day column, counted from the left edge of the day columns, becomes the
+            // selected day of the shown week.
+            double left = eventsLayout.Padding.Left;
+            double dayWidth = (eventsLayout.Width - left - eventsLayout.Padding.Right) / DAYS_IN_WEEK;
+            if (dayWidth <= 0 || e.Center.X < left)
+                return;
+            int day = Math.Min(DAYS_IN_WEEK - 1, (int)((e.Center.X - left) / dayWidth));
+            SelectedDay = ProfileVM.GetFirstDateOfWeek(SelectedDay).AddDays(day);
+        }
+
         void ScrollView_Scrolled(object sender, ScrolledEventArgs e)
         {
             UpdateMoreEventsIndicatorsVisibility();

@@ -13,7 +13,7 @@ namespace DorveRex.XForms
 
             // Loaded from an embedded resource, so the name must match the assembly's resource
             // path.
-            PhoneImg.Source = ImageSource.FromResource("DorveRex.XForms.Images.WizardPhoneModulesSmall.png", null);
+            PhoneImg.Source = ImageSource.FromResource("DorveRex.XForms.Images.WizardPhoneModulesSmall.png");
 
 			NavigationPage.SetHasBackButton(this, false);
 		}

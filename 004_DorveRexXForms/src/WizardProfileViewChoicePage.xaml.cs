@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Input;
 using static DorveRex.Core.Dependentor;
-using JaltaLin.Contracts.ProfileViewContract;
+using static JaltaLin.Contracts.ProfileViewContract;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -219,6 +219,7 @@ namespace Android.App
 	}
 
 	public enum NotificationImportance { Default = 3, High = 4 }
+	public enum NotificationCategory { Call = 0 }
 
 	public class NotificationChannel : Java.Lang.Object
 	{

@@ -43,6 +43,9 @@ namespace Android.Content
 
 		public string GetString(int resId) => Resources.GetString(resId);
 
+		/// <summary>The app's private files folder, under the data folder.</summary>
+		public Java.IO.File FilesDir => new Java.IO.File(Path.Combine(Application.DataFolder, "files"));
+
 		public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
 		{
 			var file = Path.Combine(Application.DataFolder, "shared_prefs", name + ".json");
@@ -144,6 +147,7 @@ namespace Android.Content
 		public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) { Put(name, value); return this; }
 
 		public string GetStringExtra(string name) => Extras?.GetString(name);
+		public int GetIntExtra(string name, int defaultValue) => Extras?.Get(name) is int i ? i : defaultValue;
 		public IParcelable GetParcelableExtra(string name) => Extras?.Get(name) as IParcelable;
 		public IList<IParcelable> GetParcelableArrayListExtra(string name) => Extras?.Get(name) as IList<IParcelable>;
 

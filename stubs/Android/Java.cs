@@ -17,6 +17,9 @@ namespace Java.Lang
 	{
 		public Throwable() { }
 		public Throwable(string message) : base(message) { }
+		public Throwable(string message, System.Exception inner) : base(message, inner) { }
+		/// <summary>A .NET exception as a throwable: itself when it is one, else wrapped.</summary>
+		public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.Message, e);
 	}
 	public class Exception : Throwable
 	{
@@ -39,6 +42,9 @@ namespace Java.Lang
 			void UncaughtException(Thread t, Throwable e);
 		}
 		public static IUncaughtExceptionHandler DefaultUncaughtExceptionHandler { get; set; }
+
+		[ThreadStatic] static Thread current;
+		public static Thread CurrentThread() => current ??= new Thread();
 	}
 
 	public sealed class String : Object

@@ -306,10 +306,19 @@ namespace Firebase.Messaging
 		public IDictionary<string, string> Data { get; }
 	}
 
+	/// <summary>The app's messaging registration: its token is the last one delivered to the messaging service, null before any.</summary>
+	public class FirebaseMessaging : Java.Lang.Object
+	{
+		public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
+		internal string Token { get; set; }
+		public System.Threading.Tasks.Task<string> GetToken() => System.Threading.Tasks.Task.FromResult(Token);
+	}
+
 	/// <summary>A host delivers messages and tokens by calling OnMessageReceived and OnNewToken after OnCreate.</summary>
 	public class FirebaseMessagingService : Android.App.Service
 	{
 		public virtual void OnMessageReceived(RemoteMessage message) { }
-		public virtual void OnNewToken(string token) { }
+		/// <summary>The token is kept as the app's registration token.</summary>
+		public virtual void OnNewToken(string token) => FirebaseMessaging.Instance.Token = token;
 	}
 }

@@ -215,6 +215,19 @@ namespace Android.Text
 	}
 }
 
+namespace Android.Text.Format
+{
+	public static class DateFormat
+	{
+		/// <summary>The system's 12/24 setting ("time_12_24") when one is stored, else the locale's short time pattern.</summary>
+		public static bool Is24HourFormat(Context context)
+		{
+			var setting = Android.Provider.Settings.System.GetInt(context.ContentResolver, "time_12_24", 0);
+			return setting != 0 ? setting == 24 : !global::System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains('h');
+		}
+	}
+}
+
 namespace Android.Text.Style
 {
 	public class ForegroundColorSpan : Java.Lang.Object
@@ -386,6 +399,57 @@ namespace Android.Media
 			lock (volumes)
 				volumes[streamType] = Math.Clamp(index, GetStreamMinVolume(streamType), GetStreamMaxVolume(streamType));
 		}
+	}
+
+	/// <summary>
+	/// Plays nothing (no sound device): it checks the source as Android would (a local file must
+	/// exist), and keeps whether it is prepared, playing or looping.
+	/// </summary>
+	public class MediaPlayer : Java.Lang.Object
+	{
+		string source;
+		bool prepared;
+
+		public bool IsPlaying { get; private set; }
+		public bool Looping { get; set; }
+
+		public void SetDataSource(string path)
+		{
+			if (!path.Contains("://") && !global::System.IO.File.Exists(path))
+				throw new Java.IO.IOException("setDataSource failed: " + path);
+			source = path;
+		}
+
+		public void Prepare()
+		{
+			if (source == null)
+				throw new Java.Lang.RuntimeException("prepare called in state 1");
+			prepared = true;
+		}
+
+		public void Start()
+		{
+			if (!prepared)
+				throw new Java.Lang.RuntimeException("start called in state 1");
+			IsPlaying = true;
+		}
+
+		public void Pause() => IsPlaying = false;
+		public void Stop() { IsPlaying = false; prepared = false; }
+		public void Reset() { Stop(); source = null; }
+		public void Release() => Reset();
+	}
+
+	public enum Tone { SupRingtone = 23 }
+
+	/// <summary>Sounds nothing here; it keeps the tone that is on.</summary>
+	public class ToneGenerator : Java.Lang.Object
+	{
+		public ToneGenerator(Stream streamType, int volume) { }
+		public Tone? Playing { get; private set; }
+		public bool StartTone(Tone toneType) { Playing = toneType; return true; }
+		public void StopTone() => Playing = null;
+		public void Release() => StopTone();
 	}
 
 	public enum RingtoneType { Ringtone = 1, Notification = 2 }

@@ -25,10 +25,8 @@ namespace Xamarin.Forms
 	{
 		public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
 	}
-}
 
-namespace Xamarin.Forms.Platform.Android
-{
+	/// <summary>Xamarin.Forms' Android start-up (in the Xamarin.Forms namespace, as the real one).</summary>
 	public static class Forms
 	{
 		public static bool IsInitialized { get; private set; }
@@ -40,10 +38,10 @@ namespace Xamarin.Forms.Platform.Android
 			if (IsInitialized)
 				return;
 			var metrics = activity.Resources.DisplayMetrics;
-			Device.PlatformServices = new PlatformServices();
+			Device.PlatformServices = new global::Xamarin.Forms.Platform.Android.PlatformServices();
 			Device.Info = new AndroidDeviceInfo(metrics);
 			Device.SetIdiom(Math.Min(metrics.WidthPixels, metrics.HeightPixels) / metrics.Density >= 600 ? TargetIdiom.Tablet : TargetIdiom.Phone);
-			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+			DependencyService.Register<ISystemResourcesProvider, global::Xamarin.Forms.Platform.Android.SystemResourcesProvider>();
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
 			IsInitialized = true;
 		}
@@ -57,7 +55,10 @@ namespace Xamarin.Forms.Platform.Android
 			public override double ScalingFactor => metrics.Density;
 		}
 	}
+}
 
+namespace Xamarin.Forms.Platform.Android
+{
 	public class SystemResourcesProvider : ISystemResourcesProvider
 	{
 		public IResourceDictionary GetSystemResources() => new ResourceDictionary();

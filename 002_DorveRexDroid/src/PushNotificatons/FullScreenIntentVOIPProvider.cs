@@ -9,14 +9,12 @@ using Android.Text;
 using Android.Text.Style;
 using AndroidX.Core.App;
 using DorveRex.Core;
-using DorveRex.Core.App;
 using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;
 using Cyvimex.Common.Video.Interfaces;
 
 using JaltaLin.Contracts;
-using JaltaLin.Contracts.Navigation;
 
 using Newtonsoft.Json;
 
@@ -46,7 +44,7 @@ namespace DorveRex.Droid.PushNotificatons
         /// <summary>
         /// Statuses that end a call, and so remove that call's incoming-call notification.
         /// </summary>
-        private static readonly IEnumerable<OutgoingCallStatus> finishingCallStatuses = new [] { OutgoingCallStatus.LocalCallEnded, OutgoingCallStatus.RemoteCallEnded, OutgoingCallStatus.DecisionMakerRejoined };
+        private static readonly IEnumerable<OutgoingCallStatus> finishingCallStatuses = new [] { OutgoingCallStatus.Ended, OutgoingCallStatus.AnsweredElsewere };
 
 		public FullScreenIntentVOIPProvider(Context context)
 		{
@@ -70,7 +68,7 @@ namespace DorveRex.Droid.PushNotificatons
 
 			// With the app active the call screen opens directly, and no notification or ringtone
 			// is used.
-			if (Platform.GlobalInstance?.IsAppActive ?? false)
+			if (Dependentor.Platform.GlobalInstance?.IsAppActive ?? false)
 			{
 				context.StartActivity(intent);
 				return;
@@ -124,7 +122,7 @@ namespace DorveRex.Droid.PushNotificatons
 			}
 
 			// The error notice is shown only while the app is in the background.
-			if (!Platform.GlobalInstance.IsAppActive)
+			if (!Dependentor.Platform.GlobalInstance.IsAppActive)
 			{
 				if (status == OutgoingCallStatus.Error)
 				{

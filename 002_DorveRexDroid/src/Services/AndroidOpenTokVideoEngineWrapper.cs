@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Android.Content;
-using Android.Gms.Common.Apis;
 using Com.Opentok.Android;
-using Core.Utility;
 using DorveRex.Core;
 using static DorveRex.Core.Dependentor;
 using DorveRex.Core.Interfaces;
@@ -84,7 +82,7 @@ namespace DorveRex.Droid.Services
             logger = Logger.Current.CreateSubLogger(EventLogName.VideoSession, currentConfId);
             currentSettings = settings;
 
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 // Handlers are attached before Connect, so the Connected or Error event cannot
                 // fire unobserved. The builder is disposed, but the session it built stays in use.
@@ -148,7 +146,7 @@ namespace DorveRex.Droid.Services
         {
             System.Diagnostics.Trace.WriteLine($"OpenTok: session error, domain: {e.P1.ErrorDomain}, error: {e.P1.GetErrorCode()}, message: {e.P1.Message}, sessionId: {e.P0.SessionId}");
             logger.LogInfo($"Failed to connect to OpenTok session, domain: {e.P1.ErrorDomain}, error: {e.P1.GetErrorCode()}, message: {e.P1.Message}");
-            SessionState = OpenTokVideoSessionState.Failed;
+            SessionState = OpenTokVideoSessionState.Error;
         }
 
         private void OnRemoteParticipantPublishedStreamInSession(object sender, Session.StreamReceivedEventArgs e)
@@ -161,7 +159,7 @@ namespace DorveRex.Droid.Services
             // The indexer is used rather than Add, so a repeated announcement of the same id
             // replaces the stored stream instead of throwing.
             subscriberStreams[streamId] = stream;
-            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Published);
+            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.StreamPublished);
         }
 
         private void OnRemoteParticipantStreamDropped(object sender, Session.StreamDroppedEventArgs e)
@@ -171,7 +169,7 @@ namespace DorveRex.Droid.Services
             System.Diagnostics.Trace.WriteLine($"OpenTok: OnRemoteParticipantStreamDropped, streamId: {streamId}");
 
             // After this the id is forgotten, so a later subscribe request for it does nothing.
-            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Unpublished);
+            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.StreamDropped);
             subscriberStreams.Remove(streamId);
         }
 
@@ -180,7 +178,7 @@ namespace DorveRex.Droid.Services
             System.Diagnostics.Trace.WriteLine($"OpenTok: PublishLocalMedia");
             // Runs on the main thread because the publisher view is attached to LocalWindow. The
             // session must already be built when this runs.
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 using (var builder = new Publisher.Builder(appContext).Name("Cyvimex"))
                 {
@@ -216,7 +214,7 @@ namespace DorveRex.Droid.Services
             System.Diagnostics.Trace.WriteLine($"OpenTok: DestroyLocalMediaPublisher");
             // Only the view removal is queued to the main thread. Handler detach and clearing the
             // reference happen at once on the calling thread.
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 LocalWindow.UnSetSubView();
             });
@@ -238,7 +236,7 @@ namespace DorveRex.Droid.Services
         private void OnLocalMediaUnPublished(object sender, PublisherKit.StreamDestroyedEventArgs e)
         {
             System.Diagnostics.Trace.WriteLine($"OpenTok: OnLocalMediaUnPublished, streamId: {e.P1.StreamId}");
-            SetLocalMediaState(OpenTokLocalMediaState.Unpublished);
+            SetLocalMediaState(OpenTokLocalMediaState.UnPublished);
         }
 
         private void OnPublishingError(object sender, PublisherKit.ErrorEventArgs e)
@@ -250,7 +248,7 @@ namespace DorveRex.Droid.Services
 
         public override void SubscribeToRemoteMedia(string streamId)
         {
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 // An unknown or already dropped stream id is ignored without any state change.
                 if (subscriberStreams.TryGetValue(streamId, out var stream))
@@ -294,7 +292,7 @@ namespace DorveRex.Droid.Services
                 session.Unsubscribe(subscriberKit);
                 // State is set at once. OnUnsubscribed may report Unsubscribed again when the
                 // subscriber reports its disconnect.
-                SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Unsubscribed);
+                SetRemoteMediaState(streamId, OpenTokRemoteMediaState.UnSubscribed);
             }
         }
 
@@ -304,7 +302,7 @@ namespace DorveRex.Droid.Services
             {
                 System.Diagnostics.Trace.WriteLine($"OpenTok: DestroyRemoteMediaSubscriber, streamId: {streamId}");
 
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     RemoteWindow.UnSetSubView();
                 });
@@ -323,7 +321,7 @@ namespace DorveRex.Droid.Services
             // The stream can be null here, in which case a null id is passed on.
             var streamId = e.P0.Stream?.StreamId;
             System.Diagnostics.Trace.WriteLine($"OpenTok: OnRemoteParticipantStreamConnected, streamId: {streamId}");
-            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Connected);
+            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Subscribed);
         }
 
         private void SubscriberKit_AudioLevel(object sender, SubscriberKit.AudioLevelEventArgs e)
@@ -341,14 +339,14 @@ namespace DorveRex.Droid.Services
         {
             var streamId = e.P0.Stream?.StreamId;
             System.Diagnostics.Trace.WriteLine($"OpenTok: OnSubscriberKitConnectionError, streamId: {streamId}");
-            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.ConnectingFailed);
+            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.SubscribingFailed);
         }
 
         private void OnUnsubscribed(object sender, SubscriberKit.SubscriberListenerDisconnectedEventArgs e)
         {
             var streamId = e.P0.Stream?.StreamId;
             System.Diagnostics.Trace.WriteLine($"OpenTok: SubscriberKit_SubscriberDisconnected, streamId: {streamId}");
-            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.Unsubscribed);
+            SetRemoteMediaState(streamId, OpenTokRemoteMediaState.UnSubscribed);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System.Reflection;
 using System.Windows.Input;
-using DorveRex.XForms.Helpers;
-using DorveRex.XForms.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

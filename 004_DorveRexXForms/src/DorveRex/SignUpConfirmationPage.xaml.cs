@@ -1,4 +1,3 @@
-using DorveRex.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

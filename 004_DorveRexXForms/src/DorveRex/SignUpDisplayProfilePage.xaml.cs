@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveRex
 {
-    [XamlFilePath("ScreenViews\\Common\\SignUpDisplayProfilePage.xaml")]
     public partial class SignUpDisplayProfilePage : ContentPage
     {
         /// <summary>

@@ -1,4 +1,3 @@
-using DorveRex.Core.Configuration;
 using static DorveRex.Core.Dependentor;
 using System;
 using Xamarin.Forms;
@@ -25,7 +24,7 @@ namespace DorveRex
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (ConfigurationController.Current.CurrentScreenSize == ScreenSize.Small)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Small)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
             }
@@ -34,7 +33,7 @@ namespace DorveRex
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            if (ConfigurationController.Current.CurrentScreenSize == ScreenSize.Small)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Small)
             {
                 // Restores default orientation on leaving, so the portrait lock set in OnAppearing
                 // applies only while this page is shown on small screens.

@@ -47,7 +47,8 @@ namespace JaltaLin.Contracts
             VideoAnswered,
             AliveStatus,
             RemoteAuthenticated,
-            FallbackAuthRequested
+            FallbackAuthRequested,
+            AutoAnswer
         }
 
         public bool RequiredAuthImageIsMissing { get; set; }

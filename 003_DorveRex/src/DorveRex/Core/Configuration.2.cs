@@ -17,7 +17,10 @@ namespace DorveRex.Core
         Microphone,
         Storage,
         PhotoGallery,
-        Location
+        Location,
+        Notifications,
+        Contacts,
+        CyvimexHandoverGeoLocation
 	}
 
     public enum BuildConfig

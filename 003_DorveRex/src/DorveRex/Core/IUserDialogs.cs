@@ -57,6 +57,6 @@ namespace DorveRex.Core
         /// shortTimeout picks between the two platform toast lengths rather than a millisecond
         /// value.
         /// </summary>
-        void SystemToast(string message, bool shortTimeout, bool bottomPositioned = true);
+        void SystemToast(string message, bool shortTimeout = true, bool bottomPositioned = true);
     }
 }

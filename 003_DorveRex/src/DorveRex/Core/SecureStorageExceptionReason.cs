@@ -10,6 +10,8 @@ namespace DorveRex.Core
         KeyIsNoMoreValid,
         UserNotAuthenticated,
         CannotDeleteKeyStoreEntry,
-        NoInitializationVectorFound
+        NoInitializationVectorFound,
+        GenerateKeyFailed,
+        KeyStoreException
     }
 }

@@ -34,14 +34,15 @@ namespace DorveRex.Core.Utility
         /// </summary>
         public void AddTimeout(Timeout timeout)
         {
+            ITimer newTimer;
             lock (sync)
             {
                 windows.Add(new Window { Timeout = timeout, Start = timeout.ShowUpTime ?? DateTime.Now });
                 if (timer != null)
                     return;
-                timer = new Timer();
+                timer = newTimer = new Timer();
             }
-            timer.StartTimer(TimeSpan.FromSeconds(1), Tick);
+            newTimer.StartTimer(TimeSpan.FromSeconds(1), Tick);
         }
 
         public bool IsEmpty()

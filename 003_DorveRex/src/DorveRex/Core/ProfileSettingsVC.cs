@@ -1,0 +1,129 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Cyvimex;
+using DorveRex.Core.LocalModel;
+using Newtonsoft.Json;
+
+namespace DorveRex.Core
+{
+    /// <summary>
+    /// The settings page of one profile: the page edits a copy of the stored profile, which Save
+    /// writes back; Delete removes the profile after asking and reports it through OnProfileDeleted.
+    /// </summary>
+    public class ProfileSettingsVC
+    {
+        IViewLoader viewLoader;
+        IDBSingleProfileService dbService;
+
+        public event Action OnProfileDeleted;
+
+        public ProfileSettingsVC(IViewLoader viewLoader, IDBSingleProfileService dbService)
+        {
+            this.viewLoader = viewLoader;
+            this.dbService = dbService;
+        }
+
+        /// <summary>
+        /// compactView tells the page that it shows on a phone.
+        /// </summary>
+        public void InitializeScreen(bool compactView = true)
+        {
+            var model = new ProfileSettingsModel(compactView);
+            model.SaveCommand = new Command(async p => await Save(model), p => model.Profile != null);
+            model.CancelCommand = new Command(async p =>
+            {
+                if (viewLoader.Navigating)
+                    return;
+                if (model.Modified)
+                    await viewLoader.DissmisCurrentPageWithConfirm();
+                else
+                    viewLoader.DissmisCurrentPage();
+            });
+            model.DeleteCommand = new Command(async p => await Delete(), p => !model.DeleteHidden);
+
+            var page = viewLoader.CreateProfileSettingsScreen();
+            viewLoader.BindModel(page, model);
+            viewLoader.NavigateTo(page);
+
+            dbService.GetProfileAsync(dbService.ProfileId).ContinueWith(t =>
+            {
+                if (t.Status == TaskStatus.RanToCompletion && t.Result != null)
+                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => model.Load(t.Result));
+            });
+        }
+
+        async Task Save(ProfileSettingsModel model)
+        {
+            try
+            {
+                await dbService.UpdateProfile(model.Profile);
+                model.Load(model.Profile);
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.DissmisCurrentPage());
+            }
+            catch (Exception e)
+            {
+                viewLoader.ShowAlertDialog(AppResources.Settings, AppResources.Failed + ": " + e.Message, AppResourcesDisplay._OK);
+            }
+        }
+
+        async Task Delete()
+        {
+            if (!await viewLoader.ShowConfirmDialog(AppResources.Delete, AppResources.AreYouSureYouWantToDeleteTheProfile, AppResources.Yes, AppResources.No))
+                return;
+            try
+            {
+                await dbService.DeleteProfileAsync();
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => OnProfileDeleted?.Invoke());
+            }
+            catch (Exception e)
+            {
+                viewLoader.ShowAlertDialog(AppResources.Delete, AppResources.Failed + ": " + e.Message, AppResourcesDisplay._OK);
+            }
+        }
+
+        class ProfileSettingsModel : INotifyPropertyChanged
+        {
+            string stored;
+
+            public ProfileSettingsModel(bool compactView)
+            {
+                CompactView = compactView;
+            }
+
+            public bool CompactView { get; }
+            public string PageTitle => AppResources.Settings;
+
+            /// <summary>
+            /// The copy of the profile that the page edits.
+            /// </summary>
+            public ProfileModel Profile { get; private set; }
+
+            /// <summary>
+            /// Only users with full access delete a profile, and never an organisation's.
+            /// </summary>
+            public bool DeleteHidden => Profile == null || !Profile.WriteAccess || Profile.InstitutionProfile;
+
+            public bool ShowWeather { get; set; } = true;
+
+            public bool Modified => Profile != null && JsonConvert.SerializeObject(Profile) != stored;
+
+            public ICommand SaveCommand { get; set; }
+            public ICommand CancelCommand { get; set; }
+            public ICommand DeleteCommand { get; set; }
+
+            public void Load(ProfileModel profile)
+            {
+                stored = JsonConvert.SerializeObject(profile);
+                Profile = JsonConvert.DeserializeObject<ProfileModel>(stored);
+                ShowWeather = Profile.HasWeather;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
+                ((Command)SaveCommand).CanActionInvalid();
+                ((Command)DeleteCommand).CanActionInvalid();
+            }
+
+            public event PropertyChangedEventHandler PropertyChanged;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using Xamarin.Forms;
+
+namespace DorveRex.XForms
+{
+    /// <summary>
+    /// Date picker whose date may be empty: NullableDate null shows no text; picking a date sets
+    /// it.
+    /// </summary>
+    public class NullableStyledDatePicker : StyledDatePicker
+    {
+        private string format;
+        private bool updating;
+
+        public static readonly BindableProperty NullableDateProperty =
+            BindableProperty.Create(nameof(NullableDate), typeof(DateTime?), typeof(NullableStyledDatePicker), null, BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((NullableStyledDatePicker)bindable).UpdateDate());
+
+        public DateTime? NullableDate
+        {
+            get => (DateTime?)GetValue(NullableDateProperty);
+            set => SetValue(NullableDateProperty, value);
+        }
+
+        public NullableStyledDatePicker()
+        {
+            format = Format;
+            DateSelected += (s, e) => NullableDate = e.NewDate;
+            UpdateDate();
+        }
+
+        private void UpdateDate()
+        {
+            updating = true;
+            if (NullableDate.HasValue)
+            {
+                Date = NullableDate.Value;
+                Format = format;
+            }
+            else
+            {
+                Format = " ";
+            }
+            updating = false;
+        }
+
+        protected override void OnPropertyChanged(string property = null)
+        {
+            base.OnPropertyChanged(property);
+            if (property == FormatProperty.PropertyName && !updating)
+            {
+                format = Format;
+                UpdateDate();
+            }
+        }
+    }
+}
