@@ -5,12 +5,12 @@ namespace DorveRex.XForms
 {
     /// <summary>
     /// Date picker whose date may be empty: NullableDate null shows no text; picking a date sets
-    /// it.
+    /// it. The Format given is kept for when there is a date.
     /// </summary>
     public class NullableStyledDatePicker : StyledDatePicker
     {
+        private const string EmptyFormat = " ";
         private string format;
-        private bool updating;
 
         public static readonly BindableProperty NullableDateProperty =
             BindableProperty.Create(nameof(NullableDate), typeof(DateTime?), typeof(NullableStyledDatePicker), null, BindingMode.TwoWay,
@@ -31,7 +31,6 @@ namespace DorveRex.XForms
 
         private void UpdateDate()
         {
-            updating = true;
             if (NullableDate.HasValue)
             {
                 Date = NullableDate.Value;
@@ -39,18 +38,18 @@ namespace DorveRex.XForms
             }
             else
             {
-                Format = " ";
+                Format = EmptyFormat;
             }
-            updating = false;
         }
 
         protected override void OnPropertyChanged(string property = null)
         {
             base.OnPropertyChanged(property);
-            if (property == FormatProperty.PropertyName && !updating)
+            if (property == FormatProperty.PropertyName && Format != EmptyFormat)
             {
                 format = Format;
-                UpdateDate();
+                if (!NullableDate.HasValue)
+                    Format = EmptyFormat;
             }
         }
     }

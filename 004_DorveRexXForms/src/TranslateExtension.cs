@@ -15,6 +15,15 @@ namespace UsingResxLocalization
     {
         public string Text { get; set; }
 
+        /// <summary>
+        /// Same as Text ({res:Translate Key=Name}).
+        /// </summary>
+        public string Key
+        {
+            get => Text;
+            set => Text = value;
+        }
+
         public object ProvideValue(IServiceProvider serviceProvider)
         {
             if (Text == null)

@@ -66,7 +66,7 @@ namespace Cyvimex
                 // The consent check runs only on display-only devices that are online at
                 // construction. The result arrives on a background continuation and is marshalled
                 // in IsProfileConsentAcceptedCompleted.
-                if (Configuration.Current.DisplayOnly && !consentAcceptanceChecked && NetworkControl.GlobalInstance.Connected())
+                if (Configuration.Current.DisplayOnly && !consentAcceptanceChecked && Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     dbService.IsProfileConsentAccepted(Profile.DefaultSingleProfile.Id)
                              .ContinueWith(IsProfileConsentAcceptedCompleted);
@@ -164,7 +164,7 @@ namespace Cyvimex
             ShowLifeStoryCommand = new Command(p => {
                 // Life story, basic info, ADL, individual plan and progress all need a connection.
                 // Offline, they show a popup titled after the module and do not navigate.
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     ShowLifeStoryClicked?.Invoke(this, new SingleProfileEventArgs { Profile = Profile.DefaultSingleProfile });
                 }
@@ -174,7 +174,7 @@ namespace Cyvimex
                 }
             });
             ShowBasicInfoCommand = new Command(p => {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     ShowBasicInfoClicked?.Invoke(this, new SingleProfileEventArgs { Profile = Profile.DefaultSingleProfile });
                 }
@@ -184,7 +184,7 @@ namespace Cyvimex
                 }
             }); ;
             ShowADLCommand = new Command(p => {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     ShowADLClicked?.Invoke(this, new SingleProfileEventArgs { Profile = Profile.DefaultSingleProfile });
                 }
@@ -194,7 +194,7 @@ namespace Cyvimex
                 }
             }); ;
             ShowIndividualPlanCommand = new Command(p => {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     ShowIndividualPlanClicked?.Invoke(this, new SingleProfileEventArgs { Profile = Profile.DefaultSingleProfile });
                 }
@@ -205,7 +205,7 @@ namespace Cyvimex
             });
             ShowProgressCommand = new Command(p =>
             {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     OnShowProgress?.Invoke(this, new SingleProfileEventArgs { Profile = Profile.DefaultSingleProfile });
                 }
@@ -235,7 +235,7 @@ namespace Cyvimex
             // Generating a code needs a connection. Offline, only an alert is shown.
             ShowGenerateCodeScreenCommand = new Command(p => 
             {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 { 
                     ShowGenerateCodeScreen?.Invoke(this, EventArgs.Empty);
                 }
@@ -472,7 +472,7 @@ namespace Cyvimex
         {
             get
             {
-                return !Configuration.Current.DesktopView && allowVideo && NetworkControl.GlobalInstance.Connected() &&
+                return !Configuration.Current.DesktopView && allowVideo && Dependentor.NetworkControl.GlobalInstance.Connected() &&
                         (
                           Configuration.Current.VideoAlwaysOnline || contacts.IsProfileOnline()
                         );
@@ -632,7 +632,7 @@ namespace Cyvimex
         { 
             if (!Dependentor.Platform.GlobalInstance.IsWindows)
             {
-                if (NetworkControl.GlobalInstance.Connected())
+                if (Dependentor.NetworkControl.GlobalInstance.Connected())
                 {
                     // Non-Windows platforms pass a PaymentVM and Windows passes the web app path
                     // string. Handlers of ShowLicencePaymentScreen must accept both types.
@@ -673,7 +673,7 @@ namespace Cyvimex
 			{
 				// Offline viewing of another person's profile only warns that some photos may be
 				// missing. The gallery still opens.
-				if (!NetworkControl.GlobalInstance.Connected() && !Configuration.Current.IsCurrentOwnProfile(Profile.ID))
+				if (!Dependentor.NetworkControl.GlobalInstance.Connected() && !Configuration.Current.IsCurrentOwnProfile(Profile.ID))
 				{
 					UserDialogs.GlobalInstance.WarnToast(AppResources.WithNoInternetSomePhotos, 4000);
 				}
@@ -800,7 +800,7 @@ namespace Cyvimex
             {
                 videoCallStatus = AppResources.DisplayProfileYouTryingCall;
             }
-            else if (!NetworkControl.GlobalInstance.Connected())
+            else if (!Dependentor.NetworkControl.GlobalInstance.Connected())
             {
                 videoCallStatus = AppResources.YouAreOffline + " " + AppResources.ConnectToInternet;
             }
@@ -1113,7 +1113,7 @@ namespace Cyvimex
         /// </summary>
         private void OnCloseProfileConsentView()
         {
-            if (!NetworkControl.GlobalInstance.Connected())
+            if (!Dependentor.NetworkControl.GlobalInstance.Connected())
             {
                 UserDialogs.GlobalInstance.InfoToast(AppResources.ConnectToInternet, 3000);
             }

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using static DorveRex.Core.Dependentor;
 using Cyvimex;
 using DorveRex.Core.LocalModel;
-using DorveRex.Core.SharedVM;
 using JaltaLin.Contracts;
 namespace DorveRex.Core;
 

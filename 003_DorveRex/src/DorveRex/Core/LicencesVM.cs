@@ -9,6 +9,7 @@ using Cyvimex.Common.Video;
 using System.Text.RegularExpressions;
 using DorveRex.Core.Interfaces;
 using DorveRex.Core.Utility;
+using DorveRex.Core.LocalModel;
 
 
 

@@ -229,7 +229,8 @@ namespace DorveRex.Core
 
         #region External login
 
-        public string ExternalLoginSource { get => Get<string>(); set => Set(value); }
+        string _ExternalLoginSource;
+        public string ExternalLoginSource { get => _ExternalLoginSource; set => Set(ref _ExternalLoginSource, value); }
         public string ExternalCookies { get; set; }
 
         string _ExternalPageUrl;
@@ -271,26 +272,34 @@ namespace DorveRex.Core
         #region State
 
         public Guid? OrganizationId { get; set; }
-        public object ProfileConsentViewContext { get => Get<object>(); set { Set(value); NotifyPropertyChanged(nameof(UserConsentViewVisible)); } }
+        object _ProfileConsentViewContext;
+        public object ProfileConsentViewContext { get => _ProfileConsentViewContext; set { Set(ref _ProfileConsentViewContext, value); NotifyPropertyChanged(nameof(UserConsentViewVisible)); } }
         public bool UserConsentViewVisible => ProfileConsentViewContext != null;
-        public bool SignUpAllowed { get => Get<bool>(); set { Set(value); (SignUpCommand as Command)?.CanActionInvalid(); } }
-        public bool AppLockViewMode { get => Get<bool>(); set => Set(value); }
-        public bool EmailLoginExpanded { get => Get<bool>(); set { Set(value); NotifyPropertyChanged(nameof(EmailLoginButtonVisible)); } }
-        public bool IslandLoginExpanded { get => Get<bool>(); set => Set(value); }
-        public bool PINLoginExpanded { get => Get<bool>(); set => Set(value); }
+        bool _SignUpAllowed;
+        public bool SignUpAllowed { get => _SignUpAllowed; set { Set(ref _SignUpAllowed, value); (SignUpCommand as Command)?.CanActionInvalid(); } }
+        bool _AppLockViewMode;
+        public bool AppLockViewMode { get => _AppLockViewMode; set => Set(ref _AppLockViewMode, value); }
+        bool _EmailLoginExpanded;
+        public bool EmailLoginExpanded { get => _EmailLoginExpanded; set { Set(ref _EmailLoginExpanded, value); NotifyPropertyChanged(nameof(EmailLoginButtonVisible)); } }
+        bool _IslandLoginExpanded;
+        public bool IslandLoginExpanded { get => _IslandLoginExpanded; set => Set(ref _IslandLoginExpanded, value); }
+        bool _PINLoginExpanded;
+        public bool PINLoginExpanded { get => _PINLoginExpanded; set => Set(ref _PINLoginExpanded, value); }
         public bool EmailLoginButtonVisible => !EmailLoginExpanded;
         public bool OtherLoginOptionsButtonVisible => !AppLockViewMode && PINUsers != null && PINUsers.Any();
         public bool AdditionalTasksAvailable => !AppLockViewMode && !attachNextProfile;
         public bool LoginPageVisible => !HelpVisible;
-        public bool HelpVisible { get => Get<bool>(); set { Set(value); NotifyPropertyChanged(nameof(LoginPageVisible)); } }
+        bool _HelpVisible;
+        public bool HelpVisible { get => _HelpVisible; set { Set(ref _HelpVisible, value); NotifyPropertyChanged(nameof(LoginPageVisible)); } }
         public bool ScreenLockMissingmessageVisible => Configuration.Current.GetUserLogins().Any(l => l.OnlySecureDeviceAllowed) && !Platform.GlobalInstance.IsDeviceSecure();
 
+        bool _LogInPending;
         public bool LogInPending
         {
-            get => Get<bool>();
+            get => _LogInPending;
             set
             {
-                Set(value);
+                Set(ref _LogInPending, value);
                 (LoginCommand as Command)?.CanActionInvalid();
                 (LoginPINCommand as Command)?.CanActionInvalid();
                 (ExternalLoginCommand as Command)?.CanActionInvalid();
@@ -298,23 +307,33 @@ namespace DorveRex.Core
             }
         }
 
-        public string Status { get => Get<string>(); set => Set(value); }
-        public string UserName { get => Get<string>(); set => Set(value); }
-        public string Password { get => Get<string>(); set => Set(value); }
-        public string OTP { get => Get<string>(); set => Set(value); }
-        public bool OTPNeeded { get => Get<bool>(); set => Set(value); }
-        public bool ShowPassword { get => Get<bool>(); set => Set(value); }
-        public string PIN { get => Get<string>(); set { Set(value); NotifyPropertyChanged(nameof(PINValidated)); } }
+        string _Status;
+        public string Status { get => _Status; set => Set(ref _Status, value); }
+        string _UserName;
+        public string UserName { get => _UserName; set => Set(ref _UserName, value); }
+        string _Password;
+        public string Password { get => _Password; set => Set(ref _Password, value); }
+        string _OTP;
+        public string OTP { get => _OTP; set => Set(ref _OTP, value); }
+        bool _OTPNeeded;
+        public bool OTPNeeded { get => _OTPNeeded; set => Set(ref _OTPNeeded, value); }
+        bool _ShowPassword;
+        public bool ShowPassword { get => _ShowPassword; set => Set(ref _ShowPassword, value); }
+        string _PIN;
+        public string PIN { get => _PIN; set { Set(ref _PIN, value); NotifyPropertyChanged(nameof(PINValidated)); } }
         public IList<string> PINUsers { get; private set; }
-        public string PINAccountName { get => Get<string>(); set { Set(value); NotifyPropertyChanged(nameof(PINUserSelected)); } }
+        string _PINAccountName;
+        public string PINAccountName { get => _PINAccountName; set { Set(ref _PINAccountName, value); NotifyPropertyChanged(nameof(PINUserSelected)); } }
         public bool PINUserSelected => !string.IsNullOrEmpty(PINAccountName);
         public bool PINValidated => !string.IsNullOrEmpty(PIN);
-        public bool EnablePINLoginReminder { get => Get<bool>(); set => Set(value); }
+        bool _EnablePINLoginReminder;
+        public bool EnablePINLoginReminder { get => _EnablePINLoginReminder; set => Set(ref _EnablePINLoginReminder, value); }
         /// <summary>
         /// The offer to sign in with a PIN next time is made to a user without a PIN on this device.
         /// </summary>
         public bool PINLoginReminderVisible => !Configuration.Current.DisplayOnly && (PINUsers == null || !PINUsers.Any());
-        public string SetupDisplayCode { get => Get<string>(); set => Set(value); }
+        string _SetupDisplayCode;
+        public string SetupDisplayCode { get => _SetupDisplayCode; set => Set(ref _SetupDisplayCode, value); }
         public string Code { get => SetupDisplayCode; set => SetupDisplayCode = value; }
 
         #endregion
@@ -346,18 +365,11 @@ namespace DorveRex.Core
 
         #endregion
 
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-        T Get<T>([CallerMemberName] string propertyName = "")
+        void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
         {
-            return values.TryGetValue(propertyName, out var value) ? (T)value : default(T);
-        }
-
-        void Set<T>(T value, [CallerMemberName] string propertyName = "")
-        {
-            if (!Equals(Get<T>(propertyName), value))
+            if (!Equals(field, value))
             {
-                values[propertyName] = value;
+                field = value;
                 NotifyPropertyChanged(propertyName);
             }
         }

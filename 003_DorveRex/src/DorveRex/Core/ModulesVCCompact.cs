@@ -103,7 +103,7 @@ namespace DorveRex.Core
             } 
             else
             {
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     if (quickAddAction == QuickAddActionType.AddCameraPhoto || quickAddAction == QuickAddActionType.AddGalleryPhoto || quickAddAction == QuickAddActionType.AddPhoto)
                     {
@@ -368,7 +368,7 @@ namespace DorveRex.Core
 
         protected void ShowPaymentScreen(object sender, SingleProfileEventArgs e)
         {
-            if (!Platform.GlobalInstance.IsWindows)
+            if (!Dependentor.Platform.GlobalInstance.IsWindows)
             {
                 ShowLicencePaymentScreen(sender, new PaymentVM(dbService.SelectDefaultSingleProfile()));
             }
@@ -463,7 +463,7 @@ namespace DorveRex.Core
                 return;
             ApplicationController.Instance.SwitchLockMode().ContinueWith(t =>
             {
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     this.model.RefreshModel();
                 });
@@ -510,20 +510,20 @@ namespace DorveRex.Core
 
                 entryModel.Initialize(permission, extPermission);
                 entryModel.SaveCompleted += (s, arg) => {
-                    Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.PopToPage(modulesScreen));
+                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.PopToPage(modulesScreen));
                 };
                 bool cancelling = false;
                 entryModel.CancelCommand = new Command(p => {
                     if (!cancelling)
                     {
                         cancelling = true;
-                        Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.DissmisCurrentPage());
+                        Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.DissmisCurrentPage());
                     }
                 }, p => !cancelling);
 
                 var page = this.viewLoader.CreateCommLogEntryPage();
                 viewLoader.BindModel(page, entryModel);
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() => this.viewLoader.NavigateTo(page));
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => this.viewLoader.NavigateTo(page));
             }
         }
 
@@ -538,7 +538,7 @@ namespace DorveRex.Core
             if (viewLoader.Navigating)
                 return;
 
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 VideoVC vc = new VideoVC(viewLoader, dbService);
                 vc.InitializeScreen(false, dbService.UserId, model.Profile.VideoAccount, model.Profile.Name).ContinueWith(tt =>

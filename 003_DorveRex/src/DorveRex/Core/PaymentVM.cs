@@ -269,7 +269,7 @@ namespace DorveRex.Core
         {
             logger.LogInfo(nameof(BuySubscription));
 
-            if (NetworkControl.GlobalInstance.Connected())
+            if (Dependentor.NetworkControl.GlobalInstance.Connected())
             {
                 inAppPurchase.GetPaymentIdentityObject().ContinueWith(t =>
                 {
@@ -378,7 +378,7 @@ namespace DorveRex.Core
         /// </summary>
         void ChangeLicence()
         {
-            if (NetworkControl.GlobalInstance.Connected())
+            if (Dependentor.NetworkControl.GlobalInstance.Connected())
             {
                 // Either an end date or a payment setup means a subscription may still be billed,
                 // so it must be dealt with before switching.
@@ -533,7 +533,7 @@ namespace DorveRex.Core
 
         void Pay()
         {
-            if (NetworkControl.GlobalInstance.Connected())
+            if (Dependentor.NetworkControl.GlobalInstance.Connected())
             {
                 UserDialogs.GlobalInstance.ShowLoading(AppResources.Processing);
 

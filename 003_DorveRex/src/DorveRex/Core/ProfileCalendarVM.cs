@@ -58,7 +58,7 @@ namespace DorveRex.Core
         {
             // Posted to the main thread because RefreshModel is also called from the refresh timer
             // callback.
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 PageBusy = true;
                 PageTitle = AppResources.Calendar;
@@ -519,7 +519,7 @@ namespace DorveRex.Core
         {
             if (model != null)
             {
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     NotifyPropertyChanged(nameof(ShortName));
                 });
@@ -542,7 +542,7 @@ namespace DorveRex.Core
                     return;
                 }
 
-                Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 string timeFormat = Dependentor.DateTimeSettings.GlobalInstance.Is24HTimeFormat() ? DorveRex.Core.Business.DateTimeFormatter.Get24hTime : DorveRex.Core.Business.DateTimeFormatter.Get12hTimeAP;
 
@@ -660,7 +660,7 @@ namespace DorveRex.Core
 
             // Runs on failure as well as success, so a failed load still clears the busy state. It
             // is posted after the list update so the hint sees the new Events.
-            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 HintTextVisible = Events == null || !Events.Any();
                 PageBusy = false;
@@ -842,7 +842,7 @@ namespace DorveRex.Core
                     {
                         if (task.Status == TaskStatus.RanToCompletion)
                         {
-                            Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                             {
                                 List<EventInfoTaskContract> tasks = task.Result != null ? task.Result.ToList() : null;
                                 eventModel.Tasks = tasks != null ? tasks.OrderBy(t => t.SortOrder).ToList() : null;
@@ -937,7 +937,7 @@ namespace DorveRex.Core
                 eventVM.JournalEntryRequiredOnDone, status == EventStatuses.Done ? eventVM.Tasks : null)
            .ContinueWith(task =>
            {
-               Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+               Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                {
                    UserDialogs.GlobalInstance.HideLoading();
                    NavigEnabled = true;

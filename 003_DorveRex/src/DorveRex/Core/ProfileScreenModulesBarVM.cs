@@ -72,22 +72,24 @@ namespace DorveRex.Core
         public bool OnCalendarModule { get; set; } = true;
 
         /// <summary>
-        /// Shows the buttons of the modules the profile has. The bar itself shows when at least
-        /// one module button does.
+        /// Shows the buttons that the display's view settings turn on and the profile has the
+        /// module for. The bar shows when the view settings turn it on.
         /// </summary>
-        public void SetModules(ProfileModel profile)
+        public void SetModules(ProfileViewModel view, ProfileModel profile)
         {
-            GalleryBtnVisible = profile != null;
-            ModuleCallBtnVisible = profile != null && profile.AllowVideo && profile.VideoEnabled();
-            GuestBookBtnVisible = profile?.HasGuestbook ?? false;
-            AVStreamBtnVisible = profile?.HasStreams ?? false;
-            GamesBtnVisible = profile?.HasGames ?? false;
-            WeatherBtnVisible = profile?.HasWeather ?? false;
-            InfoCardsBtnVisible = profile?.InfoCards ?? false;
-            LifeStoryBtnVisible = profile?.HasLifeStory ?? false;
-            CommLogBtnVisible = profile?.HasCommunicationLog ?? false;
-            ModulesBarVisible = GalleryBtnVisible || ModuleCallBtnVisible || GuestBookBtnVisible || AVStreamBtnVisible
-                || GamesBtnVisible || WeatherBtnVisible || InfoCardsBtnVisible || LifeStoryBtnVisible || CommLogBtnVisible;
+            var has = view != null && profile != null;
+            GalleryBtnVisible = has && view.GalleryButtonVisible;
+            ModuleCallBtnVisible = has && view.ModulesBarVideoButtonVisible && profile.AllowVideo && profile.VideoEnabled();
+            GuestBookBtnVisible = has && view.GuestBookButtonVisible && profile.HasGuestbook;
+            AVStreamBtnVisible = has && view.ModulesBarAVStreamsButtonVisible && profile.HasStreams;
+            GamesBtnVisible = has && view.ModulesBarGamesButtonVisible && profile.HasGames;
+            WeatherBtnVisible = has && view.ModulesBarWeatherButtonVisible && profile.HasWeather;
+            InfoCardsBtnVisible = has && view.ModulesBarInfoCardsButtonVisible && profile.InfoCards;
+            LifeStoryBtnVisible = has && profile.HasLifeStory;
+            CommLogBtnVisible = has && profile.HasCommunicationLog;
+            QuickAddButtonVisible = has && view.QuickAddButtonVisible;
+            MenuBtnVisible = has && view.ModulesBarMenuButtonVisible;
+            ModulesBarVisible = has && view.ModulesBarVisible;
         }
 
         void Set<V>(ref V field, V value, [CallerMemberName] string propertyName = "")

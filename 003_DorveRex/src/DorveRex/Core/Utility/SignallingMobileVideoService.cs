@@ -5,7 +5,6 @@ using JaltaLin.Contracts;
 using BRAMETRO.Threading.Interfaces;
 using DorveRex.XForms;
 using System;
-using PlatformUtils = DorveRex.Utilities.PlatformUtils;
 
 namespace DorveRex.Core.Utility
 {
