@@ -147,7 +147,7 @@ namespace DorveRex.XForms
 
             // Only small screens are locked to portrait, and the lock is released when the page
             // disappears, so the two checks must stay matched.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Small)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
         }
 
@@ -155,7 +155,7 @@ namespace DorveRex.XForms
         {
             base.OnDisappearing();
 
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Small)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
                 ScreenControl.GlobalInstance.SetDefaultOrientation();
         }
 

@@ -25,7 +25,7 @@ namespace DorveRex.XForms
             InitializeComponent();
 
             // Phones get an extra More item, appended after the XAML items so it comes last.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.phone)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 var toolBarMore = new ToolbarItem
                 {

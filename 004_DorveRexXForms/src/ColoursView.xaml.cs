@@ -15,7 +15,7 @@ namespace DorveRex.XForms
 
             // Read once at construction, so rotating the device later keeps the column count
             // chosen here.
-            verticalGrid.Span = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.PortraitPhone ? 3 : 4;
+            verticalGrid.Span = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? 3 : 4;
         }
     }
 }

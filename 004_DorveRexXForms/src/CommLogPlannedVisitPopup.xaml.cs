@@ -15,7 +15,7 @@ namespace DorveRex.XForms
 
 			// Proportional bounds: centred, 40% or 80% of the width and 60% of the height, which
 			// needs the All flags set below.
-			if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Larger)
+			if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
 			{
 				SetLayoutBounds(VisistTypePopupStackLayout, new Rectangle(0.5, 0.5, 0.4, 0.6));
 			}

@@ -18,7 +18,7 @@ namespace DorveRex.XForms
         {
             InitializeComponent();
 
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Size11Inch)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
             {
                 // Proportional bounds: centred at (0.5, 0.5), 40% wide on 11-inch screens versus
                 // 80% elsewhere, always 60% tall.

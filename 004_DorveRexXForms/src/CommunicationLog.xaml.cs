@@ -42,7 +42,7 @@ namespace DorveRex.XForms
 
 			// On small screens an extra item bound to MoreToolbarCommand is appended after the
 			// XAML items, so it comes last.
-			if (Configuration.Current.CurrentScreenSize == ScreenSize.Small)
+			if (Configuration.Current.CurrentScreenSize == ScreenSize.CompactScreen)
 			{
 				var moreToolbarItem = new ToolbarItem() { Text = "", IconImageSource = ImageSource.FromFile("toolbar_more"), Order = ToolbarItemOrder.Primary };
 				moreToolbarItem.SetBinding(ToolbarItem.CommandProperty, new Binding("MoreToolbarCommand"));

@@ -9,7 +9,7 @@ namespace DorveRex.XForms
         /// The callback casts both values to CommunicationLogEntryStatus, so a bound value must be
         /// of that enum type.
         /// </summary>
-        public static readonly BindableProperty ConfirmedProperty = BindableProperty.Create(propertyName: "Confirmed", returnType: typeof(CommunicationLogEntryStatus), declaringType: typeof(CommunicationLogListItem), defaultValue: CommunicationLogEntryStatus.None, defaultBindingMode: BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => OnConfirmedChanged(bindable, (CommunicationLogEntryStatus)oldValue, (CommunicationLogEntryStatus)newValue));
+        public static readonly BindableProperty ConfirmedProperty = BindableProperty.Create(propertyName: "Confirmed", returnType: typeof(CommunicationLogEntryStatus), declaringType: typeof(CommunicationLogListItem), defaultValue: CommunicationLogEntryStatus.NotConfimred, defaultBindingMode: BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => OnConfirmedChanged(bindable, (CommunicationLogEntryStatus)oldValue, (CommunicationLogEntryStatus)newValue));
 
         /// <summary>
         /// The default of 0 means no shared size has been set. The callback casts to float, so a
@@ -52,11 +52,11 @@ namespace DorveRex.XForms
             {
                 switch(newvalue)
                 {
-                    case CommunicationLogEntryStatus.Confirmed:
+                    case CommunicationLogEntryStatus.Confimred:
                         {
                             break; 
                         }
-                    case CommunicationLogEntryStatus.Unconfirmed:
+                    case CommunicationLogEntryStatus.NotConfimred:
                         { 
                             break; 
                         }

@@ -23,7 +23,7 @@ namespace DorveRex.XForms
         public static BindableProperty ViewTypeProperty = BindableProperty.Create(propertyName: "ViewType",
             returnType: typeof(DisplayQuickAddViewType),
             declaringType: typeof(DisplayQuickAddActionView),
-            defaultValue: DisplayQuickAddViewType.General,
+            defaultValue: DisplayQuickAddViewType.SelectOption,
             defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => { OnViewTypeChanged(bindable, (DisplayQuickAddViewType) oldValue, (DisplayQuickAddViewType) newValue);});
 

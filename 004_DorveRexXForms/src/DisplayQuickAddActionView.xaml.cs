@@ -212,12 +212,13 @@ namespace DorveRex.XForms
             // as they were.
             switch (ViewType)
             {
-                case DisplayQuickAddViewType.Default:
+                case DisplayQuickAddViewType.SelectOption:
                     TitleLabel.Text = AppResourcesDisplay.WhatWouldYouLike;
                     AddEventLayout.IsVisible = true;
                     AddNoteLayout.IsVisible = true;
-                    // PhotoEnabled, IncludeUsers and CommLogEnabled are read only in the Default
-                    // case, so they affect the visible options only while ViewType is Default.
+                    // PhotoEnabled, IncludeUsers and CommLogEnabled are read only in the
+                    // SelectOption case, so they affect the visible options only while ViewType is
+                    // SelectOption.
                     AddPhotoLayout.IsVisible = PhotoEnabled;
                     AddCarerLayout.IsVisible = IncludeUsers;
                     AddCommLogLayout.IsVisible = CommLogEnabled;
@@ -226,10 +227,10 @@ namespace DorveRex.XForms
                     AddFromCameraLayout.IsVisible = false;
                     AddFromGalleryLayout.IsVisible = false;
                     break;
-                // CarerLevel and UserLevel share one layout: only the two access-level choices are
-                // shown, under the carer title.
-                case DisplayQuickAddViewType.CarerLevel:
-                case DisplayQuickAddViewType.UserLevel:
+                // AddCarer and AddCarerWithVideoEnabled share one layout: only the two access-level
+                // choices are shown, under the carer title.
+                case DisplayQuickAddViewType.AddCarer:
+                case DisplayQuickAddViewType.AddCarerWithVideoEnabled:
                     TitleLabel.Text = AppResourcesDisplay.WhatKindCarer;
                     AddEventLayout.IsVisible = false;
                     AddNoteLayout.IsVisible = false;
@@ -241,7 +242,7 @@ namespace DorveRex.XForms
                     AddFromCameraLayout.IsVisible = false;
                     AddFromGalleryLayout.IsVisible = false;
                     break;
-                case DisplayQuickAddViewType.Image:
+                case DisplayQuickAddViewType.AddPhoto:
                     TitleLabel.Text = AppResourcesDisplay.AddPhoto;
                     AddEventLayout.IsVisible = false;
                     AddNoteLayout.IsVisible = false;

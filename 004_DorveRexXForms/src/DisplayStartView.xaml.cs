@@ -12,7 +12,7 @@ namespace DorveRex.XForms
             // TestLabel is visible by default in the XAML, so only live builds hide it.
             if (Core.Configuration.Current.Live) TestLabel.IsVisible = false;
 
-            bool Tablet = Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Tablet;
+            bool Tablet = Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.LargeScreen;
 
             LogoIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.CyvimexLogoWithText.png");
             BackgroundImg.Source = ImageSource.FromResource("DorveRex.XForms.Images.CyvimexDisplayLoginBackground.png");

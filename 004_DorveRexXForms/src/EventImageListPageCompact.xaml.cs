@@ -37,7 +37,7 @@ namespace DorveRex.XForms
             InitializeComponent();
 
             // three images per row on phone sized screens, four on bigger ones.
-            int columns = DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.Phone ? 3 : 4;
+            int columns = DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.CompactScreen ? 3 : 4;
             // Result is in device-independent units: pixel width / density / columns, minus
             // margins. For example, 1080 px at density 3 with 3 columns gives 1080 / 3 / 3 - 2 * 2
             // = 116. It is static, so the last page constructed sets the size used by every page.

@@ -47,7 +47,7 @@ namespace DorveRex.XForms
                     // On a phone, pixel width divided by density gives device-independent units,
                     // split three ways less 4 for spacing. For example, 1080 px at density 3 gives
                     // 360 / 3 - 4 = 116. On a tablet the view's own width is used instead.
-                    double imageSize = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet ? eImages.Width / 3 : DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density / 3 - 4;
+                    double imageSize = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen ? eImages.Width / 3 : DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density / 3 - 4;
 
                     try
                     {

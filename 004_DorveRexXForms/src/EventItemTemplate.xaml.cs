@@ -102,18 +102,18 @@ namespace DorveRex.XForms
 
 			switch (newvalue)
 			{
-				case EventDoneStatus.DoneWell:
+				case EventDoneStatus.Done:
 					et.StatusImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventDone.png", typeof(EventItemTemplate).GetTypeInfo().Assembly);
 					break;
-				case EventDoneStatus.DoneBadly:
-				// Unknown shares the not-done icon with DoneBadly.
-				case EventDoneStatus.Unknown:
+				case EventDoneStatus.NotDone:
+				// NotDoneWithConfirmation shares the not-done icon with NotDone.
+				case EventDoneStatus.NotDoneWithConfirmation:
 					et.StatusImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png", typeof(EventItemTemplate).GetTypeInfo().Assembly);
 					break;
 				case EventDoneStatus.Cancelled:
 					et.StatusImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventCancelled.png", typeof(EventItemTemplate).GetTypeInfo().Assembly);
 					break;
-				// Any other value, including the default Pending, clears the icon. The
+				// Any other value, including the default Future, clears the icon. The
 				// property-changed callback does not run for the default value, so StatusImage has
 				// no source until Done is set to a different value.
 				default:
@@ -191,7 +191,7 @@ namespace DorveRex.XForms
 				(bindable, oldValue, newValue) => { OnCategoryNormalizedSizeChanged(bindable, (double)oldValue, (double)newValue); });
 
 		public static readonly BindableProperty DoneProperty =
-			BindableProperty.Create(nameof(Done), typeof(EventDoneStatus), typeof(EventItemTemplate), EventDoneStatus.Pending,
+			BindableProperty.Create(nameof(Done), typeof(EventDoneStatus), typeof(EventItemTemplate), EventDoneStatus.Future,
 				BindingMode.OneWay, null, (bindable, oldValue, newValue) => { OnDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue); });
 
 		public static readonly BindableProperty AdditionalLeftMarginProperty =

@@ -13,7 +13,7 @@ namespace DorveRex.XForms
         {
             InitializeComponent();
 
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
             {
                 // Tablets get a fixed 600-unit width so the centred list does not stretch.
                 RootLayout.WidthRequest = 600;

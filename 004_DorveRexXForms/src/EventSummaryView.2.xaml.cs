@@ -8,10 +8,10 @@ namespace DorveRex.XForms
 	{
         /// <summary>
         /// Bindable status of the event; TwoWay by default, so a binding source receives changes
-        /// made here. Starts as None.
+        /// made here. Starts as NotDone.
         /// </summary>
         public static BindableProperty EventDoneProperty =
-           BindableProperty.Create("EventDone", typeof(DorveRex.Core.EventDoneStatus), typeof(EventSummaryView), DorveRex.Core.EventDoneStatus.None, defaultBindingMode: BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => {
+           BindableProperty.Create("EventDone", typeof(DorveRex.Core.EventDoneStatus), typeof(EventSummaryView), DorveRex.Core.EventDoneStatus.NotDone, defaultBindingMode: BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => {
                // The callback hands over boxed objects; both are cast to EventDoneStatus before
                // being passed on.
                OnEventDoneChanged(bindable, (DorveRex.Core.EventDoneStatus)oldValue, (DorveRex.Core.EventDoneStatus)newValue);

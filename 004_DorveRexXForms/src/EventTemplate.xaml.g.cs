@@ -7,7 +7,7 @@ namespace DorveRex.XForms {
     "Done",
     typeof(global::DorveRex.Core.EventDoneStatus),
     typeof(global::DorveRex.XForms.EventTemplate),
-    global::DorveRex.Core.EventDoneStatus.NotApplicable,
+    global::DorveRex.Core.EventDoneStatus.Future,
     defaultBindingMode: global::Xamarin.Forms.BindingMode.OneWay,
     propertyChanged: (bindable, oldValue, newValue) =>
         OnDoneChanged(bindable, (global::DorveRex.Core.EventDoneStatus)oldValue, (global::DorveRex.Core.EventDoneStatus)newValue));
@@ -34,10 +34,10 @@ namespace DorveRex.XForms {
             {
                 switch (newvalue)
                 {
-                    case global::DorveRex.Core.EventDoneStatus.DoneOnTime:
+                    case global::DorveRex.Core.EventDoneStatus.Done:
                         ev.StatusImage.Source = global::Xamarin.Forms.ImageSource.FromResource("DorveRex.XForms.Images.eventDone.png");
                         break;
-                    case global::DorveRex.Core.EventDoneStatus.Undefined:
+                    case global::DorveRex.Core.EventDoneStatus.NotDoneWithConfirmation:
                     case global::DorveRex.Core.EventDoneStatus.NotDone:
                         ev.StatusImage.Source = global::Xamarin.Forms.ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png");
                         break;

@@ -109,7 +109,7 @@ namespace DorveRex.XForms {
 			propertyName: "Done",
 			returnType: typeof(EventDoneStatus),
 			declaringType: typeof(GroupedEventItemTemplate),
-			defaultValue: EventDoneStatus.UNKNOWN,
+			defaultValue: EventDoneStatus.Future,
 			defaultBindingMode: BindingMode.OneWay,
 			propertyChanged: (bindable, oldValue, newValue) => {
 				OnDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue);
@@ -144,7 +144,7 @@ namespace DorveRex.XForms {
 		static void OnShowDoneMarkerAlwaysChanged(BindableObject bindable, bool oldValue, bool newValue) {
 			GroupedEventItemTemplate control = bindable as GroupedEventItemTemplate;
 			if (control != null) {
-				// The DUE image depends on this flag, so the current Done value is redrawn
+				// The NotDone image depends on this flag, so the current Done value is redrawn
 				// whenever the flag changes.
 				RefreshDoneStatus(control, control.Done);
 			}
@@ -164,17 +164,17 @@ namespace DorveRex.XForms {
 		/// </summary>
 		static void RefreshDoneStatus(GroupedEventItemTemplate layout, EventDoneStatus status) {
 			switch(status){
-				case EventDoneStatus.DONE:
+				case EventDoneStatus.Done:
 					layout.StatusDoneImage.Source = ImageSource.FromResource ("DorveRex.XForms.Images.GroupEventDone.png");
 					layout.StatusNotDoneImage.IsVisible = false;
 					layout.StatusDoneImage.IsVisible = true;
 					break;
-				case EventDoneStatus.MISSED:
+				case EventDoneStatus.NotDoneWithConfirmation:
 					layout.StatusNotDoneImage.Source = ImageSource.FromResource ("DorveRex.XForms.Images.GroupEventNotDone.png");
 					layout.StatusDoneImage.IsVisible = false;
 					layout.StatusNotDoneImage.IsVisible = true;
 					break;
-				case EventDoneStatus.DUE:
+				case EventDoneStatus.NotDone:
 					// A due event shows the not-done marker only when ShowDoneMarkerAlways is set.
 					// Otherwise it shows the future marker, the same image as an unknown status.
 					layout.StatusNotDoneImage.Source = layout.ShowDoneMarkerAlways ? 
@@ -183,13 +183,13 @@ namespace DorveRex.XForms {
 					layout.StatusDoneImage.IsVisible = false;
 					layout.StatusNotDoneImage.IsVisible = true;
 					break;
-				// NOTIFIED reuses the not-done image slot with the cancelled picture, so tapping
+				// Cancelled reuses the not-done image slot with the cancelled picture, so tapping
 				// it still runs DoneCommand.
-				case EventDoneStatus.NOTIFIED:
+				case EventDoneStatus.Cancelled:
 					layout.StatusNotDoneImage.Source = ImageSource.FromResource ("DorveRex.XForms.Images.eventCancelled.png");
 					layout.StatusDoneImage.IsVisible = false;
 					layout.StatusNotDoneImage.IsVisible = true;					break;
-				// UNKNOWN, the default Done value, and any other status land here. They look like
+				// Future, the default Done value, and any other status land here. They look like
 				// a future event but still take the tap as DoneCommand.
 				default:
 					layout.StatusNotDoneImage.Source = ImageSource.FromResource ("DorveRex.XForms.Images.GroupEventFuture.png");

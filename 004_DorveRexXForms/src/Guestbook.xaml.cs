@@ -51,7 +51,7 @@ namespace DorveRex.XForms
 
             // Small screens get an extra "more" item bound to MoreToolbarCommand, added after the
             // XAML items so it comes last.
-            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.small)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.CompactScreen)
             {
                 ToolbarItem moreOptionsToolbarItem = new ToolbarItem
                 {

@@ -10,11 +10,11 @@ namespace DorveRex.XForms
 		#region BindingObjects
 
 		/// <summary>
-		/// Bindable so a list template can bind each row's status; the default NoStatus equals the
+		/// Bindable so a list template can bind each row's status; the default Future equals the
 		/// initial value, so the callback only fires once a different status is set.
 		/// </summary>
 		public static readonly BindableProperty SignedProperty =
-			BindableProperty.Create(nameof(Signed), typeof(EventDoneStatus), typeof(GuestbookEntryItem), EventDoneStatus.NoStatus, 
+			BindableProperty.Create(nameof(Signed), typeof(EventDoneStatus), typeof(GuestbookEntryItem), EventDoneStatus.Future, 
 				propertyChanged: (bindable, oldValue, newValue) => OnSignedChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue),
 				defaultBindingMode: BindingMode.OneWay);
 		public EventDoneStatus Signed
@@ -28,7 +28,7 @@ namespace DorveRex.XForms
 		public GuestbookEntryItem()
 		{
 			InitializeComponent ();
-			// Start with no icon, since a row left at NoStatus never runs OnSignedChanged.
+			// Start with no icon, since a row left at Future never runs OnSignedChanged.
 			StatusIcon.Source = null;
 		}
 
@@ -42,7 +42,7 @@ namespace DorveRex.XForms
 			// this assembly.
 			switch (newvalue)
 			{
-				case EventDoneStatus.Postponed:
+				case EventDoneStatus.NotDone:
 					guestbookEntryItem.StatusIcon.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png"); // postponed icon
 					break;
 				case EventDoneStatus.Done:

@@ -157,9 +157,9 @@ namespace DorveRex.XForms
             if (ctrl != null)
             {
                 // The payment message is used only when setup buttons are allowed and the status
-                // is ReadyToBeConfirmed or NotCommunicatedWithStore. A null status or any other
-                // state gets the expired text.
-                if (newValue == null || !ctrl.SetupLicenceButtonsVisible || (newValue != SubscriptionState.ReadyToBeConfirmed && newValue != SubscriptionState.NotCommunicatedWithStore))
+                // is OnHoldPendingPayment or OnHold. A null status or any other state gets the
+                // expired text.
+                if (newValue == null || !ctrl.SetupLicenceButtonsVisible || (newValue != SubscriptionState.OnHoldPendingPayment && newValue != SubscriptionState.OnHold))
                 {
                     ctrl.CreateUserInfoMessage(false);
                 }

@@ -85,7 +85,7 @@ namespace DorveRex.XForms
                 {
                     switch (value.FieldType)
                     {
-                        case JaltaLin.Contracts.FieldTypes.Header:
+                        case JaltaLin.Contracts.FieldTypes.Section:
                             view = new ProfileInfoSectionFieldView();
                             // A default section header is still added, hidden, so it keeps its
                             // place and can still be found as a scroll target.
@@ -97,8 +97,8 @@ namespace DorveRex.XForms
                         case JaltaLin.Contracts.FieldTypes.Separator:
                             view = new ProfileInfoSeparatorFieldView();
                             break;
-                        // Short and long text share the multi-line view.
-                        case JaltaLin.Contracts.FieldTypes.ShortText:
+                        // Multi-line and plain text share the multi-line view.
+                        case JaltaLin.Contracts.FieldTypes.MultilineText:
                             view = new ProfileInfoMultiLineTextFieldView();
                             break;
                         case JaltaLin.Contracts.FieldTypes.Text:
@@ -110,16 +110,16 @@ namespace DorveRex.XForms
                         case JaltaLin.Contracts.FieldTypes.Flag:
                             view = new ProfileInfoFlagView();
                             break;
-                        case JaltaLin.Contracts.FieldTypes.ChoiceList:
+                        case JaltaLin.Contracts.FieldTypes.Choice:
                             view = new ProfileInfoChoiceFieldView();
                             break;
-                        case JaltaLin.Contracts.FieldTypes.MultipleChoiceList:
+                        case JaltaLin.Contracts.FieldTypes.Multichoice:
                             view = new ProfileInfoMultiChoiceFieldView();
                             break;
-                        case JaltaLin.Contracts.FieldTypes.PhoneNumbers:
+                        case JaltaLin.Contracts.FieldTypes.Phone:
                             view = new ProfileInfoPhoneView();
                             break;
-                        case JaltaLin.Contracts.FieldTypes.Space:
+                        case JaltaLin.Contracts.FieldTypes.NewLine:
                             var spacer = new BoxView();
                             spacer.HeightRequest = 12;
                             view = spacer;
@@ -127,7 +127,7 @@ namespace DorveRex.XForms
                         case JaltaLin.Contracts.FieldTypes.Address:
                             view = new ProfileInfoAddressFieldView();
                             break;
-                        case JaltaLin.Contracts.FieldTypes.Scale:
+                        case JaltaLin.Contracts.FieldTypes.LinearScale:
                             view = new ProfileInfoLinearScaleView();
                             break;
                         default:

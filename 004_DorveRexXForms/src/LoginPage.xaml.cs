@@ -75,7 +75,7 @@ namespace DorveRex.XForms
                     AbsoluteLayout.SetLayoutFlags(userConsentView, AbsoluteLayoutFlags.All);
 
                     // default layout for phone
-                    if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+                    if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
                     {
                         AbsoluteLayout.SetLayoutBounds(userConsentView, new Rectangle(0, 0, 1, 1));
                         page.consentViewId = userConsentView.Id;

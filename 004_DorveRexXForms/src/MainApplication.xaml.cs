@@ -46,16 +46,16 @@ namespace DorveRex.XForms
             BuildConfig config = ApplicationInfo.GlobalInstance.GetBuildConfig();
             string appCentreSecret;
 
-            if (config == BuildConfig.DEV)
+            if (config == BuildConfig.Debug)
             {
                 RaygunClient.Current.Tags = new List<string> { "Release: DEV" };
                 appCentreSecret = AppCenterSecretDev;
             }
             else
             {
-                // Only a LIVE build that is not in test mode reports as LIVE. Any other non-DEV
-                // build, including LIVE with RunInTestMode, reports as TEST.
-                if (config == BuildConfig.LIVE && config != BuildConfig.DEBUG && !Configuration.Current.RunInTestMode)
+                // Only a Release build that is not in test mode reports as LIVE. Any other
+                // non-Debug build, including Release with RunInTestMode, reports as TEST.
+                if (config == BuildConfig.Release && config != BuildConfig.ReleaseTestDisplayBRAMETRO && !Configuration.Current.RunInTestMode)
                 {
                     RaygunClient.Current.Tags = new List<string> { "Release: LIVE" };
                     appCentreSecret = AppCenterSecretLive;

@@ -21,7 +21,7 @@ namespace DorveRex.XForms
 
         public ProfileConsentParentalApprovalView()
         {
-            InitializeComponent(); if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet)
+            InitializeComponent(); if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
             {
                 // The XAML already gives a radius of 10, so on tablets this keeps it and the
                 // shadow is what changes.

@@ -40,7 +40,7 @@ namespace DorveRex.XForms
 
             // Overrides the XAML values at runtime; on tablets the corner radius is the same 10
             // but a shadow is added.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
             {
                 CornerRadius = 10;
                 HasShadow = true;

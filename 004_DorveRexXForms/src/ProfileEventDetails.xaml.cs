@@ -18,7 +18,7 @@ namespace DorveRex.XForms
             "EventDone",
             typeof(EventDoneStatus),
             typeof(ProfileEventDetails),
-            EventDoneStatus.Todo,
+            EventDoneStatus.NotDone,
             BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {

@@ -16,7 +16,7 @@ namespace DorveRex.XForms
         #region BINDABLE PROPERTIES
 
         public static BindableProperty EventDoneProperty =
-             BindableProperty.Create("EventDone", typeof(EventDoneStatus), typeof(ProfileGroupedEventDetails), EventDoneStatus.None, BindingMode.OneWay, null, (bindable, oldValue, newValue) =>
+             BindableProperty.Create("EventDone", typeof(EventDoneStatus), typeof(ProfileGroupedEventDetails), EventDoneStatus.Future, BindingMode.OneWay, null, (bindable, oldValue, newValue) =>
              {
                  OnEventDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue);
              });
@@ -51,7 +51,7 @@ namespace DorveRex.XForms
             InfoCardButton.Source = ImageSource.FromResource("DorveRex.XForms.Images.InfoCard.png");
             // Starts in the not-yet-decided state. With no items yet, Done is hidden and the
             // no-sub-events text shows.
-            SetEventStatus(EventDoneStatus.None);
+            SetEventStatus(EventDoneStatus.Future);
 
             GroupedList.SizeChanged += List_SizeChanged;
             // A new binding context can change the items, so the hint is rechecked with the
@@ -213,14 +213,14 @@ namespace DorveRex.XForms
             switch (status)
             {
                 // boolean true
-                case EventDoneStatus.EventDoneConfirmed:
+                case EventDoneStatus.Done:
                     DoneButton.IsVisible = false;
                     DoneImage.IsVisible = true;
                     UndoLink.IsVisible = true;
                     break;
 
                 // boolean false
-                case EventDoneStatus.EventNotDoneConfirmed:
+                case EventDoneStatus.NotDoneWithConfirmation:
                     DoneButton.IsVisible = true;
                     DoneImage.IsVisible = false;
                     UndoLink.IsVisible = false;

@@ -31,8 +31,8 @@ namespace DorveRex.XForms
                         AbsoluteLayout.SetLayoutBounds(page.popupView,
                                                        new Rectangle(0.5,
                                                            0.5,
-                                                           Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone ? 0.95 : 0.6,
-                                                           Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone ? 0.70 : 0.8));
+                                                           Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? 0.95 : 0.6,
+                                                           Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? 0.70 : 0.8));
                         AbsoluteLayout.SetLayoutFlags(page.popupView, AbsoluteLayoutFlags.All);
                         // The popup gets the page's context as it is when the view is first built;
                         // later BindingContext changes do not reach it.
@@ -69,9 +69,9 @@ namespace DorveRex.XForms
             // A phone uses the full width; other sizes get a column 40% wide, placed by
             // proportional x 0.5 so it sits centred.
             AbsoluteLayout.SetLayoutBounds(StakLayoutView,
-                           new Rectangle(Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone ? 0 : 0.5,
+                           new Rectangle(Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? 0 : 0.5,
                                          0,
-                                         Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone ? 1 : 0.4,
+                                         Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? 1 : 0.4,
                                          1));
             AbsoluteLayout.SetLayoutFlags(StakLayoutView, AbsoluteLayoutFlags.All);
         }

@@ -60,7 +60,7 @@ namespace DorveRex.XForms
         /// Gets or sets the selected button. This is a bindable property.
         /// </summary>
         public static BindableProperty SelectedButtonProperty = BindableProperty.Create(
-                 nameof(SelectedButton), typeof(ProfileScreenModulesBarButton), typeof(ProfileModulesBar), ProfileScreenModulesBarButton.CalendarBtn, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnSelectedButtonChanged(bindable, (ProfileScreenModulesBarButton)oldValue, (ProfileScreenModulesBarButton)newValue), null, null, null);
+                 nameof(SelectedButton), typeof(ProfileScreenModulesBarButton), typeof(ProfileModulesBar), ProfileScreenModulesBarButton.CalendarButton, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnSelectedButtonChanged(bindable, (ProfileScreenModulesBarButton)oldValue, (ProfileScreenModulesBarButton)newValue), null, null, null);
 
         public ProfileScreenModulesBarButton SelectedButton
         {
@@ -227,29 +227,29 @@ namespace DorveRex.XForms
             SetPressedState(id, ButtonsContainer);
             // Get the view's ID and check which button it is                      
             if (CalendarBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.CalendarBtn;
+                SelectedButton = ProfileScreenModulesBarButton.CalendarButton;
             else if (GalleryBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.GalleryBtn;
+                SelectedButton = ProfileScreenModulesBarButton.GalleryButton;
             else if (GuestbookBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.GuestBookBtn;
+                SelectedButton = ProfileScreenModulesBarButton.GuestBookButton;
             else if (QuickAddBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.QuickAddBtn;
+                SelectedButton = ProfileScreenModulesBarButton.QuickAddButton;
             else if (VideoCallBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.VideoCallBtn;
+                SelectedButton = ProfileScreenModulesBarButton.VideoCallButton;
             else if (AVStreamBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.AVStreamBtn;
+                SelectedButton = ProfileScreenModulesBarButton.AVStreamButton;
             else if (GamesBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.GamesBtn;
+                SelectedButton = ProfileScreenModulesBarButton.GamesButton;
             else if (CommLogBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.CommLogBtn;
+                SelectedButton = ProfileScreenModulesBarButton.CommunicationLogButton;
             else if (WeatherBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.WeatherBtn;
+                SelectedButton = ProfileScreenModulesBarButton.WeatherButton;
             else if (MenuBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.MenuBtn;
+                SelectedButton = ProfileScreenModulesBarButton.MenuButton;
              else if (InfoCardsBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.InfoCardsBtn;
+                SelectedButton = ProfileScreenModulesBarButton.InfoCardsButton;
             else if (LifeStoryBtn.Id == id)
-                SelectedButton = ProfileScreenModulesBarButton.LifeStoryBtn;
+                SelectedButton = ProfileScreenModulesBarButton.LifeStoryButton;
         }
 
         /// <summary>
@@ -275,40 +275,40 @@ namespace DorveRex.XForms
             btnID = CalendarBtn.Id;
             switch (newvalue)
             {
-                case ProfileScreenModulesBarButton.CalendarBtn:
+                case ProfileScreenModulesBarButton.CalendarButton:
                     btnID = CalendarBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.GalleryBtn:
+                case ProfileScreenModulesBarButton.GalleryButton:
                     btnID = GalleryBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.GuestBookBtn:
+                case ProfileScreenModulesBarButton.GuestBookButton:
                     btnID = GuestbookBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.QuickAddBtn:
+                case ProfileScreenModulesBarButton.QuickAddButton:
                     btnID = QuickAddBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.VideoCallBtn:
+                case ProfileScreenModulesBarButton.VideoCallButton:
                     btnID = VideoCallBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.AVStreamBtn:
+                case ProfileScreenModulesBarButton.AVStreamButton:
                     btnID = AVStreamBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.GamesBtn:
+                case ProfileScreenModulesBarButton.GamesButton:
                     btnID = GamesBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.CommLogBtn:
+                case ProfileScreenModulesBarButton.CommunicationLogButton:
                     btnID = CommLogBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.WeatherBtn:
+                case ProfileScreenModulesBarButton.WeatherButton:
                     btnID = WeatherBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.MenuBtn:
+                case ProfileScreenModulesBarButton.MenuButton:
                     btnID = MenuBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.InfoCardsBtn:
+                case ProfileScreenModulesBarButton.InfoCardsButton:
                     btnID = InfoCardsBtn.Id;
                     break;
-                case ProfileScreenModulesBarButton.LifeStoryBtn:
+                case ProfileScreenModulesBarButton.LifeStoryButton:
                     btnID = LifeStoryBtn.Id;
                     break;
                 default:

@@ -84,7 +84,7 @@ namespace DorveRex.XForms
                     var absoluteLayout = new AbsoluteLayout { BackgroundColor = Color.FromHex("#A0000000") };
                     AbsoluteLayout.SetLayoutBounds(absoluteLayout, new Rectangle(0, 0, 1, 1));
                     AbsoluteLayout.SetLayoutFlags(absoluteLayout, AbsoluteLayoutFlags.All);
-                    var consenView = new ProfileConsentView { LargeFonts = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Small, ShowOnRunningDisplay = Configuration.Current.DisplayOnly };
+                    var consenView = new ProfileConsentView { LargeFonts = Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen, ShowOnRunningDisplay = Configuration.Current.DisplayOnly };
                     AbsoluteLayout.SetLayoutBounds(consenView, new Rectangle(0.5, 0.5, 0.6, 0.85));
                     AbsoluteLayout.SetLayoutFlags(consenView, AbsoluteLayoutFlags.All);
                     // Setting this explicitly stops inheritance, so a later change of the page's
@@ -143,10 +143,10 @@ namespace DorveRex.XForms
                     }
                     // These names are resolved against the overlay's binding context. A missing
                     // property leaves that button at its default.
-                    consenView.SetBinding(QuickAddActionView.AddEventVisibleProperty, nameof(CyvimexUserViewModel.HasModifyCalendarPermission));
-                    consenView.SetBinding(QuickAddActionView.AddNoteVisibleProperty, nameof(CyvimexUserViewModel.HasModifyNotesPermission));
-                    consenView.SetBinding(QuickAddActionView.AddPhotoVisibleProperty, nameof(CyvimexUserViewModel.HasModifyGalleryPermission));
-                    consenView.SetBinding(QuickAddActionView.AddCarerVisibleProperty, nameof(CyvimexUserViewModel.HasModifyCarersPermission));
+                    consenView.SetBinding(QuickAddActionView.AddEventVisibleProperty, nameof(ProfileToolbarCommands<Profile, IDBUserService>.HasModifyCalendarPermission));
+                    consenView.SetBinding(QuickAddActionView.AddNoteVisibleProperty, nameof(ProfileToolbarCommands<Profile, IDBUserService>.HasModifyNotesPermission));
+                    consenView.SetBinding(QuickAddActionView.AddPhotoVisibleProperty, nameof(ProfileToolbarCommands<Profile, IDBUserService>.HasModifyGalleryPermission));
+                    consenView.SetBinding(QuickAddActionView.AddCarerVisibleProperty, nameof(ProfileToolbarCommands<Profile, IDBUserService>.HasModifyCarersPermission));
                     absoluteLayout.Children.Add(consenView);
                     page.ProfilesListLargeRoot.Children.Add(absoluteLayout);
                     page.quickAddViewId = absoluteLayout.Id;

@@ -13,7 +13,7 @@ namespace DorveRex.XForms
         {
             InitializeComponent();
             NavigationPage.SetHasBackButton(this, false);
-            if(Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Tablet)
+            if(Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.LargeScreen)
             {
                 mainView.WidthRequest = 600;
                 mainView.HorizontalOptions = LayoutOptions.Center;

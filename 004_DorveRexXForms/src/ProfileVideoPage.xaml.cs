@@ -40,7 +40,7 @@ namespace DorveRex.XForms
             AnswerCallImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.CallAnswer.png");
 
             // Only small screens rearrange on rotation; larger screens keep the XAML bounds.
-            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.Small)
+            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.CompactScreen)
             {
                 OnOrientationChanged += OrientationChanged;
             }
@@ -110,7 +110,7 @@ namespace DorveRex.XForms
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.Small)
+            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.CompactScreen)
             {
                 // The orientation event fires only on change, so the current orientation is
                 // applied once on each appearance.

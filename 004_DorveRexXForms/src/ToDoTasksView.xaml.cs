@@ -23,11 +23,11 @@ namespace DorveRex.XForms
             ToolbarItems = new List<ToolbarItem>();
 			InitializeComponent();
             // With proportional flags, a Y of 1 pins the list to the bottom, leaving the top 12%
-            // of the page for the filter buttons, whose bounds use a height of 0.12; on Mini
+            // of the page for the filter buttons, whose bounds use a height of 0.12; on large
             // screens the list fills the page from the top instead.
-            AbsoluteLayout.SetLayoutBounds(ToDoTasksLayout, new Rectangle(0, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.Mini ? 1 : 0, 1, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.Mini ? 0.88 : 1));
+            AbsoluteLayout.SetLayoutBounds(ToDoTasksLayout, new Rectangle(0, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.LargeScreen ? 1 : 0, 1, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.LargeScreen ? 0.88 : 1));
             AbsoluteLayout.SetLayoutFlags(ToDoTasksLayout, AbsoluteLayoutFlags.All);
-            AbsoluteLayout.SetLayoutBounds(TaskPopupLayout, new Rectangle(0.5, 0.15, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.Mini ? 0.98 : 0.7, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.Mini ? 0.57 : 0.6));
+            AbsoluteLayout.SetLayoutBounds(TaskPopupLayout, new Rectangle(0.5, 0.15, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.LargeScreen ? 0.98 : 0.7, Configuration.Current.CurrentScreenSize != Configuration.ScreenSize.LargeScreen ? 0.57 : 0.6));
             AbsoluteLayout.SetLayoutFlags(TaskPopupLayout, AbsoluteLayoutFlags.All);
         }
 

@@ -8,10 +8,10 @@ namespace DorveRex.XForms
     public partial class UpcomingEventItem : ViewCell
     {
         /// <summary>
-        /// Defaults to None, so the callback runs only once a different status is set; a new cell
+        /// Defaults to Future, so the callback runs only once a different status is set; a new cell
         /// shows no status image until then.
         /// </summary>
-        public static readonly BindableProperty DoneProperty = BindableProperty.Create(nameof(Done), typeof(EventDoneStatus), typeof(UpcomingEventItem), EventDoneStatus.None, BindingMode.OneWay, null, (bindable, oldValue, newValue) => OnDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue), null, null, null);
+        public static readonly BindableProperty DoneProperty = BindableProperty.Create(nameof(Done), typeof(EventDoneStatus), typeof(UpcomingEventItem), EventDoneStatus.Future, BindingMode.OneWay, null, (bindable, oldValue, newValue) => OnDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue), null, null, null);
 
         public EventDoneStatus Done
         {
@@ -31,7 +31,7 @@ namespace DorveRex.XForms
             if (b == null)
                 return;
 
-            // NotDone and Unknown share the not-done icon; None and any other value clear the
+            // NotDone and NotDoneWithConfirmation share the not-done icon; Future and any other value clear the
             // image, so a cell reused for another row never keeps a stale icon.
             switch (newvalue)
             {
@@ -39,7 +39,7 @@ namespace DorveRex.XForms
                     b.StatusImage.Source = ImageSource.FromResource($"DorveRex.XForms.Images.eventDone.png");
                     break;
                 case EventDoneStatus.NotDone:
-                case EventDoneStatus.Unknown:
+                case EventDoneStatus.NotDoneWithConfirmation:
                     b.StatusImage.Source = ImageSource.FromResource($"DorveRex.XForms.Images.eventNotDone.png");
                     break;
                 case EventDoneStatus.Cancelled:

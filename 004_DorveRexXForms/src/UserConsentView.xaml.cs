@@ -33,7 +33,7 @@ namespace DorveRex.XForms
             InitializeComponent();
             // Tablet styling overrides Frame defaults after the XAML loads; phones keep the
             // square, unshadowed frame.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.LargeScreen)
             {
                 CornerRadius = 10;
                 HasShadow = true;

@@ -49,9 +49,9 @@ namespace DorveRex.XForms
             HangupImage2.Source = ImageSource.FromResource("DorveRex.XForms.Images.CallReject.png");
             // Proportional bounds: a centred popup 85% wide and 50% high on small screens,
             // otherwise 45% wide and 60% high.
-            AbsoluteLayout.SetLayoutBounds(callInfoPopup, Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Small ? new Rectangle(0.5f, 0.5f, 0.85f, 0.5f) : new Rectangle(0.5f, 0.5f, 0.45f, 0.6f));
+            AbsoluteLayout.SetLayoutBounds(callInfoPopup, Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? new Rectangle(0.5f, 0.5f, 0.85f, 0.5f) : new Rectangle(0.5f, 0.5f, 0.45f, 0.6f));
             AbsoluteLayout.SetLayoutFlags(verificationPanelLayout, AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-            AbsoluteLayout.SetLayoutBounds(verificationPanelLayout, Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Small ? new Rectangle(0.5f, 0.87f, 0.97f, AbsoluteLayout.AutoSize) : new Rectangle(0.5f, 0.85f, 0.65f, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutBounds(verificationPanelLayout, Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen ? new Rectangle(0.5f, 0.87f, 0.97f, AbsoluteLayout.AutoSize) : new Rectangle(0.5f, 0.85f, 0.65f, AbsoluteLayout.AutoSize));
             if (Device.RuntimePlatform == Device.iOS)
             {
                 NavigationPage.SetHasBackButton(this, false);

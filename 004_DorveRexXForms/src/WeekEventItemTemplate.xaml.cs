@@ -62,14 +62,14 @@ namespace DorveRex.XForms
         );
 
         /// <summary>
-        /// Default is Deleted, so a cell whose Done is never set shows no status icon, because
-        /// OnDoneChanged maps Deleted to a null source. The callback runs only when the value
-        /// changes, so setting Deleted again never triggers it.
+        /// Default is Future, so a cell whose Done is never set shows no status icon, because
+        /// OnDoneChanged maps Future to a null source. The callback runs only when the value
+        /// changes, so setting Future again never triggers it.
         /// </summary>
         public static readonly BindableProperty DoneProperty = BindableProperty.Create(propertyName: nameof(Done),
             returnType: typeof(EventDoneStatus),
             declaringType: typeof(WeekEventItemTemplate),
-            defaultValue: EventDoneStatus.Deleted,
+            defaultValue: EventDoneStatus.Future,
             defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => OnDoneChanged(bindable, (EventDoneStatus)oldValue, (EventDoneStatus)newValue)
         );
@@ -178,7 +178,7 @@ namespace DorveRex.XForms
 
                     case EventDoneStatus.NotDone:
                     // A reminder having been sent still counts as not done for the icon.
-                    case EventDoneStatus.NotDoneReminderSent:
+                    case EventDoneStatus.NotDoneWithConfirmation:
                         view.StatusImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventNotDone.png");
                         break;
 
@@ -186,7 +186,7 @@ namespace DorveRex.XForms
                         view.StatusImage.Source = ImageSource.FromResource("DorveRex.XForms.Images.eventCancelled.png");
                         break;
 
-                    // Deleted and any other unlisted status clear the icon. The image stays
+                    // Future and any other unlisted status clear the icon. The image stays
                     // visible only through DoneMarkerVisible.
                     default:
                         view.StatusImage.Source = null;

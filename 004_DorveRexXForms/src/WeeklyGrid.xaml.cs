@@ -212,20 +212,22 @@ namespace DorveRex.XForms
                         // crossing midnight and drawn as two segments. For example, 22:00 to 02:00
                         // becomes 22:00 to 23:59 and next day 00:00 to 02:00. Events longer than
                         // that are not split further.
-                        var daySpan = ev.LeaveTime.TimeOfDay < ev.StartTime.TimeOfDay ? 1 : 0; // in particular the events passes through midnight
+                        // An event without a leave time ends at its start.
+                        var leaveTime = ev.LeaveTime ?? ev.StartTime;
+                        var daySpan = leaveTime.TimeOfDay < ev.StartTime.TimeOfDay ? 1 : 0; // in particular the events passes through midnight
                         for (int i = 0; i <= daySpan; ++i)
                         {
                             DateTime evStart = i == 0 ? ev.StartTime : ev.StartTime.Date.AddDays(i);
                             // The first segment ends one minute before midnight, so its end still
                             // falls on the start day and its height stays within the 24-hour
                             // layout.
-                            DateTime evEnd = i == daySpan ? ev.LeaveTime : ev.StartTime.Date.AddDays(daySpan).AddMinutes(-1);
+                            DateTime evEnd = i == daySpan ? leaveTime : ev.StartTime.Date.AddDays(daySpan).AddMinutes(-1);
 
                             int numOfOverlappingViews = 0;
                             var callendarEvent = new CallendarEventCell()
                             {
                                 BindingContext = ev,
-                                BackgroundColor = ev.CategoryColor
+                                BackgroundColor = ev.CategoryColor is Color color ? color : Color.Default
                             };
 
                             // Only segments already added are counted, so the width depends on the

@@ -108,7 +108,7 @@ namespace DorveRex.XForms
 
             // Undoes the portrait lock set in OnAppearing; both checks must use the same screen
             // size test.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet7)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetDefaultOrientation();
             }
@@ -132,7 +132,7 @@ namespace DorveRex.XForms
         {
             base.OnAppearing();
 
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Tablet7)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
             }

@@ -31,7 +31,7 @@ namespace DorveRex.XForms
         {
             base.OnAppearing();
 
-            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Phone)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
 
@@ -46,7 +46,7 @@ namespace DorveRex.XForms
         {
             base.OnDisappearing();
 
-            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Phone)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetDefaultOrientation();
 

@@ -14,7 +14,7 @@ namespace DorveRex.XForms
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 // Undo the portrait lock set in OnAppearing so later pages get the default
                 // orientation.
@@ -25,7 +25,7 @@ namespace DorveRex.XForms
         {
             base.OnAppearing();
            
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
             }

@@ -51,7 +51,7 @@ namespace DorveRex.XForms
         {
             base.OnAppearing();
 
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
             }
@@ -62,7 +62,7 @@ namespace DorveRex.XForms
             base.OnDisappearing();
 
             // Same phone check as OnAppearing, so only that orientation lock is undone.
-            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+            if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetDefaultOrientation();
             }

@@ -23,7 +23,7 @@ namespace DorveRex.XForms
 			base.OnDisappearing();
 
 			// Undoes the phone-only portrait lock from OnAppearing.
-			if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone)
+			if (Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen)
 				DorveRex.Core.Dependentor.ScreenControl.GlobalInstance.SetDefaultOrientation();
 		}
 
@@ -32,7 +32,7 @@ namespace DorveRex.XForms
 			// Set to Portrait
 			base.OnAppearing();
 
-			if ( Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.Phone )
+			if ( Configuration.Current.CurrentScreenSize == Configuration.ScreenSize.CompactScreen )
 				DorveRex.Core.Dependentor.ScreenControl.GlobalInstance.SetPotraitOrientation();
 		}
 

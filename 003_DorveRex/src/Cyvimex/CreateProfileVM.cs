@@ -170,7 +170,7 @@ namespace Cyvimex
             this.SavePending = false;
             this.InAppPurchaseService = new DorveRex.Core.InAppBilling();
             this.parentalConsentConfirmationTimer = new DorveRex.Core.Timer();
-            this.LicencesDataContext = new LicencesVM(dbService, InAppPurchaseService)
+            this.LicencesDataContext = new LicencesVM(dbService, InAppPurchaseService, null)
             {
                 LicenceReadMoreVisible = false,
                 TopText = AppResources.Select30TrialLcence,

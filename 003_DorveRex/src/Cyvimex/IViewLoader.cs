@@ -47,7 +47,7 @@ namespace Cyvimex
         /// When includePage is true, the given page itself is removed along with the pages above
         /// it.
         /// </summary>
-        void PopToPage(object page, bool includePage);
+        void PopToPage(object page, bool includePage = true);
         void PopToPageWithConfirmation(object page, bool includePage);
 
         bool IsCurrentPage(object page);

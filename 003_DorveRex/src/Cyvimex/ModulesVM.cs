@@ -658,7 +658,7 @@ namespace Cyvimex
             {
                 // On non-Windows platforms this passes the store subscription link, not a
                 // PaymentVM.
-                ShowLicencePaymentScreen?.Invoke(this, InAppBilling.GenerateAppStoreSubscriptionLink());
+                ShowLicencePaymentScreen?.Invoke(this, InAppBilling.GenerateAppStoreSubscriptionLink(null, null));
             }
             else
             {

@@ -175,7 +175,7 @@ namespace Cyvimex
             }
             NotifyPropertyChanged("EventSoundLabel", false);
             NotifyPropertyChanged("PlaySoundBtnVisible", false);
-            PlaySoundCommand.CanActionInvalid();
+            ((Command)PlaySoundCommand).CanActionInvalid();
             // Always returns an empty list; the sound label is filled by the callback above.
             return Task.FromResult(new List<EventSoundModel>().AsEnumerable());
         }

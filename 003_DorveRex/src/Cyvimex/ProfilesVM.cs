@@ -29,7 +29,7 @@ namespace Cyvimex
         private IEnumerable<ProfileToLinkNotificationContract> ProfilesToLink { get; set; } = new List<ProfileToLinkNotificationContract>();
 
         private Action<Action> uiThreadRunner;
-        public ProfilesVM(DorveRex.Core.IDBUserService dbService, Action<Action> uiThreadRunner, bool loadEventsData = true) : base(dbService)
+        public ProfilesVM(DorveRex.Core.IDBUserService dbService, Action<Action> uiThreadRunner, bool loadEventsData = true) : base(dbService, null)
         {
             this.uiThreadRunner = uiThreadRunner;
 
@@ -81,6 +81,11 @@ namespace Cyvimex
         }
 
         DorveRex.Core.INetworkControl networkControl;
+
+        public string Online
+        {
+            get { return networkControl.Connected() ? AppResources.Online : AppResources.Offline; }
+        }
 
         DorveRex.Core.Profile selectedProfile;
 
@@ -619,7 +624,7 @@ namespace Cyvimex
                                                 .Select(e => new EventVM
                                                 {
                                                     ForProfile = prof.Select(e.ForProfileId),
-                                                    Done = e.Item.Confirmed.HasValue ? EventDoneStatus.Confirmed : e.Item.Cancelled.HasValue ? EventDoneStatus.Cancelled : EventDoneStatus.Pending,
+                                                    Done = e.Item.Confirmed.HasValue ? EventDoneStatus.Done : e.Item.Cancelled.HasValue ? EventDoneStatus.Cancelled : EventDoneStatus.NotDone,
                                                     ID = e.Item.EventScheduleId,
                                                     TimeText = e.Item.FullDay ? AppResources.WholeDay : e.Item.Time.ToString("HH:mm"),
                                                     Title = e.Item.Title,

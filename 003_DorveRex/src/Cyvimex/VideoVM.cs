@@ -21,8 +21,8 @@ namespace Cyvimex
 		/// Only these reasons count as important and get the full-screen popup on mobile.
 		/// </summary>
 		private static readonly EndCallReason[] importantReasons = new EndCallReason[] {
-			EndCallReason.DeprecatedLocalVideoProvider,
-			EndCallReason.DeprecatedRemoteVideoProvider
+			EndCallReason.LocalVideoProviderDeprecated,
+			EndCallReason.RemoteVideoProviderDeprecated
 		};
 
 		private string contactId;
@@ -208,7 +208,7 @@ namespace Cyvimex
 					return "(" + AppResources.VideoAuthenticationLevel_FaceRecognition + ")";
 				case VideoAuthenticationLevels.EmployeeVerification:
 					return "(" + AppResources.VideoAuthenticationLevel_EmployeeVerification + ")";
-				case VideoAuthenticationLevels.None:
+				case VideoAuthenticationLevels.Exempt:
 				default:
 					return null;
 			}
@@ -391,14 +391,14 @@ namespace Cyvimex
 		/// </summary>
 		private static bool ShouldShowInfo(EndCallReason reason)
 		{
-			return !(reason == EndCallReason.Cancel ||
+			return !(reason == EndCallReason.CallCancelled ||
 				reason == EndCallReason.EmployeeVerificationFailed ||
 				reason == EndCallReason.EmployeeVerificationTimeout ||
 				reason == EndCallReason.WebRtcError ||
 				reason == EndCallReason.SignallingError ||
 				reason == EndCallReason.ConnectionLost ||
 				reason == EndCallReason.IceConnectionFail ||
-				(Configuration.Current.DesktopView && (reason == EndCallReason.FaceVerificationTimeout || reason == EndCallReason.FaceVerificationFailed)));
+				(Configuration.Current.DesktopView && (reason == EndCallReason.AuthenticationFailedTimeout || reason == EndCallReason.AuthenticationFailed)));
 		}
 
 		/// <summary>
@@ -409,22 +409,22 @@ namespace Cyvimex
 		{
 			switch (reason)
 			{
-				case EndCallReason.CallTimeout:
+				case EndCallReason.CallUnanswered:
 					return (Configuration.Current.DisplayOnly || string.IsNullOrEmpty(contactName)) ? string.Empty : String.Format(AppResourcesDisplay.CallUnasweredInfo, contactName);
 				case EndCallReason.CallDeclined:
 					return AppResources.VideoCallRejectDeclined;
-				case EndCallReason.FaceVerificationFailed:
+				case EndCallReason.AuthenticationFailed:
 					return AppResources.VideoCallAuthenticationFailedEndCall;
-				case EndCallReason.FaceVerificationTimeout:
+				case EndCallReason.AuthenticationFailedTimeout:
 					return AppResources.VideoCallAuthenticationTimeoutEndCall;
-				case EndCallReason.DeprecatedRemoteVideoProvider:
+				case EndCallReason.RemoteVideoProviderDeprecated:
 					return Configuration.Current.DesktopView ? AppResourcesDisplay.RemoteVideoProviderDeprecated : AppResources.RemoteVideoProviderDeprecated;
-				case EndCallReason.DeprecatedLocalVideoProvider:
+				case EndCallReason.LocalVideoProviderDeprecated:
 					return Configuration.Current.DesktopView ? AppResourcesDisplay.LocalVideoProviderDeprecated : AppResources.LocalVideoProviderDeprecated;
-				case EndCallReason.AuthImageMissing:
-				case EndCallReason.AuthImageSendFail:
+				case EndCallReason.RemoteRequiredAuthImageIsMissing:
+				case EndCallReason.LocalRequiredAuthImageIsMissing:
 					return AppResourcesDisplay.RequiredAuthImageMissing;
-				case EndCallReason.LocalMediaBlockedOnStart:
+				case EndCallReason.MediaAccessDenied:
 					return Configuration.Current.DisplayOnly ? AppResources.VideoCallRejectDeclined : AppResources.RemoteAccessCameraMicrophoneVideoCalling;
 				default:
 					return string.Empty;

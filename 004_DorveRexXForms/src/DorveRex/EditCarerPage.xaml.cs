@@ -16,10 +16,10 @@ namespace DorveRex
 		{
 			// Matched by property name through reflection, so any binding context exposing
 			// CancelCommand qualifies.
-			if (BindingContext != null && BindingContext.GetType().GetRuntimeProperty(nameof(IEditableViewModel.CancelCommand)) != null)
+			if (BindingContext != null && BindingContext.GetType().GetRuntimeProperty(nameof(Core.EditViewModel<Core.IDBUserService>.CancelCommand)) != null)
 			{
 				PropertyInfo property =
-					BindingContext.GetType().GetRuntimeProperty(nameof(IEditableViewModel.CancelCommand));
+					BindingContext.GetType().GetRuntimeProperty(nameof(Core.EditViewModel<Core.IDBUserService>.CancelCommand));
 				ICommand cancelCommand = (ICommand)property.GetValue(BindingContext);
 					
 				if (cancelCommand.CanExecute(null))

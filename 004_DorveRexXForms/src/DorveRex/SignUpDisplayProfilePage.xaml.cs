@@ -30,14 +30,14 @@ namespace DorveRex
 
             // Phones are held in portrait while this page is shown; OnDisappearing restores the
             // default orientation under the same check, so both must change together.
-            if(DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.Phone)
+            if(DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.CompactScreen)
                 DorveRex.Core.Dependentor.ScreenControl.GlobalInstance.SetPotraitOrientation();
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.Phone)
+            if (DorveRex.Core.Configuration.Current.CurrentScreenSize == DorveRex.Core.Configuration.ScreenSize.CompactScreen)
                 DorveRex.Core.Dependentor.ScreenControl.GlobalInstance.SetDefaultOrientation();
         }
 

@@ -24,7 +24,7 @@ namespace DorveRex
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Small)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.CompactScreen)
             {
                 ScreenControl.GlobalInstance.SetPotraitOrientation();
             }
@@ -33,7 +33,7 @@ namespace DorveRex
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.Small)
+            if (Core.Configuration.Current.CurrentScreenSize == Core.Configuration.ScreenSize.CompactScreen)
             {
                 // Restores default orientation on leaving, so the portrait lock set in OnAppearing
                 // applies only while this page is shown on small screens.

@@ -1079,7 +1079,7 @@ namespace DorveRex
 
         public async Task<DismissModifiedDataActionType> DissmisCurrentPageWithConfirmSheet()
         {
-            DismissModifiedDataActionType action = DismissModifiedDataActionType.None;
+            DismissModifiedDataActionType action = DismissModifiedDataActionType.Stay;
             if (navi != null)
             {
                 string result = await navi.CurrentPage.DisplayActionSheet(
@@ -1087,11 +1087,11 @@ namespace DorveRex
                     AppResources.Stay, null,
                     AppResources.Save, AppResources.LeaveThePage);
                 // The choice is matched on the button text, so the button labels must stay
-                // distinct. Cancelling or dismissing the sheet returns None, and choosing Save
+                // distinct. Cancelling or dismissing the sheet returns Stay, and choosing Save
                 // does not pop the page.
                 if (result == AppResources.LeaveThePage)
                 {
-                    action = DismissModifiedDataActionType.Dissmiss;
+                    action = DismissModifiedDataActionType.Leave;
                     DissmisCurrentPage();
                 }
                 else if (result == AppResources.Save)
@@ -1422,13 +1422,13 @@ namespace DorveRex
 
         public INotifyPageStateChanged CreateProfileVideoCallAuthPage(VideoAuthenticationLevels? authLevel)
         {
-            // With no level given, the standard authorization page is used. Only QR login picks
-            // the external page.
+            // With no level given, the standard authorization page is used. Only Level4, the
+            // external login, picks the external page.
             if (authLevel == null)
                 return new XForms.ProfileVideoCallAuthPage();
             switch (authLevel.Value)
             {
-                case VideoAuthenticationLevels.QRLogin:
+                case VideoAuthenticationLevels.Level4:
                     return new XForms.ProfileVideoCallAuthExternalPage();
                 default:
                     return new XForms.ProfileVideoCallAuthPage();

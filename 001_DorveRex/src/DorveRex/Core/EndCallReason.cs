@@ -25,5 +25,11 @@ namespace DorveRex.Core
         RemoteRejectNoPermission,
         IncompatibleVideoProvider,
         RemoteVideoProviderUnavailable,
+        EmployeeVerificationFailed,
+        EmployeeVerificationTimeout,
+        WebRtcError,
+        SignallingError,
+        ConnectionLost,
+        IceConnectionFail,
     }
 }

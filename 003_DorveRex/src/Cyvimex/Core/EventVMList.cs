@@ -157,11 +157,11 @@ namespace Cyvimex.Core
             var confirmationRequested = ConfirmationRequested;
             if(ProfilesEventStatus.Any(p => !p.Confirmed && !p.Cancelled))
             {
-                return confirmationRequested && overDue ? EventDoneStatus.OverDue : EventDoneStatus.Planned;
+                return confirmationRequested && overDue ? EventDoneStatus.NotDoneWithConfirmation : EventDoneStatus.NotDone;
             }
             // Falls back to Planned when no profile is pending, not all cancelled and none
             // confirmed.
-            return ProfilesEventStatus.All(p => p.Cancelled) ? EventDoneStatus.Cancelled : ProfilesEventStatus.Any(p => p.Confirmed) ? EventDoneStatus.Confirmed : EventDoneStatus.Planned;
+            return ProfilesEventStatus.All(p => p.Cancelled) ? EventDoneStatus.Cancelled : ProfilesEventStatus.Any(p => p.Confirmed) ? EventDoneStatus.Done : EventDoneStatus.NotDone;
             
         }
     }

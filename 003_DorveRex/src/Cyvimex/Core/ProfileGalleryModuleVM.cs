@@ -497,7 +497,7 @@ namespace Cyvimex.Core
                     // used.
                     if (profileModel.PhotoGalleryTransitionInterval == 0)
                     {
-                        profileModel.PhotoGalleryTransitionInterval = JaltaLin.Contracts.ProfileContract.PhotoTransitionInterval.Medium_5S;
+                        profileModel.ProfileModel.PhotoGalleryTransitionInterval = JaltaLin.Contracts.ProfileContract.PhotoTransitionInterval.Medium_5S;
                     }
                     NotifyPropertyChanged("IsPhotoTittleAtBottom");
                 }

@@ -1067,7 +1067,7 @@ namespace DorveRex.Core
             }
 			// check the need for authenctication pic
 			if(profile != null && profile.VideoCallNeedsAuthentication && !profile.HasAuthImage &&
-				(profile.VideoAuthenticationLevel ?? profile.OrganizationVideoAuthenticationLevel) == VideoAuthenticationLevels.OnceInitial)
+				(profile.VideoAuthenticationLevel ?? profile.OrganizationVideoAuthenticationLevel) == VideoAuthenticationLevels.FaceRecognition)
             {
 				// not OTG capable device will not be able to handle this
 				Dependentor.UserDialogs.GlobalInstance.HideLoading();

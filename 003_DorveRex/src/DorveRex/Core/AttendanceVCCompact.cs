@@ -733,7 +733,7 @@ namespace DorveRex.Core
 
 			var communicationLogVC = new CommunicationLogVC(screen => this.viewLoader.NavigateTo(this.viewLoader.EnvelopeViewInPage(screen, true)), this.viewLoader, this.dbService.SelectProfile(profileId).AsMultiProfile());
 			var selectedProfile = new SingleProfile(new ProfileModel() { Id = profileId });
-			communicationLogVC.InitializeScreen(selectedProfile, canDelete: true, this.dbService.UserId);
+			communicationLogVC.InitializeScreen(selectedProfile, writeAccess: true, this.dbService.UserId);
 		}
 
 		/// <summary>

@@ -73,7 +73,7 @@ namespace DorveRex.Core
 
         private void Model_WebpageLinkClicked(object sender, string e)
         {
-            Utility.WebUrlNavigator.NavigateToLink(e);
+            Utility.WebUrlNavigator.NavigateToLink(e, viewLoader, null, () => viewLoader.DissmisCurrentPage());
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace DorveRex.Core
 
                         // ProfileId is assumed set once the save has finished; Value throws if it
                         // is null.
-                        ApplicationController.Instance.SetDesktopView(dbService, model.ProfileId.Value);
+                        ApplicationController.Instance.SetDesktopView(dbService, model.ProfileId.Value, false);
                     });
                 };
                 await model.InitializeRequiredProperties();
@@ -171,7 +171,7 @@ namespace DorveRex.Core
 
                 if (Configuration.Current.DisplayOnly)
                 {
-                    ApplicationController.Instance.SetDesktopView(dbService, model.ProfileId.Value).ContinueWith((t) =>
+                    ApplicationController.Instance.SetDesktopView(dbService, model.ProfileId.Value, false).ContinueWith((t) =>
                     {
 
                     });

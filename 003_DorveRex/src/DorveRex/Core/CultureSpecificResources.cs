@@ -10,7 +10,7 @@ namespace DorveRex.Core
     /// </summary>
     public abstract class CultureSpecificResources
     {
-        public enum ModificationRule {WeekDayValidTo, MonthOf, WeekOfMonth, WeekDayForToday, WeekDayForTomorrow, WeekDayForYesterday, WeekDayExceptYesterdayTodayTomorrow };
+        public enum ModificationRule {WeekDayValidTo, MonthOf, WeekOfMonth, WeekDayForToday, WeekDayForTomorrow, WeekDayForYesterday, WeekDayExceptYesterdayTodayTomorrow, AfterNounAccusativeSingular };
 
         /// <summary>
         /// Filled only by subclasses that need special forms. Here it may stay null.

@@ -38,5 +38,13 @@ namespace DorveRex.Core
         {
             return DateTime.SpecifyKind(utcDate, DateTimeKind.Utc).ToLocalTime();
         }
+
+        /// <summary>
+        /// Same wall-clock ticks with Kind Unspecified, so the value is sent as written.
+        /// </summary>
+        public static DateTime ToUnspecifiedUTC(this DateTime dt)
+        {
+            return DateTime.SpecifyKind(dt, DateTimeKind.Unspecified);
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace DorveRex.Core
 					// Re-evaluates CanExecute so the button greys out once goingBack is set.
 					model.CancelCommand?.CanActionInvalid();
 				}
-			},canActionValidation: p => !goingBack);
+			},canAction: p => !goingBack);
 			//Info screen model cancel commad (different from the base screen, if the info screen is visible and cancel is triggered)
 			model.CancelInfoScreenCommand = new Cyvimex.Command(p =>
 			{
@@ -62,7 +62,7 @@ namespace DorveRex.Core
 					CloseCurrentPage();
 					model.CancelInfoScreenCommand?.CanActionInvalid();
 				}
-			}, canActionValidation: p => !goingBackFromInfoScreen);
+			}, canAction: p => !goingBackFromInfoScreen);
 			model.ToolbarMoreSelected += Model_ToolbarMoreSelected;
 			model.AddPhotoSelected += AddPhotoSelected;
 			model.AddPGalleryPhotoSelected += AddGalleryPhotoSelected;
@@ -250,7 +250,7 @@ namespace DorveRex.Core
 
 		private async void AddPhotoSelected(object sender, System.Action<ImageSrcVM> completeAction)
 		{
-			var res = viewLoader.ShowActionSheetDialog(AppResources.Photos, AppResources.Cancel, null, AppResources.AddFromCamera, AppResources.AddFromGallery);
+			var res = viewLoader.ShowActionSheetDialog(AppResources.Photos, AppResources.Cancel, null, new[] { AppResources.AddFromCamera, AppResources.AddFromGallery });
 			await res;
 			if (res.Result == AppResources.AddFromCamera)
 			{

@@ -306,7 +306,7 @@ namespace DorveRex.Core
 				EventScheduleId = visit.EventScheduleId,
 				Guests = visit.Users != null ? string.Join(", ", visit.Users) : AppResources.NoGuestsAssigned,
 				Remarks = visit.Remarks,
-				Signed = visit.Confirmed ? EventDoneStatus.WasDone : EventDoneStatus.NotYetSubmitted
+				Signed = visit.Confirmed ? EventDoneStatus.Done : EventDoneStatus.NotDone
 			};
 
 			return newEntry;

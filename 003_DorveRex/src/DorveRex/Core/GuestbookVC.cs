@@ -189,12 +189,12 @@ namespace DorveRex.Core
 
 			Dependentor.UserDialogs.GlobalInstance.PromptNameAsync
 			   (
-				   text: null,
+				   message: null,
 				   title: AppResources.AddGuestToList,
 				   okText: AppResourcesDisplay._OK,
 				   cancelText: AppResources.Cancel,
 				   placeholder: AppResources.Name,
-				   cancellationToken: cancellationToken
+				   cancelToken: cancellationToken
 				).ContinueWith(task =>
 				{
 						// A cancelled or faulted prompt skips the callback; only a confirmed

@@ -34,6 +34,7 @@ namespace DorveRex.Core
                 case ModificationRule.WeekDayForToday:
                 case ModificationRule.WeekDayForTomorrow:
                 case ModificationRule.WeekDayForYesterday:
+                case ModificationRule.AfterNounAccusativeSingular:
                     weekDays.TryGetValue(day, out result);
                     break;
                 case ModificationRule.WeekDayExceptYesterdayTodayTomorrow:

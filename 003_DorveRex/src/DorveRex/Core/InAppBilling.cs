@@ -32,8 +32,8 @@ namespace DorveRex.Core
         {
             // Any platform other than Android or iOS maps to the zero enum value, so
             // ValidatePurchase then sends no Data at all.
-            this.platformGatewayType = DeviceInfo.Platform == DevicePlatform.Android ? GatewayTypes.GooglePlay :
-                                             DeviceInfo.Platform == DevicePlatform.iOS ? GatewayTypes.Apple :
+            this.platformGatewayType = Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android ? GatewayTypes.GooglePlay :
+                                             Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS ? GatewayTypes.Apple :
                                              (GatewayTypes)0;
         }
 
@@ -50,8 +50,8 @@ namespace DorveRex.Core
             // An explicit gateway type always wins, so a server-side caller can ask for the other
             // store's link whatever device it runs on.
             var type = (GatewayTypes)(appStoreType ??
-                            (DeviceInfo.Platform == DevicePlatform.Android ? GatewayTypes.GooglePlay :
-                                                                     DeviceInfo.Platform == DevicePlatform.iOS ? GatewayTypes.Apple :
+                            (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android ? GatewayTypes.GooglePlay :
+                                                                     Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS ? GatewayTypes.Apple :
                                                                      (GatewayTypes)0));
             switch (type)
             {
@@ -83,7 +83,7 @@ namespace DorveRex.Core
         public bool AllowedToMakePayments()
         {
             // UWP is excluded even when the plugin reports itself as supported.
-            return DevicePlatform.UWP != DeviceInfo.Platform && CrossInAppBilling.IsSupported;
+            return DevicePlatform.UWP != Xamarin.Essentials.DeviceInfo.Platform && CrossInAppBilling.IsSupported;
         }
 
         /// <inheritdoc />
@@ -123,7 +123,7 @@ namespace DorveRex.Core
         {
             // iOS has no purchase token to report, so callers get null here instead of the stored
             // purchase id.
-            if (DevicePlatform.iOS == DeviceInfo.Platform)
+            if (DevicePlatform.iOS == Xamarin.Essentials.DeviceInfo.Platform)
             {
                 return null;
             }

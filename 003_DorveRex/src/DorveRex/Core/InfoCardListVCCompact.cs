@@ -43,7 +43,7 @@ namespace DorveRex.Core
                     cancelling = true;
                     // CanActionInvalid is called after every flag change so the bound control
                     // re-reads CanExecute.
-                    model.CancelCommand?.CanActionInvalid();
+                    (model.CancelCommand as Command)?.CanActionInvalid();
 
                     if (model.Modified)
                     {
@@ -51,7 +51,7 @@ namespace DorveRex.Core
                         // The flag is cleared after the confirm dialog, so cancelling can run
                         // again if the user chose to stay.
                         cancelling = false;
-                        model.CancelCommand?.CanActionInvalid();
+                        (model.CancelCommand as Command)?.CanActionInvalid();
                     }
                     else
                         viewLoader.DissmisCurrentPage();

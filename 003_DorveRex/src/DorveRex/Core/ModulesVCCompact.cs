@@ -311,7 +311,7 @@ namespace DorveRex.Core
                 return;
 
             model.QuickAddActionViewVisible = false;
-            ShowProfileCalendar(model.Profile, null, e.Parameter?.EventType == EventTypes.Call ? QuickAddActionType.AddReminderCall : QuickAddActionType.AddReminder);
+            ShowProfileCalendar(model.Profile, null, e.Parameter?.EventType == EventTypes.Call ? QuickAddActionType.AddCallEvent : QuickAddActionType.AddEvent);
         }
 
         private void Model_ShowCommLogClicked(object sender, ProfileEventArgs e)
@@ -510,7 +510,7 @@ namespace DorveRex.Core
 
                 entryModel.Initialize(permission, extPermission);
                 entryModel.SaveCompleted += (s, arg) => {
-                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.PopToPage(modulesScreen));
+                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.PopToPage(modulesScreen, false));
                 };
                 bool cancelling = false;
                 entryModel.CancelCommand = new Command(p => {
@@ -541,7 +541,7 @@ namespace DorveRex.Core
             Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 VideoVC vc = new VideoVC(viewLoader, dbService);
-                vc.InitializeScreen(false, dbService.UserId, model.Profile.VideoAccount, model.Profile.Name).ContinueWith(tt =>
+                vc.InitializeScreen(false, dbService.UserId, model.Profile.VideoAccount, model.Profile.Name, null).ContinueWith(tt =>
                 {
                     
                 });

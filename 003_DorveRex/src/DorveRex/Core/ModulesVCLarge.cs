@@ -657,7 +657,7 @@ namespace DorveRex.Core
             Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => {
                 var model = new VideoVC(viewLoader, dbService);
                 string profileName = modulesVM.Profile.ShortName;
-                model.InitializeScreen(false, dbService.UserId, modulesVM.Profile.VideoAccount, profileName).ContinueWith(tt => { 
+                model.InitializeScreen(false, dbService.UserId, modulesVM.Profile.VideoAccount, profileName, null).ContinueWith(tt => { 
                 });
             });
         }

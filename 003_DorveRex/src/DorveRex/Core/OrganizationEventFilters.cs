@@ -9,7 +9,7 @@ namespace DorveRex.Core
 {
     public class OrganizationEventFilters : ProfileEventFilters
     {
-        public OrganizationEventFilters(IDBUserService dbService) : base(dBService: dbService)
+        public OrganizationEventFilters(IDBUserService dbService) : base(dbService: dbService)
         {
         }
 

@@ -544,7 +544,7 @@ namespace DorveRex.Core
 
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
-                string timeFormat = Dependentor.DateTimeSettings.GlobalInstance.Is24HTimeFormat() ? DorveRex.Core.Business.DateTimeFormatter.Get24hTime : DorveRex.Core.Business.DateTimeFormatter.Get12hTimeAP;
+                string timeFormat = Dependentor.DateTimeSettings.GlobalInstance.Is24HTimeFormat() ? DorveRex.Core.DateTimeFormatter.Get24hTime : DorveRex.Core.DateTimeFormatter.Get12hTimeAP;
 
                 // Grouping events sort before ordinary events that share their start time, because
                 // !GroupingEvent is false for them. CalculateGrouping attaches each event to the
@@ -582,7 +582,7 @@ namespace DorveRex.Core
                             Description = ev.Item.Description,
                             InfoVisible = ev.Item.InfoCardId != null && Profile != null ? Profile.InfoCards : false,
                             ExtendedTimeText = CultureResources.Instance.Resources.GetDayOfWeekForRule(CultureSpecificResources.ModificationRule.AfterNounAccusativeSingular, ev.Item.Time.DayOfWeek, true) + ", " + ev.Item.Time.ToString(CultureSettings.IsIcelandic ? "d. MMMM" : "dd MMMM", CultureSettings.CurrentCulture),
-                            ImageSrc = ev.Item.EventImageId != null ? ImageUtility.GlobalInstance.ImageSourceFromStream(() => (((dbService as IDBUserService).SelectProfile(ev.ForProfileId) as IDBUserService).GetEventImageDataAsync(ev.Item.EventImageId.Value).Result)) : ImageUtility.GlobalInstance.ImageSourceFromResourceFile(ev.Item.EventTypeValue == (int)EventTypeEnum.Call ? Constants.DefaultCallEventImage : Constants.DefaultGeneralEventImage),
+                            ImageSrc = ev.Item.EventImageId != null ? ImageUtility.GlobalInstance.ImageSourceFromStream(() => (((dbService as IDBUserService).SelectProfile(ev.ForProfileId) as IDBUserService).GetEventImageDataAsync(ev.Item.EventImageId.Value).Result)) : ImageUtility.GlobalInstance.ImageSourceFromResourceFile(ev.Item.EventTypeValue == (int)EventTypes.Call ? Constants.DefaultCallEventImage : Constants.DefaultGeneralEventImage),
                             InfoCardId = ev.Item.InfoCardId,
                             Special = ev.Item.Special,
                             TasksVisible = ev.Item.HasTasks,

@@ -131,7 +131,7 @@ namespace DorveRex.Core
                 switch (screen)
                 {
                     case Screen.Week:
-                        model = new WeeklyProfileScrollableVM(dbService, uiThreadRunner, new Timer(), DateTime.Now, noNavBar: true, modulesBarVM: null); //Timer to be used to show current time on the screen
+                        model = new WeeklyProfileScrollableVM(dbService, uiThreadRunner, new Timer(), DateTime.Now, runningAsMainDisplayView: true, modulesBar: null); //Timer to be used to show current time on the screen
                         break;
                     case Screen.Month:
                         model = new MonthlyProfileVM(dbService, uiThreadRunner, new Timer()); //Timer to be used to show current time on the screen
@@ -378,7 +378,7 @@ namespace DorveRex.Core
                     }
                     else
                     {
-                        ApplicationController.Instance.Logout(dbService, clearFiles: true, downloadUpdatedData: false)
+                        ApplicationController.Instance.Logout(dbService, deleteLocalDBFile: true)
                             .ContinueWith(t =>
                             {
                             });
@@ -1434,7 +1434,7 @@ namespace DorveRex.Core
         {
             Dependentor.UserDialogs.GlobalInstance.ShowLoading();
             model.Active = false;
-            ApplicationController.Instance.LogoutDeviceUser(dbService, clearQuickAddDefaultCheckboxes: false, downloadUpdatedData: true).ContinueWith(t =>
+            ApplicationController.Instance.LogoutDeviceUser(dbService, false).ContinueWith(t =>
             {
                 Configuration.Current.ProfileWizardCompleted = true;
                 Dependentor.UserDialogs.GlobalInstance.HideLoading();

@@ -295,10 +295,10 @@ namespace DorveRex.Core
                     // Updates the parent event, then refreshes its command states and each row's
                     // Confirmed/Cancelled bindings so the list shows the saved values.
                     this.eventVM.SetDoneStatus(doneStatus.Value);
-                    this.eventVM.DoneCommand.CanActionInvalid();
-                    this.eventVM.NotDoneCommand.CanActionInvalid();
-                    this.eventVM.CancelEventCommand.CanActionInvalid();
-                    this.eventVM.ActivateEventCommand.CanActionInvalid();
+                    ((Command)this.eventVM.DoneCommand).CanActionInvalid();
+                    ((Command)this.eventVM.NotDoneCommand).CanActionInvalid();
+                    ((Command)this.eventVM.CancelEventCommand).CanActionInvalid();
+                    ((Command)this.eventVM.ActivateEventCommand).CanActionInvalid();
                     foreach (var es in this.eventVM.ProfilesEventStatus)
                     {
                         es.NotifyPropertyChanged("Confirmed");

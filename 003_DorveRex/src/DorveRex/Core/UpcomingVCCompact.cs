@@ -137,7 +137,7 @@ namespace DorveRex.Core
         private void ShowEventTasks(object sender, EventVMList e)
         {
             var controller = new EventTasksVC(viewLoader, dbService);
-            controller.InitializeScreen(e);
+            controller.InitializeScreen(e, e.ForProfile?.ID.SingleId);
         }
 
         private void ShowEventStatusPage(object sender, OrganizationEventVMList e)

@@ -39,7 +39,7 @@ namespace DorveRex.Core
 				// awaits, finishes.
 				using (videoService.PauseProcessing()) {
 					// With autoAnswer the IncomingCall check is skipped entirely.
-					if (autoAnswer || (videoService.IncomingCall(dbService, incomingCallParams) == IncomingCallResult.Success)) {
+					if (autoAnswer || (videoService.IncomingCall(dbService, incomingCallParams) == IncomingCallResult.NewIncomingCall)) {
 						// ConfigureAwait(false) means the rest of this handler may continue off
 						// the main thread.
 						string callerName = incomingCallParams.FromUserName ?? await dbService.GetCallerNameAsync(incomingCallParams.ToUserId, incomingCallParams.FromVideoAccount).ConfigureAwait(false);
@@ -66,11 +66,11 @@ namespace DorveRex.Core
 									await videoVC.InitializeScreen(true,
 										incomingCallParams.ToUserId,
 										incomingCallParams.FromVideoAccount,
-										callerName,
-										authenticationLevelRemote: incomingCallParams.RequiredAuthenticationLevelRemote,
-										fromDisplayScreen: Configuration.Current.DesktopView,
+										callerName, null,
+										expectedRemoteVideoAuthenticationLevel: incomingCallParams.RequiredAuthenticationLevelRemote,
+										startedFromDispayScreen: Configuration.Current.DesktopView,
 										autoAnswer: autoAnswer,
-										logger: logger);
+										extLogger: logger);
 
 									WindowTimeoutController.Current.AddTimeout(new Timeout(TimeSpan.FromSeconds(0), () => {
 									}));
@@ -93,9 +93,9 @@ namespace DorveRex.Core
 								await videoVC.InitializeScreen(true,
 									incomingCallParams.ToUserId,
 									incomingCallParams.FromVideoAccount,
-									callerName,
-									authenticationLevelRemote: incomingCallParams.RequiredAuthenticationLevelRemote,
-									fromDisplayScreen: Configuration.Current.DesktopView,
+									callerName, null,
+									expectedRemoteVideoAuthenticationLevel: incomingCallParams.RequiredAuthenticationLevelRemote,
+									startedFromDispayScreen: Configuration.Current.DesktopView,
 									autoAnswer: autoAnswer);
 							} catch (Exception e) {
 								logger.LogError($"VideoController, failed to initialize video page for carer view, error: {e.Message}");
@@ -123,8 +123,8 @@ namespace DorveRex.Core
 					await videoVC.InitializeScreen(false,
 					   myVideoUserId,
 					   contactId,
-					   calleeName,
-					   fromDisplayScreen: Configuration.Current.DesktopView,
+					   calleeName, null,
+					   startedFromDispayScreen: Configuration.Current.DesktopView,
 					   autoAnswer: autoDial);
 				});
 			}

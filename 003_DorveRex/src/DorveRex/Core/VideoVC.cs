@@ -159,7 +159,7 @@ namespace DorveRex.Core
 
         private void OnAuthenticationFinished(AuthenticationResult result)
         {
-            if (result == AuthenticationResult.Passed)
+            if (result == AuthenticationResult.Success)
             {
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {

@@ -511,7 +511,7 @@ namespace DorveRex.Core
                     // Any status other than Done or Cancelled maps to Unset.
                     ev.Done = done == EventStatuses.Done ? EventDoneStatus.Done
                                 : (done == EventStatuses.Cancelled ? EventDoneStatus.Cancelled
-                                    : EventDoneStatus.Unset);
+                                    : EventDoneStatus.NotDone);
                     
                     // A change to one member can alter its group's status, so the group is
                     // refreshed here.

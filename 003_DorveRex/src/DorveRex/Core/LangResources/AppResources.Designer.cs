@@ -1560,6 +1560,15 @@ namespace DorveRex.Core {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Dim the screen.
+        /// </summary>
+        public static string DimTheScreen {
+            get {
+                return ResourceManager.GetString("DimTheScreen", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Display code.
         /// </summary>
         public static string DisplayCode {
@@ -2078,6 +2087,15 @@ namespace DorveRex.Core {
         public static string EventDetailsInformation {
             get {
                 return ResourceManager.GetString("EventDetailsInformation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This event has tasks; they are shared too..
+        /// </summary>
+        public static string EventHasTasksSharedInfo {
+            get {
+                return ResourceManager.GetString("EventHasTasksSharedInfo", resourceCulture);
             }
         }
         
@@ -3149,6 +3167,15 @@ namespace DorveRex.Core {
         public static string JournalTag {
             get {
                 return ResourceManager.GetString("JournalTag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep the screen on.
+        /// </summary>
+        public static string KeepScreenOn {
+            get {
+                return ResourceManager.GetString("KeepScreenOn", resourceCulture);
             }
         }
         
@@ -5214,11 +5241,29 @@ namespace DorveRex.Core {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Show photo.
+        /// </summary>
+        public static string ShowPhoto {
+            get {
+                return ResourceManager.GetString("ShowPhoto", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Show PIN.
         /// </summary>
         public static string ShowPIN {
             get {
                 return ResourceManager.GetString("ShowPIN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show weather info on the main screen.
+        /// </summary>
+        public static string ShowWeatherInfoOnMainScreen {
+            get {
+                return ResourceManager.GetString("ShowWeatherInfoOnMainScreen", resourceCulture);
             }
         }
         

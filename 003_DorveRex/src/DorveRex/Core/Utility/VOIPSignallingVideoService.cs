@@ -42,13 +42,13 @@ namespace DorveRex.Core.Utility
                 var res = base.IncomingCall(dbService, incomingCallParams);
                 // Only successful notification-driven calls are handed to the native UI. Because
                 // res must be Success here, the declined argument is always false.
-                if (res == IncomingCallResult.Success 
+                if (res == IncomingCallResult.NewIncomingCall 
                     && incomingCallParams.IsNotification)
                 {
                     // The provider keys everything by this id, so it must be set before
                     // RequestIncomingCall.
                     incomingCallParams.InternalCallId = CurrentCallDescriptor.InternalCallId.ToString();
-                    voipProvider.RequestIncomingCall(dbService, incomingCallParams, res == IncomingCallResult.Declined);
+                    voipProvider.RequestIncomingCall(dbService, incomingCallParams, res == IncomingCallResult.AnotherCallOngoing);
                 }
                 return res;
             }
