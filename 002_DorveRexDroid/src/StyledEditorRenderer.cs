@@ -93,24 +93,24 @@ namespace DorveRex.Droid
         {
             switch (returnKey)
             {
-                case StyledEditor.ReturnKeyType.COMPLETE:
+                case StyledEditor.ReturnKeyType.Send:
                     Control.InputType = Control.InputType & ~InputTypes.TextFlagMultiLine;
                     Control.ImeOptions = global::Android.Views.InputMethods.ImeAction.Done;
                     break;
-                case StyledEditor.ReturnKeyType.SEARCH:
+                case StyledEditor.ReturnKeyType.Search:
                     Control.InputType = Control.InputType & ~InputTypes.TextFlagMultiLine;
                     Control.ImeOptions = global::Android.Views.InputMethods.ImeAction.Search;
                     break;
                 // DONE maps to Go and GO to Send, so the action does not follow the enum name.
-                case StyledEditor.ReturnKeyType.DONE:
+                case StyledEditor.ReturnKeyType.Done:
                     Control.InputType = Control.InputType & ~InputTypes.TextFlagMultiLine;
                     Control.ImeOptions = global::Android.Views.InputMethods.ImeAction.Go;
                     break;
-                case StyledEditor.ReturnKeyType.NEXT:
+                case StyledEditor.ReturnKeyType.Next:
                     Control.InputType = Control.InputType & ~InputTypes.TextFlagMultiLine;
                     Control.ImeOptions = global::Android.Views.InputMethods.ImeAction.Next;
                     break;
-                case StyledEditor.ReturnKeyType.GO:
+                case StyledEditor.ReturnKeyType.Go:
                     Control.InputType = Control.InputType & ~InputTypes.TextFlagMultiLine;
                     Control.ImeOptions = global::Android.Views.InputMethods.ImeAction.Send;
                     break;

@@ -51,6 +51,19 @@ namespace DorveRex.XForms
             set => SetValue(NormalizedSizeProperty, value);
         }
 
+        /// <summary>
+        /// Zero keeps the circle; above zero the image is clipped to a rectangle with corners of
+        /// this radius.
+        /// </summary>
+        public static readonly BindableProperty CornerRadiusProperty =
+            BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(CircleImage), 0.0f);
+
+        public float CornerRadius
+        {
+            get => (float)GetValue(CornerRadiusProperty);
+            set => SetValue(CornerRadiusProperty, value);
+        }
+
         public CircleImage()
         {
             Aspect = Aspect.AspectFill;
@@ -81,6 +94,11 @@ namespace DorveRex.XForms
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
+            if (CornerRadius > 0)
+            {
+                Clip = new RoundRectangleGeometry(new CornerRadius(CornerRadius), new Xamarin.Forms.Rectangle(0, 0, width, height));
+                return;
+            }
             double radius = System.Math.Min(width, height) / 2;
             Clip = new EllipseGeometry(new Point(width / 2, height / 2), radius, radius);
         }
