@@ -29,6 +29,7 @@ namespace AndroidHost
         public static int Main(string[] args)
         {
             int port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
+            if (args.Contains("--trace")) Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
             backend = StartBackend(port);
             var url = $"http://127.0.0.1:{port}/";
             var prefs = Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0);

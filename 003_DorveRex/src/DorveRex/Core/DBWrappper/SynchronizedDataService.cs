@@ -149,6 +149,15 @@ namespace DorveRex.Core.DBWrappper
         }
 
         /// <summary>
+        /// A row the app has written locally is marked modified, so the Synchronizer sends it on.
+        /// </summary>
+        private async Task Changed<T>(Task write, Guid id) where T : ISynchronizable
+        {
+            await write;
+            await local.UpdateSyncInfo<T>(id, true);
+        }
+
+        /// <summary>
         /// Brings a change just made on the server into the local database.
         /// </summary>
         private Task Pull()
@@ -396,9 +405,9 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<ScreenMessageModel> GetScreenMessageDetailsAsync(Guid screenMessageId) => await (await ProfileHeld() ? local.GetScreenMessageDetailsAsync(screenMessageId) : remote.GetScreenMessageDetailsAsync(screenMessageId));
 
-        public async Task InsertScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? local.InsertScreenMessageAsync(screenMessageContract) : remote.InsertScreenMessageAsync(screenMessageContract));
+        public async Task InsertScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.InsertScreenMessageAsync(screenMessageContract), screenMessageContract.Id) : remote.InsertScreenMessageAsync(screenMessageContract));
 
-        public async Task UpdateScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? local.UpdateScreenMessageAsync(screenMessageContract) : remote.UpdateScreenMessageAsync(screenMessageContract));
+        public async Task UpdateScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.UpdateScreenMessageAsync(screenMessageContract), screenMessageContract.Id) : remote.UpdateScreenMessageAsync(screenMessageContract));
 
         public async Task DeleteScreenMessageAsync(Guid screenMessageId) => await (await ProfileHeld() ? local.DeleteScreenMessageAsync(screenMessageId) : remote.DeleteScreenMessageAsync(screenMessageId));
 

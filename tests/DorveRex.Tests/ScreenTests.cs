@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Cyvimex;
+using Cyvimex.Core;
+using DorveRex.Core;
+using DorveRex.Core.DBWrappper;
+using DorveRex.Core.LocalModel;
+using JaltaLin.Contracts;
+using Xunit;
+
+namespace DorveRex.Tests
+{
+    /// <summary>
+    /// The screens' jobs through their view models, made as the view controllers make them, on the
+    /// data service of a carer who signed up and in through the app's own code, with a profile kept
+    /// in the local database as the app keeps the open profile.
+    /// </summary>
+    public class ScreenTests
+    {
+        const string Password = "Secret12!";
+        static readonly Action<Action> OnMainThread = a => Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(a);
+
+        IDBUserService user;
+        IDBMultiProfileService service;
+        SingleProfile profile;
+
+        /// <summary>
+        /// Sign-up, sign-in (LoginVM's call), the profile as CreateProfileVM stores it, then the
+        /// profile opened and synced as ApplicationController does before showing its screens.
+        /// </summary>
+        async Task SignInWithProfile()
+        {
+            _ = AppHost.Activity;
+            var email = $"screens-{Guid.NewGuid():N}@example.test";
+            var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            await login.RegisterUser(email, Password, "Carer", null, "en-GB", null);
+            user = await login.AuthenticateUserAsync(email, Password, null, null);
+            var created = ProfileModel.CreateDefault("Gran", false, null);
+            await user.CreateProfileForCurrentUser(created, "Carer", "en");
+            await user.SelectProfile(created.Id).InsertProfileViewAsync(ProfileViewModel.CreateDefault(created.Id, null, "en-gb"));
+            service = user.SelectProfile(new SingleProfileID(created.Id));
+            ProfileModel model = null;
+            for (var until = DateTime.UtcNow.AddSeconds(15); model?.LastSynced == null; await Task.Delay(50))
+            {
+                Assert.True(DateTime.UtcNow < until, "the profile was not synced");
+                await ((IDBSynchronizable)service).ForceSync();
+                model = await user.GetProfileAsync(created.Id);
+            }
+            profile = new SingleProfile(model);
+        }
+
+        /// <summary>
+        /// Makes the edit and taps Save on the main thread, then waits for the model to report it saved.
+        /// </summary>
+        static void Saved(EditViewModel<IDBSingleProfileService> model, Action edit)
+        {
+            var saved = false;
+            model.SaveCompleted += (s, e) => saved = true;
+            OnMain(() =>
+            {
+                edit();
+                Assert.True(model.SaveCommand.CanExecute(null));
+                model.SaveCommand.Execute(null);
+            });
+            AppHost.WaitFor(() => saved);
+        }
+
+        static void OnMain(Action action) => AppHost.OnMain(() => { action(); return 0; });
+
+        static void Run(System.Windows.Input.ICommand command) => OnMain(() => command.Execute(null));
+
+        /// <summary>
+        /// The event details screen as EventDetailsVCCompact opens it from the calendar's day.
+        /// </summary>
+        ProfileEventDetailsVM EventDetails(EventVM ev, DateTime day) => AppHost.OnMain(() =>
+            new ProfileEventDetailsVM(profile, OnMainThread, ev, day, service.SelectProfile(profile), ApplicationController.viewLoader));
+
+        /// <summary>
+        /// The calendar as ProfileCalendarVCCompact opens it on a day, once its page has appeared.
+        /// </summary>
+        ProfileCalendarVM Calendar(DateTime day)
+        {
+            var calendar = AppHost.OnMain(() => new ProfileCalendarVM(service, profile) { ListingDate = day });
+            OnMain(calendar.RefreshModel);
+            AppHost.WaitFor(() => calendar.Events != null);
+            return calendar;
+        }
+
+        List<EventVMList> EventsOn(DateTime day)
+        {
+            var calendar = Calendar(day);
+            return AppHost.OnMain(() => calendar.Events.ToList());
+        }
+
+        /// <summary>
+        /// A new event at 10:00 on the day, from the details screen the calendar's Add opens.
+        /// </summary>
+        void AddEvent(DateTime day, string title)
+        {
+            var details = EventDetails(new EventVM { ID = Guid.Empty }, day);
+            Saved(details, () =>
+            {
+                details.EventTitle = title;
+                details.StartTime = new TimeSpan(10, 0, 0);
+            });
+        }
+
+        [Fact]
+        public async Task AnEventSavedInItsDetailsIsListedOnItsDayInTheCalendar()
+        {
+            await SignInWithProfile();
+            var day = DateTime.Today.AddDays(1);
+            AddEvent(day, "Dentist");
+
+            var listed = EventsOn(day).Single();
+            Assert.Equal(("Dentist", day.AddHours(10)), (listed.Title, listed.ValidFrom));
+        }
+
+        [Fact]
+        public async Task AnEventOpenedFromTheCalendarAndRenamedIsListedUnderItsNewTitle()
+        {
+            await SignInWithProfile();
+            var day = DateTime.Today.AddDays(1);
+            AddEvent(day, "Dentist");
+
+            var opened = EventDetails(EventsOn(day).Single(), day);
+            AppHost.WaitFor(() => opened.EventTitle == "Dentist");
+            Saved(opened, () => opened.EventTitle = "Optician");
+
+            Assert.Equal("Optician", EventsOn(day).Single().Title);
+        }
+
+        [Fact]
+        public async Task AnEventMarkedDoneInTheCalendarsPopupIsListedAsDone()
+        {
+            await SignInWithProfile();
+            var day = DateTime.Today.AddDays(1);
+            AddEvent(day, "Dentist");
+
+            var calendar = Calendar(day);
+            OnMain(() =>
+            {
+                var listed = calendar.Events.Single();
+                calendar.EventClickedCommand.Execute(listed);
+                Assert.True(listed.DoneCommand.CanExecute(null));
+                listed.DoneCommand.Execute(null);
+            });
+            AppHost.WaitFor(() => !calendar.PopupVisible);
+            Assert.Equal(EventDoneStatus.Done, EventsOn(day).Single().Done);
+        }
+
+        /// <summary>
+        /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
+        /// </summary>
+        List<MessageVM> Messages()
+        {
+            var messages = AppHost.OnMain(() => new MessagesVM(service, profile));
+            OnMain(messages.RefreshModel);
+            AppHost.WaitFor(() => messages.FilteredMessages != null);
+            return AppHost.OnMain(() => messages.FilteredMessages.ToList());
+        }
+
+        /// <summary>
+        /// A message's details as MessageDetailsVCCompact opens them, with the Notes modify right.
+        /// </summary>
+        MessageDetailsVM MessageDetails(Guid id)
+        {
+            var db = service.SelectProfile(profile.Id);
+            var details = AppHost.OnMain(() => new MessageDetailsVM(profile, OnMainThread, DateTime.Today, id,
+                db.PermissionRepository.HasModifyPermission(profile.Id, ProfileAccessModules.Notes), db));
+            AppHost.WaitFor(() => !details.PageBusy);
+            return details;
+        }
+
+        [Fact]
+        public async Task AMessageSavedInItsDetailsIsListedOnTheMessagesScreen()
+        {
+            await SignInWithProfile();
+            var details = MessageDetails(Guid.Empty);
+            Saved(details, () => details.MessageContent = "Lunch with Anna");
+
+            Assert.Equal("Lunch with Anna", Messages().Single().Message);
+        }
+
+        [Fact]
+        public async Task AMessageIsDeletedOnlyWhenTheDeletionIsConfirmed()
+        {
+            await SignInWithProfile();
+            var created = MessageDetails(Guid.Empty);
+            Saved(created, () => created.MessageContent = "Lunch with Anna");
+            var id = Messages().Single().ID;
+            var details = MessageDetails(id);
+            var deleted = false;
+            details.MessageDeleted += (s, e) => deleted = true;
+            Dialog asked = null;
+            try
+            {
+                UserDialogs.Answer = d => { asked = d; return null; };
+                Run(details.DeleteCommand);
+                AppHost.WaitFor(() => asked?.Kind == DialogKind.Confirm);
+                Assert.Single(Messages());
+                UserDialogs.Answer = null;
+                Run(details.DeleteCommand);
+                AppHost.WaitFor(() => deleted);
+            }
+            finally
+            {
+                UserDialogs.Answer = null;
+            }
+            Assert.Empty(Messages());
+        }
+
+        [Fact]
+        public async Task AGuestRegisteredAtSignInIsTheGuestOfTheVisitOnTheCalendar()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            var signIn = AppHost.OnMain(() => new GuestbookSignInVM(db, Guid.Empty, DateTime.Today, Guid.Empty));
+            // GuestbookVC asks the new guest's name in a prompt and hands it on.
+            signIn.RegisterUserPressed += (s, register) => register("Ola");
+            AppHost.WaitFor(() => signIn.RegisterGuestCommand.CanExecute(null));
+            Run(signIn.RegisterGuestCommand);
+            AppHost.WaitFor(() => signIn.StepThreeButtonEnabled);
+            Saved(signIn, () =>
+            {
+                signIn.StartDate = DateTime.Today;
+                signIn.StartTime = new TimeSpan(10, 0, 0);
+            });
+
+            var visit = EventsOn(DateTime.Today).Single();
+            Assert.Equal((AppResources.Visit + " - Ola", EventDoneStatus.Done, DateTime.Today.AddHours(10), DateTime.Today.AddHours(11)),
+                (visit.Title, visit.Done, visit.ValidFrom, visit.LeaveTime.Value));
+            var guest = (await service.GetCarersAsync(profile.Id)).Single(c => c.ProfileName == "Ola");
+            Assert.Equal(new[] { guest.CarerId }, (await db.GetEventInfo(visit.ID, DateTime.Today)).Users);
+        }
+
+        /// <summary>
+        /// The carer screen as CarersListVCCompact opens it for the signed-in carer. PageBusy alone
+        /// clears as soon as the profile has loaded, the carer can come later.
+        /// </summary>
+        CarerVM Carer()
+        {
+            var carer = AppHost.OnMain(() => new CarerVM(service.SelectProfile(profile.Id), user.UserId));
+            AppHost.WaitFor(() => !carer.PageBusy && carer.Email != null);
+            return carer;
+        }
+
+        [Fact]
+        public async Task ACarersNameEditedOnTheCarerScreenIsStored()
+        {
+            await SignInWithProfile();
+            var carer = Carer();
+            Saved(carer, () => carer.ProfileName = "Grandson");
+
+            Assert.Equal("Grandson", (await service.SelectProfile(profile.Id).GetCarerAsync(user.UserId)).ProfileName);
+        }
+
+        [Fact]
+        public async Task TheLastCarerCannotGiveUpWriteAccess()
+        {
+            await SignInWithProfile();
+            var carer = Carer();
+            Dialog alert = null;
+            try
+            {
+                UserDialogs.Answer = d => { alert = d; return "ok"; };
+                OnMain(() => { carer.WriteAccess = false; carer.SaveCommand.Execute(null); });
+                AppHost.WaitFor(() => alert != null);
+            }
+            finally
+            {
+                UserDialogs.Answer = null;
+            }
+            Assert.Equal(AppResources.YouAreTheLastCarerWithFullAccessToTheDisplayProfileYouCannotRemoveYourAccessRights, alert.Message);
+            Assert.True((await service.SelectProfile(profile.Id).GetCarerAsync(user.UserId)).WriteAccess);
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyvimex;
+using DorveRex.Core;
+using DorveRex.Core.DBWrappper;
+using DorveRex.Core.LocalModel;
+using DorveRex.XForms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DorveRex.Tests
+{
+    public class XFormsPageTests
+    {
+        private const string Password = "Abcdefg1!";
+
+        /// <summary>
+        /// The element and everything below it in the logical tree.
+        /// </summary>
+        private static IEnumerable<Element> Tree(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        /// <summary>
+        /// A new account on the backend stand-in, signed in as the login screen does, with one new profile.
+        /// </summary>
+        private static async Task<(IDBUserService User, SingleProfile Profile)> SignedInUserWithProfile()
+        {
+            _ = AppHost.Activity;
+            var email = $"xforms-{Guid.NewGuid():N}@example.com";
+            var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
+            var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
+            await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
+            return (user, new SingleProfile((await user.GetProfilesAsync()).Single()));
+        }
+
+        /// <summary>
+        /// A view loader of its own, with a navigation stack that is not the app's window.
+        /// </summary>
+        private static ViewLoader NewViewLoader()
+        {
+            var loader = new ViewLoader(_ => { }, () => { });
+            loader.CreateStartScreen(false, false);
+            return loader;
+        }
+
+        [Fact]
+        public void MainApplicationResources_AreFoundByKey()
+        {
+            _ = AppHost.Activity;
+            AppHost.WaitFor(() => Application.Current is MainApplication);
+            AppHost.OnMain(() =>
+            {
+                var resources = Application.Current.Resources;
+                Assert.IsType<InvertBoolenConverter>(resources["Invert"]);
+                Assert.IsType<CollectionHasElementsConverter>(resources["CollectionHasElements"]);
+                Assert.IsType<AllTrueMultiConverter>(resources["AllTrueConverter"]);
+                Assert.IsType<DorveRex.XForms.TextDecorationConverter>(resources["TextDecorations"]);
+                Assert.Equal(typeof(VisualElement), ((Style)resources["DefaultBackgroundColor"]).TargetType);
+                Assert.Equal(typeof(StyledButton), ((Style)resources[typeof(StyledButton).FullName]).TargetType);
+                var back = (Style)resources["BackButtonStyle"];
+                Assert.Equal("Back", back.Setters.Single(s => s.Property == Button.TextProperty).Value);
+                var selector = (ProfileInfoFieldDataTemplateSelector)resources["InfoFieldSelector"];
+                Assert.Same(resources["InfoDateTemplate"], selector.DateFieldTemplate);
+                return true;
+            });
+        }
+
+        [Fact]
+        public void StartScreens_AreBoundToTheLoginModel()
+        {
+            _ = AppHost.Activity;
+            AppHost.WaitFor(() => Application.Current?.MainPage is NavigationPage n && n.RootPage?.BindingContext is LoginVM);
+            AppHost.OnMain(() =>
+            {
+                // The Android app is display-only: it starts on the display login page.
+                var shown = Assert.IsType<DisplayLoginPage>(((NavigationPage)Application.Current.MainPage).RootPage);
+                var model = (LoginVM)shown.BindingContext;
+                Assert.Equal(model.LoginLabel, shown.Title);
+                var code = shown.FindByName<StyledEntry>("CodeEntry");
+                code.Text = "123456";
+                Assert.Equal("123456", model.SetupDisplayCode);
+                code.Text = null;
+
+                // A carer's device starts on LoginPage, which LoginVC binds to the same model.
+                var loader = new ViewLoader(_ => { }, () => { });
+                var login = Assert.IsType<LoginPage>(loader.CreateStartScreen(false, false));
+                loader.BindModel(login, model);
+                Assert.Equal(model.LoginLabel, login.Title);
+                Assert.Equal(model.UserNameLabel, login.FindByName<StyledEntry>("EmailEntry").Placeholder);
+                Assert.Contains(Tree(login).OfType<Label>(), l => l.Text == "You need to secure your device with a screen lock.");
+                return true;
+            });
+        }
+
+        [Fact]
+        public async Task ProfileCalendarPage_ShowsTheCalendarModel_AndItsHintWhenTheDayIsEmpty()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            var (page, model) = AppHost.OnMain(() =>
+            {
+                var loader = NewViewLoader();
+                new DorveRex.Core.ProfileCalendarVCCompact(loader, user.SelectProfile(profile.ID)).InitializeScreen(profile);
+                var shown = Assert.IsType<ProfilePlannerPageCompact>(loader.GetCurrentPage());
+                ((IPageController)shown).SendAppearing();
+                return (shown, Assert.IsType<ProfileCalendarVM>(shown.BindingContext));
+            });
+            var hint = AppHost.OnMain(() => Tree(page).OfType<Label>().Single(l => l.Style == Application.Current.Resources["HintLabelStyle"]));
+            AppHost.WaitFor(() => hint.IsVisible);
+            AppHost.OnMain(() =>
+            {
+                Assert.Equal(model.HintText, hint.Text);
+                Assert.Equal("Calendar", ((CustomPageTitleView)NavigationPage.GetTitleView(page)).Title);
+                return true;
+            });
+            await user.Logout();
+        }
+
+        [Fact]
+        public async Task EventDetailsPage_ForANewEvent_IsBoundToTheEventModel()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            AppHost.OnMain(() =>
+            {
+                var loader = NewViewLoader();
+                var profileDB = user.SelectProfile(profile);
+                var newEvent = new Cyvimex.Core.EventVM { ID = Guid.Empty };
+                var page = Assert.IsType<EventDetailsPageCompact>(new EventDetailsVCCompact(loader, profileDB).InitializeScreen(profile, newEvent, DateTime.Today.AddDays(3)));
+                var model = Assert.IsType<ProfileEventDetailsVM>(page.BindingContext);
+                Assert.Same(page, loader.GetCurrentPage());
+                var details = Assert.IsType<EventDetails>(page.Content);
+                Assert.Equal(DateTime.Today.AddDays(3), model.OccurrenceDate);
+                Assert.Equal(model.OccurrenceDate, details.FindByName<StyledDatePicker>("DatePicker").Date);
+                model.EventTitle = "Dentist";
+                Assert.Contains(Tree(details).OfType<StyledEntry>(), e => e.Text == "Dentist");
+                Assert.Contains(Tree(details).OfType<CheckBoxView>(), c => c.DefaultText == "Whole day");
+                return true;
+            });
+            await user.Logout();
+        }
+    }
+
+    public class XFormsConverterTests
+    {
+        [Fact]
+        public void CollectionHasElements_IsTrueOnlyForANonEmptyCollection_AndInverseTurnsItRound()
+        {
+            var converter = new CollectionHasElementsConverter();
+            Assert.True((bool)converter.Convert(new[] { 1 }, typeof(bool), null, null));
+            Assert.False((bool)converter.Convert(new List<int>(), typeof(bool), null, null));
+            Assert.False((bool)converter.Convert(null, typeof(bool), null, null));
+            Assert.True((bool)converter.Convert(new List<int>(), typeof(bool), "inverse", null));
+            Assert.False((bool)converter.Convert(new[] { 1 }, typeof(bool), "inverse", null));
+        }
+
+        [Fact]
+        public void AllTrue_NeedsEveryValueToBeTrue()
+        {
+            var converter = new AllTrueMultiConverter();
+            Assert.True((bool)converter.Convert(new object[] { true, true }, typeof(bool), null, null));
+            Assert.False((bool)converter.Convert(new object[] { true, false }, typeof(bool), null, null));
+            Assert.False((bool)converter.Convert(new object[] { true, null }, typeof(bool), null, null));
+            Assert.False((bool)converter.Convert(null, typeof(bool), null, null));
+        }
+
+        [Fact]
+        public void TextDecoration_ComesFromADecorationItsNameOrAStrikeThroughFlag()
+        {
+            var converter = new DorveRex.XForms.TextDecorationConverter();
+            var struck = new TextDecorationStrikeThroughtoBoolConverter();
+            Assert.Equal(TextDecorations.Strikethrough, converter.Convert(true, typeof(TextDecorations), null, null));
+            Assert.Equal(TextDecorations.None, converter.Convert(false, typeof(TextDecorations), null, null));
+            Assert.Equal(TextDecorations.Underline, converter.Convert("underline", typeof(TextDecorations), null, null));
+            Assert.Equal(TextDecorations.None, converter.Convert("bold", typeof(TextDecorations), null, null));
+            Assert.True((bool)struck.Convert(TextDecorations.Underline | TextDecorations.Strikethrough, typeof(bool), null, null));
+            Assert.False((bool)struck.Convert(TextDecorations.Underline, typeof(bool), null, null));
+        }
+    }
+}
