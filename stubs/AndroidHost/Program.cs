@@ -37,6 +37,9 @@ namespace AndroidHost
             Console.WriteLine($"host: data folder {Android.App.Application.DataFolder}, backend {url}");
 
             Acr.UserDialogs.UserDialogs.Answer = AnswerDialog;
+            // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
+                alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -154,6 +157,7 @@ namespace AndroidHost
         {
             var page = CurrentPage();
             if (page == null) return;
+            page.IsPlatformEnabled = true;
             var lines = new List<string>();
             var names = Names(page);
             Describe(page, names, lines, 0);
