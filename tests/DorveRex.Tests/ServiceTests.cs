@@ -184,6 +184,26 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ALocallyAddedEventScheduleIsPushedToTheServer()
+        {
+            var (service, profileId, token) = await SignedInWithProfile();
+            try
+            {
+                var schedule = new EventScheduleModel { Title = "Walk in the park", FirstOccurrence = DateTime.Today.AddHours(10), ModifiedAt = DateTime.UtcNow };
+                schedule.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = schedule.Id } };
+                await service.InsertEventSchedule(schedule);
+
+                await SyncUntil(service, async () => (await ServiceAccounts.Send(HttpMethod.Get, "eventSchedules/" + schedule.Id, token)).IsSuccessStatusCode);
+                var remote = JObject.Parse(await (await ServiceAccounts.Send(HttpMethod.Get, "eventSchedules/" + schedule.Id, token)).Content.ReadAsStringAsync());
+                Assert.Equal("Walk in the park", (string)remote["Title"]);
+            }
+            finally
+            {
+                await service.Logout();
+            }
+        }
+
+        [Fact]
         public async Task AMessageChangedOnTheServerIsPulledIntoTheLocalDatabase()
         {
             var (service, profileId, token) = await SignedInWithProfile();

@@ -33,6 +33,7 @@ namespace DorveRex.Core.DBWrappper
             public LocalDBService Local;
             public Synchronizer Synchronizer;
             public IPermissionRepository Permissions;
+            public SQLiteConnection Connection;
         }
 
         private WebAPIService remote;
@@ -87,7 +88,7 @@ namespace DorveRex.Core.DBWrappper
 
             var state = new LocalDBStateInfo(connection);
             var localUser = new LocalDBService(state, connection, remoteUser.UserId);
-            return new SynchronizedDataService(remoteUser, localUser, new Session { State = state, Remote = remoteUser, Local = localUser });
+            return new SynchronizedDataService(remoteUser, localUser, new Session { State = state, Remote = remoteUser, Local = localUser, Connection = connection });
         }
 
         /// <summary>
@@ -150,11 +151,34 @@ namespace DorveRex.Core.DBWrappper
 
         /// <summary>
         /// A row the app has written locally is marked modified, so the Synchronizer sends it on.
+        /// The key is read after the write, which may fill it in.
         /// </summary>
-        private async Task Changed<T>(Task write, Guid id) where T : ISynchronizable
+        private async Task Changed<T>(Task write, Func<object> id) where T : ISynchronizable
         {
             await write;
+            await local.UpdateSyncInfo<T>(id(), true);
+        }
+
+        /// <summary>
+        /// A row deleted locally stays, marked Deleted and modified, until the Synchronizer has
+        /// deleted it on the server and then here.
+        /// </summary>
+        private async Task Removed<T>(object id) where T : IDeletableSynchronizable
+        {
+            var table = shared.Connection.GetMapping<T>();
+            shared.Connection.Execute("update \"" + table.TableName + "\" set Deleted = 1 where \"" + table.PK.Name + "\" = ?", id);
             await local.UpdateSyncInfo<T>(id, true);
+        }
+
+        /// <summary>
+        /// The user's own details and language go with the user config, which the Synchronizer
+        /// sends once it is marked modified.
+        /// </summary>
+        private async Task UserChanged(Task write)
+        {
+            await write;
+            await local.UpdateConfigModifiedFlag(nameof(ConfigModel.UserConfigModified), true);
+            shared.State.LocalDataSynced = false;
         }
 
         /// <summary>
@@ -303,7 +327,7 @@ namespace DorveRex.Core.DBWrappper
         #endregion
 
         #region Profile data: local while the profile is kept in sync, else the web API
-        public async Task SetEventImageAsync(Guid? profileId, Guid imageId, Stream imageData) => await (await ProfileHeld(profileId) ? local.SetEventImageAsync(profileId, imageId, imageData) : remote.SetEventImageAsync(profileId, imageId, imageData));
+        public async Task SetEventImageAsync(Guid? profileId, Guid imageId, Stream imageData) => await (await ProfileHeld(profileId) ? Changed<EventImageModel>(local.SetEventImageAsync(profileId, imageId, imageData), () => imageId) : remote.SetEventImageAsync(profileId, imageId, imageData));
 
         public async Task<IEnumerable<TagModel>> GetTagsAsync(Guid? profileID) => await (await ProfileHeld(profileID) ? local.GetTagsAsync(profileID) : remote.GetTagsAsync(profileID));
 
@@ -331,15 +355,28 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<IEnumerable<string>> GetUserProfilePermissions() => await (await ProfileHeld() ? local.GetUserProfilePermissions() : remote.GetUserProfilePermissions());
 
-        public async Task DeleteEventSchedule(Guid eventId) => await (await ProfileHeld() ? local.DeleteEventSchedule(eventId) : remote.DeleteEventSchedule(eventId));
+        public async Task DeleteEventSchedule(Guid eventId)
+        {
+            if (!await ProfileHeld())
+            {
+                await remote.DeleteEventSchedule(eventId);
+                return;
+            }
 
-        public async Task InsertEventSchedule(EventScheduleModel eventScheduleModel) => await (await ProfileHeld() ? local.InsertEventSchedule(eventScheduleModel) : remote.InsertEventSchedule(eventScheduleModel));
+            // Its reminders are kept on this device only, so they go at once.
+            await Removed<EventScheduleModel>(eventId);
+            var schedule = await local.GetEventScheduleDetailsAsync(eventId);
+            if (schedule != null)
+                await local.RegenerateReminders(schedule, true);
+        }
 
-        public async Task UpdateEventSchedule(EventScheduleModel eventScheduleModel, bool ignoreReminders = false) => await (await ProfileHeld() ? local.UpdateEventSchedule(eventScheduleModel, ignoreReminders) : remote.UpdateEventSchedule(eventScheduleModel, ignoreReminders));
+        public async Task InsertEventSchedule(EventScheduleModel eventScheduleModel) => await (await ProfileHeld() ? Changed<EventScheduleModel>(local.InsertEventSchedule(eventScheduleModel), () => eventScheduleModel.Id) : remote.InsertEventSchedule(eventScheduleModel));
 
-        public async Task InsertEventScheduleAndReminders(EventScheduleModel model, List<ScreenMessageModel> reminders) => await (await ProfileHeld() ? local.InsertEventScheduleAndReminders(model, reminders) : remote.InsertEventScheduleAndReminders(model, reminders));
+        public async Task UpdateEventSchedule(EventScheduleModel eventScheduleModel, bool ignoreReminders = false) => await (await ProfileHeld() ? Changed<EventScheduleModel>(local.UpdateEventSchedule(eventScheduleModel, ignoreReminders), () => eventScheduleModel.Id) : remote.UpdateEventSchedule(eventScheduleModel, ignoreReminders));
 
-        public async Task UpdateEventSchedule(EventScheduleSeries eventScheduleModel) => await (await ProfileHeld() ? local.UpdateEventSchedule(eventScheduleModel) : remote.UpdateEventSchedule(eventScheduleModel));
+        public async Task InsertEventScheduleAndReminders(EventScheduleModel model, List<ScreenMessageModel> reminders) => await (await ProfileHeld() ? Changed<EventScheduleModel>(local.InsertEventScheduleAndReminders(model, reminders), () => model.Id) : remote.InsertEventScheduleAndReminders(model, reminders));
+
+        public async Task UpdateEventSchedule(EventScheduleSeries eventScheduleModel) => await (await ProfileHeld() ? Changed<EventScheduleMasterModel>(local.UpdateEventSchedule(eventScheduleModel), () => eventScheduleModel.EventScheduleMasterId) : remote.UpdateEventSchedule(eventScheduleModel));
 
         public async Task<EventScheduleSeries> GetEventScheduleSeriesByEventScheduleId(Guid eventScheduleId) => await (await ProfileHeld() ? local.GetEventScheduleSeriesByEventScheduleId(eventScheduleId) : remote.GetEventScheduleSeriesByEventScheduleId(eventScheduleId));
 
@@ -347,25 +384,36 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<IEnumerable<EventInfoModel>> GetEventInfos(Guid eventScheduleId, DateTime from, DateTime to, bool withTasks = false) => await (await ProfileHeld() ? local.GetEventInfos(eventScheduleId, from, to, withTasks) : remote.GetEventInfos(eventScheduleId, from, to, withTasks));
 
-        public async Task SetEventInfo(EventInfoModel eventInfoModel, IEnumerable<EventInfoTaskModel> eventInfoTasks, bool skipJournalEntry = false, bool skipReminders = false) => await (await ProfileHeld() ? local.SetEventInfo(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders) : remote.SetEventInfo(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders));
+        public async Task SetEventInfo(EventInfoModel eventInfoModel, IEnumerable<EventInfoTaskModel> eventInfoTasks, bool skipJournalEntry = false, bool skipReminders = false) => await (await ProfileHeld() ? Changed<EventInfoModel>(local.SetEventInfo(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders), () => eventInfoModel.Id) : remote.SetEventInfo(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders));
 
-        public async Task SetEventInfos(IEnumerable<EventInfoModel> eventInfoModel, IEnumerable<EventInfoTaskModel> eventInfoTasks, bool skipJournalEntry = false, bool skipReminders = false) => await (await ProfileHeld() ? local.SetEventInfos(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders) : remote.SetEventInfos(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders));
+        public async Task SetEventInfos(IEnumerable<EventInfoModel> eventInfoModel, IEnumerable<EventInfoTaskModel> eventInfoTasks, bool skipJournalEntry = false, bool skipReminders = false)
+        {
+            if (!await ProfileHeld())
+            {
+                await remote.SetEventInfos(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders);
+                return;
+            }
+
+            await local.SetEventInfos(eventInfoModel, eventInfoTasks, skipJournalEntry, skipReminders);
+            foreach (var eventInfo in eventInfoModel)
+                await local.UpdateSyncInfo<EventInfoModel>(eventInfo.Id, true);
+        }
 
         public async Task<int> CountUserVisits(Guid userId) => await (await ProfileHeld() ? local.CountUserVisits(userId) : remote.CountUserVisits(userId));
 
-        public async Task InsertProfileViewAsync(ProfileViewModel profileViewModel) => await (await ProfileHeld() ? local.InsertProfileViewAsync(profileViewModel) : remote.InsertProfileViewAsync(profileViewModel));
+        public async Task InsertProfileViewAsync(ProfileViewModel profileViewModel) => await (await ProfileHeld() ? Changed<ProfileViewModel>(local.InsertProfileViewAsync(profileViewModel), () => profileViewModel.Id) : remote.InsertProfileViewAsync(profileViewModel));
 
-        public async Task UpdateProfileViewAsync(ProfileViewModel profileViewModel) => await (await ProfileHeld() ? local.UpdateProfileViewAsync(profileViewModel) : remote.UpdateProfileViewAsync(profileViewModel));
+        public async Task UpdateProfileViewAsync(ProfileViewModel profileViewModel) => await (await ProfileHeld() ? Changed<ProfileViewModel>(local.UpdateProfileViewAsync(profileViewModel), () => profileViewModel.Id) : remote.UpdateProfileViewAsync(profileViewModel));
 
-        public async Task DeleteProfileViewAsync(Guid id) => await (await ProfileHeld() ? local.DeleteProfileViewAsync(id) : remote.DeleteProfileViewAsync(id));
+        public async Task DeleteProfileViewAsync(Guid id) => await (await ProfileHeld() ? Removed<ProfileViewModel>(id) : remote.DeleteProfileViewAsync(id));
 
         public async Task<ProfileCarerModel> GetCarerAsync(Guid carerId) => await (await ProfileHeld() ? local.GetCarerAsync(carerId) : remote.GetCarerAsync(carerId));
 
-        public async Task InsertCarerAsync(ProfileCarerModel profileCarer) => await (await ProfileHeld() ? local.InsertCarerAsync(profileCarer) : remote.InsertCarerAsync(profileCarer));
+        public async Task InsertCarerAsync(ProfileCarerModel profileCarer) => await (await ProfileHeld() ? Changed<ProfileCarerModel>(local.InsertCarerAsync(profileCarer), () => profileCarer.Id) : remote.InsertCarerAsync(profileCarer));
 
-        public async Task UpdateCarerAsync(ProfileCarerModel profileCarer) => await (await ProfileHeld() ? local.UpdateCarerAsync(profileCarer) : remote.UpdateCarerAsync(profileCarer));
+        public async Task UpdateCarerAsync(ProfileCarerModel profileCarer) => await (await ProfileHeld() ? Changed<ProfileCarerModel>(local.UpdateCarerAsync(profileCarer), () => profileCarer.Id) : remote.UpdateCarerAsync(profileCarer));
 
-        public async Task DeleteCarerAsync(Guid carerId) => await (await ProfileHeld() ? local.DeleteCarerAsync(carerId) : remote.DeleteCarerAsync(carerId));
+        public async Task DeleteCarerAsync(Guid carerId) => await (await ProfileHeld() ? Removed<ProfileCarerModel>(shared.Connection.Table<ProfileCarerModel>().Where(c => c.ProfileId == ProfileId && c.CarerId == carerId).FirstOrDefault()?.Id) : remote.DeleteCarerAsync(carerId));
 
         public async Task<bool> IsLastCarer() => await (await ProfileHeld() ? local.IsLastCarer() : remote.IsLastCarer());
 
@@ -373,54 +421,54 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<IEnumerable<EventSoundModel>> GetEventSoundsAsync() => await (await ProfileHeld() ? local.GetEventSoundsAsync() : remote.GetEventSoundsAsync());
 
-        public async Task InsertEventSoundAsync(EventSoundModel soundModel) => await (await ProfileHeld() ? local.InsertEventSoundAsync(soundModel) : remote.InsertEventSoundAsync(soundModel));
+        public async Task InsertEventSoundAsync(EventSoundModel soundModel) => await (await ProfileHeld() ? Changed<EventSoundModel>(local.InsertEventSoundAsync(soundModel), () => soundModel.Id) : remote.InsertEventSoundAsync(soundModel));
 
-        public async Task UpdateEventSoundAsync(EventSoundModel soundModel) => await (await ProfileHeld() ? local.UpdateEventSoundAsync(soundModel) : remote.UpdateEventSoundAsync(soundModel));
+        public async Task UpdateEventSoundAsync(EventSoundModel soundModel) => await (await ProfileHeld() ? Changed<EventSoundModel>(local.UpdateEventSoundAsync(soundModel), () => soundModel.Id) : remote.UpdateEventSoundAsync(soundModel));
 
-        public async Task SetEventSoundDataAsync(Guid id, Stream stream) => await (await ProfileHeld() ? local.SetEventSoundDataAsync(id, stream) : remote.SetEventSoundDataAsync(id, stream));
+        public async Task SetEventSoundDataAsync(Guid id, Stream stream) => await (await ProfileHeld() ? Changed<EventSoundModel>(local.SetEventSoundDataAsync(id, stream), () => id) : remote.SetEventSoundDataAsync(id, stream));
 
-        public async Task DeleteEventSoundAsync(Guid id) => await (await ProfileHeld() ? local.DeleteEventSoundAsync(id) : remote.DeleteEventSoundAsync(id));
+        public async Task DeleteEventSoundAsync(Guid id) => await (await ProfileHeld() ? Removed<EventSoundModel>(id) : remote.DeleteEventSoundAsync(id));
 
-        public async Task UpdateProfileGameAsync(ProfileGameModel profilegameModel) => await (await ProfileHeld() ? local.UpdateProfileGameAsync(profilegameModel) : remote.UpdateProfileGameAsync(profilegameModel));
+        public async Task UpdateProfileGameAsync(ProfileGameModel profilegameModel) => await (await ProfileHeld() ? Changed<ProfileGameModel>(local.UpdateProfileGameAsync(profilegameModel), () => profilegameModel.Id) : remote.UpdateProfileGameAsync(profilegameModel));
 
-        public async Task UpdateProfileStreamSourceAsync(ProfileStreamSourceModel profileStereamSourceModel) => await (await ProfileHeld() ? local.UpdateProfileStreamSourceAsync(profileStereamSourceModel) : remote.UpdateProfileStreamSourceAsync(profileStereamSourceModel));
+        public async Task UpdateProfileStreamSourceAsync(ProfileStreamSourceModel profileStereamSourceModel) => await (await ProfileHeld() ? Changed<ProfileStreamSourceModel>(local.UpdateProfileStreamSourceAsync(profileStereamSourceModel), () => profileStereamSourceModel.Id) : remote.UpdateProfileStreamSourceAsync(profileStereamSourceModel));
 
         public async Task<bool> GetEventImageConflicts(Guid id) => await (await ProfileHeld() ? local.GetEventImageConflicts(id) : remote.GetEventImageConflicts(id));
 
-        public async Task DeleteEventImageAsync(Guid imageId) => await (await ProfileHeld() ? local.DeleteEventImageAsync(imageId) : remote.DeleteEventImageAsync(imageId));
+        public async Task DeleteEventImageAsync(Guid imageId) => await (await ProfileHeld() ? Removed<EventImageModel>(imageId) : remote.DeleteEventImageAsync(imageId));
 
         public async Task<InfoCardModel> GetInfoCardAsync(Guid infoCardId) => await (await ProfileHeld() ? local.GetInfoCardAsync(infoCardId) : remote.GetInfoCardAsync(infoCardId));
 
-        public async Task AddGalleryImageAsync(GalleryImageModel imageModel) => await (await ProfileHeld() ? local.AddGalleryImageAsync(imageModel) : remote.AddGalleryImageAsync(imageModel));
+        public async Task AddGalleryImageAsync(GalleryImageModel imageModel) => await (await ProfileHeld() ? Changed<GalleryImageModel>(local.AddGalleryImageAsync(imageModel), () => imageModel.Id) : remote.AddGalleryImageAsync(imageModel));
 
         public async Task<int> CountGalleryImagesAsync() => await (await ProfileHeld() ? local.CountGalleryImagesAsync() : remote.CountGalleryImagesAsync());
 
-        public async Task DeleteGalleryImageAsync(Guid imageId) => await (await ProfileHeld() ? local.DeleteGalleryImageAsync(imageId) : remote.DeleteGalleryImageAsync(imageId));
+        public async Task DeleteGalleryImageAsync(Guid imageId) => await (await ProfileHeld() ? Removed<GalleryImageModel>(imageId) : remote.DeleteGalleryImageAsync(imageId));
 
-        public async Task UpdateGalleryImageAsync(GalleryImageModel imageModel) => await (await ProfileHeld() ? local.UpdateGalleryImageAsync(imageModel) : remote.UpdateGalleryImageAsync(imageModel));
+        public async Task UpdateGalleryImageAsync(GalleryImageModel imageModel) => await (await ProfileHeld() ? Changed<GalleryImageModel>(local.UpdateGalleryImageAsync(imageModel), () => imageModel.Id) : remote.UpdateGalleryImageAsync(imageModel));
 
-        public async Task SetGalleryImageDataAsync(Guid imageId, Stream imageStream) => await (await ProfileHeld() ? local.SetGalleryImageDataAsync(imageId, imageStream) : remote.SetGalleryImageDataAsync(imageId, imageStream));
+        public async Task SetGalleryImageDataAsync(Guid imageId, Stream imageStream) => await (await ProfileHeld() ? Changed<GalleryImageModel>(local.SetGalleryImageDataAsync(imageId, imageStream), () => imageId) : remote.SetGalleryImageDataAsync(imageId, imageStream));
 
         public async Task<IEnumerable<ScreenMessageModel>> GetScreenMessageByEventScheduleId(Guid eventScheduleId) => await (await ProfileHeld() ? local.GetScreenMessageByEventScheduleId(eventScheduleId) : remote.GetScreenMessageByEventScheduleId(eventScheduleId));
 
         public async Task<ScreenMessageModel> GetScreenMessageDetailsAsync(Guid screenMessageId) => await (await ProfileHeld() ? local.GetScreenMessageDetailsAsync(screenMessageId) : remote.GetScreenMessageDetailsAsync(screenMessageId));
 
-        public async Task InsertScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.InsertScreenMessageAsync(screenMessageContract), screenMessageContract.Id) : remote.InsertScreenMessageAsync(screenMessageContract));
+        public async Task InsertScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.InsertScreenMessageAsync(screenMessageContract), () => screenMessageContract.Id) : remote.InsertScreenMessageAsync(screenMessageContract));
 
-        public async Task UpdateScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.UpdateScreenMessageAsync(screenMessageContract), screenMessageContract.Id) : remote.UpdateScreenMessageAsync(screenMessageContract));
+        public async Task UpdateScreenMessageAsync(ScreenMessageModel screenMessageContract) => await (await ProfileHeld() ? Changed<ScreenMessageModel>(local.UpdateScreenMessageAsync(screenMessageContract), () => screenMessageContract.Id) : remote.UpdateScreenMessageAsync(screenMessageContract));
 
-        public async Task DeleteScreenMessageAsync(Guid screenMessageId) => await (await ProfileHeld() ? local.DeleteScreenMessageAsync(screenMessageId) : remote.DeleteScreenMessageAsync(screenMessageId));
+        public async Task DeleteScreenMessageAsync(Guid screenMessageId) => await (await ProfileHeld() ? Removed<ScreenMessageModel>(screenMessageId) : remote.DeleteScreenMessageAsync(screenMessageId));
 
         #endregion
 
         #region User data: local once the first sync is done
         public async Task<IEnumerable<string>> GetUserGlobalPermissions(Guid userId) => await (await GlobalsHeld() ? local.GetUserGlobalPermissions(userId) : remote.GetUserGlobalPermissions(userId));
 
-        public async Task SetUserImageDataAsync(Stream imageStream) => await (await GlobalsHeld() ? local.SetUserImageDataAsync(imageStream) : remote.SetUserImageDataAsync(imageStream));
+        public async Task SetUserImageDataAsync(Stream imageStream) => await (await GlobalsHeld() ? UserChanged(local.SetUserImageDataAsync(imageStream)) : remote.SetUserImageDataAsync(imageStream));
 
         public async Task<CarerModel> GetCurrentUser() => await (await GlobalsHeld() ? local.GetCurrentUser() : remote.GetCurrentUser());
 
-        public async Task UpdateCurrentUser(CarerModel carer) => await (await GlobalsHeld() ? local.UpdateCurrentUser(carer) : remote.UpdateCurrentUser(carer));
+        public async Task UpdateCurrentUser(CarerModel carer) => await (await GlobalsHeld() ? UserChanged(local.UpdateCurrentUser(carer)) : remote.UpdateCurrentUser(carer));
 
         public async Task<IEnumerable<ProfileModel>> GetProfilesAsync() => await (await GlobalsHeld() ? local.GetProfilesAsync() : remote.GetProfilesAsync());
 
@@ -432,11 +480,11 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<OrganizationConfigModel> GetOrganizationConfig() => await (await GlobalsHeld() ? local.GetOrganizationConfig() : remote.GetOrganizationConfig());
 
-        public async Task UpdateProfile(ProfileModel profile) => await (await GlobalsHeld() ? local.UpdateProfile(profile) : remote.UpdateProfile(profile));
+        public async Task UpdateProfile(ProfileModel profile) => await (await GlobalsHeld() ? Changed<ProfileModel>(local.UpdateProfile(profile), () => profile.Id) : remote.UpdateProfile(profile));
 
-        public async Task DeleteProfileAsync(bool deleteDBEntries = true) => await (await GlobalsHeld() ? local.DeleteProfileAsync(deleteDBEntries) : remote.DeleteProfileAsync(deleteDBEntries));
+        public async Task DeleteProfileAsync(bool deleteDBEntries = true) => await (await GlobalsHeld() ? Removed<ProfileModel>(ProfileId) : remote.DeleteProfileAsync(deleteDBEntries));
 
-        public async Task SetProfileImageDataAsync(Stream imageStream) => await (await GlobalsHeld() ? local.SetProfileImageDataAsync(imageStream) : remote.SetProfileImageDataAsync(imageStream));
+        public async Task SetProfileImageDataAsync(Stream imageStream) => await (await GlobalsHeld() ? Changed<ProfileModel>(local.SetProfileImageDataAsync(imageStream), () => ProfileId) : remote.SetProfileImageDataAsync(imageStream));
 
         #endregion
 
@@ -454,7 +502,7 @@ namespace DorveRex.Core.DBWrappper
 
         public Task<string> GetGameStateAsync(Guid gameId) => local.GetGameStateAsync(gameId);
 
-        public Task SetCurrentUserLanguage(string userPreferredLanguage) => local.SetCurrentUserLanguage(userPreferredLanguage);
+        public Task SetCurrentUserLanguage(string userPreferredLanguage) => UserChanged(local.SetCurrentUserLanguage(userPreferredLanguage));
 
         public Task InsertEventImageAsync(EventImageModel carerModel) => local.InsertEventImageAsync(carerModel);
 
