@@ -56,7 +56,9 @@ namespace DorveRex.Droid
                 SettingsKeys.FirstUseKey,
                 SettingsKeys.AppInstallationId,
                 SettingsKeys.SystemMessageKey,
-                "SignalHubConnectedSince"
+                "SignalHubConnectedSince",
+                "APIPath",
+                "WebAppPath"
             };
             foreach (var key in settings.All.Keys)
             {

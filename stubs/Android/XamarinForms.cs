@@ -167,6 +167,10 @@ namespace Xamarin.Forms.Platform.Android
 				return;
 			this.application = application;
 			application.SendStart();
+			// The window shows the main page: it appears, and the one it replaces disappears.
+			application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
+			application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendAppearing(); };
+			application.MainPage?.SendAppearing();
 		}
 
 		protected override void OnStart()

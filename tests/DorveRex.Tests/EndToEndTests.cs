@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DorveRex.Core;
+using DorveRex.Core.DBWrappper;
+using DorveRex.Core.LocalModel;
+using JaltaLin.Contracts;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DorveRex.Tests
+{
+    /// <summary>
+    /// A carer's and a display's part of an app run, through the app's own services and pages.
+    /// </summary>
+    static class AppRun
+    {
+        public const string Password = "Secret12!";
+
+        static DorveRex.Droid.MainActivity running;
+
+        /// <summary>
+        /// The MainActivity Android would hand an intent to: the one launched last.
+        /// </summary>
+        public static DorveRex.Droid.MainActivity Running => running ??= AppHost.Activity;
+
+        /// <summary>
+        /// The page on top; read on the main thread (inside AppHost.WaitFor conditions).
+        /// </summary>
+        public static Page Top() => ((NavigationPage)Application.Current.MainPage).CurrentPage;
+
+        public static Page Showing => AppHost.OnMain(Top);
+
+        /// <summary>
+        /// A new carer signed up (SignUpVC's call) and in (LoginVM's), on the sign-in service
+        /// ApplicationController makes.
+        /// </summary>
+        public static async Task<(IDBUserService user, string email)> SignUpCarer()
+        {
+            _ = AppHost.Activity;
+            var email = $"run-{Guid.NewGuid():N}@example.test";
+            var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            await login.RegisterUser(email, Password, "Carer", null, "en-GB", null);
+            return (await login.AuthenticateUserAsync(email, Password, null, null), email);
+        }
+
+        /// <summary>
+        /// A profile with its default view, stored as CreateProfileVM stores it.
+        /// </summary>
+        public static async Task<Guid> CreateProfile(IDBUserService user, string name)
+        {
+            var profile = ProfileModel.CreateDefault(name, false, null);
+            await user.CreateProfileForCurrentUser(profile, "Carer", "en");
+            await user.SelectProfile(profile.Id).InsertProfileViewAsync(ProfileViewModel.CreateDefault(profile.Id, null, "en-gb"));
+            return profile.Id;
+        }
+
+        /// <summary>
+        /// A carer's new profile, then its display code typed on the display's login page and
+        /// the start button tapped; returns once the display shows the profile's screen.
+        /// </summary>
+        public static async Task<Guid> SetUpDisplay()
+        {
+            var (user, _) = await SignUpCarer();
+            var profileId = await CreateProfile(user, "Gran");
+            var code = await user.SelectProfile(profileId).AsMultiProfile().GetDisplaySetupCode(profileId);
+            AppHost.OnMain(() =>
+            {
+                var page = Top();
+                page.FindByName<Entry>("CodeEntry").Text = code;
+                page.FindByName<Button>("SetDesktopBtn").SendClicked();
+                return 0;
+            });
+            AppHost.WaitFor(() => Top() is XForms.ProfileScreenPage);
+            return profileId;
+        }
+
+        /// <summary>
+        /// Android closing the activity and launching the app again in the same process.
+        /// </summary>
+        public static void Restart() => running = AppHost.OnMain(() =>
+        {
+            Running.PerformPause();
+            Running.PerformStop();
+            Running.PerformDestroy();
+            var next = new DorveRex.Droid.MainActivity();
+            next.PerformCreate(null);
+            next.PerformStart();
+            next.PerformResume();
+            return next;
+        });
+
+        /// <summary>
+        /// The app's sign-out, back to the login page, so later tests find the app as it started.
+        /// </summary>
+        public static async Task SignOut()
+        {
+            await AppHost.OnMain(() => ApplicationController.Instance.LogoutAll());
+            AppHost.WaitFor(() => Top() is XForms.DisplayLoginPage);
+            // Sign-out clears the settings but must keep the server the app is pointed at.
+            Assert.Equal(AppHost.ApiPath, Configuration.Current.APIPath);
+        }
+    }
+
+    public class EndToEndTests
+    {
+        [Fact]
+        public async Task ACarersProfileAndEventAreReadBackFromTheBackendInANewSession()
+        {
+            var (user, email) = await AppRun.SignUpCarer();
+            Assert.NotNull(user);
+            var profileId = await AppRun.CreateProfile(user, "Gran");
+            var start = DateTime.Today.AddDays(1).AddHours(10);
+            var ev = new EventScheduleSegment
+            {
+                Id = Guid.NewGuid(), Title = "Dentist", ProfileEvent = true, IntervalType = IntervalTypes.Single,
+                FirstOccurrence = start, SeriesStart = start, LeaveTime = start.AddHours(1), ValidTo = start.AddHours(1),
+            };
+            ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = ev.Id } };
+            await new EventSchedules(user.SelectProfile(profileId)).InsertEventSchedule(ev);
+
+            var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            var again = await login.AuthenticateUserAsync(email, AppRun.Password, null, null);
+            Assert.Contains(await again.GetProfilesAsync(), p => p.Id == profileId && p.ShortName == "Gran");
+            var read = await again.SelectProfile(profileId).GetEventScheduleDetailsAsync(ev.Id);
+            Assert.Equal("Dentist", read.Title);
+            Assert.Equal(start, read.FirstOccurrence);
+        }
+
+        [Fact]
+        public async Task AfterTheDisplayIsSetUpTheNextStartSignsInByItself()
+        {
+            var profileId = await AppRun.SetUpDisplay();
+            try
+            {
+                // What a new process would read: a Configuration built from settings storage.
+                var stored = (Configuration)Activator.CreateInstance(typeof(Configuration), nonPublic: true);
+                Assert.Contains(stored.GetUserLogins(), l => l.DisplayProfileId == profileId && l.RefreshAccessToken != null);
+                var before = AppHost.OnMain(() => Application.Current);
+                AppRun.Restart();
+                Assert.NotSame(before, AppHost.OnMain(() => Application.Current));
+                AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileScreenPage);
+                Assert.IsType<XForms.DisplayLoginPage>(AppHost.OnMain(() => ((NavigationPage)Application.Current.MainPage).RootPage));
+            }
+            finally
+            {
+                await AppRun.SignOut();
+            }
+        }
+    }
+}
