@@ -24,6 +24,11 @@ namespace DorveRex.Tests
 
         public static string ApiPath { get; private set; }
 
+        /// <summary>
+        /// What the backend stand-in printed, such as the mails it sends.
+        /// </summary>
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<string> BackendOutput = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
         public static DorveRex.Droid.MainActivity Activity => activity.Value;
 
         private static DorveRex.Droid.MainActivity Launch()
@@ -37,7 +42,7 @@ namespace DorveRex.Tests
             while (!File.Exists(Path.Combine(root, "DorveRex.sln"))) root = Path.GetDirectoryName(root);
             backend = Process.Start(new ProcessStartInfo("dotnet", $"run --no-build --project \"{Path.Combine(root, "stubs", "Backend")}\" -- {port}") { RedirectStandardOutput = true });
             while (!(backend.StandardOutput.ReadLine() ?? throw new InvalidOperationException("backend did not start")).Contains("listening")) { }
-            new Thread(() => { while (backend.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
+            new Thread(() => { string line; while ((line = backend.StandardOutput.ReadLine()) != null) BackendOutput.Enqueue(line); }) { IsBackground = true }.Start();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => backend.Kill(true);
             ApiPath = $"http://127.0.0.1:{port}/";
             Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0).Edit()

@@ -26,18 +26,20 @@ namespace DorveRex.Tests
             new Intent(Intent.ActionView, Android.Net.Uri.Parse(Configuration.Current.WebAppPath + pathAndQuery));
 
         [Fact]
-        public async Task AConfirmRegistrationLinkOpensTheConfirmationPageWhichReportsAWrongToken()
+        public async Task AConfirmRegistrationLinkConfirmsTheAccountWithTheMailedToken()
         {
             var email = $"link-{Guid.NewGuid():N}@example.test";
             await new WebAPIService().RegisterUser(email, AppRun.Password, "Carer", null, "en-GB", null);
             var user = (WebAPIService)await new WebAPIService().AuthenticateUserAsync(email, AppRun.Password, null, null);
+            string mail = null;
+            AppHost.WaitFor(() => (mail = System.Linq.Enumerable.LastOrDefault(AppHost.BackendOutput, l => l.Contains(email) && l.Contains("confirmRegistration"))) != null);
 
-            Deliver(Link($"confirmRegistration?userId={user.UserId}&token=not-the-mailed-token"));
+            Deliver(Link(mail.Substring(mail.IndexOf("confirmRegistration"))));
             AppHost.WaitFor(() => AppRun.Top().BindingContext is SignUpConfirmationVM { ConfirmationProgress: false });
             var model = (SignUpConfirmationVM)AppRun.Showing.BindingContext;
             Assert.IsType<SignUpConfirmationPage>(AppRun.Showing);
-            Assert.True(model.ConfirmationFailed);
-            Assert.False(await user.IsEmailConfirmed());
+            Assert.False(model.ConfirmationFailed);
+            Assert.True(await user.IsEmailConfirmed());
 
             AppHost.OnMain(() => { model.ContinueCommand.Execute(null); return 0; });
             AppHost.WaitFor(() => AppRun.Top() is XForms.DisplayLoginPage);
