@@ -76,6 +76,9 @@ namespace Backend
                 return false;
             item.Deleted = true;
             item.Body["Deleted"] = true;
+            // A deleted screen message targets no profile any more: that is how the app's sync
+            // sees a message deletion.
+            (item.Body["ProfileScreenMessages"] as JsonArray)?.Clear();
             item.Version = ++Version;
             return true;
         }
