@@ -213,17 +213,26 @@ namespace DorveRex.Tests
             Assert.Empty(Messages());
         }
 
-        [Fact]
-        public async Task AGuestRegisteredAtSignInIsTheGuestOfTheVisitOnTheCalendar()
+        /// <summary>
+        /// The guestbook's sign-in screen after a new guest "Ola" is registered there.
+        /// </summary>
+        static GuestbookSignInVM GuestRegistered(IDBSingleProfileService db)
         {
-            await SignInWithProfile();
-            var db = service.SelectProfile(profile.Id);
             var signIn = AppHost.OnMain(() => new GuestbookSignInVM(db, Guid.Empty, DateTime.Today, Guid.Empty));
             // GuestbookVC asks the new guest's name in a prompt and hands it on.
             signIn.RegisterUserPressed += (s, register) => register("Ola");
             AppHost.WaitFor(() => signIn.RegisterGuestCommand.CanExecute(null));
             Run(signIn.RegisterGuestCommand);
             AppHost.WaitFor(() => signIn.StepThreeButtonEnabled);
+            return signIn;
+        }
+
+        [Fact]
+        public async Task AGuestRegisteredAtSignInIsTheGuestOfTheVisitOnTheCalendar()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            var signIn = GuestRegistered(db);
             Saved(signIn, () =>
             {
                 signIn.StartDate = DateTime.Today;
@@ -256,6 +265,23 @@ namespace DorveRex.Tests
             Saved(carer, () => carer.ProfileName = "Grandson");
 
             Assert.Equal("Grandson", (await service.SelectProfile(profile.Id).GetCarerAsync(user.UserId)).ProfileName);
+        }
+
+        [Fact]
+        public async Task ACarerRemovedOnTheCarerScreenIsNoLongerListed()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            GuestRegistered(db);
+            var guestId = (await service.GetCarersAsync(profile.Id)).Single(c => c.ProfileName == "Ola").CarerId;
+            var carer = AppHost.OnMain(() => new CarerVM(db, guestId));
+            AppHost.WaitFor(() => !carer.PageBusy && carer.Name != null);
+            var removed = false;
+            carer.UserDeleted += (s, e) => removed = true;
+            Run(carer.DeleteCommand);
+            AppHost.WaitFor(() => removed);
+
+            Assert.DoesNotContain(await service.GetCarersAsync(profile.Id), c => c.CarerId == guestId);
         }
 
         [Fact]

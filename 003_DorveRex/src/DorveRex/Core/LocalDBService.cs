@@ -365,8 +365,8 @@ namespace DorveRex.Core
 
             // An explicit profileId takes precedence over the current profile.
             return LinkedProfileSolver<ProfileCarerModel>(profileId != null ? new SingleProfileID((Guid)profileId) : this.ProfileID, pId => {
-                // Organization carers are returned only to organization users.
-                var res = Query<ProfileCarerModel>(c => c.ProfileId == pId && (!c.OrganizationUser || OrganizationUser));
+                // Organization carers are returned only to organization users; removed carers not at all.
+                var res = Query<ProfileCarerModel>(c => c.ProfileId == pId && !c.Deleted && (!c.OrganizationUser || OrganizationUser));
                 foreach (var r in res) {
                     // Each linked carer row must exist, or the field copies throw.
                     var c = dbService.Find<CarerModel>(r.CarerId);
