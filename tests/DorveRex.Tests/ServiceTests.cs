@@ -204,6 +204,28 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task TheTasksOfAnOccurrenceFirstMarkedDoneLocallyArePushedWithIt()
+        {
+            var (service, profileId, token) = await SignedInWithProfile();
+            try
+            {
+                var schedule = new EventScheduleModel { Title = "Pills", FirstOccurrence = DateTime.Today.AddHours(9), ModifiedAt = DateTime.UtcNow };
+                schedule.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = schedule.Id } };
+                await service.InsertEventSchedule(schedule);
+                var taskId = Guid.NewGuid();
+                var info = new EventInfoModel { Id = Guid.NewGuid(), EventScheduleId = schedule.Id, ProfileId = profileId, EventTime = DateTime.Today.AddHours(9), ConfirmedAt = DateTime.UtcNow };
+                await service.SetEventInfo(info, new[] { new EventInfoTaskModel { EventScheduleTaskId = taskId, Done = true } }, true);
+
+                await SyncUntil(service, async () => (await (await ServiceAccounts.Send(HttpMethod.Get, $"events/getEventInfos?profileId={profileId}&eventScheduleId={schedule.Id}", token))
+                    .Content.ReadAsStringAsync()).Contains(taskId.ToString()));
+            }
+            finally
+            {
+                await service.Logout();
+            }
+        }
+
+        [Fact]
         public async Task AMessageChangedOnTheServerIsPulledIntoTheLocalDatabase()
         {
             var (service, profileId, token) = await SignedInWithProfile();

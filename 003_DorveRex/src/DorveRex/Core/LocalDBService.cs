@@ -104,6 +104,7 @@ namespace DorveRex.Core
                     }
                     else
                     {
+                        eit.Modified = true;
                         dbService.Insert(eit);
                     }
                 }
