@@ -169,8 +169,31 @@ namespace Xamarin.Forms.Platform.Android
 			application.SendStart();
 			// The window shows the main page: it appears, and the one it replaces disappears.
 			application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
-			application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendAppearing(); };
-			application.MainPage?.SendAppearing();
+			application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
+			Show(application.MainPage);
+		}
+
+		/// <summary>Shows a page; in a navigation page the page on top appears as pushes and pops bring it up, and the one it covers disappears.</summary>
+		static void Show(Page page)
+		{
+			if (page is NavigationPage navigation)
+			{
+				navigation.Pushed += (s, e) =>
+				{
+					var stack = navigation.Navigation.NavigationStack;
+					if (stack.Count > 1)
+						stack[stack.Count - 2].SendDisappearing();
+					e.Page.SendAppearing();
+				};
+				navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage?.SendAppearing(); };
+				navigation.PoppedToRoot += (s, e) =>
+				{
+					foreach (var popped in ((PoppedToRootEventArgs)e).PoppedPages)
+						popped.SendDisappearing();
+					navigation.CurrentPage?.SendAppearing();
+				};
+			}
+			page?.SendAppearing();
 		}
 
 		protected override void OnStart()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using DorveRex.Core;
 using DorveRex.Core.DBWrappper;
@@ -59,7 +60,9 @@ namespace DorveRex.Tests
         /// A carer's new profile, then its display code typed on the display's login page and
         /// the start button tapped; returns once the display shows the profile's screen.
         /// </summary>
-        public static async Task<Guid> SetUpDisplay()
+        public static async Task<Guid> SetUpDisplay() => (await SetUpDisplayFor()).profileId;
+
+        public static async Task<(IDBUserService user, Guid profileId)> SetUpDisplayFor()
         {
             var (user, _) = await SignUpCarer();
             var profileId = await CreateProfile(user, "Gran");
@@ -72,7 +75,22 @@ namespace DorveRex.Tests
                 return 0;
             });
             AppHost.WaitFor(() => Top() is XForms.ProfileScreenPage);
-            return profileId;
+            return (user, profileId);
+        }
+
+        /// <summary>
+        /// A one-off event of an hour, saved by the carer as EventDetailsVM saves it.
+        /// </summary>
+        public static async Task<EventScheduleSegment> AddEvent(IDBUserService user, Guid profileId, string title, DateTime start)
+        {
+            var ev = new EventScheduleSegment
+            {
+                Id = Guid.NewGuid(), Title = title, ProfileEvent = true, IntervalType = IntervalTypes.Single,
+                FirstOccurrence = start, SeriesStart = start, LeaveTime = start.AddHours(1), ValidTo = start.AddHours(1),
+            };
+            ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = ev.Id } };
+            await new EventSchedules(user.SelectProfile(profileId)).InsertEventSchedule(ev);
+            return ev;
         }
 
         /// <summary>
@@ -111,13 +129,7 @@ namespace DorveRex.Tests
             Assert.NotNull(user);
             var profileId = await AppRun.CreateProfile(user, "Gran");
             var start = DateTime.Today.AddDays(1).AddHours(10);
-            var ev = new EventScheduleSegment
-            {
-                Id = Guid.NewGuid(), Title = "Dentist", ProfileEvent = true, IntervalType = IntervalTypes.Single,
-                FirstOccurrence = start, SeriesStart = start, LeaveTime = start.AddHours(1), ValidTo = start.AddHours(1),
-            };
-            ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = ev.Id } };
-            await new EventSchedules(user.SelectProfile(profileId)).InsertEventSchedule(ev);
+            var ev = await AppRun.AddEvent(user, profileId, "Dentist", start);
 
             var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
             var again = await login.AuthenticateUserAsync(email, AppRun.Password, null, null);
@@ -125,6 +137,25 @@ namespace DorveRex.Tests
             var read = await again.SelectProfile(profileId).GetEventScheduleDetailsAsync(ev.Id);
             Assert.Equal("Dentist", read.Title);
             Assert.Equal(start, read.FirstOccurrence);
+        }
+
+        static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+
+        [Fact]
+        public async Task AnEventACarerAddsForTodayIsListedOnTheDisplayAfterItsNextSync()
+        {
+            var (user, profileId) = await AppRun.SetUpDisplayFor();
+            try
+            {
+                await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
+                // With no push registration the display syncs on its 30-second timer.
+                AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<ListView>()
+                    .Any(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true), 75);
+            }
+            finally
+            {
+                await AppRun.SignOut();
+            }
         }
 
         [Fact]
