@@ -114,9 +114,8 @@ namespace DorveRex.XForms
                 // further in than single ones.
                 v.SetBinding(EventItemTemplate.AdditionalLeftMarginProperty, "GroupedEvent");
 
-                  // Resources is looked up by key, so a style with this name must exist in the
-                  // view's resources or the lookup fails when the template is built.
-                  v.LabelStyle = (Style)Resources["ProfileScreen_SecondaryLabel"];
+                  // The style is the application's, as for the other labels of this view.
+                  v.LabelStyle = (Style)Application.Current.Resources["ProfileScreen_SecondaryLabel"];
            
                 v.FontNormalizedSize = 34;
 

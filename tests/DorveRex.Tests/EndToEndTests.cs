@@ -142,15 +142,23 @@ namespace DorveRex.Tests
         static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]
-        public async Task AnEventACarerAddsForTodayIsListedOnTheDisplayAfterItsNextSync()
+        public async Task WhatACarerAddsForTodayIsShownOnTheDisplayAfterItsNextSyncAndATappedEventOpens()
         {
             var (user, profileId) = await AppRun.SetUpDisplayFor();
             try
             {
                 await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
+                var message = new ScreenMessageModel { Message = "Lunch at noon", ValidFrom = DateTime.Today, Type = MessageType.Normal, ModifiedAt = DateTime.UtcNow };
+                message.ProfileScreenMessages = new List<ProfileScreenMessageModel> { new ProfileScreenMessageModel { ProfileId = profileId, ScreenMessageId = message.Id } };
+                await user.SelectProfile(profileId).InsertScreenMessageAsync(message);
+
                 // With no push registration the display syncs on its 30-second timer.
-                AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<ListView>()
-                    .Any(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true), 75);
+                ListView Day() => Descendants(AppRun.Top()).OfType<ListView>()
+                    .FirstOrDefault(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true);
+                AppHost.WaitFor(() => Day() != null && Descendants(AppRun.Top()).OfType<Label>().Any(l => l.Text == "Lunch at noon"), 75);
+                // The list builds the tapped row from its template, as the screen does.
+                AppHost.OnMain(() => { Day().NotifyRowTapped(0, 0, null); return 0; });
+                AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single().BindingContext is ProfileVM.EventVM { Title: "Dentist" });
             }
             finally
             {
@@ -162,6 +170,7 @@ namespace DorveRex.Tests
         public async Task AfterTheDisplayIsSetUpTheNextStartSignsInByItself()
         {
             var profileId = await AppRun.SetUpDisplay();
+            var firstSession = AppHost.OnMain(() => ApplicationController.Instance.DBService);
             try
             {
                 // What a new process would read: a Configuration built from settings storage.
@@ -176,6 +185,9 @@ namespace DorveRex.Tests
             finally
             {
                 await AppRun.SignOut();
+                // The first start's session would have ended with its process; in this one it
+                // would go on syncing, and its rejected token would sign out the next test's.
+                await firstSession.Logout(false);
             }
         }
     }

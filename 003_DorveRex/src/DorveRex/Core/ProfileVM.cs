@@ -239,7 +239,7 @@ namespace DorveRex.Core
             LoadProfile().ContinueWith(t =>
             {
                 dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate, true).ContinueWith(srvc_GetAllCalendarOccurrencesCompleted);
-                dbService.GetScreenMessagesAsync(MessagesStartDate, MessagesEndDate).ContinueWith(srvc_GetScreenMessagesCompleted);
+                dbService.GetScreenMessagesAsync(MessagesStartDate.Date, MessagesEndDate).ContinueWith(srvc_GetScreenMessagesCompleted);
             });
         }
 
