@@ -142,12 +142,12 @@ namespace DorveRex.Tests
         static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]
-        public async Task WhatACarerAddsForTodayIsShownOnTheDisplayAfterItsNextSyncAndATappedEventOpens()
+        public async Task WhatACarerAddsForTodayIsShownOnTheDisplayAfterItsNextSyncAndATappedEventCanBeMarkedDone()
         {
             var (user, profileId) = await AppRun.SetUpDisplayFor();
             try
             {
-                await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
+                var ev = await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
                 var message = new ScreenMessageModel { Message = "Lunch at noon", ValidFrom = DateTime.Today, Type = MessageType.Normal, ModifiedAt = DateTime.UtcNow };
                 message.ProfileScreenMessages = new List<ProfileScreenMessageModel> { new ProfileScreenMessageModel { ProfileId = profileId, ScreenMessageId = message.Id } };
                 await user.SelectProfile(profileId).InsertScreenMessageAsync(message);
@@ -158,7 +158,13 @@ namespace DorveRex.Tests
                 AppHost.WaitFor(() => Day() != null && Descendants(AppRun.Top()).OfType<Label>().Any(l => l.Text == "Lunch at noon"), 75);
                 // The list builds the tapped row from its template, as the screen does.
                 AppHost.OnMain(() => { Day().NotifyRowTapped(0, 0, null); return 0; });
-                AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single().BindingContext is ProfileVM.EventVM { Title: "Dentist" });
+                var popup = AppHost.OnMain(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single());
+                AppHost.WaitFor(() => popup.BindingContext is ProfileVM.EventVM { Title: "Dentist" });
+
+                AppHost.OnMain(() => { popup.FindByName<Button>("DoneButton").SendClicked(); return 0; });
+                AppHost.WaitFor(() => popup.FindByName<View>("UndoLink").IsVisible && !popup.FindByName<View>("DoneButton").IsVisible);
+                var stored = await ApplicationController.Instance.DBService.SelectProfile(profileId).GetEventInfo(ev.Id, DateTime.Today);
+                Assert.NotNull(stored?.ConfirmedAt);
             }
             finally
             {

@@ -1,6 +1,7 @@
 using System;
 using Cyvimex;
 using Cyvimex.Core;
+using JaltaLin.Contracts;
 
 namespace DorveRex.Core
 {
@@ -24,7 +25,7 @@ namespace DorveRex.Core
 
         /// <summary>
         /// A grouped event opens the list of its events, any other the event's own popup, whose
-        /// edit button opens the event's details.
+        /// edit button opens the event's details and whose done and undo mark the occurrence.
         /// </summary>
         public void ShowEventInPopUpWindow(EventVM calendarEvent)
         {
@@ -32,6 +33,11 @@ namespace DorveRex.Core
                 return;
 
             item.CloseCommand = new Command(p => HideEventPopUpWindowAction(item));
+            if (item is ProfileVM.EventVM ev)
+            {
+                item.DoneCommand = new Command(p => model.SetEventStatus(ev, EventStatuses.Done), p => item.CanMarkAsDone);
+                item.NotDoneCommand = new Command(p => model.SetEventStatus(ev, EventStatuses.NotDone), p => item.CanMarkAsNotDone);
+            }
             item.EditCommand = new Command(p =>
             {
                 HideEventPopUpWindowAction(item);

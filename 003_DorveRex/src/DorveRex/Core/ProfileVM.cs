@@ -413,6 +413,17 @@ namespace DorveRex.Core
             return ev;
         }
 
+        /// <summary>
+        /// Stores the new status of the event's occurrence for its profile, then shows it.
+        /// </summary>
+        public async Task SetEventStatus(EventVM ev, EventStatuses status)
+        {
+            var profileService = ((IDBUserService)dbService).SelectProfile(ev.ForProfile?.Id ?? dbService.ProfileID.SingleId);
+            await ViewModels.ProfleEventInfoSetter.SetProfileEventStatus(profileService, new JaltaLin.API.Business.EventInfoHelper(), ev.ID, ev.ValidFrom.Date, status, null,
+                ev.JournalEntryRequiredOnDone, status == EventStatuses.Done ? ev.Tasks : null);
+            uiThreadRunner(() => UpdateEventDoneStatus(ev, status));
+        }
+
         void EventClicked(EventVM ev)
         {
             if (!CanShowEventPopup)
