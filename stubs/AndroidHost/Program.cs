@@ -195,6 +195,15 @@ namespace AndroidHost
             }
         }
 
+        static IEnumerable<Element> Shown(Element element)
+        {
+            foreach (var child in Children(element).Where(c => !(c is VisualElement v) || v.IsVisible))
+            {
+                yield return child;
+                foreach (var descendant in Shown(child)) yield return descendant;
+            }
+        }
+
         static IEnumerable<Element> Children(Element element)
         {
             switch (element)
@@ -315,7 +324,8 @@ namespace AndroidHost
         static Element Find(Page page, string key)
         {
             var names = Names(page);
-            var all = Descendants(page).Where(e => !(e is VisualElement v) || v.IsVisible).ToList();
+            // Only what is shown can be touched: nothing inside a hidden parent.
+            var all = Shown(page).ToList();
             return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => Text(e) == key)
