@@ -186,21 +186,15 @@ namespace AndroidHost
             return names;
         }
 
-        static IEnumerable<Element> Descendants(Element element)
+        /// <summary>
+        /// All elements under the given one; shownOnly leaves out hidden ones and what they hold.
+        /// </summary>
+        static IEnumerable<Element> Descendants(Element element, bool shownOnly = false)
         {
-            foreach (var child in Children(element))
+            foreach (var child in Children(element).Where(c => !shownOnly || !(c is VisualElement v) || v.IsVisible))
             {
                 yield return child;
-                foreach (var descendant in Descendants(child)) yield return descendant;
-            }
-        }
-
-        static IEnumerable<Element> Shown(Element element)
-        {
-            foreach (var child in Children(element).Where(c => !(c is VisualElement v) || v.IsVisible))
-            {
-                yield return child;
-                foreach (var descendant in Shown(child)) yield return descendant;
+                foreach (var descendant in Descendants(child, shownOnly)) yield return descendant;
             }
         }
 
@@ -325,7 +319,7 @@ namespace AndroidHost
         {
             var names = Names(page);
             // Only what is shown can be touched: nothing inside a hidden parent.
-            var all = Shown(page).ToList();
+            var all = Descendants(page, shownOnly: true).ToList();
             return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => Text(e) == key)
