@@ -1,10 +1,17 @@
 // Stand-in for the Android host (the OpenTok Android SDK Com.Opentok.Android, and Firebase,
 // Firebase.Messaging). OpenTok: sessions with the same id in this process meet each other; connecting,
 // publishing and subscribing are reported through the listeners on the main thread, with no media.
-// Firebase: the app registry and the messaging service base that a host delivers messages to.
+// Firebase: the app registry, and messaging as Google Play services does it: a registration token,
+// and the messages sent to it fetched from the push server (a long poll over HTTP) and handed to the
+// messaging service the app declares.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json;
+using System.Threading;
 using Android.Content;
 using Android.OS;
 
@@ -291,6 +298,7 @@ namespace Firebase
 					throw new Java.Lang.RuntimeException("FirebaseApp name " + DefaultAppName + " already exists!");
 				var app = new FirebaseApp(DefaultAppName, options);
 				apps.Add(app);
+				Messaging.FirebaseMessaging.Instance.Start();
 				return app;
 			}
 		}
@@ -306,19 +314,92 @@ namespace Firebase.Messaging
 		public IDictionary<string, string> Data { get; }
 	}
 
-	/// <summary>The app's messaging registration: its token is the last one delivered to the messaging service, null before any.</summary>
+	/// <summary>
+	/// The app's messaging registration. Started with the default app: its token is made once and kept
+	/// in the data folder; a new one is handed to the messaging service (OnNewToken). Then the messages
+	/// sent to the token are fetched from the push server (GET {Server}fcm/{token}, a long poll) and each
+	/// is handed to the service (OnMessageReceived) on this worker thread, as Firebase does.
+	/// </summary>
 	public class FirebaseMessaging : Java.Lang.Object
 	{
+		public const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
 		public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
-		internal string Token { get; set; }
-		public System.Threading.Tasks.Task<string> GetToken() => System.Threading.Tasks.Task.FromResult(Token);
+		/// <summary>The push server's address, which a host sets; without it no token is made and no message comes.</summary>
+		public static string Server { get; set; }
+
+		readonly System.Threading.Tasks.TaskCompletionSource<string> token = new System.Threading.Tasks.TaskCompletionSource<string>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+		FirebaseMessagingService service;
+		int started;
+
+		/// <summary>Completes once the token is known.</summary>
+		public System.Threading.Tasks.Task<string> GetToken() => token.Task;
+
+		internal void Start()
+		{
+			if (Server != null && Interlocked.Exchange(ref started, 1) == 0)
+				new Thread(Run) { IsBackground = true, Name = "FirebaseMessaging" }.Start();
+		}
+
+		void Run()
+		{
+			var file = Path.Combine(Android.App.Application.DataFolder, "firebase_token");
+			var known = File.Exists(file) ? File.ReadAllText(file) : null;
+			var current = known ?? Guid.NewGuid().ToString("N");
+			if (known == null)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, current);
+			}
+			token.TrySetResult(current);
+			if (known == null)
+				Service()?.OnNewToken(current);
+			using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(90) };
+			while (true)
+			{
+				List<Dictionary<string, string>> messages;
+				try
+				{
+					messages = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(http.GetStringAsync(Server.TrimEnd('/') + "/fcm/" + current).Result);
+				}
+				catch (Exception)
+				{
+					Thread.Sleep(TimeSpan.FromSeconds(2));
+					continue;
+				}
+				foreach (var data in messages)
+				{
+					System.Diagnostics.Trace.WriteLine("FirebaseMessaging: message " + string.Join(", ", data.Keys));
+					try { Service()?.OnMessageReceived(new RemoteMessage(data)); }
+					catch (Exception e) { System.Diagnostics.Trace.WriteLine("FirebaseMessaging: OnMessageReceived threw " + e); }
+				}
+			}
+		}
+
+		/// <summary>The service the app declares for the messaging event, created once (OnCreate on the main thread).</summary>
+		FirebaseMessagingService Service()
+		{
+			if (service != null)
+				return service;
+			var name = typeof(FirebaseMessagingService).Assembly.GetName().Name;
+			var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == name))
+				.SelectMany(a => a.GetTypes()).FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
+					&& t.GetCustomAttributes<Android.Content.IntentFilterAttribute>().Any(f => f.Actions.Contains(MessagingEvent)));
+			if (type == null)
+				return null;
+			var created = (FirebaseMessagingService)Activator.CreateInstance(type);
+			using (var done = new ManualResetEventSlim())
+			{
+				Android.OS.Looper.MainLooper.Post(() => { try { created.OnCreate(); } finally { done.Set(); } });
+				done.Wait();
+			}
+			return service = created;
+		}
 	}
 
-	/// <summary>A host delivers messages and tokens by calling OnMessageReceived and OnNewToken after OnCreate.</summary>
+	/// <summary>The base of the app's messaging service, to which FirebaseMessaging hands tokens and messages after OnCreate.</summary>
 	public class FirebaseMessagingService : Android.App.Service
 	{
 		public virtual void OnMessageReceived(RemoteMessage message) { }
-		/// <summary>The token is kept as the app's registration token.</summary>
-		public virtual void OnNewToken(string token) => FirebaseMessaging.Instance.Token = token;
+		public virtual void OnNewToken(string token) { }
 	}
 }

@@ -33,7 +33,7 @@ namespace Backend
         public string this[string name] => Q[name].ToString() is { Length: > 0 } v ? v : null;
     }
 
-    class Api
+    partial class Api
     {
         public readonly Store S = new Store();
         public readonly Dictionary<Guid, JsonNode> DeviceSettings = new Dictionary<Guid, JsonNode>();
@@ -188,7 +188,7 @@ namespace Backend
                 if (x.Session == null && !anonymous.Contains(x.Key))
                     return Results.Unauthorized();
                 x.Account = accounts.FirstOrDefault(a => a.Id == x.Me);
-                return Special(x) ?? Generic(x);
+                return Pushing(x, () => Special(x) ?? Generic(x));
             }
         }
 
@@ -545,6 +545,7 @@ namespace Backend
                 if (!signals.TryGetValue(to, out var queue))
                     signals[to] = queue = new List<JsonObject>();
                 queue.Add(signal);
+                PushSignal(to, signal);
             }
             return J(type == 0 ? new JsonObject { ["ConferenceId"] = conference } : new JsonObject());
         }

@@ -1,7 +1,7 @@
 // Stand-in for the organisation's device settings hub (ASP.NET SignalR 2, not Core): enough of the
 // protocol for Microsoft.AspNet.SignalR.Client's HubConnection to negotiate, connect over
 // server-sent events, start, invoke hub methods and receive hub invocations; plus the HTTP call that
-// sends a device a command.
+// sends a device a command (asking it by push to connect first, when it is not on the hub).
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Threading.Channels;
@@ -15,7 +15,11 @@ namespace Backend
         public Guid? UserId, ProfileId;
         public string Hub;
         public JsonNode Device;
+        /// <summary>Open event streams: a device whose stream has closed is gone.</summary>
+        public int Streams;
         public readonly Channel<string> Out = Channel.CreateUnbounded<string>();
+        /// <summary>Completed by the next CurrentDeviceSettings the device sends.</summary>
+        public TaskCompletionSource<JsonNode> Settings = new TaskCompletionSource<JsonNode>(TaskCreationOptions.RunContinuationsAsynchronously);
     }
 
     static class DeviceHub
@@ -77,18 +81,29 @@ namespace Backend
                     if (string.Equals(method, "DeviceConnected", StringComparison.OrdinalIgnoreCase))
                         client.Device = argument;
                     else if (string.Equals(method, "CurrentDeviceSettings", StringComparison.OrdinalIgnoreCase) && client.UserId != null)
+                    {
                         api.DeviceSettings[client.UserId.Value] = argument;
+                        Interlocked.Exchange(ref client.Settings, new TaskCompletionSource<JsonNode>(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult(argument?.DeepClone());
+                    }
                 }
                 return Api.J(new JsonObject { ["I"] = Store.Str(call, "I") });
             });
 
             // The command call: POST /devices/{user or profile id}/commands/{hub method}?value=N[&senderId=S].
             // With a value the device gets (senderId, value), as the brightness and volume commands take; without, no arguments.
-            app.MapPost("/devices/{id}/commands/{command}", (string id, string command, int? value, string senderId) =>
+            // A device not on the hub is first asked by push to connect. GetCurrentSettings answers with what the device sends back.
+            app.MapPost("/devices/{id}/commands/{command}", async (string id, string command, int? value, string senderId) =>
             {
                 var sent = 0;
-                foreach (var client in clients.Values.Where(h => Same(h.UserId?.ToString(), id) || Same(h.ProfileId?.ToString(), id)
-                    || Same(Store.Str(h.Device as JsonObject, "ProfileId"), id)))
+                var targets = Targets(id);
+                if (targets.Count == 0 && api.PushHubConnect(id))
+                    for (var tries = 0; tries < 100 && targets.Count == 0; tries++)
+                    {
+                        await Task.Delay(200);
+                        targets = Targets(id);
+                    }
+                var answers = targets.Select(h => h.Settings.Task).ToList();
+                foreach (var client in targets)
                 {
                     var args = value == null ? new JsonArray() : new JsonArray(senderId ?? "backend", value.Value);
                     var invocation = new JsonObject { ["H"] = client.Hub, ["M"] = command, ["A"] = args };
@@ -96,6 +111,9 @@ namespace Backend
                     if (client.Out.Writer.TryWrite(message.ToJsonString()))
                         sent++;
                 }
+                if (sent > 0 && string.Equals(command, "GetCurrentSettings", StringComparison.OrdinalIgnoreCase)
+                    && await Task.WhenAny(Task.WhenAll(answers), Task.Delay(TimeSpan.FromSeconds(10))) is Task<JsonNode[]> all)
+                    return Api.J(all.Result.Length == 1 ? all.Result[0] : new JsonArray(all.Result));
                 return sent > 0 ? Api.J(new JsonObject { ["Sent"] = sent }) : Results.NotFound();
             });
             app.MapGet("/devices", () => Api.J(new JsonArray(clients.Values.Select(h => (JsonNode)new JsonObject
@@ -108,6 +126,10 @@ namespace Backend
                     return api.DeviceSettings.TryGetValue(id, out var s) ? Api.J(s?.DeepClone()) : Results.NotFound();
             });
         }
+
+        /// <summary>The hub clients of the user or profile id that have announced themselves (DeviceConnected).</summary>
+        static List<HubClient> Targets(string id) => clients.Values.Where(h => h.Device != null && h.Streams > 0 && (Same(h.UserId?.ToString(), id) || Same(h.ProfileId?.ToString(), id)
+            || Same(Store.Str(h.Device as JsonObject, "ProfileId"), id))).ToList();
 
         static bool Same(string a, string b) => a != null && string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
@@ -128,6 +150,7 @@ namespace Backend
             await Send(c, "initialized");
             if (connect)
                 await Send(c, new JsonObject { ["C"] = Interlocked.Increment(ref cursor).ToString(), ["S"] = 1, ["M"] = new JsonArray() }.ToJsonString());
+            Interlocked.Increment(ref client.Streams);
             try
             {
                 await foreach (var message in client.Out.Reader.ReadAllAsync(c.RequestAborted))
@@ -135,6 +158,10 @@ namespace Backend
             }
             catch (OperationCanceledException)
             {
+            }
+            finally
+            {
+                Interlocked.Decrement(ref client.Streams);
             }
         }
     }

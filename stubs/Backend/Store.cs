@@ -18,6 +18,7 @@ namespace Backend
     {
         public readonly object Gate = new object();
         public int Version;
+        public event Action<Item> Changed;
         public readonly Dictionary<string, byte[]> Blobs = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Dictionary<string, Item>> collections = new Dictionary<string, Dictionary<string, Item>>();
 
@@ -63,6 +64,7 @@ namespace Backend
             if (scope != null)
                 item.Profiles.Add(scope);
             CollectProfiles(item.Body, item.Profiles);
+            Changed?.Invoke(item);
             return item;
         }
 
@@ -80,6 +82,7 @@ namespace Backend
             // sees a message deletion.
             (item.Body["ProfileScreenMessages"] as JsonArray)?.Clear();
             item.Version = ++Version;
+            Changed?.Invoke(item);
             return true;
         }
 
