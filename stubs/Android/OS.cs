@@ -1,6 +1,7 @@
 // Stand-in for the Android host (Mono.Android Android.OS): bundles, the build facts, and the main
 // thread's queue. Looper.MainLooper is the queue that the host runs: Post from any thread, and
-// RunPending or Run on the thread that is to be the main one.
+// RunPending or Run on the thread that is to be the main one; that thread's synchronization context
+// posts to the queue, as Android's does.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -65,6 +66,9 @@ namespace Android.OS
 		public int RunPending()
 		{
 			thread ??= Thread.CurrentThread;
+			// As on Android's main thread, work awaited there resumes there.
+			if (thread == Thread.CurrentThread && !(SynchronizationContext.Current is LooperContext))
+				SynchronizationContext.SetSynchronizationContext(new LooperContext(this));
 			int count = 0;
 			while (TakeDue(out var action))
 			{
@@ -93,6 +97,14 @@ namespace Android.OS
 						Monitor.Wait(gate, next == Timeout.InfiniteTimeSpan ? Timeout.Infinite : (int)Math.Ceiling(next.TotalMilliseconds));
 				}
 			}
+		}
+
+		sealed class LooperContext : SynchronizationContext
+		{
+			readonly Looper looper;
+			public LooperContext(Looper looper) { this.looper = looper; }
+			public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
+			public override SynchronizationContext CreateCopy() => this;
 		}
 
 		public void Quit()
