@@ -398,6 +398,7 @@ namespace Android.Media
 		{
 			lock (volumes)
 				volumes[streamType] = Math.Clamp(index, GetStreamMinVolume(streamType), GetStreamMaxVolume(streamType));
+			global::System.Diagnostics.Trace.WriteLine($"AudioManager: {streamType} volume {GetStreamVolume(streamType)} of {GetStreamMaxVolume(streamType)}");
 		}
 	}
 

@@ -32,7 +32,17 @@ namespace Android.Views
 	public class Window : Java.Lang.Object
 	{
 		WindowManagerLayoutParams attributes = new WindowManagerLayoutParams();
-		public WindowManagerLayoutParams Attributes { get => attributes; set => attributes = value; }
+		/// <summary>The screen brightness the window asks for is written to the trace when it changes.</summary>
+		public WindowManagerLayoutParams Attributes
+		{
+			get => attributes;
+			set
+			{
+				if (value.ScreenBrightness != attributes.ScreenBrightness)
+					System.Diagnostics.Trace.WriteLine($"Window: screen brightness {value.ScreenBrightness}");
+				attributes = value;
+			}
+		}
 		public WindowManagerFlags Flags => attributes.Flags;
 		public void AddFlags(WindowManagerFlags flags) => attributes.Flags |= flags;
 		public void ClearFlags(WindowManagerFlags flags) => attributes.Flags &= ~flags;

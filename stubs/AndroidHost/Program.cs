@@ -34,6 +34,7 @@ namespace AndroidHost
             var url = $"http://127.0.0.1:{port}/";
             var prefs = Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0);
             prefs.Edit().PutString("APIPath", url).PutString("WebAppPath", url).Commit();
+            Firebase.Messaging.FirebaseMessaging.Server = url;
             Console.WriteLine($"host: data folder {Android.App.Application.DataFolder}, backend {url}");
 
             Acr.UserDialogs.UserDialogs.Answer = AnswerDialog;
@@ -341,6 +342,9 @@ namespace AndroidHost
         /// </summary>
         static void Tap(Element element)
         {
+            // A touch passes through an input-transparent element (a label drawn over a button) to the button beneath it.
+            if (element is VisualElement { InputTransparent: true } && element.Parent is Layout<View> layout
+                && layout.Children.OfType<IButtonController>().FirstOrDefault() is Element beneath) element = beneath;
             if (element is IButtonController button)
             {
                 button.SendPressed();
