@@ -547,7 +547,11 @@ namespace Backend
                 queue.Add(signal);
                 PushSignal(to, signal);
             }
-            return J(type == 0 ? new JsonObject { ["ConferenceId"] = conference } : new JsonObject());
+            // Starting and answering a call hand out the token for the conference's OpenTok session.
+            var answer = type == 0 ? new JsonObject { ["ConferenceId"] = conference } : new JsonObject();
+            if (action is "startcall" or "callanswered")
+                (answer["Token"], answer["ApiKey"]) = (NewToken(), "backend");
+            return J(answer);
         }
 
         /// <summary>
