@@ -47,6 +47,7 @@ namespace DorveRex.Tests
             ApiPath = $"http://127.0.0.1:{port}/";
             Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0).Edit()
                 .PutString("APIPath", ApiPath).PutString("WebAppPath", ApiPath).Commit();
+            Firebase.Messaging.FirebaseMessaging.Server = ApiPath;
 
             new Thread(Looper.MainLooper.Run) { IsBackground = true }.Start();
             return OnMain(() =>
