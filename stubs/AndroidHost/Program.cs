@@ -299,6 +299,8 @@ namespace AndroidHost
                         break;
                     case "toggle":
                         var element = Find(page, rest);
+                        // A switch without a name is found by the label beside it.
+                        if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
                         else if (element is CheckBox check) check.IsChecked = !check.IsChecked;
                         else throw new InvalidOperationException($"cannot toggle {rest}");
@@ -324,6 +326,7 @@ namespace AndroidHost
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => Text(e) == key)
                 ?? all.FirstOrDefault(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
+                ?? page.ToolbarItems.FirstOrDefault(t => t.Text == key)
                 ?? throw new InvalidOperationException($"nothing named {key}");
         }
 
@@ -346,6 +349,11 @@ namespace AndroidHost
                 button.SendPressed();
                 button.SendReleased();
                 button.SendClicked();
+                return;
+            }
+            if (element is IMenuItemController toolbarItem)
+            {
+                toolbarItem.Activate();
                 return;
             }
             for (var current = element; current != null; current = current.Parent)

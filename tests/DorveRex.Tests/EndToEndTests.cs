@@ -139,7 +139,7 @@ namespace DorveRex.Tests
             Assert.Equal(start, read.FirstOccurrence);
         }
 
-        static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+        internal static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]
         public async Task WhatACarerAddsForTodayIsShownOnTheDisplayAfterItsNextSyncAndATappedEventCanBeMarkedDone()

@@ -152,6 +152,26 @@ namespace DorveRex.Tests
             Assert.Equal(EventDoneStatus.Done, EventsOn(day).Single().Done);
         }
 
+        [Fact]
+        public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, db).InitializeScreen(false));
+            Xamarin.Forms.Page page = null;
+            Xamarin.Forms.Switch[] switches = null;
+            // The default view: screen kept on, not dimmed, photo and online status shown, no weather.
+            AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage
+                && (switches = EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Switch>().Take(4).ToArray()).Select(t => t.IsToggled).SequenceEqual(new[] { true, false, true, true }));
+            OnMain(() =>
+            {
+                switches[1].IsToggled = true;
+                ((Xamarin.Forms.IMenuItemController)page.ToolbarItems.First()).Activate();
+            });
+            AppHost.WaitFor(() => AppRun.Top() != page);
+            Assert.True((await service.GetProfileViewsAsync()).Single().DimTheScreen);
+        }
+
         /// <summary>
         /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
         /// </summary>

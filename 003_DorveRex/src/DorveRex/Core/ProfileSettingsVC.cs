@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Cyvimex;
@@ -9,8 +10,9 @@ using Newtonsoft.Json;
 namespace DorveRex.Core
 {
     /// <summary>
-    /// The settings page of one profile: the page edits a copy of the stored profile, which Save
-    /// writes back; Delete removes the profile after asking and reports it through OnProfileDeleted.
+    /// The settings page of one profile: the page edits a copy of the stored profile and the
+    /// profile's screen settings (its profile view), which Save writes back; Delete removes the
+    /// profile after asking and reports it through OnProfileDeleted.
     /// </summary>
     public class ProfileSettingsVC
     {
@@ -47,10 +49,11 @@ namespace DorveRex.Core
             viewLoader.BindModel(page, model);
             viewLoader.NavigateTo(page);
 
-            dbService.GetProfileAsync(dbService.ProfileId).ContinueWith(t =>
+            dbService.GetProfileAsync(dbService.ProfileId).ContinueWith(async t =>
             {
+                var view = (await dbService.AsMultiProfile().GetProfileViewsAsync()).FirstOrDefault();
                 if (t.Status == TaskStatus.RanToCompletion && t.Result != null)
-                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => model.Load(t.Result));
+                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => model.Load(t.Result, view));
             });
         }
 
@@ -59,7 +62,9 @@ namespace DorveRex.Core
             try
             {
                 await dbService.UpdateProfile(model.Profile);
-                model.Load(model.Profile);
+                if (model.View != null)
+                    await dbService.UpdateProfileViewAsync(model.View);
+                model.Load(model.Profile, model.View);
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.DissmisCurrentPage());
             }
             catch (Exception e)
@@ -101,22 +106,34 @@ namespace DorveRex.Core
             public ProfileModel Profile { get; private set; }
 
             /// <summary>
+            /// The profile's screen settings, which the page's switches edit.
+            /// </summary>
+            public ProfileViewModel View { get; private set; }
+            public bool KeepOn { get => View?.KeepOn ?? false; set { if (View != null) View.KeepOn = value; } }
+            public bool DimTheScreen { get => View?.DimTheScreen ?? false; set { if (View != null) View.DimTheScreen = value; } }
+            public bool ShowPhoto { get => View?.ShowPhoto ?? false; set { if (View != null) View.ShowPhoto = value; } }
+            public bool ShowOnlineStatus { get => View?.ShowOnlineStatus ?? false; set { if (View != null) View.ShowOnlineStatus = value; } }
+            public bool ShowWeatherInfoOnMainScreen { get => View?.ShowWeatherInfoOnMainScreen ?? false; set { if (View != null) View.ShowWeatherInfoOnMainScreen = value; } }
+            public string WeatherCityName => View?.WeatherCityName;
+
+            /// <summary>
             /// Only users with full access delete a profile, and never an organisation's.
             /// </summary>
             public bool DeleteHidden => Profile == null || !Profile.WriteAccess || Profile.InstitutionProfile;
 
             public bool ShowWeather { get; set; } = true;
 
-            public bool Modified => Profile != null && JsonConvert.SerializeObject(Profile) != stored;
+            public bool Modified => Profile != null && JsonConvert.SerializeObject(Profile) + JsonConvert.SerializeObject(View) != stored;
 
             public ICommand SaveCommand { get; set; }
             public ICommand CancelCommand { get; set; }
             public ICommand DeleteCommand { get; set; }
 
-            public void Load(ProfileModel profile)
+            public void Load(ProfileModel profile, ProfileViewModel view)
             {
-                stored = JsonConvert.SerializeObject(profile);
-                Profile = JsonConvert.DeserializeObject<ProfileModel>(stored);
+                Profile = JsonConvert.DeserializeObject<ProfileModel>(JsonConvert.SerializeObject(profile));
+                View = view;
+                stored = JsonConvert.SerializeObject(Profile) + JsonConvert.SerializeObject(View);
                 ShowWeather = Profile.HasWeather;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
                 ((Command)SaveCommand).CanActionInvalid();
