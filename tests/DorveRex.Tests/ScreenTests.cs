@@ -152,6 +152,35 @@ namespace DorveRex.Tests
             Assert.Equal(EventDoneStatus.Done, EventsOn(day).Single().Done);
         }
 
+        /// <summary>
+        /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
+        /// </summary>
+        ProfileVM Display()
+        {
+            var display = AppHost.OnMain(() => new ProfileVM(service, OnMainThread, null));
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => display.Events != null && display.ProfileModel != null);
+            return display;
+        }
+
+        [Fact]
+        public async Task AnEventUndoneInTheDisplaysPopupAfterASyncReloadedTheDayIsShownUndoneThere()
+        {
+            await SignInWithProfile();
+            AddEvent(DateTime.Today, "Dentist");
+            var display = Display();
+            var shown = AppHost.OnMain(() => display.Events.Single());
+            OnMain(() => new ProfileEventVC(display, ApplicationController.viewLoader).ShowEventInPopUpWindow(shown));
+            Run(shown.DoneCommand);
+            AppHost.WaitFor(() => shown.Done == EventDoneStatus.Done);
+            // What a sync's DataHasChanged does: the day is read again into new items.
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => display.Events.Single() != shown);
+
+            Run(shown.NotDoneCommand);
+            AppHost.WaitFor(() => shown.Done != EventDoneStatus.Done && display.Events.Single().Done != EventDoneStatus.Done);
+        }
+
         [Fact]
         public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
         {

@@ -399,11 +399,14 @@ namespace DorveRex.Core
         }
 
         /// <summary>
-        /// Shows a new status of an event on screen; returns the event, or null when it is not
-        /// shown here.
+        /// Shows a new status of an event on screen, in the list and in the popup (which keeps the
+        /// item it was opened with when a sync reloads the day); returns the event in the list, or
+        /// null when it is not shown here.
         /// </summary>
         protected virtual EventVM UpdateEventDoneStatus(EventVM eventVM, EventStatuses done)
         {
+            if (SelectedEvent is EventVM shown && shown.ID == eventVM.ID && shown.StartTime == eventVM.StartTime)
+                shown.SetDoneStatus(done);
             var ev = Events?.FirstOrDefault(e => e.ID == eventVM.ID && e.StartTime == eventVM.StartTime);
             if (ev != null)
             {
