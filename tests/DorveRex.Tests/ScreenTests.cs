@@ -182,6 +182,20 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ASyncedProfileViewWithAnotherScreenAsksTheDisplayToRebuild()
+        {
+            await SignInWithProfile();
+            var display = Display();
+            var changed = false;
+            display.ScreenConfigurationChanged += (s, e) => changed = true;
+            var view = (await service.GetProfileViewsAsync()).Single();
+            view.ProfileScreen = ProfileViewContract.Screen.Week;
+            await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => changed);
+        }
+
+        [Fact]
         public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
         {
             await SignInWithProfile();

@@ -251,6 +251,7 @@ namespace DorveRex.Core
                 var view = (await dbService.GetProfileViewsAsync())?.FirstOrDefault(v => v.ProfileId == model.Id);
                 uiThreadRunner(() =>
                 {
+                    var screenChanged = profileView != null && view != null && view.ProfileScreen != profileView.ProfileScreen;
                     profileView = view;
                     ProfileModel = model;
                     Profile = new SingleProfile(model);
@@ -267,6 +268,8 @@ namespace DorveRex.Core
                     WeekCmd.CanActionInvalid();
                     TomorrowCmd.CanActionInvalid();
                     (AddEventCmd as Command)?.CanActionInvalid();
+                    if (screenChanged)
+                        ScreenConfigurationChanged?.Invoke(this, EventArgs.Empty);
                 });
             }
             catch (Exception e)
