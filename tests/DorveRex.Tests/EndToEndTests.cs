@@ -48,9 +48,10 @@ namespace DorveRex.Tests
         /// <summary>
         /// A profile with its default view, stored as CreateProfileVM stores it.
         /// </summary>
-        public static async Task<Guid> CreateProfile(IDBUserService user, string name)
+        public static async Task<Guid> CreateProfile(IDBUserService user, string name, Action<ProfileModel> edit = null)
         {
             var profile = ProfileModel.CreateDefault(name, false, null);
+            edit?.Invoke(profile);
             await user.CreateProfileForCurrentUser(profile, "Carer", "en");
             await user.SelectProfile(profile.Id).InsertProfileViewAsync(ProfileViewModel.CreateDefault(profile.Id, null, "en-gb"));
             return profile.Id;
@@ -62,10 +63,10 @@ namespace DorveRex.Tests
         /// </summary>
         public static async Task<Guid> SetUpDisplay() => (await SetUpDisplayFor()).profileId;
 
-        public static async Task<(IDBUserService user, Guid profileId)> SetUpDisplayFor()
+        public static async Task<(IDBUserService user, Guid profileId)> SetUpDisplayFor(Action<ProfileModel> edit = null)
         {
             var (user, _) = await SignUpCarer();
-            var profileId = await CreateProfile(user, "Gran");
+            var profileId = await CreateProfile(user, "Gran", edit);
             var code = await user.SelectProfile(profileId).AsMultiProfile().GetDisplaySetupCode(profileId);
             AppHost.OnMain(() =>
             {
@@ -165,6 +166,26 @@ namespace DorveRex.Tests
                 AppHost.WaitFor(() => popup.FindByName<View>("UndoLink").IsVisible && !popup.FindByName<View>("DoneButton").IsVisible);
                 var stored = await ApplicationController.Instance.DBService.SelectProfile(profileId).GetEventInfo(ev.Id, DateTime.Today);
                 Assert.NotNull(stored?.ConfirmedAt);
+            }
+            finally
+            {
+                await AppRun.SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task TheExpiredLicenceOverlayOfTheDisplayOpensTheLicencePaymentWhichLeavesItExpired()
+        {
+            await AppRun.SetUpDisplayFor(p => { p.TrialEndDate = DateTime.UtcNow.AddDays(-1); p.LicenceStatus = SubscriptionState.Expired; });
+            try
+            {
+                var root = AppRun.Showing;
+                View overlay = null;
+                AppHost.WaitFor(() => (overlay = Descendants(root).OfType<View>().FirstOrDefault(v => v.IsVisible
+                    && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == ((ProfileVM)root.BindingContext).ExpiredLicenceLayoutTappedCommand))) != null);
+                AppHost.OnMain(() => { overlay.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(overlay); return 0; });
+                AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileSettingsLicencePage { BindingContext: PaymentVM });
+                Assert.True(AppHost.OnMain(() => ((ProfileVM)root.BindingContext).LicenceExpired));
             }
             finally
             {

@@ -170,7 +170,7 @@ namespace DorveRex.Core
                 if (p is MessageVM msg)
                     ShowMessageDetails?.Invoke(this, msg);
             });
-            ExpiredLicenceLayoutTappedCommand = new Command(p => ShowLicencePaymentScreen?.Invoke(this, Profile));
+            ExpiredLicenceLayoutTappedCommand = new Command(p => ShowLicencePaymentScreen?.Invoke(this, new PaymentVM(dbService.SelectDefaultSingleProfile())));
             SecretButton1Command = new Command(p => SecretButtonPressed('1'));
             SecretButton2Command = new Command(p => SecretButtonPressed('2'));
             ProfileScreenClosing = new Command(p => Active = false);
