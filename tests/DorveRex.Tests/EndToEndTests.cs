@@ -174,7 +174,7 @@ namespace DorveRex.Tests
         }
 
         [Fact]
-        public async Task TheExpiredLicenceOverlayOfTheDisplayOpensTheLicencePaymentWhichLeavesItExpired()
+        public async Task TheExpiredLicenceOverlayOfTheDisplayOpensTheLicencePaymentWhoseBackLeavesItExpired()
         {
             await AppRun.SetUpDisplayFor(p => { p.TrialEndDate = DateTime.UtcNow.AddDays(-1); p.LicenceStatus = SubscriptionState.Expired; });
             try
@@ -185,6 +185,9 @@ namespace DorveRex.Tests
                     && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == ((ProfileVM)root.BindingContext).ExpiredLicenceLayoutTappedCommand))) != null);
                 AppHost.OnMain(() => { overlay.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(overlay); return 0; });
                 AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileSettingsLicencePage { BindingContext: PaymentVM });
+                // Its Back closes it, and the display is still locked by the expired licence.
+                AppHost.OnMain(() => { ((PaymentVM)AppRun.Top().BindingContext).CloseCommand.Execute(null); return 0; });
+                AppHost.WaitFor(() => AppRun.Top() == root);
                 Assert.True(AppHost.OnMain(() => ((ProfileVM)root.BindingContext).LicenceExpired));
             }
             finally

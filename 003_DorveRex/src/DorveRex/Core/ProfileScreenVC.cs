@@ -1359,7 +1359,7 @@ namespace DorveRex.Core
                 };
 
                 var controller = new PaymentVC(viewLoader, dbService.SelectDefaultSingleProfile());
-                controller.LicenceModified += (s,arg) => { };
+                controller.LicenceModified += (s,arg) => viewLoader.DissmisCurrentPage();
                 controller.InitializeScreen((PaymentVM)e);
             }
             else
