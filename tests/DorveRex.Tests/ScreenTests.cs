@@ -153,6 +153,69 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
+        /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
+        /// </summary>
+        ProfileVM Display()
+        {
+            var display = AppHost.OnMain(() => new ProfileVM(service, OnMainThread, null));
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => display.Events != null && display.ProfileModel != null);
+            return display;
+        }
+
+        [Fact]
+        public async Task AnEventUndoneInTheDisplaysPopupAfterASyncReloadedTheDayIsShownUndoneThere()
+        {
+            await SignInWithProfile();
+            AddEvent(DateTime.Today, "Dentist");
+            var display = Display();
+            var shown = AppHost.OnMain(() => display.Events.Single());
+            OnMain(() => new ProfileEventVC(display, ApplicationController.viewLoader).ShowEventInPopUpWindow(shown));
+            Run(shown.DoneCommand);
+            AppHost.WaitFor(() => shown.Done == EventDoneStatus.Done);
+            // What a sync's DataHasChanged does: the day is read again into new items.
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => display.Events.Single() != shown);
+
+            Run(shown.NotDoneCommand);
+            AppHost.WaitFor(() => shown.Done != EventDoneStatus.Done && display.Events.Single().Done != EventDoneStatus.Done);
+        }
+
+        [Fact]
+        public async Task ASyncedProfileViewWithAnotherScreenAsksTheDisplayToRebuild()
+        {
+            await SignInWithProfile();
+            var display = Display();
+            var changed = false;
+            display.ScreenConfigurationChanged += (s, e) => changed = true;
+            var view = (await service.GetProfileViewsAsync()).Single();
+            view.ProfileScreen = ProfileViewContract.Screen.Week;
+            await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
+            OnMain(display.RefreshModel);
+            AppHost.WaitFor(() => changed);
+        }
+
+        [Fact]
+        public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, db).InitializeScreen(false));
+            Xamarin.Forms.Page page = null;
+            Xamarin.Forms.Switch[] switches = null;
+            // The default view: screen kept on, not dimmed, photo and online status shown, no weather.
+            AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage
+                && (switches = EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Switch>().Take(4).ToArray()).Select(t => t.IsToggled).SequenceEqual(new[] { true, false, true, true }));
+            OnMain(() =>
+            {
+                switches[1].IsToggled = true;
+                ((Xamarin.Forms.IMenuItemController)page.ToolbarItems.First()).Activate();
+            });
+            AppHost.WaitFor(() => AppRun.Top() != page);
+            Assert.True((await service.GetProfileViewsAsync()).Single().DimTheScreen);
+        }
+
+        /// <summary>
         /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
         /// </summary>
         List<MessageVM> Messages()

@@ -170,7 +170,7 @@ namespace DorveRex.Core
                 if (p is MessageVM msg)
                     ShowMessageDetails?.Invoke(this, msg);
             });
-            ExpiredLicenceLayoutTappedCommand = new Command(p => ShowLicencePaymentScreen?.Invoke(this, Profile));
+            ExpiredLicenceLayoutTappedCommand = new Command(p => ShowLicencePaymentScreen?.Invoke(this, new PaymentVM(dbService.SelectDefaultSingleProfile())));
             SecretButton1Command = new Command(p => SecretButtonPressed('1'));
             SecretButton2Command = new Command(p => SecretButtonPressed('2'));
             ProfileScreenClosing = new Command(p => Active = false);
@@ -251,6 +251,7 @@ namespace DorveRex.Core
                 var view = (await dbService.GetProfileViewsAsync())?.FirstOrDefault(v => v.ProfileId == model.Id);
                 uiThreadRunner(() =>
                 {
+                    var screenChanged = profileView != null && view != null && view.ProfileScreen != profileView.ProfileScreen;
                     profileView = view;
                     ProfileModel = model;
                     Profile = new SingleProfile(model);
@@ -267,6 +268,8 @@ namespace DorveRex.Core
                     WeekCmd.CanActionInvalid();
                     TomorrowCmd.CanActionInvalid();
                     (AddEventCmd as Command)?.CanActionInvalid();
+                    if (screenChanged)
+                        ScreenConfigurationChanged?.Invoke(this, EventArgs.Empty);
                 });
             }
             catch (Exception e)
@@ -399,11 +402,14 @@ namespace DorveRex.Core
         }
 
         /// <summary>
-        /// Shows a new status of an event on screen; returns the event, or null when it is not
-        /// shown here.
+        /// Shows a new status of an event on screen, in the list and in the popup (which keeps the
+        /// item it was opened with when a sync reloads the day); returns the event in the list, or
+        /// null when it is not shown here.
         /// </summary>
         protected virtual EventVM UpdateEventDoneStatus(EventVM eventVM, EventStatuses done)
         {
+            if (SelectedEvent is EventVM shown && shown.ID == eventVM.ID && shown.StartTime == eventVM.StartTime)
+                shown.SetDoneStatus(done);
             var ev = Events?.FirstOrDefault(e => e.ID == eventVM.ID && e.StartTime == eventVM.StartTime);
             if (ev != null)
             {
