@@ -31,7 +31,7 @@ namespace DorveRex.XForms
 
             var status = new StyledLabel { FontNormalizedSize = 34, HorizontalTextAlignment = TextAlignment.Center, TextColor = FormsParams.ProfileScreenPrimaryTextColor };
             status.SetBinding(Label.TextProperty, "Status");
-            var close = ProfileSetupStepTwoSetPhoto.CreateButton("Close", "CancelCommand");
+            var close = ProfileSetupStepTwoSetPhoto.CreateButton("Close", "BackToCalendarCommand");
             close.HorizontalOptions = LayoutOptions.End;
             Content = new StackLayout { Children = { close, status, new ScrollView { Content = carers, VerticalOptions = LayoutOptions.FillAndExpand } } };
         }

@@ -303,5 +303,22 @@ namespace DorveRex.Tests
             Assert.Equal(AppResources.YouAreTheLastCarerWithFullAccessToTheDisplayProfileYouCannotRemoveYourAccessRights, alert.Message);
             Assert.True((await service.SelectProfile(profile.Id).GetCarerAsync(user.UserId)).WriteAccess);
         }
+
+        [Fact]
+        public async Task TheVideoCallChooserListsTheProfilesCarersWhoCanBeCalled()
+        {
+            await SignInWithProfile();
+            var page = AppHost.OnMain(() => (Xamarin.Forms.Page)new ProfileVideoChooseCarerVC(ApplicationController.viewLoader, service).InitializeScreen(profile, new ProfileScreenModulesBarVM()));
+            try
+            {
+                var chooser = (Cyvimex.ProfileVideoChooseCarerVM)page.BindingContext;
+                AppHost.WaitFor(() => chooser.Carers != null);
+                Assert.Equal(user.UserId, AppHost.OnMain(() => chooser.Carers.Single().CarerId));
+            }
+            finally
+            {
+                OnMain(() => page.Navigation.RemovePage(page));
+            }
+        }
     }
 }

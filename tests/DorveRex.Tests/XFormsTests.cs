@@ -140,6 +140,22 @@ namespace DorveRex.Tests
             });
             await user.Logout();
         }
+
+        [Fact]
+        public void VideoCallChooserPage_CloseLeavesForTheCalendar()
+        {
+            _ = AppHost.Activity;
+            var left = AppHost.OnMain(() =>
+            {
+                var model = new Cyvimex.ProfileVideoChooseCarerVM(a => a(), null, null);
+                var closed = false;
+                model.ReturnToCalendarScreen += (s, e) => closed = true;
+                var page = new ProfileVideoChooseCarerPage { BindingContext = model };
+                Tree(page).OfType<Button>().Single(b => b.Text == "Close").SendClicked();
+                return closed;
+            });
+            Assert.True(left);
+        }
     }
 
     public class XFormsConverterTests

@@ -47,6 +47,7 @@ namespace DorveRex.Core
 
             viewLoader.BindModel(screen, model);
             viewLoader.NavigateTo(screen);
+            model.RefreshModel();
 
             return screen;
         }
