@@ -2,6 +2,7 @@ using BRAMETRO.Threading;
 using Cyvimex.Common.Video.Interfaces;
 using DorveRex.Core;
 using DorveRex.Core.Interfaces;
+using DorveRex.Core.Utility;
 using JaltaLin.Contracts;
 using System;
 using System.Collections.Concurrent;
@@ -105,6 +106,38 @@ namespace DorveRex.Tests
             Assert.Equal(EndCallReason.IncomingCallTimeout, (await ended.Task.WaitAsync(Wait)).Reason);
         }
 
+        [Fact]
+        public async Task VoipOutgoingCall_AllowedByTheProvider_IsRequestedOnceAndConnects()
+        {
+            _ = AppHost.Activity;
+            var provider = new CallingOutProvider();
+            var voip = new VOIPSignallingVideoService(engine, provider, (ILogger)Recorder.For<ILogger>());
+            voip.StartCall(Db, "bob", "conf-1");
+            Assert.Equal("token@conf-1", await engine.Connected.Task.WaitAsync(Wait));
+            Assert.Equal(1, provider.StartRequests);
+        }
+
+        /// <summary>
+        /// A VOIP provider that allows calling out at once, as the Android one does; it stops
+        /// after three requests so that a service asking again and again ends.
+        /// </summary>
+        private class CallingOutProvider : IVOIPProvider
+        {
+            public int StartRequests;
+            public event Action<string> CallEndRequested;
+            public event Action<string, Guid> CallAnswered;
+            public event Action<string, Guid> CallRejected;
+            public event Action<string> CallingOutAllowed;
+            public void RequestIncomingCall(IDBVideoSignallingService dbService, IncomingCallParams incomingCallParams, bool callOngoing = false) { }
+            public void RequestStartCall(IDBVideoSignallingService dbService, string receipientId, string callId)
+            {
+                if (++StartRequests <= 3)
+                    CallingOutAllowed?.Invoke(callId);
+            }
+            public void RequestEndCall(string conferenceId) { }
+            public void UpdateCallStatus(string callId, OutgoingCallStatus status) { }
+        }
+
         /// <summary>
         /// Test-only stand-in for an interface: records each call as "Name(arg,...)"; Task methods
         /// complete at once, the start-call reply carries a token, and CreateSubLogger returns itself.
@@ -132,7 +165,7 @@ namespace DorveRex.Tests
             }
         }
 
-        private class FakeEngine : IVideoEngine
+        private class FakeEngine : IMobileVideoEngine
         {
             public readonly TaskCompletionSource<string> Connected = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -155,6 +188,12 @@ namespace DorveRex.Tests
             public void Logout() { }
             public void SetUserName(string currentUserName) { }
             public string CreateConferenceId() => "new-conf";
+            public void Initialize(object context) { }
+            public void Uninitialize() { }
+            public void ApplicationEnteredForeground() { }
+            public void ApplicationEnteredBackground() { }
+            public void SetWindows(DorveRex.XForms.IVideoWindow local, DorveRex.XForms.IVideoWindow remote) { }
+            public void OrientationChanged(PageOrientation orientation) { }
         }
     }
 }

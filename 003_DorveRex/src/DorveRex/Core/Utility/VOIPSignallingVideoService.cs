@@ -56,8 +56,7 @@ namespace DorveRex.Core.Utility
 
         /// <summary>
         /// On success the base finish is deferred: the descriptor is stored until the provider
-        /// raises CallingOutAllowed, which re-enters this method with success=true. Failures finish
-        /// immediately.
+        /// raises CallingOutAllowed, which finishes it in the base. Failures finish immediately.
         /// </summary>
         protected override void FinishSignallingCallingOut(CallDescriptor callDescriptor, bool success)
         {
@@ -258,7 +257,7 @@ namespace DorveRex.Core.Utility
         /// </summary>
         private void OnCallingOutAllowed(string internalCallId)
         {
-            FinishSignallingCallingOut(startCallDescriptor, true);
+            base.FinishSignallingCallingOut(startCallDescriptor, true);
             startCallDescriptor = null;
         }
     }
