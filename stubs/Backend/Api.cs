@@ -245,6 +245,7 @@ namespace Backend
                         a.Confirmed = true;
                         invitation["CarerId"] = a.Id;
                         invitation["VideoAccount"] = a.VideoAccount;
+                        invitation["Registered"] = true;
                         S.Upsert("profiles/carers", null, invitation, Store.Str(invitation, "ProfileId"), a.Id);
                     }
                     else
@@ -357,7 +358,7 @@ namespace Backend
                         S.Upsert("profiles/carers", null, new JsonObject
                         {
                             ["CarerId"] = x.Me, ["ProfileId"] = Guid.Parse(profile.Id), ["Name"] = x.Account.DisplayName, ["Email"] = x.Account.Login,
-                            ["WriteAccess"] = true, ["AllowVideo"] = true, ["VideoAccount"] = x.Account.VideoAccount
+                            ["WriteAccess"] = true, ["AllowVideo"] = true, ["VideoAccount"] = x.Account.VideoAccount, ["Registered"] = true
                         }, profile.Id, x.Me);
                         return J(profile.Body);
                     }
@@ -372,6 +373,7 @@ namespace Backend
                     {
                         carer["CarerId"] = existing.Id;
                         carer["VideoAccount"] = existing.VideoAccount;
+                        carer["Registered"] = true;
                         return J(S.Upsert("profiles/carers", null, carer, x.Scope, x.Me).Body);
                     }
                     var invite = NewToken();
@@ -546,7 +548,8 @@ namespace Backend
                     signals[to] = queue = new List<JsonObject>();
                 queue.Add(signal);
             }
-            return J(type == 0 ? new JsonObject { ["ConferenceId"] = conference } : new JsonObject());
+            // The caller, and the callee who answers, get a token for the conference's video session.
+            return J(type == 0 ? new JsonObject { ["ConferenceId"] = conference, ["Token"] = NewToken() } : type == 2 ? new JsonObject { ["Token"] = NewToken() } : new JsonObject());
         }
 
         /// <summary>
