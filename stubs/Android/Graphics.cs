@@ -134,9 +134,11 @@ namespace Android.Graphics
 			public int OutHeight { get; set; }
 		}
 
-		/// <summary>With InJustDecodeBounds only the size is read (into OutWidth, OutHeight) and null comes back.</summary>
-		public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
+		/// <summary>With InJustDecodeBounds only the size is read (into OutWidth, OutHeight) and null comes back.
+		/// As on Android, the stream is left open for the caller.</summary>
+		public static Bitmap DecodeStream(Stream input, Rect outPadding, Options opts)
 		{
+			var stream = new SKManagedStream(input, false);
 			if (opts != null && opts.InJustDecodeBounds)
 			{
 				var info = SKBitmap.DecodeBounds(stream);

@@ -19,5 +19,17 @@ namespace DorveRex.Tests
             var page = AppHost.OnMain(() => Application.Current.MainPage is NavigationPage n ? n.CurrentPage : Application.Current.MainPage);
             Assert.Contains("Login", page.GetType().Name);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task APhotoLargerThanTheScreenIsScaledDownForTheGallery()
+        {
+            _ = AppHost.Activity;
+            var photo = new System.IO.MemoryStream();
+            using (var bitmap = new SkiaSharp.SKBitmap(800, 600))
+                bitmap.Encode(photo, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            var resized = await Dependentor.ImageUtility.Create().ResizeImageAsStream(photo, 200, 200, false);
+            resized.Position = 0;
+            Assert.Equal(200, SkiaSharp.SKBitmap.DecodeBounds(resized).Width);
+        }
     }
 }
