@@ -435,6 +435,27 @@ namespace Backend
                     return Results.Ok();
                 case "GET profileeventinfos" when x["eventScheduleId"] != null:
                     return J(S.Query("profileeventinfos", x.Scope, x.Q).FirstOrDefault()?.Body);
+                case "GET organizationeventinfo/gettasks":
+                    // The schedule's tasks, each with what the occurrence's event info holds for it.
+                    var held = S.Query("profileeventinfos", x.Scope, x.Q).LastOrDefault()?.Body;
+                    var marks = (Store.Prop(held, "EventInfoTasks") as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
+                    return J(new JsonArray((Store.Prop(S.Get("eventschedules", x["eventScheduleId"])?.Body, "Tasks") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(t =>
+                    {
+                        var mark = marks.FirstOrDefault(m => Eq(Store.Str(m, "EventScheduleTaskId"), Store.Str(t, "Id")));
+                        return (JsonNode)new JsonObject
+                        {
+                            ["EventInfoId"] = Store.IdNode(Store.Str(held, "Id") ?? Guid.Empty.ToString()), ["EventScheduleTaskId"] = Store.IdNode(Store.Str(t, "Id")),
+                            ["Title"] = Store.Str(t, "Title"), ["SortOrder"] = Store.Prop(t, "SortOrder")?.DeepClone(), ["InfoCardId"] = Store.Prop(t, "InfoCardId")?.DeepClone(),
+                            ["Done"] = Store.Str(mark, "Done") == "true", ["Checked"] = Store.Str(mark, "Checked") == "true"
+                        };
+                    }).ToArray()));
+                case "PUT organizationeventinfo/tasks":
+                    // Kept as the occurrence's one event info for the profile, its tasks as the sync hands them on.
+                    body["EventInfoTasks"] = Store.Prop(body, "Tasks")?.DeepClone();
+                    if (S.Query("profileeventinfos", x.Scope).LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), Store.Str(body, "EventScheduleId"))
+                            && Store.Str(i.Body, "EventDate") == Store.Str(body, "EventDate")) is Item occurrence)
+                        body["Id"] = Store.IdNode(occurrence.Id);
+                    return J(EventInfo(x, body).Body);
                 case "GET events/geteventinfos":
                     return J(Store.Arr(S.Query("profileeventinfos", x.Scope, x.Q)));
                 case "GET eventimages/previewconflicts":
