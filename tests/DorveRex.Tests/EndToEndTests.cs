@@ -81,7 +81,7 @@ namespace DorveRex.Tests
         /// <summary>
         /// A one-off event of an hour, saved by the carer as EventDetailsVM saves it.
         /// </summary>
-        public static async Task<EventScheduleSegment> AddEvent(IDBUserService user, Guid profileId, string title, DateTime start)
+        public static async Task<EventScheduleSegment> AddEvent(IDBUserService user, Guid profileId, string title, DateTime start, params string[] tasks)
         {
             var ev = new EventScheduleSegment
             {
@@ -89,6 +89,7 @@ namespace DorveRex.Tests
                 FirstOccurrence = start, SeriesStart = start, LeaveTime = start.AddHours(1), ValidTo = start.AddHours(1),
             };
             ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profileId, EventScheduleId = ev.Id } };
+            ev.Tasks = tasks.Select((t, i) => new EventScheduleTaskModel { Title = t, SortOrder = i }).ToList();
             await new EventSchedules(user.SelectProfile(profileId)).InsertEventSchedule(ev);
             return ev;
         }
@@ -165,6 +166,34 @@ namespace DorveRex.Tests
                 AppHost.WaitFor(() => popup.FindByName<View>("UndoLink").IsVisible && !popup.FindByName<View>("DoneButton").IsVisible);
                 var stored = await ApplicationController.Instance.DBService.SelectProfile(profileId).GetEventInfo(ev.Id, DateTime.Today);
                 Assert.NotNull(stored?.ConfirmedAt);
+            }
+            finally
+            {
+                await AppRun.SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task TheEventPopupsTasksOpenTheEventsTasksAndATickedTaskIsStored()
+        {
+            var (user, profileId) = await AppRun.SetUpDisplayFor();
+            try
+            {
+                var ev = await AppRun.AddEvent(user, profileId, "Doctor", DateTime.Today.AddHours(23), "Take pills", "Bring card");
+                ListView Day() => Descendants(AppRun.Top()).OfType<ListView>()
+                    .FirstOrDefault(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Doctor") == true);
+                AppHost.WaitFor(() => Day() != null, 75);
+                AppHost.OnMain(() => { Day().NotifyRowTapped(0, 0, null); return 0; });
+                var popup = AppHost.OnMain(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single());
+                AppHost.WaitFor(() => popup.BindingContext is ProfileVM.EventVM { Title: "Doctor" });
+
+                AppHost.OnMain(() => { popup.FindByName<Button>("TasksBtn").SendClicked(); return 0; });
+                AppHost.WaitFor(() => AppRun.Top() is EventTasksPage { BindingContext: Core.ViewModels.EventTasksVM { Tasks.Count: 2 } });
+                var tasks = AppHost.OnMain(() => (Core.ViewModels.EventTasksVM)AppRun.Top().BindingContext);
+                AppHost.OnMain(() => { tasks.SelectedTask = tasks.Tasks.Single(t => t.Title == "Take pills"); tasks.CheckedCommand.Execute(null); return 0; });
+                AppHost.WaitFor(() => tasks.SelectedTask == null);
+                var stored = await user.GetEventInfoTasksAsync(ev.Id, DateTime.Today, profileId);
+                Assert.True(stored.Single(t => t.Title == "Take pills").Checked);
             }
             finally
             {

@@ -43,6 +43,7 @@ namespace DorveRex.Core
                 HideEventPopUpWindowAction(item);
                 OpenEventEditPage(item, item.ValidFrom, false);
             });
+            item.TasksCommand = new Command(p => new EventTasksVC(viewLoader, ApplicationController.Instance.DBService).InitializeScreen(item, item.ForProfile?.ID.SingleId));
 
             if (item.GroupedEvent)
             {

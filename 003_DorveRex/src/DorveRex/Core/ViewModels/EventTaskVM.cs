@@ -43,9 +43,15 @@ namespace DorveRex.Core.ViewModels
 		}
 
 		/// <summary>
-		/// Row colour by status: done green, checked lime, otherwise none.
+		/// Row colour by status: done green, checked lime, otherwise none; EventTasksPage sets it to
+		/// highlight the tapped row and to clear the others.
 		/// </summary>
-		public object Background => Model.Done ? Drawing.GlobalInstance.ColorGreen : Model.Checked ? Drawing.GlobalInstance.ColorLime : Drawing.GlobalInstance.ColorTransparent;
+		object _Background;
+		public object Background
+		{
+			get { return _Background ?? (Model.Done ? Drawing.GlobalInstance.ColorGreen : Model.Checked ? Drawing.GlobalInstance.ColorLime : Drawing.GlobalInstance.ColorTransparent); }
+			set { _Background = value; NotifyPropertyChanged(); }
+		}
 
 		string _Remarks;
 		public string Remarks
