@@ -156,6 +156,24 @@ namespace DorveRex.Tests
             });
             Assert.True(left);
         }
+
+        [Fact]
+        public void GalleryPage_ShowsTheCurrentPhotosTitle_AndCloseLeavesForTheCalendar()
+        {
+            _ = AppHost.Activity;
+            var (title, left) = AppHost.OnMain(() =>
+            {
+                var model = new Cyvimex.Core.ProfileGalleryModuleVM(null, null, false) { ScreenSaver = new ScreenSaverVM(), CurrentImage = new Cyvimex.Core.ProfileGalleryModuleVM.ImageSrc { Title = "Photo 1" } };
+                var closed = false;
+                model.ReturnToCalendarScreen += (s, e) => closed = true;
+                var page = new ProfileGalleryPage { BindingContext = model };
+                var shown = Tree(page).OfType<Label>().Any(l => l.Text == "Photo 1");
+                Tree(page).OfType<Button>().Single(b => b.Text == "Close").SendClicked();
+                return (shown, closed);
+            });
+            Assert.True(title);
+            Assert.True(left);
+        }
     }
 
     public class XFormsConverterTests
