@@ -246,6 +246,33 @@ namespace DorveRex.Tests
             Assert.Equal(new[] { guest.CarerId }, (await db.GetEventInfo(visit.ID, DateTime.Today)).Users);
         }
 
+        [Fact]
+        public async Task AVisitPlannedByACarerIsSignedOnTheGuestbookWithTheGuestPicked()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            var visit = new EventScheduleModel
+            {
+                Title = "Visit", IsVisit = true, ProfileEvent = true, FirstOccurrence = DateTime.Today.AddHours(15), LeaveTime = DateTime.Today.AddHours(16),
+                ValidTo = DateTime.Today.AddMinutes(1439), Exceptions = new List<DateTime>()
+            };
+            visit.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profile.Id, EventScheduleId = visit.Id } };
+            await db.InsertEventSchedule(visit);
+
+            // GuestbookDayVM's tapped visit: its schedule, with no event info for the day yet.
+            var signIn = AppHost.OnMain(() => new GuestbookSignInVM(db, Guid.Empty, visit.FirstOccurrence, visit.Id));
+            AppHost.WaitFor(() => signIn.Guests?.Any() == true && signIn.StartTime == new TimeSpan(15, 0, 0));
+            Saved(signIn, () =>
+            {
+                signIn.GuestSelectedCommand.Execute(signIn.Guests.Single());
+                signIn.VisitDone = true;
+            });
+
+            var info = await db.GetEventInfo(visit.Id, DateTime.Today);
+            Assert.Equal(new[] { user.UserId }, info.Users);
+            Assert.NotNull(info.ConfirmedAt);
+        }
+
         /// <summary>
         /// The carer screen as CarersListVCCompact opens it for the signed-in carer. PageBusy alone
         /// clears as soon as the profile has loaded, the carer can come later.

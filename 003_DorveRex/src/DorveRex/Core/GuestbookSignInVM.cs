@@ -580,7 +580,8 @@ namespace DorveRex.Core
         {
             if (task.Status == TaskStatus.RanToCompletion)
             {
-                dbEventInfoModel = task.Result;
+                // A visit not signed yet has no event info for its day: a new one is made for it.
+                dbEventInfoModel = task.Result ?? new EventInfoModel { ProfileId = dbService.ProfileId, EventScheduleId = dbEventInfoModel.EventScheduleId, EventTime = dbEventInfoModel.EventTime };
                 // The start takes the date from the event info and the time of day from the
                 // schedule's first occurrence.
                 _StartDate = dbEventInfoModel.EventTime.Date.Add(dbEventScheduleModel.FirstOccurrence.TimeOfDay);
