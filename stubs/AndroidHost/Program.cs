@@ -233,7 +233,7 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item)}");
+                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
             }
             foreach (var child in Children(element)) Describe(child, names, lines, depth + 1);
         }
@@ -250,13 +250,20 @@ namespace AndroidHost
                 foreach (var item in picker.Items) yield return item;
         }
 
-        static string RowText(object item)
+        static string RowText(object item, ListView list = null)
         {
             if (item == null) return "";
             foreach (var property in new[] { "Name", "Title", "Text", "DisplayName" })
             {
                 var value = item.GetType().GetProperty(property)?.GetValue(item);
                 if (value != null) return value.ToString();
+            }
+            // Else the row as its cell shows it: the labels of the list's template bound to the item.
+            var template = list?.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list?.ItemTemplate;
+            if (template?.CreateContent() is ViewCell cell)
+            {
+                cell.BindingContext = item;
+                return string.Join(" | ", Descendants(cell.View, true).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
             }
             return item.ToString();
         }
@@ -369,7 +376,7 @@ namespace AndroidHost
         static void SelectRow(ListView list, string value)
         {
             var items = list.ItemsSource.Cast<object>().ToList();
-            var item = int.TryParse(value, out var index) ? items[index] : items.First(i => RowText(i) == value);
+            var item = int.TryParse(value, out var index) ? items[index] : items.First(i => RowText(i, list) == value);
             list.SelectedItem = item;
             list.NotifyRowTapped(0, items.IndexOf(item), null);
         }
