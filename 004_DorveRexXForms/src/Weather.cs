@@ -20,11 +20,15 @@ namespace DorveRex.XForms.PatientViews
 
             var close = ProfileSetupStepTwoSetPhoto.CreateButton("Close", "ModulesBarSettings.BackToCalendarCommand");
             close.HorizontalOptions = LayoutOptions.End;
+            // What the page tells in place of a forecast, such as that no city is chosen.
+            var status = new StyledLabel { HorizontalTextAlignment = TextAlignment.Center };
+            status.SetBinding(Label.TextProperty, "Status");
             var weather = new StackLayout
             {
                 Children =
                 {
                     close,
+                    status,
                     new WeatherTodayView { VerticalOptions = LayoutOptions.FillAndExpand },
                     new WeatherDaysView { VerticalOptions = LayoutOptions.FillAndExpand }
                 }

@@ -47,6 +47,15 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void TheWeatherPageOfAViewWithNoCityAsksForCountryAndCity()
+        {
+            _ = AppHost.Activity;
+            AppHost.WaitFor(() => Application.Current is MainApplication);
+            var page = AppHost.OnMain(() => (Page)new WeatherVC(NewViewLoader(), null).InitializeScreen(new ProfileViewModel(), new ProfileScreenModulesBarVM()));
+            AppHost.WaitFor(() => Tree(page).OfType<Label>().Any(l => l.Text == WeatherResources.PleaseSelectBothCountryAndCityWeather));
+        }
+
+        [Fact]
         public void MainApplicationResources_AreFoundByKey()
         {
             _ = AppHost.Activity;
