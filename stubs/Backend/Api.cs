@@ -22,7 +22,8 @@ namespace Backend
 
     class Req
     {
-        public string Method, Key, Id, Scope, Blob, Token;
+        public string Method, Key, Id, Scope, Blob, Token, Base;
+        public string[] Segs;
         public IQueryCollection Q;
         public JsonNode Json;
         public byte[] Bin;
@@ -46,10 +47,14 @@ namespace Backend
 
         static readonly HashSet<string> blobWords = new HashSet<string> { "image", "sound", "thumbnail", "file" };
         static readonly HashSet<string> anonymous = new HashSet<string> { "account/register", "account/confirmregistration", "account/forgottenpassword",
-            "account/resetforgottenpassword", "account/getuserconsentcontent", "errorlog", "pindevices/users" };
+            "account/resetforgottenpassword", "account/getuserconsentcontent", "errorlog", "pindevices/users", "weather/forecast" };
         static readonly HashSet<string> singles = new HashSet<string> { "userdeviceconfig", "userdeviceconfig/orgconfig", "attendance", "todotaskinfo",
             "systemmessages/mobile/latest", "organizationeventinfo", "organizationeventinfo/geteventinfo", "account/deletepreviewconflict" };
         static readonly string[] profileConfig = { "eventimages", "profiles/carers", "tags", "eventsounds", "profileview", "streamsources", "games", "carerpositions" };
+        // ProfileAccessModules and the profile flag that turns each on (null: every profile has it).
+        static readonly Dictionary<string, string> modules = new Dictionary<string, string> { ["Profiles"] = null, ["Notes"] = null, ["Calendar"] = null,
+            ["FamilyCarers"] = null, ["Photos"] = null, ["Guestbook"] = "HasGuestbook", ["InfoCards"] = "InfoCards", ["Journal"] = "HasCommunicationLog",
+            ["LifeStory"] = "HasLifeStory", ["ADL"] = "HasADL", ["IndividualPlan"] = "HasIndividualPlan", ["Presence"] = "HasProfilePresence", ["Progress"] = "HasProgress" };
 
         public static IResult J(JsonNode n, int status = 200) => Results.Text(n?.ToJsonString() ?? "null", "application/json", Encoding.UTF8, status);
 
@@ -88,17 +93,27 @@ namespace Backend
             return a;
         }
 
+        /// <summary>
+        /// Where the organisation of a session is told: a display works for its profile's
+        /// organisation, a user for the one the user info names.
+        /// </summary>
+        JsonObject OrganizationOf(Guid user, Guid? profileId) =>
+            profileId != null ? S.Get("profiles", profileId.ToString())?.Body : S.Get("userinfo", user.ToString())?.Body;
+
         JsonObject Issue(Account a, Guid? profileId)
         {
             var s = new Session { UserId = a.Id, ProfileId = profileId, Refresh = NewToken() };
             var access = NewToken();
             tokens[access] = s;
             refreshTokens[s.Refresh] = s;
+            var org = OrganizationOf(a.Id, profileId);
+            var organization = Store.Str(org, "InstitutionProfile") == "true" || !string.IsNullOrEmpty(Store.Str(org, "OrganizationName"));
             return new JsonObject
             {
                 ["access_token"] = access, ["refresh_token"] = s.Refresh, ["token_type"] = "bearer", ["expires_in"] = 3600,
                 ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = a.Language,
-                ["videoAccount"] = a.VideoAccount, ["organizationUser"] = "false", ["onlySecureDeviceAllowed"] = false,
+                ["videoAccount"] = a.VideoAccount, ["organizationUser"] = organization ? "true" : "false",
+                ["organizationName"] = Store.Str(org, "OrganizationName"), ["onlySecureDeviceAllowed"] = false,
                 ["extendedLoginSession"] = "false", ["profileId"] = profileId
             };
         }
@@ -171,7 +186,7 @@ namespace Backend
             var r = c.Request;
             var segs = (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
             var names = segs.Where(s => !IsId(s)).Select(s => s.ToLowerInvariant()).ToList();
-            var x = new Req { Method = r.Method, Q = r.Query };
+            var x = new Req { Method = r.Method, Q = r.Query, Segs = segs, Base = $"{r.Scheme}://{r.Host}/" };
             if (names.Count > 1 && blobWords.Contains(names[^1]))
             {
                 x.Blob = names[^1];
@@ -318,13 +333,16 @@ namespace Backend
                 case "GET account/getuserconsentcontent":
                 case "GET pay/url":
                 case "GET profiles/purchaseid":
-                case "GET weather/datasourceurl":
                     return J(null);
+                case "GET weather/datasourceurl":
+                    return J(x.Segs.FirstOrDefault(IsId) is string place ? $"{x.Base}weather/forecast/{place}" : null);
+                case "GET weather/forecast":
+                    return int.TryParse(x.Id, out var geonamesId) ? J(Weather.Forecast(geonamesId, DateTime.UtcNow)) : Results.NotFound();
                 case "POST products":
                     return J(new JsonArray());
 
                 case "GET sync":
-                    return J(x["userConfigVersion"] != null ? Changes(x) : ProfileConfig(x.Scope));
+                    return J(x["userConfigVersion"] != null ? Changes(x) : ProfileConfig(x.Session, x.Scope));
                 case "GET userinfo" when x.Blob == null:
                     var info = (JsonObject)S.Get("userinfo", x.Me.ToString()).Body.DeepClone();
                     info["ResultVersion"] = S.Version;
@@ -335,8 +353,15 @@ namespace Backend
                     return Results.Ok();
                 case "GET userglobalpermissions":
                     return J(Store.Prop(S.Get("userinfo", x.Me.ToString()).Body, "GlobalPermissions")?.DeepClone() ?? new JsonArray());
+                case "GET userdeviceconfig/orgconfig":
+                    // The organisation's stored settings, else its name and country with no module turned on.
+                    var orgOf = OrganizationOf(x.Me, x.Session.ProfileId);
+                    return J(S.Query(x.Key, null).LastOrDefault()?.Body ?? new JsonObject
+                    {
+                        ["OrganizationName"] = Store.Str(orgOf, "OrganizationName"), ["CountryCode"] = Store.Str(orgOf, "OrganizationCountryCode")
+                    });
                 case "GET profilepermissions":
-                    return J(new JsonArray());
+                    return J(Permissions(x.Session, x.Scope));
                 case "GET userascarers":
                     var since = int.TryParse(x["userConfigVersion"], out var uv) ? uv : -1;
                     return J(Store.Arr(S.Query("profiles/carers", null, null, false, since).Where(i => Eq(Store.Str(i.Body, "CarerId"), x.Me.ToString()))));
@@ -433,6 +458,13 @@ namespace Backend
                     return Results.Ok();
                 case "GET profileeventinfos" when x["eventScheduleId"] != null:
                     return J(S.Query("profileeventinfos", x.Scope, x.Q).FirstOrDefault()?.Body);
+                case "GET events":
+                    return J(new JsonArray(Calendar.Events(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])).ToArray()));
+                case "GET guestbook":
+                    return J(Calendar.Visits(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])));
+                case "GET guestbook/count":
+                    return J(S.Query("profileeventinfos", x.Scope).Count(i => (Store.Prop(i.Body, "Users") as JsonArray)?.Any(u => Eq(u?.ToString(), x["userId"])) == true
+                        && Store.Str(S.Get("eventschedules", Store.Str(i.Body, "EventScheduleId"))?.Body, "IsVisit") == "true"));
                 case "GET events/geteventinfos":
                     return J(Store.Arr(S.Query("profileeventinfos", x.Scope, x.Q)));
                 case "GET eventimages/previewconflicts":
@@ -573,14 +605,33 @@ namespace Backend
             };
         }
 
-        JsonObject ProfileConfig(string profile)
+        static DateTime When(string time) => DateTime.TryParse(time, out var t) ? new DateTime(t.Ticks, DateTimeKind.Unspecified) : DateTime.Today;
+
+        /// <summary>
+        /// The permission names PermissionRepository reads ("View_Guestbook", "Modify_Guestbook", ...):
+        /// a view permission for each module the profile has, and with write access (the carer's, or
+        /// for the profile's own display the profile's) the modify and event permissions too.
+        /// </summary>
+        JsonArray Permissions(Session s, string profile)
+        {
+            var p = S.Get("profiles", profile)?.Body;
+            var carer = S.Get("profiles/carers", s.UserId.ToString(), profile);
+            var write = s.ProfileId?.ToString() == profile ? Store.Str(p, "WriteAccess") == "true" : carer?.Deleted == false && Store.Str(carer.Body, "WriteAccess") == "true";
+            var names = modules.Where(m => p != null && (m.Value == null || Store.Str(p, m.Value) == "true"))
+                .SelectMany(m => write ? new[] { "View_" + m.Key, "Modify_" + m.Key } : new[] { "View_" + m.Key }).ToList();
+            if (write && p != null)
+                names.AddRange(new[] { "SetupDevice", "ModifyEventStatus" });
+            return new JsonArray(names.Select(n => (JsonNode)n).ToArray());
+        }
+
+        JsonObject ProfileConfig(Session s, string profile)
         {
             JsonArray List(string key) => Store.Arr(S.Query(key, profile));
             return new JsonObject
             {
                 ["ResultVersion"] = S.Version, ["EventImages"] = List("eventimages"), ["Carers"] = List("profiles/carers"), ["Tags"] = List("tags"),
                 ["EventSounds"] = List("eventsounds"), ["ProfileViews"] = List("profileview"), ["StreamSources"] = List("streamsources"),
-                ["Games"] = List("games"), ["Permissions"] = new JsonArray(), ["Positions"] = List("carerpositions")
+                ["Games"] = List("games"), ["Permissions"] = Permissions(s, profile), ["Positions"] = List("carerpositions")
             };
         }
 
