@@ -26,6 +26,8 @@ namespace DorveRex.Tests
             var (user, profileId) = await AppRun.SetUpDisplayFor();
             try
             {
+                // Once the display has registered its push token, as it does when it signs in.
+                AppHost.WaitFor(() => Configuration.Current.PNRegistration != null);
                 await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
                 // Well before the 30-second timer, which a registered display no longer runs.
                 AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<ListView>()
