@@ -53,6 +53,8 @@ namespace Android.App
 		public bool ShowWhenLocked { get; private set; }
 		public bool TurnScreenOn { get; private set; }
 		public bool IsInBackground { get; private set; }
+		/// <summary>Stopped (no longer seen) until it is started again.</summary>
+		public bool IsStopped { get; private set; }
 
 		// What a host (or the system, for a started activity) calls, in Android's order.
 		public void PerformCreate(Bundle savedInstanceState)
@@ -61,11 +63,11 @@ namespace Android.App
 				running.Add(this);
 			OnCreate(savedInstanceState);
 		}
-		public void PerformStart() => OnStart();
-		public void PerformRestart() { OnRestart(); OnStart(); }
+		public void PerformStart() { IsStopped = false; OnStart(); }
+		public void PerformRestart() { IsStopped = false; OnRestart(); OnStart(); }
 		public void PerformResume() => OnResume();
 		public void PerformPause() => OnPause();
-		public void PerformStop() => OnStop();
+		public void PerformStop() { IsStopped = true; OnStop(); }
 		public void PerformDestroy()
 		{
 			lock (running)
@@ -141,8 +143,14 @@ namespace Android.App
 				{
 					if (existing != null)
 					{
+						// A stopped activity is started again before it gets the intent, and resumed after.
+						var stopped = existing.IsStopped;
 						existing.MoveToFront();
+						if (stopped)
+							existing.PerformRestart();
 						existing.PerformNewIntent(intent);
+						if (stopped)
+							existing.PerformResume();
 						return;
 					}
 					var activity = (Activity)Activator.CreateInstance(intent.Component);

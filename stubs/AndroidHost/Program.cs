@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -23,6 +24,7 @@ namespace AndroidHost
         static DorveRex.Droid.MainActivity activity;
         static Process backend;
         static string lastScreen;
+        static readonly List<Android.App.Notification> notifications = new List<Android.App.Notification>();
         static TaskCompletionSource<string> pendingDialog;
         static readonly object dialogGate = new object();
 
@@ -40,6 +42,14 @@ namespace AndroidHost
             // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
                 alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
+            // Page.DisplayActionSheet: the answer is the button with the typed text; an empty line is Cancel.
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(dialogGate, Page.ActionSheetSignalName, (page, sheet) => Task.Run(() =>
+            {
+                var buttons = new[] { sheet.Destruction }.Concat(sheet.Buttons ?? new string[0]).Append(sheet.Cancel).Where(b => b != null).ToArray();
+                var text = AnswerDialog(new Acr.UserDialogs.Dialog { Kind = Acr.UserDialogs.DialogKind.ActionSheet, Title = sheet.Title, Buttons = buttons });
+                sheet.SetResult(text == null ? sheet.Cancel : buttons.FirstOrDefault(b => b.Equals(text, StringComparison.OrdinalIgnoreCase))
+                    ?? buttons.FirstOrDefault(b => b.Contains(text, StringComparison.OrdinalIgnoreCase)) ?? sheet.Cancel);
+            }));
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -92,8 +102,11 @@ namespace AndroidHost
         static void Stop()
         {
             Console.WriteLine("host: OnPause, OnStop, OnDestroy");
-            activity?.PerformPause();
-            activity?.PerformStop();
+            if (activity?.IsStopped == false)
+            {
+                activity.PerformPause();
+                activity.PerformStop();
+            }
             activity?.PerformDestroy();
             Looper.MainLooper.Quit();
         }
@@ -132,8 +145,22 @@ namespace AndroidHost
 
         static void Watch()
         {
-            ShowScreen();
+            ShowNotifications();
+            if (activity?.IsStopped != true) ShowScreen();
             Looper.MainLooper.PostDelayed(Watch, TimeSpan.FromMilliseconds(500));
+        }
+
+        /// <summary>
+        /// Prints each notification the app posts, numbered for `notification N`.
+        /// </summary>
+        static void ShowNotifications()
+        {
+            var manager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            foreach (var notification in manager.ActiveNotifications.Where(n => !notifications.Contains(n)))
+            {
+                notifications.Add(notification);
+                Console.WriteLine($"== notification {notifications.Count}: {notification.Title}");
+            }
         }
 
         static Page CurrentPage()
@@ -160,7 +187,10 @@ namespace AndroidHost
             page.IsPlatformEnabled = true;
             var lines = new List<string>();
             var names = Names(page);
-            Describe(page, names, lines, 0);
+            var handles = Handles(page, names);
+            foreach (var item in ToolbarItems(page))
+                lines.Add($"  [toolbar{Id(item, names, handles)}] {(string.IsNullOrEmpty(item.Text) ? $"({(item.IconImageSource as FileImageSource)?.File})" : item.Text)}");
+            Describe(page, names, handles, lines, 0);
             var screen = $"== {page.GetType().Name}: {page.Title}\n" + string.Join("\n", lines);
             if (always || screen != lastScreen)
             {
@@ -187,6 +217,53 @@ namespace AndroidHost
         }
 
         /// <summary>
+        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item
+        /// and button without text: its kind and place among the shown ones of that kind (entry1, list2).
+        /// </summary>
+        static Dictionary<object, string> Handles(Page page, Dictionary<object, string> names)
+        {
+            var handles = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
+            var counts = new Dictionary<string, int>();
+            foreach (var element in Descendants(page, shownOnly: true).Concat(ToolbarItems(page)))
+            {
+                var kind = Kind(element);
+                if (kind == null) continue;
+                counts[kind] = counts.GetValueOrDefault(kind) + 1;
+                if (!names.ContainsKey(element) && element.AutomationId == null) handles[element] = kind + counts[kind];
+            }
+            return handles;
+        }
+
+        static string Kind(Element element) => element switch
+        {
+            Entry _ => "entry",
+            Editor _ => "editor",
+            Picker _ => "picker",
+            DatePicker _ => "date",
+            TimePicker _ => "time",
+            ListView _ => "list",
+            ToolbarItem _ => "toolbar",
+            Button button when string.IsNullOrEmpty(button.Text) => "button",
+            ImageButton _ => "button",
+            _ => null
+        };
+
+        static string Id(Element element, Dictionary<object, string> names, Dictionary<object, string> handles)
+        {
+            var name = names.TryGetValue(element, out var n) ? n : element.AutomationId;
+            return name != null ? $" #{name}" : handles.TryGetValue(element, out var handle) ? $" @{handle}" : "";
+        }
+
+        /// <summary>
+        /// The toolbar shows the items of the page and of the pages that hold it.
+        /// </summary>
+        static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            for (var current = page; current != null; current = current.Parent as Page)
+                foreach (var item in current.ToolbarItems) yield return item;
+        }
+
+        /// <summary>
         /// All elements under the given one; shownOnly leaves out hidden ones and what they hold.
         /// </summary>
         static IEnumerable<Element> Descendants(Element element, bool shownOnly = false)
@@ -210,11 +287,10 @@ namespace AndroidHost
             }
         }
 
-        static void Describe(Element element, Dictionary<object, string> names, List<string> lines, int depth)
+        static void Describe(Element element, Dictionary<object, string> names, Dictionary<object, string> handles, List<string> lines, int depth)
         {
             if (element is VisualElement visual && !visual.IsVisible) return;
-            var name = names.TryGetValue(element, out var n) ? n : element.AutomationId;
-            var id = name != null ? $" #{name}" : "";
+            var id = Id(element, names, handles);
             string line = null;
             switch (element)
             {
@@ -225,6 +301,8 @@ namespace AndroidHost
                 case Switch toggle: line = $"[switch{id}] {(toggle.IsToggled ? "on" : "off")}"; break;
                 case CheckBox check: line = $"[check{id}] {(check.IsChecked ? "on" : "off")}"; break;
                 case Picker picker: line = $"[picker{id}] {picker.SelectedItem} ({picker.Title}: {string.Join(", ", Items(picker))})"; break;
+                case DatePicker date: line = $"[date{id}] {date.Date:yyyy-MM-dd}"; break;
+                case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
                 case Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()): line = $"[label{id}] {label.Text ?? label.FormattedText?.ToString()}"; break;
                 case ListView list: line = $"[list{id}]"; break;
             }
@@ -235,7 +313,7 @@ namespace AndroidHost
                 int row = 0;
                 foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item)}");
             }
-            foreach (var child in Children(element)) Describe(child, names, lines, depth + 1);
+            foreach (var child in Children(element)) Describe(child, names, handles, lines, depth + 1);
         }
 
 
@@ -262,7 +340,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show.
+        /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show,
+        /// home, resume, notification N.
         /// </summary>
         static void Execute(string line)
         {
@@ -272,9 +351,29 @@ namespace AndroidHost
             var page = CurrentPage();
             try
             {
+                if (activity?.IsStopped == true && verb != "resume" && verb != "notification")
+                {
+                    Console.WriteLine("host: the app is in the background (resume, notification N)");
+                    return;
+                }
                 activity?.OnUserInteraction();
                 switch (verb)
                 {
+                    case "home":
+                        Console.WriteLine("host: home: MainActivity.OnPause, OnStop");
+                        activity.PerformPause();
+                        activity.PerformStop();
+                        return;
+                    case "resume":
+                        Console.WriteLine("host: MainActivity.OnRestart, OnStart, OnResume");
+                        activity.PerformRestart();
+                        activity.PerformResume();
+                        break;
+                    case "notification":
+                        var notification = notifications[int.Parse(rest) - 1];
+                        Console.WriteLine($"host: open notification {rest}: {notification.Title}");
+                        notification.ContentIntent?.Send();
+                        return;
                     case "back":
                         activity.OnBackPressed();
                         break;
@@ -288,11 +387,13 @@ namespace AndroidHost
                     case "pick":
                     case "row":
                         var args = rest.Split(' ', 2);
-                        var target = Find(page, args[0]);
+                        var target = Find(page, args[0], input: true);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
                         else if (verb == "pick" && target is Picker picker) picker.SelectedIndex = Items(picker).ToList().FindIndex(i => i == value);
+                        else if (verb == "pick" && target is DatePicker date) date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture);
+                        else if (verb == "pick" && target is TimePicker time) time.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
                         else if (verb == "row" && target is ListView list) SelectRow(list, value);
                         else throw new InvalidOperationException($"cannot {verb} {args[0]}");
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
@@ -304,7 +405,7 @@ namespace AndroidHost
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
-                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show");
+                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification");
                         return;
                 }
             }
@@ -315,16 +416,25 @@ namespace AndroidHost
             ShowScreen(true);
         }
 
-        static Element Find(Page page, string key)
+        /// <summary>
+        /// What the key names: a name, a handle (entry1 or @entry1), a text; for input, a label
+        /// stands for the entry, editor, picker or list after it.
+        /// </summary>
+        static Element Find(Page page, string key, bool input = false)
         {
             var names = Names(page);
+            var handles = Handles(page, names);
             // Only what is shown can be touched: nothing inside a hidden parent.
-            var all = Descendants(page, shownOnly: true).ToList();
-            return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
+            var all = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).ToList();
+            var found = all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
+                ?? all.FirstOrDefault(e => handles.TryGetValue(e, out var h) && (h == key || "@" + h == key))
                 ?? all.FirstOrDefault(e => Text(e) == key)
                 ?? all.FirstOrDefault(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
                 ?? throw new InvalidOperationException($"nothing named {key}");
+            if (input && found is Label)
+                found = all.Skip(all.IndexOf(found) + 1).FirstOrDefault(e => e is InputView || e is Picker || e is DatePicker || e is TimePicker || e is ListView) ?? found;
+            return found;
         }
 
         static string Text(Element element) => element switch
@@ -332,6 +442,8 @@ namespace AndroidHost
             Button button => button.Text,
             Label label => label.Text,
             Entry entry => entry.Placeholder,
+            Editor editor => editor.Placeholder,
+            ToolbarItem item => item.Text,
             _ => null
         };
 
@@ -341,6 +453,12 @@ namespace AndroidHost
         /// </summary>
         static void Tap(Element element)
         {
+            if (element is IMenuItemController menuItem)
+            {
+                if (!menuItem.IsEnabled) throw new InvalidOperationException("that item is disabled");
+                menuItem.Activate();
+                return;
+            }
             if (element is IButtonController button)
             {
                 button.SendPressed();
