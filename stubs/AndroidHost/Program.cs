@@ -47,8 +47,10 @@ namespace AndroidHost
             {
                 var buttons = new[] { sheet.Destruction }.Concat(sheet.Buttons ?? new string[0]).Append(sheet.Cancel).Where(b => b != null).ToArray();
                 var text = AnswerDialog(new Acr.UserDialogs.Dialog { Kind = Acr.UserDialogs.DialogKind.ActionSheet, Title = sheet.Title, Buttons = buttons });
-                sheet.SetResult(text == null ? sheet.Cancel : buttons.FirstOrDefault(b => b.Equals(text, StringComparison.OrdinalIgnoreCase))
-                    ?? buttons.FirstOrDefault(b => b.Contains(text, StringComparison.OrdinalIgnoreCase)) ?? sheet.Cancel);
+                var button = text == null ? sheet.Cancel : buttons.FirstOrDefault(b => b.Equals(text, StringComparison.OrdinalIgnoreCase))
+                    ?? buttons.FirstOrDefault(b => b.Contains(text, StringComparison.OrdinalIgnoreCase));
+                if (text != null && button == null) Console.WriteLine($"host: no button {text}: cancelled");
+                sheet.SetResult(button ?? sheet.Cancel);
             }));
             var looper = Looper.MainLooper;
             looper.Post(() =>

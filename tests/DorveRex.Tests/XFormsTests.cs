@@ -140,6 +140,34 @@ namespace DorveRex.Tests
             });
             await user.Logout();
         }
+
+        [Fact]
+        public async Task GuestPage_TheNameTypedEnablesSave_AndTheGuestIsAdded()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            var profileDB = user.SelectProfile(profile);
+            var carers = await profileDB.CountCarersAsync();
+            var page = AppHost.OnMain(() =>
+            {
+                var loader = NewViewLoader();
+                new CarerVC(loader, profileDB).InitializeGuestScreen();
+                return Assert.IsType<GuestDetailsPage>(loader.GetCurrentPage());
+            });
+            AppHost.WaitFor(() => !((Cyvimex.CarerVM)page.BindingContext).PageBusy);
+            AppHost.OnMain(() =>
+            {
+                var save = (IMenuItemController)page.ToolbarItems.First(i => i.Text == "Save");
+                Assert.False(save.IsEnabled);
+                Tree(page).OfType<StyledEntry>().First(e => e.Placeholder == "Name").Text = "Bob Guest";
+                Assert.True(save.IsEnabled);
+                save.Activate();
+                return true;
+            });
+            for (var i = 0; i < 100 && await profileDB.CountCarersAsync() == carers; i++)
+                await Task.Delay(100);
+            Assert.Equal(carers + 1, await profileDB.CountCarersAsync());
+            await user.Logout();
+        }
     }
 
     public class XFormsConverterTests
