@@ -103,7 +103,7 @@ namespace AndroidHost
 
         static void Stop()
         {
-            Console.WriteLine("host: OnPause, OnStop, OnDestroy");
+            Console.WriteLine(activity?.IsStopped == true ? "host: OnDestroy" : "host: OnPause, OnStop, OnDestroy");
             if (activity?.IsStopped == false)
             {
                 activity.PerformPause();
