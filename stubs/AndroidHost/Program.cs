@@ -367,6 +367,7 @@ namespace AndroidHost
                         activity.PerformStop();
                         return;
                     case "resume":
+                        if (!activity.IsStopped) throw new InvalidOperationException("the app is showing already");
                         Console.WriteLine("host: MainActivity.OnRestart, OnStart, OnResume");
                         activity.PerformRestart();
                         activity.PerformResume();
