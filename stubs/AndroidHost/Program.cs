@@ -30,6 +30,8 @@ namespace AndroidHost
         {
             int port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
             if (args.Contains("--trace")) Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+            bool carer = args.Contains("--carer");
+            if (carer) Android.App.Application.PackageName = "app.carer";
             backend = StartBackend(port);
             var url = $"http://127.0.0.1:{port}/";
             var prefs = Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0);
@@ -40,10 +42,13 @@ namespace AndroidHost
             // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
                 alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(dialogGate, Page.ActionSheetSignalName, (page, sheet) => Task.Run(() =>
+                sheet.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Kind = Acr.UserDialogs.DialogKind.ActionSheet, Title = sheet.Title, Buttons = sheet.Buttons.Append(sheet.Cancel).Where(b => b != null).ToArray() }) ?? sheet.Cancel)));
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
                 Console.WriteLine("host: MainActivity.OnCreate, OnStart, OnResume");
+                if (carer) StartCarer();
                 activity = new DorveRex.Droid.MainActivity();
                 activity.PerformCreate(null);
                 activity.PerformStart();
@@ -62,6 +67,16 @@ namespace AndroidHost
                 if (backend != null && !backend.HasExited) backend.Kill(true);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The carer build: the same platform services, with DisplayOnly off before MainActivity
+        /// starts (its own call to SetApplicationDependencies then finds them set).
+        /// </summary>
+        static void StartCarer()
+        {
+            DorveRex.Droid.Utils.AndroidDependenciesUtils.SetApplicationDependencies(Android.App.Application.Context);
+            DorveRex.Core.Configuration.Current.DisplayOnly = false;
         }
 
         static Process StartBackend(int port)
@@ -262,7 +277,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show.
+        /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show,
+        /// intent ACTION URL, share FILE.
         /// </summary>
         static void Execute(string line)
         {
@@ -281,14 +297,33 @@ namespace AndroidHost
                     case "show":
                         ShowScreen(true);
                         return;
+                    case "intent":
+                        // a link opened with the app (intent VIEW URL), as Android hands it to the running activity
+                        var link = rest.Split(' ', 2);
+                        activity.PerformNewIntent(new Android.Content.Intent("android.intent.action." + link[0].ToUpperInvariant(), Android.Net.Uri.Parse(link[1])));
+                        break;
+                    case "share":
+                        // an image shared into the app (share FILE)
+                        var file = Path.GetFullPath(rest);
+                        activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType("image/" + Path.GetExtension(file).TrimStart('.').Replace("jpg", "jpeg"))
+                            .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                        break;
                     case "tap":
-                        Tap(Find(page, rest));
+                        var tool = page.ToolbarItems.FirstOrDefault(t => t.Text == rest || (t.IconImageSource as FileImageSource)?.File == rest);
+                        if (tool != null)
+                        {
+                            ((IMenuItemController)tool).Activate();
+                            break;
+                        }
+                        var touched = Find(page, rest);
+                        // a touch goes through what lets it through to what lies beneath
+                        Tap(touched is VisualElement { InputTransparent: true } ? Below(touched) ?? touched : touched);
                         break;
                     case "type":
                     case "pick":
                     case "row":
                         var args = rest.Split(' ', 2);
-                        var target = Find(page, args[0]);
+                        var target = Find(page, args[0], verb == "type" ? e => e is InputView : null);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
@@ -298,13 +333,15 @@ namespace AndroidHost
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
                         break;
                     case "toggle":
-                        var element = Find(page, rest);
+                        var found = Find(page, rest);
+                        // a check box's label or view toggles the box in it or just before it, as a touch beside it does
+                        var element = new[] { found, Below(found) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? found;
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
                         else if (element is CheckBox check) check.IsChecked = !check.IsChecked;
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
-                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show");
+                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, intent, share");
                         return;
                 }
             }
@@ -315,11 +352,17 @@ namespace AndroidHost
             ShowScreen(true);
         }
 
-        static Element Find(Page page, string key)
+        /// <summary>
+        /// The element laid out just before this one in its layout: beside it, or beneath it.
+        /// </summary>
+        static Element Below(Element element) =>
+            element.Parent is Layout parent ? parent.Children.TakeWhile(c => c != element).LastOrDefault() : null;
+
+        static Element Find(Page page, string key, Func<Element, bool> fits = null)
         {
             var names = Names(page);
             // Only what is shown can be touched: nothing inside a hidden parent.
-            var all = Descendants(page, shownOnly: true).ToList();
+            var all = Descendants(page, shownOnly: true).Where(e => fits == null || fits(e)).ToList();
             return all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => Text(e) == key)
