@@ -196,6 +196,13 @@ namespace Xamarin.Forms.Platform.Android
 			page?.SendAppearing();
 		}
 
+		/// <summary>Back goes to the app's pages first (a navigation page pops); only what they leave finishes the activity.</summary>
+		public override void OnBackPressed()
+		{
+			if (application?.MainPage?.SendBackButtonPressed() != true)
+				base.OnBackPressed();
+		}
+
 		protected override void OnStart()
 		{
 			base.OnStart();
