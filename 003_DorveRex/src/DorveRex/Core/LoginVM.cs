@@ -84,6 +84,8 @@ namespace DorveRex.Core
             HideHelpCommand = new Command(p => HelpVisible = false);
 
             RefreshModel();
+            PINLoginExpanded = PINUsers.Any();
+            EmailLoginExpanded = IslandLoginExpanded = !PINLoginExpanded;
         }
 
         #region Commands
@@ -275,7 +277,7 @@ namespace DorveRex.Core
         object _ProfileConsentViewContext;
         public object ProfileConsentViewContext { get => _ProfileConsentViewContext; set { Set(ref _ProfileConsentViewContext, value); NotifyPropertyChanged(nameof(UserConsentViewVisible)); } }
         public bool UserConsentViewVisible => ProfileConsentViewContext != null;
-        bool _SignUpAllowed;
+        bool _SignUpAllowed = true;
         public bool SignUpAllowed { get => _SignUpAllowed; set { Set(ref _SignUpAllowed, value); (SignUpCommand as Command)?.CanActionInvalid(); } }
         bool _AppLockViewMode;
         public bool AppLockViewMode { get => _AppLockViewMode; set => Set(ref _AppLockViewMode, value); }
@@ -348,7 +350,7 @@ namespace DorveRex.Core
         public string LoginLabel => AppResources.Login;
         public string LoginWithCyvimexLabel => AppResources.LoginWithCyvimexAccount;
         public string LoginWithIslandLabel => AppResources.LoginWithIslandIs;
-        public string OrLabel => "/";
+        public string OrLabel => AppResources.SignUp;
         public string OtherLoginOptionsLabel => AppResources.LoginPInOnDevice;
         public string PINLabel => AppResources.PIN;
         public string PleaseEnterACodeLabel => AppResources.SMSCode;
