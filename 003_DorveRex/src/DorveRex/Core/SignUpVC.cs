@@ -31,7 +31,9 @@ namespace DorveRex.Core
             this.viewLoader = viewLoader;
             this.dbService = dbService;
 
-            RegisterViaEmailCommand = new Command(async p => await Register(), p => !SignUpPending);
+            SignUpCommand = new Command(async p => await Register(), p => !SignUpPending);
+            RegisterViaEmailCommand = new Command(p => RegisterViaEmail = true);
+            CloseUserConsentViewCommand = new Command(p => UserConsentViewVisible = !(AboveEighteenYears && UserConsent));
             RegisterViaIslandIsCommand = new Command(p => StartExternalSignUp(), p => !SignUpPending);
             LoadLoginScreenCommand = new Command(p =>
             {
@@ -40,6 +42,7 @@ namespace DorveRex.Core
                 else
                     viewLoader.NavigateToLoginScreen();
             });
+            DiscardUserConsentViewCommand = LoadLoginScreenCommand;
             PasswordCompletedCommand = new Command(p => Validate());
             Password2CompletedCommand = new Command(p => Validate());
             TermsOfUseLinkCommand = new Command(p => WebUrlNavigator.NavigateToLink(Constants.TermsOfUseLink, viewLoader, AppResources.TermsOfUse, () => viewLoader.DissmisCurrentPage()));
@@ -210,7 +213,11 @@ namespace DorveRex.Core
         bool _UserConsent;
         public bool UserConsent { get => _UserConsent; set => Set(ref _UserConsent, value, nameof(UserConsent)); }
 
-        public bool UserConsentViewVisible => true;
+        bool _UserConsentViewVisible = true;
+        public bool UserConsentViewVisible { get => _UserConsentViewVisible; set => Set(ref _UserConsentViewVisible, value, nameof(UserConsentViewVisible)); }
+
+        bool _RegisterViaEmail;
+        public bool RegisterViaEmail { get => _RegisterViaEmail; set => Set(ref _RegisterViaEmail, value, nameof(RegisterViaEmail)); }
 
         bool _CanChangeEmail;
         public bool CanChangeEmail { get => _CanChangeEmail; set => Set(ref _CanChangeEmail, value, nameof(CanChangeEmail)); }
@@ -226,7 +233,7 @@ namespace DorveRex.Core
                 Set(ref _SignUpPending, value, nameof(SignUpPending));
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
-                    ((Command)RegisterViaEmailCommand).CanActionInvalid();
+                    ((Command)SignUpCommand).CanActionInvalid();
                     ((Command)RegisterViaIslandIsCommand).CanActionInvalid();
                 });
             }
@@ -265,7 +272,9 @@ namespace DorveRex.Core
         }
 
         public ICommand RegisterViaEmailCommand { get; }
-        public ICommand SignUpCommand => RegisterViaEmailCommand;
+        public ICommand SignUpCommand { get; }
+        public ICommand CloseUserConsentViewCommand { get; }
+        public ICommand DiscardUserConsentViewCommand { get; }
         public ICommand RegisterViaIslandIsCommand { get; }
         public ICommand LoadLoginScreenCommand { get; }
         public ICommand PasswordCompletedCommand { get; }
