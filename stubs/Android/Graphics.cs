@@ -134,17 +134,20 @@ namespace Android.Graphics
 			public int OutHeight { get; set; }
 		}
 
-		/// <summary>With InJustDecodeBounds only the size is read (into OutWidth, OutHeight) and null comes back.</summary>
+		/// <summary>With InJustDecodeBounds only the size is read (into OutWidth, OutHeight) and null comes back.
+		/// The stream is read to its end and left open, as on Android (SkiaSharp would close it).</summary>
 		public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
 		{
+			var data = new MemoryStream();
+			stream.CopyTo(data);
 			if (opts != null && opts.InJustDecodeBounds)
 			{
-				var info = SKBitmap.DecodeBounds(stream);
+				var info = SKBitmap.DecodeBounds(data.ToArray());
 				opts.OutWidth = info.Width;
 				opts.OutHeight = info.Height;
 				return null;
 			}
-			var bitmap = Bitmap.Sampled(SKBitmap.Decode(stream), opts?.InSampleSize ?? 1);
+			var bitmap = Bitmap.Sampled(SKBitmap.Decode(data.ToArray()), opts?.InSampleSize ?? 1);
 			if (opts != null && bitmap != null)
 			{
 				opts.OutWidth = bitmap.Width;
