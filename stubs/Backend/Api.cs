@@ -349,6 +349,10 @@ namespace Backend
                 case "PUT profiles" when x.Id != null && x.Bin == null:
                     if (S.Get("profiles", x.Id ?? Store.Str(body, "Id")) == null)
                     {
+                        // A user keeps one profile on a plan without unlimited profiles (Lite); the app reads this refusal.
+                        bool Lite(string licenceId) => S.Get("licences", licenceId) is Item plan && Store.Str(plan.Body, "UnlimitedNumberOfProfiles") != "true";
+                        if (Lite(Store.Str(body, "LicenceId")) && Profiles(x.Session).Any(p => p.Owner == x.Me && Lite(Store.Str(p.Body, "LicenceId"))))
+                            return J(new JsonObject { ["ErrorDataKeyName"] = "CurrentUserHasAlreadyLiteProfile" }, 403);
                         // A new profile gets its video account, and the user who makes it becomes its carer with write access.
                         if (string.IsNullOrEmpty(Store.Str(body, "VideoAccount")))
                             body["VideoAccount"] = "p" + NewToken().Substring(0, 12);
