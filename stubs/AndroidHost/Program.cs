@@ -327,7 +327,7 @@ namespace AndroidHost
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
-                        else if (verb == "pick" && target is Picker picker) picker.SelectedIndex = Items(picker).ToList().FindIndex(i => i == value);
+                        else if (verb == "pick" && (target as Picker ?? After(target)) is Picker picker) picker.SelectedIndex = Items(picker).ToList().FindIndex(i => i == value);
                         else if (verb == "row" && target is ListView list) SelectRow(list, value);
                         else throw new InvalidOperationException($"cannot {verb} {args[0]}");
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
@@ -357,6 +357,12 @@ namespace AndroidHost
         /// </summary>
         static Element Below(Element element) =>
             element.Parent is Layout parent ? parent.Children.TakeWhile(c => c != element).LastOrDefault() : null;
+
+        /// <summary>
+        /// The element laid out just after this one: what a label names.
+        /// </summary>
+        static Element After(Element element) =>
+            element.Parent is Layout parent ? parent.Children.SkipWhile(c => c != element).Skip(1).FirstOrDefault() : null;
 
         static Element Find(Page page, string key, Func<Element, bool> fits = null)
         {
