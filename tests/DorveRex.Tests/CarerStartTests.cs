@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using DorveRex.Core;
+using DorveRex.Core.DBWrappper;
+using Xunit;
+
+namespace DorveRex.Tests
+{
+    /// <summary>
+    /// The carer start (the host's --carer, DisplayOnly off) and the sign-up it leads to.
+    /// </summary>
+    public class CarerStartTests
+    {
+        [Fact]
+        public async Task TheCarerStartShowsTheLoginPageWithEmailSignInAndSignUp()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "DorveRex.sln"))) root = Path.GetDirectoryName(root);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var home = Path.Combine(Path.GetTempPath(), "dorverex-carer-" + Guid.NewGuid().ToString("N"));
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(root, "stubs", "AndroidHost", "bin", "Debug", "net10.0", "AndroidHost.dll")}\" {port} --carer")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = root
+            };
+            start.Environment["HOME"] = home;
+            using var host = Process.Start(start);
+            var output = new System.Text.StringBuilder();
+            var read = Task.Run(() =>
+            {
+                string line;
+                while ((line = host.StandardOutput.ReadLine()) != null && !line.Contains("Privacy policy"))
+                    output.AppendLine(line);
+            });
+            var shown = await Task.WhenAny(read, Task.Delay(TimeSpan.FromSeconds(90))) == read;
+            host.StandardInput.Close();
+            if (!host.WaitForExit(30000)) host.Kill(true);
+
+            Assert.True(shown, output.ToString());
+            var page = output.ToString().Substring(output.ToString().IndexOf("== "));
+            Assert.StartsWith("== LoginPage", page);
+            Assert.Contains("[entry #EmailEntry]", page);
+            Assert.Contains("[label] Sign up", page);
+            Assert.Contains(Path.Combine(home, ".local", "share", "app.carer"), output.ToString());
+        }
+
+        [Fact]
+        public void SignUpClosesItsConsentOnlyOnceAgreedAndRegistersFromTheWizardsLastStep()
+        {
+            _ = AppHost.Activity;
+            var email = $"wizard-{Guid.NewGuid():N}@example.test";
+            var signUp = new SignUpVC(null, new SynchronizedDataService(new WebAPIService(), new LocalDBService()));
+            signUp.AboveEighteenYears = true;
+            signUp.CloseUserConsentViewCommand.Execute(null);
+            Assert.True(signUp.UserConsentViewVisible);
+            signUp.UserConsent = true;
+            signUp.CloseUserConsentViewCommand.Execute(null);
+            Assert.False(signUp.UserConsentViewVisible);
+
+            signUp.RegisterViaEmailCommand.Execute(null);
+            Assert.True(signUp.RegisterViaEmail);
+            Assert.Null(signUp.Status);
+            signUp.Email = email;
+            signUp.DisplayName = "Carer";
+            signUp.Password = signUp.Password2 = AppRun.Password;
+            signUp.SignUpCommand.Execute(null);
+            AppHost.WaitFor(() => signUp.StatucSuccess);
+            Assert.Contains(AppHost.BackendOutput, l => l.Contains("Mail to " + email) && l.Contains("confirmRegistration"));
+        }
+    }
+}
