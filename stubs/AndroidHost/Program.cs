@@ -32,6 +32,8 @@ namespace AndroidHost
         {
             int port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
             if (args.Contains("--trace")) Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+            bool carer = args.Contains("--carer");
+            if (carer) Android.App.Application.PackageName = "app.carer";
             backend = StartBackend(port);
             var url = $"http://127.0.0.1:{port}/";
             var prefs = Android.App.Application.Context.GetSharedPreferences("Cyvimex", 0);
@@ -57,6 +59,7 @@ namespace AndroidHost
             looper.Post(() =>
             {
                 Console.WriteLine("host: MainActivity.OnCreate, OnStart, OnResume");
+                if (carer) StartCarer();
                 activity = new DorveRex.Droid.MainActivity();
                 activity.PerformCreate(null);
                 activity.PerformStart();
@@ -75,6 +78,16 @@ namespace AndroidHost
                 if (backend != null && !backend.HasExited) backend.Kill(true);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The carer build: the same platform services, with DisplayOnly off before MainActivity
+        /// starts (its own call to SetApplicationDependencies then finds them set).
+        /// </summary>
+        static void StartCarer()
+        {
+            DorveRex.Droid.Utils.AndroidDependenciesUtils.SetApplicationDependencies(Android.App.Application.Context);
+            DorveRex.Core.Configuration.Current.DisplayOnly = false;
         }
 
         static Process StartBackend(int port)
@@ -351,7 +364,7 @@ namespace AndroidHost
 
         /// <summary>
         /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show,
-        /// home, resume, notification N.
+        /// home, resume, notification N, intent ACTION URL, share FILE.
         /// </summary>
         static void Execute(string line)
         {
@@ -391,6 +404,17 @@ namespace AndroidHost
                     case "show":
                         ShowScreen(true);
                         return;
+                    case "intent":
+                        // a link opened with the app (intent VIEW URL), as Android hands it to the running activity
+                        var link = rest.Split(' ', 2);
+                        activity.PerformNewIntent(new Android.Content.Intent("android.intent.action." + link[0].ToUpperInvariant(), Android.Net.Uri.Parse(link[1])));
+                        break;
+                    case "share":
+                        // an image shared into the app (share FILE)
+                        var file = Path.GetFullPath(rest);
+                        activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType("image/" + Path.GetExtension(file).TrimStart('.').Replace("jpg", "jpeg"))
+                            .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                        break;
                     case "tap":
                         Tap(Find(page, rest));
                         break;
@@ -413,12 +437,14 @@ namespace AndroidHost
                         var element = Find(page, rest);
                         // A switch without a name is found by the label beside it.
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
+                        // a check box's label or view toggles the box in it or just before it, as a touch beside it does
+                        element = new[] { element, Below(element) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? element;
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
                         else if (element is CheckBox check) check.IsChecked = !check.IsChecked;
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
-                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification");
+                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification, intent, share");
                         return;
                 }
             }
@@ -428,6 +454,12 @@ namespace AndroidHost
             }
             ShowScreen(true);
         }
+
+        /// <summary>
+        /// The element laid out just before this one in its layout: beside it, or beneath it.
+        /// </summary>
+        static Element Below(Element element) =>
+            element.Parent is Layout parent ? parent.Children.TakeWhile(c => c != element).LastOrDefault() : null;
 
         /// <summary>
         /// What the key names: a name, a handle (entry1 or @entry1), a text; for input, a label
@@ -456,7 +488,7 @@ namespace AndroidHost
             Label label => label.Text,
             Entry entry => entry.Placeholder,
             Editor editor => editor.Placeholder,
-            ToolbarItem item => item.Text,
+            ToolbarItem item => string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text,
             _ => null
         };
 
@@ -472,9 +504,9 @@ namespace AndroidHost
                 menuItem.Activate();
                 return;
             }
-            // A touch passes through an input-transparent element (a label drawn over a button) to the button beneath it.
-            if (element is VisualElement { InputTransparent: true } && element.Parent is Layout<View> layout
-                && layout.Children.OfType<IButtonController>().FirstOrDefault() is Element beneath) element = beneath;
+            // A touch passes through an input-transparent element (a label drawn over a button) to what lies beneath it.
+            if (element is VisualElement { InputTransparent: true } && element.Parent is Layout<View> layout)
+                element = layout.Children.OfType<IButtonController>().FirstOrDefault() as Element ?? Below(element) ?? element;
             if (element is IButtonController button)
             {
                 button.SendPressed();
