@@ -26,8 +26,13 @@ namespace DorveRex.Tests
             var (user, profileId) = await AppRun.SetUpDisplayFor();
             try
             {
-                // Once the display has registered its push token, as it does when it signs in.
+                // Once the display has registered its push token and ended its sign-in sync (its
+                // profile is then read from the local database, stamped): a refresh pushed during
+                // a sync waits for the 30-second timer.
                 AppHost.WaitFor(() => Configuration.Current.PNRegistration != null);
+                var display = ApplicationController.Instance.DBService;
+                for (var until = DateTime.UtcNow.AddSeconds(20); (await display.GetProfileAsync(profileId))?.LastSynced == null; await Task.Delay(50))
+                    if (DateTime.UtcNow > until) throw new TimeoutException("display not synced");
                 await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
                 // Well before the 30-second timer, which a registered display no longer runs.
                 AppHost.WaitFor(() => Descendants(AppRun.Top()).OfType<ListView>()
