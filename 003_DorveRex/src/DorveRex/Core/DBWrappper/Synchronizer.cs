@@ -84,7 +84,7 @@ namespace DorveRex.Core.DBWrappper
                                             // refresh never surfaces as an unobserved task
                                             // exception; if a sync is already running,
                                             // SynchronizeNow only queues a remote sync.
-                                            await SynchronizeNow(false).ContinueWith(t => { });
+                                            await SynchronizeNow(true).ContinueWith(t => { });
                                         }));
         }
 
