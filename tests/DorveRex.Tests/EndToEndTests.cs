@@ -154,7 +154,7 @@ namespace DorveRex.Tests
                 message.ProfileScreenMessages = new List<ProfileScreenMessageModel> { new ProfileScreenMessageModel { ProfileId = profileId, ScreenMessageId = message.Id } };
                 await user.SelectProfile(profileId).InsertScreenMessageAsync(message);
 
-                // With no push registration the display syncs on its 30-second timer.
+                // The display syncs at the backend's push, or at its 30-second timer.
                 ListView Day() => Descendants(AppRun.Top()).OfType<ListView>()
                     .FirstOrDefault(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true);
                 AppHost.WaitFor(() => Day() != null && Descendants(AppRun.Top()).OfType<Label>().Any(l => l.Text == "Lunch at noon"), 75);
