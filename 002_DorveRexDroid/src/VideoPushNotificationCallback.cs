@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Android.Content;
 using DorveRex.Core;
 using DorveRex.Droid.PushNotificatons;
@@ -8,8 +9,9 @@ using Newtonsoft.Json;
 namespace DorveRex.Droid
 {
 	/// <summary>
-	/// A video call pushed to the device: the user it is for takes the call when logged in here;
-	/// otherwise the app is opened with the signal, as a tap on the call notification does.
+	/// A video signal pushed to the device. A call: the user it is for takes the call when logged in
+	/// here; otherwise the app is opened with the signal, as a tap on the call notification does.
+	/// The other side's answer, rejection or hang-up and authentication go to the video service.
 	/// </summary>
 	public class VideoPushNotificationCallback : IPushNotificationCallback
 	{
@@ -25,9 +27,25 @@ namespace DorveRex.Droid
 		public Action<IPushNotification> Callback => (push) =>
 		{
 			var signal = JsonConvert.DeserializeObject<VideoSignalContract>(push.Contents);
-			if (signal?.Type != VideoSignalContract.SignalType.VideoCall)
+			var videoService = Dependentor.VideoService.GlobalInstance;
+			switch (signal?.Type)
 			{
-				return;
+				case VideoSignalContract.SignalType.VideoAnswered:
+					Trace.WriteLine($"VideoPushNotificationCallback: VideoAnswered {signal.ConferenceId}, taken: {videoService.VideoAnswered(signal.ConferenceId, signal.Authenticating ?? false, signal.VideoProviders)}");
+					return;
+				case VideoSignalContract.SignalType.VideoRejected:
+					Trace.WriteLine($"VideoPushNotificationCallback: VideoRejected {signal.ConferenceId} ({signal.RejectReason}), taken: {videoService.EndCall(signal.ConferenceId, signal.RejectReason)}");
+					return;
+				case VideoSignalContract.SignalType.RemoteAuthenticated:
+					videoService.RemoteAuthenticated();
+					return;
+				case VideoSignalContract.SignalType.FallbackAuthRequested:
+					videoService.FallbackAuthRequested();
+					return;
+				case VideoSignalContract.SignalType.VideoCall:
+					break;
+				default:
+					return;
 			}
 
 			var dbService = ApplicationController.Instance.GetDBServiceForUser(signal.ToUserId);

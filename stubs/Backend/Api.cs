@@ -557,8 +557,14 @@ namespace Backend
                 ["FromUserVideoAccount"] = from ?? x.Account?.VideoAccount, ["ToUserId"] = accounts.FirstOrDefault(u => Eq(u.VideoAccount, to))?.Id ?? Guid.Empty,
                 ["UTCTime"] = DateTime.UtcNow, ["FromProfileId"] = x.Session.ProfileId, ["LogVideoEventType"] = action
             };
+            // A rejection's reason is the log event name the receiving app reads it as.
             if (type == 1)
-                signal["RejectReason"] = action;
+                signal["RejectReason"] = action switch
+                {
+                    "rejectedbusy" => "VideoSignalBusy", "noanswer" => "VideoNoAnswer", "userrejectpermission" => "UserRejectMissingPermission",
+                    "authfailed" => "CallEndedAuthenticationFailed", "authfailedtimeout" => "CallEndedAuthenticationFailedTimeout", "callfailed" => "VideoServiceError",
+                    "providernotsupported" => x["isVideoProviderDeprecated"] == "True" ? "VideoProviderDeprecated" : "VideoProviderUnknown", _ => action
+                };
             if (x["authenticating"] != null)
                 signal["Authenticating"] = x["authenticating"] == "True";
             if ((x["supportedVideoProvider"] ?? x["acceptedVideoProviderName"]) is string providers)

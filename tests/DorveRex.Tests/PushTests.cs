@@ -85,5 +85,25 @@ namespace DorveRex.Tests
                 await AppRun.SignOut();
             }
         }
+
+        [Fact]
+        public async Task TheDisplaysCallToACarerEndsWhenTheCarerHangsUp()
+        {
+            var (user, profileId) = await AppRun.SetUpDisplayFor();
+            var videoService = Dependentor.VideoService.GlobalInstance;
+            try
+            {
+                var display = ApplicationController.Instance.GetDBServiceForUser(Configuration.Current.GetUserLogins().Single().UserId);
+                videoService.StartCall(display, user.VideoAccounts.First(), "display-call");
+                Assert.True(videoService.HaveCall());
+                await user.VideoSignalUserHangUp((await user.GetProfileAsync(profileId)).VideoAccount, "display-call");
+                AppHost.WaitFor(() => !videoService.HaveCall());
+            }
+            finally
+            {
+                videoService.EndCall();
+                await AppRun.SignOut();
+            }
+        }
     }
 }
