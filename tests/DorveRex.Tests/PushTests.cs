@@ -96,6 +96,8 @@ namespace DorveRex.Tests
                 var display = ApplicationController.Instance.GetDBServiceForUser(Configuration.Current.GetUserLogins().Single().UserId);
                 videoService.StartCall(display, user.VideoAccounts.First(), "display-call");
                 Assert.True(videoService.HaveCall());
+                // The display's push registration is made after its screen shows; the hang-up is pushed to it.
+                AppHost.WaitFor(() => Configuration.Current.PNRegistration != null);
                 await user.VideoSignalUserHangUp((await user.GetProfileAsync(profileId)).VideoAccount, "display-call");
                 AppHost.WaitFor(() => !videoService.HaveCall());
             }
