@@ -492,6 +492,8 @@ namespace Backend
                     return J(Store.Arr(S.Query("profileeventinfos", x.Scope, x.Q)));
                 case "GET eventimages/previewconflicts":
                     return J(S.Query("eventschedules", null).Any(i => Eq(Store.Str(i.Body, "EventImageId"), x.Id)));
+                case "POST communicationlog":
+                    return PushJournal(x, Generic(x));
                 case "GET communicationlog/important":
                     var important = new JsonObject();
                     foreach (var g in S.Query("communicationlog", null).Where(i => Store.Str(i.Body, "IsImportant") == "true").GroupBy(i => Store.Str(i.Body, "ProfileId") ?? ""))

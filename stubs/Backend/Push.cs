@@ -1,8 +1,8 @@
 // Stand-in for the organisation's web API: the push messages it sends through Firebase, and the
 // Firebase push server the devices fetch them from (GET /fcm/{token}, a long poll). A message goes to
 // each push registration (POST pushnotifications) of the users it is for: video signals for a user's
-// or a profile's video account, the device hub's connect command, and a refresh for the displays of
-// a profile whose data a request changed.
+// or a profile's video account, the device hub's connect command, a refresh for the displays of
+// a profile whose data a request changed, and a notification of a journal entry.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Threading.Channels;
@@ -96,6 +96,29 @@ namespace Backend
                     }.ToJsonString()
                 });
             }
+        }
+
+        /// <summary>
+        /// A journal (communication log) entry added for a profile is told as a "notify" push
+        /// (NotificationContract, Journal) to the profile's carers who chose push for the journal
+        /// (JournalNotifyPush) and to its displays, other than the one who wrote it.
+        /// </summary>
+        IResult PushJournal(Req x, IResult added)
+        {
+            var profile = Norm(Store.Str(x.Body, "ProfileId")) ?? x.Scope;
+            if (profile == null)
+                return added;
+            var carers = S.Query("profiles/carers", profile).Where(c => Store.Str(c.Body, "JournalNotifyPush") == "true")
+                .Select(c => Guid.TryParse(Store.Str(c.Body, "CarerId"), out var id) ? id : Guid.Empty);
+            Push(carers.Concat(Displays(profile).Select(s => s.UserId)).Where(u => u != x.Me && u != Guid.Empty), user => new JsonObject
+            {
+                ["notify"] = new JsonObject
+                {
+                    ["Type"] = 4, ["Title"] = Store.Str(S.Get("profiles", profile)?.Body, "ShortName"), ["Text"] = Store.Str(x.Body, "Entry"),
+                    ["ProfileId"] = Guid.Parse(profile), ["UserId"] = x.Me, ["EventScheduleId"] = Guid.Empty, ["Time"] = DateTime.UtcNow
+                }.ToJsonString()
+            });
+            return added;
         }
 
         /// <summary>
