@@ -101,7 +101,7 @@ namespace Backend
         /// <summary>
         /// A journal (communication log) entry added for a profile is told as a "notify" push
         /// (NotificationContract, Journal) to the profile's carers who chose push for the journal
-        /// (JournalNotifyPush) and to its displays, other than the one who wrote it.
+        /// (JournalNotifyPush), other than the one who wrote it.
         /// </summary>
         IResult PushJournal(Req x, IResult added)
         {
@@ -110,7 +110,7 @@ namespace Backend
                 return added;
             var carers = S.Query("profiles/carers", profile).Where(c => Store.Str(c.Body, "JournalNotifyPush") == "true")
                 .Select(c => Guid.TryParse(Store.Str(c.Body, "CarerId"), out var id) ? id : Guid.Empty);
-            Push(carers.Concat(Displays(profile).Select(s => s.UserId)).Where(u => u != x.Me && u != Guid.Empty), user => new JsonObject
+            Push(carers.Where(u => u != x.Me && u != Guid.Empty), user => new JsonObject
             {
                 ["notify"] = new JsonObject
                 {
