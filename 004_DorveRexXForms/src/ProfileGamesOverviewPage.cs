@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace DorveRex.XForms
 {
     /// <summary>
-    /// The display profile's games (Games of the binding context), each its picture; a tap runs the
-    /// game's GameTappedCommand. Close runs BackToCalendarCommand.
+    /// The display profile's games (Games of the binding context), each its thumbnail (picture and
+    /// name); a tap runs the game's GameTappedCommand. Close runs BackToCalendarCommand.
     /// </summary>
     public class ProfileGamesOverviewPage : NotifyContentPage
     {
@@ -15,15 +15,7 @@ namespace DorveRex.XForms
 
             var games = new FlexLayout { Wrap = Xamarin.Forms.FlexWrap.Wrap, JustifyContent = FlexJustify.SpaceEvenly, Padding = 10 };
             games.SetBinding(BindableLayout.ItemsSourceProperty, "Games");
-            BindableLayout.SetItemTemplate(games, new DataTemplate(() =>
-            {
-                var game = new Image { Margin = 10, WidthRequest = 300, HeightRequest = 200, Aspect = Aspect.AspectFit };
-                game.SetBinding(Image.SourceProperty, "Image");
-                var tap = new TapGestureRecognizer();
-                tap.SetBinding(TapGestureRecognizer.CommandProperty, "GameTappedCommand");
-                game.GestureRecognizers.Add(tap);
-                return game;
-            }));
+            BindableLayout.SetItemTemplate(games, new DataTemplate(() => new ProfileGameThumbnail { Margin = 10, WidthRequest = 300, HeightRequest = 200 }));
 
             var title = new StyledLabel { Text = ProfileSetupStepTwoSetPhoto.Translate("Games"), FontNormalizedSize = 50, TextColor = FormsParams.ProfileScreenPrimaryTextColor, HorizontalOptions = LayoutOptions.Center };
             var close = ProfileSetupStepTwoSetPhoto.CreateButton("Close", "BackToCalendarCommand");

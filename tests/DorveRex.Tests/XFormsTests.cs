@@ -47,6 +47,24 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void ProfileGamesOverviewPage_ShowsEachGameByItsName_AndATapRunsIt()
+        {
+            _ = AppHost.Activity;
+            var tapped = new List<string>();
+            var games = new[] { "Memory", "Puzzle" }.Select(n => new GameItemVM { Name = n, GameTappedCommand = new Xamarin.Forms.Command(() => tapped.Add(n)) }).ToList();
+            AppHost.OnMain(() =>
+            {
+                var page = new ProfileGamesOverviewPage { BindingContext = new { Games = games } };
+                var names = Tree(page).OfType<Label>().Where(l => games.Any(g => g.Name == l.Text)).ToList();
+                Assert.Equal(new[] { "Memory", "Puzzle" }, names.Select(l => l.Text));
+                var tap = ((View)names[1].Parent).GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+                tap.Command.Execute(tap.CommandParameter);
+                Assert.Equal(new[] { "Puzzle" }, tapped);
+                return true;
+            });
+        }
+
+        [Fact]
         public void MainApplicationResources_AreFoundByKey()
         {
             _ = AppHost.Activity;
