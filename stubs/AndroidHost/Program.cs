@@ -41,6 +41,9 @@ namespace AndroidHost
             // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
                 alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
+            // Page.DisplayActionSheet: the answer is the chosen button's text; an empty line cancels.
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(dialogGate, Page.ActionSheetSignalName, (page, sheet) => Task.Run(() =>
+                sheet.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Kind = Acr.UserDialogs.DialogKind.ActionSheet, Title = sheet.Title, Buttons = sheet.Buttons.ToArray() }) ?? sheet.Cancel)));
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -289,7 +292,10 @@ namespace AndroidHost
                     case "pick":
                     case "row":
                         var args = rest.Split(' ', 2);
-                        var target = Find(page, args[0]);
+                        // An entry without a name is found by its placeholder: type PLACEHOLDER TEXT.
+                        var byPlaceholder = Descendants(page, shownOnly: true).OfType<InputView>().FirstOrDefault(i => (i as Entry)?.Placeholder is string hint && hint.Length > 0 && rest.StartsWith(hint + " "));
+                        if (verb == "type" && byPlaceholder != null) args = new[] { "", rest.Substring(((Entry)byPlaceholder).Placeholder.Length + 1) };
+                        var target = verb == "type" && byPlaceholder != null ? byPlaceholder : Find(page, args[0]);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
