@@ -16,7 +16,7 @@ namespace DorveRex.XForms
             ToolbarItems.Add(CreateToolbarItem("Delete", "toolbar_delete", "DeleteCommand"));
 
             var fields = new StackLayout { Padding = 10, Spacing = 6 };
-            fields.Children.Add(CreateEntry("Name", "Name", Keyboard.Text));
+            fields.Children.Add(CreateEntry("Name", "ProfileName", Keyboard.Text));
             fields.Children.Add(CreateEntry("Email", "Email", Keyboard.Email));
             fields.Children.Add(CreateEntry("PhoneNumber", "PhoneNumber", Keyboard.Telephone));
             Content = new ScrollView { Content = fields };

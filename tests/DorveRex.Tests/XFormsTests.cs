@@ -65,6 +65,22 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task GuestDetailsPage_TheNameTypedIsTheGuestsName()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            AppHost.OnMain(() =>
+            {
+                var model = new CarerVM(user.SelectProfile(profile), true);
+                var page = new GuestDetailsPage { BindingContext = model };
+                Tree(page).OfType<Entry>().First().Text = "Mia";
+                // Save needs ProfileName, the name the guest is added under.
+                Assert.Equal("Mia", model.ProfileName);
+                return true;
+            });
+            await user.Logout();
+        }
+
+        [Fact]
         public void MainApplicationResources_AreFoundByKey()
         {
             _ = AppHost.Activity;
