@@ -334,6 +334,7 @@ namespace AndroidHost
                 ?? all.FirstOrDefault(e => Text(e) == key)
                 ?? all.FirstOrDefault(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
                 ?? page.ToolbarItems.FirstOrDefault(t => t.Text == key)
+                ?? page.ToolbarItems.FirstOrDefault(t => (t.IconImageSource as FileImageSource)?.File == key) // an item without text, by its icon: tap toolbar_more
                 ?? throw new InvalidOperationException($"nothing named {key}");
         }
 
