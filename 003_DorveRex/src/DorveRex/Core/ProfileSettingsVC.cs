@@ -44,6 +44,8 @@ namespace DorveRex.Core
                     viewLoader.DissmisCurrentPage();
             });
             model.DeleteCommand = new Command(async p => await Delete(), p => !model.DeleteHidden);
+            model.GamesCommand = new Command(async p => await ShowChoices(true));
+            model.StreamsCommand = new Command(async p => await ShowChoices(false));
 
             var page = viewLoader.CreateProfileSettingsScreen();
             viewLoader.BindModel(page, model);
@@ -71,6 +73,50 @@ namespace DorveRex.Core
             {
                 viewLoader.ShowAlertDialog(AppResources.Settings, AppResources.Failed + ": " + e.Message, AppResourcesDisplay._OK);
             }
+        }
+
+        /// <summary>
+        /// The profile's games or streams, each with its check box; a tap on one turns it on or off
+        /// and stores that for the sync at once. The last one chosen stays chosen.
+        /// </summary>
+        async Task ShowChoices(bool games)
+        {
+            var multi = dbService.AsMultiProfile();
+            var choices = new ChoicesModel();
+            if (games)
+                choices.Games = (await multi.GetProfileGamesAsync()).Where(g => g.Item.Game != null)
+                    .Select(g => Choice(new GameItemVM(g.Item), v => { g.Item.Selected = v; return dbService.UpdateProfileGameAsync(g.Item); })).ToList();
+            else
+                choices.Streams = (await multi.GetProfileStreamSourcesAsync()).Where(s => s.Item.StreamSource != null)
+                    .Select(s => Choice(new StreamItemVM(s.Item), v => { s.Item.Selected = v; return dbService.UpdateProfileStreamSourceAsync(s.Item); })).ToList();
+            var all = (System.Collections.IEnumerable)choices.Games ?? choices.Streams;
+            choices.GameItemTappedCommand = choices.StreamItemTappedCommand = new Command(p =>
+            {
+                var selected = p.GetType().GetProperty("Selected");
+                if ((bool)selected.GetValue(p) && all.Cast<object>().Count(c => (bool)selected.GetValue(c)) == 1)
+                    viewLoader.ShowAlertDialog(games ? AppResourcesDisplay.Games : AppResourcesDisplay.TelevisionAndRadio, games ? AppResources.PleaseSelectAtLeastOneGame : AppResources.PleaseSelectAtLeastOneStream, AppResourcesDisplay._OK);
+                else
+                    selected.SetValue(p, !(bool)selected.GetValue(p));
+            });
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.NavigateTo(games ? viewLoader.CreateProfileSettingsGamesScreen(choices) : viewLoader.CreateProfileSettingsStreamsScreen(choices)));
+        }
+
+        static T Choice<T>(T item, Func<bool, Task> store) where T : class
+        {
+            var handler = new EventHandler<bool>((s, v) => store(v));
+            if (item is GameItemVM game)
+                game.OnSelectedChanged = handler;
+            else if (item is StreamItemVM stream)
+                stream.OnSelectedChanged = handler;
+            return item;
+        }
+
+        class ChoicesModel
+        {
+            public System.Collections.Generic.List<GameItemVM> Games { get; set; }
+            public System.Collections.Generic.List<StreamItemVM> Streams { get; set; }
+            public ICommand GameItemTappedCommand { get; set; }
+            public ICommand StreamItemTappedCommand { get; set; }
         }
 
         async Task Delete()
@@ -128,6 +174,8 @@ namespace DorveRex.Core
             public ICommand SaveCommand { get; set; }
             public ICommand CancelCommand { get; set; }
             public ICommand DeleteCommand { get; set; }
+            public ICommand GamesCommand { get; set; }
+            public ICommand StreamsCommand { get; set; }
 
             public void Load(ProfileModel profile, ProfileViewModel view)
             {
