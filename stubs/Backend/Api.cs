@@ -421,6 +421,11 @@ namespace Backend
                     foreach (var ei in (Store.Prop(body, "EventInfos") as JsonArray ?? new JsonArray()).OfType<JsonObject>())
                         EventInfo(x, (JsonObject)ei.DeepClone());
                     return Results.Ok();
+                case "PUT games" when x.Id != null:
+                case "PUT streamsources" when x.Id != null:
+                    // The profile's choice of one of its games or streams: only Selected changes.
+                    S.Upsert(x.Key, x.Id, new JsonObject { ["Selected"] = Store.Prop(body, "Selected")?.DeepClone() }, x.Scope, x.Me);
+                    return Results.Ok();
                 case "GET eventscheduleseries":
                     return J(S.Query("eventscheduleseries", null).LastOrDefault(i => (Store.Prop(i.Body, "Segments") as JsonArray ?? new JsonArray())
                         .OfType<JsonObject>().Any(s => Eq(Store.Str(s, "Id"), x["eventScheduleId"])))?.Body);
