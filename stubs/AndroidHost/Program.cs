@@ -295,7 +295,9 @@ namespace AndroidHost
                         // An entry without a name is found by its placeholder: type PLACEHOLDER TEXT.
                         var byPlaceholder = Descendants(page, shownOnly: true).OfType<InputView>().FirstOrDefault(i => (i as Entry)?.Placeholder is string hint && hint.Length > 0 && rest.StartsWith(hint + " "));
                         if (verb == "type" && byPlaceholder != null) args = new[] { "", rest.Substring(((Entry)byPlaceholder).Placeholder.Length + 1) };
-                        var target = verb == "type" && byPlaceholder != null ? byPlaceholder : Find(page, args[0]);
+                        // A list without a name is reached as "list" when nothing else has that name: row list INDEX.
+                        var unnamedList = verb == "row" && args[0] == "list" && !Names(page).ContainsValue("list") ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null;
+                        var target = verb == "type" && byPlaceholder != null ? byPlaceholder : unnamedList ?? Find(page, args[0]);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
