@@ -81,6 +81,41 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ProfileSettings_Games_ATapDropsAGameForTheProfile_ButNotTheLastOne()
+        {
+            _ = AppHost.Activity;
+            var email = $"games-{Guid.NewGuid():N}@example.com";
+            var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
+            var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
+            await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
+            var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
+            var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var games = AppHost.ApiPath + "games?profileId=" + profile.ID.SingleId;
+            foreach (var name in new[] { "Memory", "Puzzle" })
+                await http.PostAsync(games, new System.Net.Http.StringContent($"{{\"Id\":\"{Guid.NewGuid()}\",\"Name\":\"{name}\",\"Code\":\"x\",\"Selected\":true}}", System.Text.Encoding.UTF8, "application/json"));
+            var loader = AppHost.OnMain(() => NewViewLoader());
+            AppHost.OnMain(() => { new ProfileSettingsVC(loader, user.SelectProfile(profile)).InitializeScreen(); return true; });
+            object settings = null;
+            AppHost.WaitFor(() => (settings = ((Page)loader.GetCurrentPage()).BindingContext)?.GetType().GetProperty("Profile").GetValue(settings) != null);
+            AppHost.OnMain(() => { ((System.Windows.Input.ICommand)settings.GetType().GetProperty("GamesCommand").GetValue(settings)).Execute(null); return true; });
+            AppHost.WaitFor(() => ((Page)loader.GetCurrentPage()).Title == "Games");
+            var choices = AppHost.OnMain(() => ((Page)loader.GetCurrentPage()).BindingContext);
+            var list = (List<GameItemVM>)choices.GetType().GetProperty("Games").GetValue(choices);
+            var tap = (System.Windows.Input.ICommand)choices.GetType().GetProperty("GameItemTappedCommand").GetValue(choices);
+            AppHost.OnMain(() => { tap.Execute(list[0]); tap.Execute(list[1]); return true; });
+            Assert.Equal(new[] { false, true }, list.Select(g => g.Selected));
+            for (var i = 0; i < 100 && !(await http.GetStringAsync(games)).Contains("\"Selected\":false"); i++)
+                await Task.Delay(100);
+            var stored = Newtonsoft.Json.Linq.JArray.Parse(await http.GetStringAsync(games));
+            Assert.Equal(new[] { "Memory False x", "Puzzle True x" }, stored.Select(g => $"{g["Name"]} {g["Selected"]} {g["Code"]}").OrderBy(g => g));
+            await user.Logout();
+        }
+
+        [Fact]
         public void MainApplicationResources_AreFoundByKey()
         {
             _ = AppHost.Activity;
