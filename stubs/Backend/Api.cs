@@ -238,6 +238,15 @@ namespace Backend
             S.Query("profiles", null, null, withDeleted, since).Where(i => i.Owner == s.UserId || s.ProfileId?.ToString() == i.Id
                 || S.Get("profiles/carers", s.UserId.ToString(), i.Id) is Item c && !c.Deleted);
 
+        /// <summary>The profile as its carer reads it: whether this user may call it (UserAllowVideo) is the carer's AllowVideo.</summary>
+        JsonObject ForCarer(Session s, Item profile)
+        {
+            var body = (JsonObject)profile.Body.DeepClone();
+            if (S.Get("profiles/carers", s.UserId.ToString(), profile.Id) is Item carer && !carer.Deleted)
+                body["UserAllowVideo"] = Store.Str(carer.Body, "AllowVideo") == "true";
+            return body;
+        }
+
         IResult Special(Req x)
         {
             var body = x.Body;
@@ -369,8 +378,10 @@ namespace Backend
 
                 case "GET profiles" when x.Id == null:
                     var version = int.TryParse(x["version"], out var pv) ? pv : (int?)null;
-                    var profiles = Store.Arr(Profiles(x.Session, version != null, version ?? -1));
+                    var profiles = new JsonArray(Profiles(x.Session, version != null, version ?? -1).Select(i => (JsonNode)ForCarer(x.Session, i)).ToArray());
                     return J(version == null ? profiles : new JsonObject { ["resultVersion"] = S.Version, ["items"] = profiles });
+                case "GET profiles" when x.Id != null && x.Blob == null && S.Get("profiles", x.Id) is Item one && !one.Deleted:
+                    return J(ForCarer(x.Session, one));
                 case "POST profiles":
                 case "PUT profiles" when x.Id != null && x.Bin == null:
                     if (S.Get("profiles", x.Id ?? Store.Str(body, "Id")) == null)
@@ -497,6 +508,8 @@ namespace Backend
                 case "GET eventimages/previewconflicts":
                     return J(S.Query("eventschedules", null).Any(i => Eq(Store.Str(i.Body, "EventImageId"), x.Id)));
                 case "POST communicationlog":
+                    // The entry is shown with the name of the carer who wrote it.
+                    body["DisplayName"] ??= x.Account?.DisplayName;
                     return PushJournal(x, Generic(x));
                 case "GET communicationlog/important":
                     var important = new JsonObject();
@@ -539,10 +552,10 @@ namespace Backend
                                 mine.Add(sig);
                     return J(mine);
                 case "POST videostatus/online":
-                    online.Add(x["videoAccount"] ?? "");
-                    return Results.Ok();
                 case "POST videostatus/offline":
-                    online.Remove(x["videoAccount"] ?? "");
+                    // A display signed in for a profile is that profile's video contact too.
+                    foreach (var account in new[] { x["videoAccount"] ?? "", Store.Str(S.Get("profiles", x.Session.ProfileId?.ToString())?.Body, "VideoAccount") }.Where(v => v != null))
+                        _ = x.Key.EndsWith("online") ? online.Add(account) : online.Remove(account);
                     return Results.Ok();
                 case "POST videostatus/deviceonlinestatus":
                     var statusProfile = Norm(Store.Str(body, "ProfileId"));
