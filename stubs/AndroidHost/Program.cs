@@ -327,7 +327,7 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
+                foreach (var (item, _, _) in Rows(listView)) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
             }
             foreach (var child in Children(element)) Describe(child, names, handles, lines, depth + 1);
         }
@@ -534,10 +534,15 @@ namespace AndroidHost
 
         static void SelectRow(ListView list, string value)
         {
-            var items = list.ItemsSource.Cast<object>().ToList();
-            var item = int.TryParse(value, out var index) ? items[index] : items.First(i => RowText(i, list) == value);
-            list.SelectedItem = item;
-            list.NotifyRowTapped(0, items.IndexOf(item), null);
+            var rows = Rows(list).ToList();
+            var row = int.TryParse(value, out var index) ? rows[index] : rows.First(r => RowText(r.item, list) == value);
+            list.SelectedItem = row.item;
+            list.NotifyRowTapped(row.group, row.index, null);
         }
+
+        /// <summary>The list's rows with their group and place in it: a grouped list shows the items of its groups.</summary>
+        static IEnumerable<(object item, int group, int index)> Rows(ListView list) =>
+            (list.IsGroupingEnabled ? list.ItemsSource.Cast<IEnumerable>() : new[] { list.ItemsSource })
+                .SelectMany((rows, group) => rows.Cast<object>().Select((item, index) => (item, group, index)));
     }
 }
