@@ -215,6 +215,22 @@ namespace DorveRex.Tests
             Assert.True((await service.GetProfileViewsAsync()).Single().DimTheScreen);
         }
 
+        [Fact]
+        public async Task TheDisplaysQuickAddMessageTileOpensANewMessageForTheProfile()
+        {
+            await SignInWithProfile();
+            var display = Display();
+            MessageVM opened = null;
+            display.ShowMessageDetails += (s, m) => opened = m;
+            OnMain(() =>
+            {
+                var tiles = new XForms.DisplayQuickAddActionView { BindingContext = display };
+                ((Xamarin.Forms.IButtonController)typeof(XForms.DisplayQuickAddActionView).GetField("AddMessageBtn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tiles)).SendClicked();
+            });
+            Assert.Equal(Guid.Empty, opened?.ID);
+            Assert.Equal(profile.Id, opened.ForProfile.Id);
+        }
+
         /// <summary>
         /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
         /// </summary>

@@ -143,6 +143,7 @@ namespace DorveRex.Core
 
             CloseQuicAddPopupCommand = new Command(p => QuickAddPopupVisible = false);
             AddEventCmd = new Command(p => { QuickAddPopupVisible = false; OnEventAdded?.Invoke(this, EventArgs.Empty); }, p => AllowAddEvents);
+            AddMessageCmnd = new Command(p => { QuickAddPopupVisible = false; ShowMessageDetails?.Invoke(this, new MessageVM { ID = Guid.Empty, ForProfile = Profile?.DefaultSingleProfile }); });
             AddPhotoCommand = new Command(p => QuickAddViewType = DisplayQuickAddViewType.AddPhoto);
             AddPhotoFromSourceCommand = new Command(p =>
             {
@@ -674,6 +675,7 @@ namespace DorveRex.Core
         public ICommand ProfileScreenClosing { get; private set; }
         public ICommand CloseQuicAddPopupCommand { get; private set; }
         public ICommand AddEventCmd { get; private set; }
+        public ICommand AddMessageCmnd { get; private set; }
         public ICommand AddPhotoCommand { get; private set; }
         public ICommand AddPhotoFromSourceCommand { get; private set; }
         public ICommand AddCarerCommand { get; private set; }
