@@ -139,12 +139,12 @@ namespace Android.Graphics
 		{
 			if (opts != null && opts.InJustDecodeBounds)
 			{
-				var info = SKBitmap.DecodeBounds(stream);
+				var info = SKBitmap.DecodeBounds(new SKManagedStream(stream, false));
 				opts.OutWidth = info.Width;
 				opts.OutHeight = info.Height;
 				return null;
 			}
-			var bitmap = Bitmap.Sampled(SKBitmap.Decode(stream), opts?.InSampleSize ?? 1);
+			var bitmap = Bitmap.Sampled(SKBitmap.Decode(new SKManagedStream(stream, false)), opts?.InSampleSize ?? 1);
 			if (opts != null && bitmap != null)
 			{
 				opts.OutWidth = bitmap.Width;
