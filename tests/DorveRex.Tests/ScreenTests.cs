@@ -26,6 +26,7 @@ namespace DorveRex.Tests
         IDBUserService user;
         IDBMultiProfileService service;
         SingleProfile profile;
+        string email;
 
         /// <summary>
         /// Sign-up, sign-in (LoginVM's call), the profile as CreateProfileVM stores it, then the
@@ -34,7 +35,7 @@ namespace DorveRex.Tests
         async Task SignInWithProfile()
         {
             _ = AppHost.Activity;
-            var email = $"screens-{Guid.NewGuid():N}@example.test";
+            email = $"screens-{Guid.NewGuid():N}@example.test";
             var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
             await login.RegisterUser(email, Password, "Carer", null, "en-GB", null);
             user = await login.AuthenticateUserAsync(email, Password, null, null);
@@ -229,6 +230,31 @@ namespace DorveRex.Tests
             });
             Assert.Equal(Guid.Empty, opened?.ID);
             Assert.Equal(profile.Id, opened.ForProfile.Id);
+        }
+
+        /// <summary>
+        /// A carer signs in on the display's ad hoc login page, as its Log in button does.
+        /// </summary>
+        void SignInOnDisplay(ProfileAdHocLoginVC login, string password)
+        {
+            var page = (Xamarin.Forms.BindableObject)AppHost.OnMain(() => login.InitializeScreen(profile, false, true));
+            var model = page.BindingContext;
+            OnMain(() =>
+            {
+                model.GetType().GetProperty("UserName").SetValue(model, email);
+                model.GetType().GetProperty("Password").SetValue(model, password);
+                ((System.Windows.Input.ICommand)model.GetType().GetProperty("LoginCommand").GetValue(model)).Execute(null);
+            });
+        }
+
+        [Fact]
+        public async Task TheJournalOpenedAfterACarersSignInOnTheDisplayListsTheProfilesEntries()
+        {
+            await SignInWithProfile();
+            await service.SelectProfile(profile.Id).InsertCommunicationLog(new CommunicationLogModel { Id = Guid.NewGuid(), ProfileId = profile.Id, Time = DateTime.UtcNow, Entry = "Slept well" });
+            SignInOnDisplay(new ProfileCommLogLoginVC(ApplicationController.viewLoader, service.SelectProfile(profile.Id), AppRun.Showing), Password);
+            AppHost.WaitFor(() => AppRun.Top().BindingContext is CommunicationLogVM log
+                && log.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well") == true);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace DorveRex.Core
             var commLog = new CommunicationLogVC(screen =>
                 viewLoader.NavigateTo(viewLoader.EnvelopeViewInPage(screen, true)).ContinueWith(t =>
                     Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.RemovePage(login))),
-                viewLoader, adHocDbService);
+                viewLoader, adHocDbService.SelectProfile(profile).AsMultiProfile());
             commLog.InitializeScreen(profile, adHocDbService.PermissionRepository.HasModifyPermission(profile.Id, ProfileAccessModules.Journal), adHocDbService.UserId);
         }
 
