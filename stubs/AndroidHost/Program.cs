@@ -234,7 +234,13 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item)}");
+                foreach (var item in listView.ItemsSource)
+                {
+                    lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item)}");
+                    // A grouped list shows each group's rows under its heading.
+                    if (listView.IsGroupingEnabled && item is IEnumerable group)
+                        foreach (var groupRow in group) lines.Add(new string(' ', depth * 2 + 4) + RowText(groupRow));
+                }
             }
             foreach (var child in Children(element)) Describe(child, names, lines, depth + 1);
         }
@@ -254,7 +260,7 @@ namespace AndroidHost
         static string RowText(object item)
         {
             if (item == null) return "";
-            foreach (var property in new[] { "Name", "Title", "Text", "DisplayName" })
+            foreach (var property in new[] { "Name", "Title", "Text", "Entry", "DisplayName", "Key" })
             {
                 var value = item.GetType().GetProperty(property)?.GetValue(item);
                 if (value != null) return value.ToString();
@@ -289,7 +295,8 @@ namespace AndroidHost
                     case "pick":
                     case "row":
                         var args = rest.Split(' ', 2);
-                        var target = Find(page, args[0]);
+                        // An entry without a name is typed into by its placeholder, before a label of the same text.
+                        var target = (verb == "type" ? Descendants(page, shownOnly: true).FirstOrDefault(e => e is Entry entry && entry.Placeholder == args[0]) : null) ?? Find(page, args[0]);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
