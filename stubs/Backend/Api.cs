@@ -613,7 +613,8 @@ namespace Backend
                 if (int.TryParse(x["version"], out var since))
                     return J(new JsonObject { ["resultVersion"] = S.Version, ["items"] = Store.Arr(S.Query(key, x.Scope, x.Q, true, since)) });
                 var items = S.Query(key, x.Scope, x.Q);
-                return singles.Contains(key) ? J(items.LastOrDefault()?.Body) : J(Store.Arr(items));
+                // A user with no organisation settings stored gets empty ones, not nothing.
+                return singles.Contains(key) ? J(items.LastOrDefault()?.Body ?? (key == "userdeviceconfig/orgconfig" ? new JsonObject() : null)) : J(Store.Arr(items));
             }
             if (x.Method == "DELETE")
                 return x.Id != null && S.Delete(key, x.Id, x.Scope) ? Results.Ok() : Error("ItemDoesNotExist", 404);
