@@ -4,7 +4,8 @@ namespace DorveRex.XForms
 {
     /// <summary>
     /// List of info cards (InfoCards of the binding context): each card's picture and Title, with
-    /// a warning mark that runs its WarningCommand; the chosen card becomes SelectedInfoCard.
+    /// a warning mark that runs its WarningCommand; a tapped card goes to the context's
+    /// InfoCardSelectedCommand.
     /// </summary>
     public class InfoCardList : ContentView
     {
@@ -29,7 +30,7 @@ namespace DorveRex.XForms
                 })
             };
             list.SetBinding(ListView.ItemsSourceProperty, "InfoCards");
-            list.SetBinding(ListView.SelectedItemProperty, "SelectedInfoCard", BindingMode.TwoWay);
+            list.ItemTapped += (s, e) => (BindingContext?.GetType().GetProperty("InfoCardSelectedCommand")?.GetValue(BindingContext) as System.Windows.Input.ICommand)?.Execute(e.Item);
             Content = list;
         }
     }

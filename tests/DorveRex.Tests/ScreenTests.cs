@@ -257,6 +257,23 @@ namespace DorveRex.Tests
                 && log.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well") == true);
         }
 
+        [Fact]
+        public async Task ACardTappedInTheInfoCardListIsOpened()
+        {
+            await SignInWithProfile();
+            var card = new InfoCardItemVM { Id = Guid.NewGuid(), ProfileId = profile.Id, Title = "Bus to town" };
+            InfoCardModel opened = null;
+            OnMain(() =>
+            {
+                var cards = new InfoCardsVM(service, profile, OnMainThread) { InfoCards = new List<InfoCardItemVM> { card } };
+                cards.InfoCardSelected += (s, c) => opened = c;
+                var list = (Xamarin.Forms.ListView)((Xamarin.Forms.ContentView)ApplicationController.viewLoader.CreateInfoCardListView(false)).Content;
+                list.Parent.BindingContext = cards;
+                list.NotifyRowTapped(0, 0, null);
+            });
+            Assert.Same(card, opened);
+        }
+
         /// <summary>
         /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
         /// </summary>
