@@ -296,7 +296,9 @@ namespace AndroidHost
                     case "row":
                         var args = rest.Split(' ', 2);
                         // An entry without a name is typed into by its placeholder, before a label of the same text.
-                        var target = (verb == "type" ? Descendants(page, shownOnly: true).FirstOrDefault(e => e is Entry entry && entry.Placeholder == args[0]) : null) ?? Find(page, args[0]);
+                        // "row - N" picks in the page's first list, named or not.
+                        var target = (verb == "type" ? Descendants(page, shownOnly: true).FirstOrDefault(e => e is Entry entry && entry.Placeholder == args[0])
+                            : verb == "row" && args[0] == "-" ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null) ?? Find(page, args[0]);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
