@@ -274,6 +274,23 @@ namespace DorveRex.Tests
             Assert.Same(card, opened);
         }
 
+        [Fact]
+        public async Task TheDisplaysGalleryShowsTheSlideshowsCurrentPhotoWithItsTitle()
+        {
+            await SignInWithProfile();
+            var shown = AppHost.OnMain(() =>
+            {
+                var slideshow = new Cyvimex.Core.ProfileGalleryModuleVM(profile, service, false)
+                {
+                    CurrentImage = new Cyvimex.Core.ProfileGalleryModuleVM.ImageSrc { Title = "Garden in June", BottomTittleVisibe = true }
+                };
+                var page = (Xamarin.Forms.Page)ApplicationController.viewLoader.CreateGalleryPage();
+                page.BindingContext = slideshow;
+                return EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Label>().Where(l => l.IsVisible).Select(l => l.Text).ToList();
+            });
+            Assert.Contains("Garden in June", shown);
+        }
+
         /// <summary>
         /// The notes screen as ProfileMessagesVCCompact opens it, once its page has appeared.
         /// </summary>
