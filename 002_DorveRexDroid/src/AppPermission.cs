@@ -194,6 +194,7 @@ namespace DorveRex.Droid
                     // permission; GetPermissionTypeByName must stay in step with this mapping.
                     return Android.Manifest.Permission.GetAccounts;
                 case AppPermissionType.Storage:
+                case AppPermissionType.PhotoGallery:
                     return Android.Manifest.Permission.WriteExternalStorage;
                 case AppPermissionType.CyvimexHandoverGeoLocation:
                     return Android.Manifest.Permission.AccessFineLocation;

@@ -84,6 +84,12 @@ namespace DorveRex.Droid.Utils
 					if (args.MediaStream != null)
 					{
 						bitmap = square ? await ImageUtils.GetSquareThumbnailBitmap(args.MediaStream, imageSize, 0) : await ImageUtils.LoadAndResizeBitmap(args.MediaStream, imageSize, imageSize, 0, true);
+						// A picture that needs neither scaling nor turning comes back as null: it is taken as it is.
+						if (bitmap == null && !square)
+						{
+							args.MediaStream.Position = 0;
+							bitmap = BitmapFactory.DecodeStream(args.MediaStream, new Rect(), null);
+						}
 						args.MediaStream.Dispose();
 					}
 					else if (photoPath != null)
