@@ -41,6 +41,18 @@ namespace AndroidHost
             // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
                 alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
+            // A chooser for a file (the gallery's picture) is answered with the path typed next; an empty line cancels.
+            Android.App.Activity.ActivityRequested += (s, e) =>
+            {
+                if (e.RequestCode < 0 || e.Intent.Action != Android.Content.Intent.ActionChooser || !(e.From is Android.App.Activity caller)) return;
+                e.Handled = true;
+                Task.Run(() =>
+                {
+                    var path = AnswerDialog(new Acr.UserDialogs.Dialog { Title = "choose a file", Message = "type its path" });
+                    Looper.MainLooper.Post(() => caller.PerformActivityResult(e.RequestCode, path == null ? Android.App.Result.Canceled : Android.App.Result.Ok,
+                        path == null ? null : new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path)))));
+                });
+            };
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -295,10 +307,11 @@ namespace AndroidHost
                     case "pick":
                     case "row":
                         var args = rest.Split(' ', 2);
-                        // An entry without a name is typed into by its placeholder, before a label of the same text.
+                        // An entry without a name is typed into by its placeholder (words and all), before a label of the same text.
+                        var unnamed = verb == "type" ? Descendants(page, shownOnly: true).OfType<Entry>().FirstOrDefault(e => !string.IsNullOrEmpty(e.Placeholder) && rest.StartsWith(e.Placeholder + " ")) : null;
+                        if (unnamed != null) args = new[] { unnamed.Placeholder, rest.Substring(unnamed.Placeholder.Length + 1) };
                         // "row - N" picks in the page's first list, named or not.
-                        var target = (verb == "type" ? Descendants(page, shownOnly: true).FirstOrDefault(e => e is Entry entry && entry.Placeholder == args[0])
-                            : verb == "row" && args[0] == "-" ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null) ?? Find(page, args[0]);
+                        var target = unnamed ?? (verb == "row" && args[0] == "-" ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null) ?? Find(page, args[0]);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
