@@ -255,6 +255,7 @@ namespace DorveRex.Tests
             SignInOnDisplay(new ProfileCommLogLoginVC(ApplicationController.viewLoader, service.SelectProfile(profile.Id), AppRun.Showing), Password);
             AppHost.WaitFor(() => AppRun.Top().BindingContext is CommunicationLogVM log
                 && log.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well") == true);
+            AppHost.OnMain(() => AppRun.Top().Navigation.PopAsync());
         }
 
         [Fact]
