@@ -55,6 +55,18 @@ namespace AndroidHost
                 if (text != null && button == null) Console.WriteLine($"host: no button {text}: cancelled");
                 sheet.SetResult(button ?? sheet.Cancel);
             }));
+            // A chooser for a file (the gallery's picture) is answered with the path typed next; an empty line cancels.
+            Android.App.Activity.ActivityRequested += (s, e) =>
+            {
+                if (e.RequestCode < 0 || e.Intent.Action != Android.Content.Intent.ActionChooser || !(e.From is Android.App.Activity caller)) return;
+                e.Handled = true;
+                Task.Run(() =>
+                {
+                    var path = AnswerDialog(new Acr.UserDialogs.Dialog { Title = "choose a file", Message = "type its path" });
+                    Looper.MainLooper.Post(() => caller.PerformActivityResult(e.RequestCode, path == null ? Android.App.Result.Canceled : Android.App.Result.Ok,
+                        path == null ? null : new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path)))));
+                });
+            };
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -347,7 +359,7 @@ namespace AndroidHost
         static string RowText(object item, ListView list = null)
         {
             if (item == null) return "";
-            foreach (var property in new[] { "Name", "Title", "Text", "DisplayName" })
+            foreach (var property in new[] { "Name", "Title", "Text", "Entry", "DisplayName", "Key" })
             {
                 var value = item.GetType().GetProperty(property)?.GetValue(item);
                 if (value != null) return value.ToString();
@@ -425,8 +437,8 @@ namespace AndroidHost
                         // An entry without a name is found by its placeholder: type PLACEHOLDER TEXT.
                         var byPlaceholder = Descendants(page, shownOnly: true).OfType<InputView>().FirstOrDefault(i => (i as Entry)?.Placeholder is string hint && hint.Length > 0 && rest.StartsWith(hint + " "));
                         if (verb == "type" && byPlaceholder != null) args = new[] { "", rest.Substring(((Entry)byPlaceholder).Placeholder.Length + 1) };
-                        // A list without a name is reached as "list" when nothing else has that name: row list INDEX.
-                        var unnamedList = verb == "row" && args[0] == "list" && !Names(page).ContainsValue("list") ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null;
+                        // A list without a name is reached as "list" when nothing else has that name, and "-" is the first list: row list INDEX.
+                        var unnamedList = verb == "row" && (args[0] == "-" || args[0] == "list" && !Names(page).ContainsValue("list")) ? Descendants(page, shownOnly: true).OfType<ListView>().FirstOrDefault() : null;
                         var target = verb == "type" && byPlaceholder != null ? byPlaceholder : unnamedList ?? Find(page, args[0], input: true);
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;

@@ -26,6 +26,7 @@ namespace DorveRex.Tests
         IDBUserService user;
         IDBMultiProfileService service;
         SingleProfile profile;
+        string email;
 
         /// <summary>
         /// Sign-up, sign-in (LoginVM's call), the profile as CreateProfileVM stores it, then the
@@ -34,7 +35,7 @@ namespace DorveRex.Tests
         async Task SignInWithProfile()
         {
             _ = AppHost.Activity;
-            var email = $"screens-{Guid.NewGuid():N}@example.test";
+            email = $"screens-{Guid.NewGuid():N}@example.test";
             var login = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
             await login.RegisterUser(email, Password, "Carer", null, "en-GB", null);
             user = await login.AuthenticateUserAsync(email, Password, null, null);
@@ -213,6 +214,65 @@ namespace DorveRex.Tests
             });
             AppHost.WaitFor(() => AppRun.Top() != page);
             Assert.True((await service.GetProfileViewsAsync()).Single().DimTheScreen);
+        }
+
+        [Fact]
+        public async Task TheDisplaysQuickAddMessageTileOpensANewMessageForTheProfile()
+        {
+            await SignInWithProfile();
+            var display = Display();
+            MessageVM opened = null;
+            display.ShowMessageDetails += (s, m) => opened = m;
+            OnMain(() =>
+            {
+                var tiles = new XForms.DisplayQuickAddActionView { BindingContext = display };
+                ((Xamarin.Forms.IButtonController)typeof(XForms.DisplayQuickAddActionView).GetField("AddMessageBtn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tiles)).SendClicked();
+            });
+            Assert.Equal(Guid.Empty, opened?.ID);
+            Assert.Equal(profile.Id, opened.ForProfile.Id);
+        }
+
+        /// <summary>
+        /// A carer signs in on the display's ad hoc login page, as its Log in button does.
+        /// </summary>
+        void SignInOnDisplay(ProfileAdHocLoginVC login, string password)
+        {
+            var page = (Xamarin.Forms.BindableObject)AppHost.OnMain(() => login.InitializeScreen(profile, false, true));
+            var model = page.BindingContext;
+            OnMain(() =>
+            {
+                model.GetType().GetProperty("UserName").SetValue(model, email);
+                model.GetType().GetProperty("Password").SetValue(model, password);
+                ((System.Windows.Input.ICommand)model.GetType().GetProperty("LoginCommand").GetValue(model)).Execute(null);
+            });
+        }
+
+        [Fact]
+        public async Task TheJournalOpenedAfterACarersSignInOnTheDisplayListsTheProfilesEntries()
+        {
+            await SignInWithProfile();
+            await service.SelectProfile(profile.Id).InsertCommunicationLog(new CommunicationLogModel { Id = Guid.NewGuid(), ProfileId = profile.Id, Time = DateTime.UtcNow, Entry = "Slept well" });
+            SignInOnDisplay(new ProfileCommLogLoginVC(ApplicationController.viewLoader, service.SelectProfile(profile.Id), AppRun.Showing), Password);
+            AppHost.WaitFor(() => AppRun.Top().BindingContext is CommunicationLogVM log
+                && log.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well") == true);
+            AppHost.OnMain(() => AppRun.Top().Navigation.PopAsync());
+        }
+
+        [Fact]
+        public async Task ACardTappedInTheInfoCardListIsOpened()
+        {
+            await SignInWithProfile();
+            var card = new InfoCardItemVM { Id = Guid.NewGuid(), ProfileId = profile.Id, Title = "Bus to town" };
+            InfoCardModel opened = null;
+            OnMain(() =>
+            {
+                var cards = new InfoCardsVM(service, profile, OnMainThread) { InfoCards = new List<InfoCardItemVM> { card } };
+                cards.InfoCardSelected += (s, c) => opened = c;
+                var list = (Xamarin.Forms.ListView)((Xamarin.Forms.ContentView)ApplicationController.viewLoader.CreateInfoCardListView(false)).Content;
+                list.Parent.BindingContext = cards;
+                list.NotifyRowTapped(0, 0, null);
+            });
+            Assert.Same(card, opened);
         }
 
         /// <summary>
