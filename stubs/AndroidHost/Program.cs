@@ -439,6 +439,9 @@ namespace AndroidHost
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
                         element = new[] { element, Below(element) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? element;
+                        // a disabled switch or box, or one inside a disabled view, does not take the touch
+                        for (var e = element; e != null; e = e.Parent)
+                            if (e is VisualElement { IsEnabled: false }) throw new InvalidOperationException("that item is disabled");
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
                         else if (element is CheckBox check) check.IsChecked = !check.IsChecked;
                         else throw new InvalidOperationException($"cannot toggle {rest}");

@@ -386,7 +386,7 @@ namespace Backend
                         var profile = S.Upsert("profiles", x.Id, body, null, x.Me);
                         S.Upsert("profiles/carers", null, new JsonObject
                         {
-                            ["CarerId"] = x.Me, ["ProfileId"] = Guid.Parse(profile.Id), ["Name"] = x.Account.DisplayName, ["Email"] = x.Account.Login,
+                            ["CarerId"] = x.Me, ["ProfileId"] = Guid.Parse(profile.Id), ["Name"] = x.Account.DisplayName, ["ProfileName"] = x.Account.DisplayName, ["Email"] = x.Account.Login,
                             ["WriteAccess"] = true, ["AllowVideo"] = true, ["VideoAccount"] = x.Account.VideoAccount, ["Registered"] = true
                         }, profile.Id, x.Me);
                         return J(profile.Body);
@@ -395,7 +395,7 @@ namespace Backend
                 case "POST profiles/carers" when x["login"] != null:
                     var carer = new JsonObject
                     {
-                        ["ProfileId"] = Guid.Parse(x.Scope), ["Name"] = x["name"], ["Email"] = x["login"],
+                        ["ProfileId"] = Guid.Parse(x.Scope), ["Name"] = x["name"], ["ProfileName"] = x["name"], ["Email"] = x["login"],
                         ["WriteAccess"] = x["writeAccess"] == "True", ["AllowVideo"] = x["allowVideo"] == "True"
                     };
                     if (Find(x["login"]) is Account existing)
@@ -409,6 +409,8 @@ namespace Backend
                     invitations[invite] = carer;
                     Mail(x["login"], $"invited?email={WebUtility.UrlEncode(x["login"])}&token={invite}");
                     return Results.Ok();
+                case "GET profiles/carers" when x.Id != null && x.Blob == null && S.Get("profiles/carers", x.Id, x.Scope) is Item pc:
+                    return J(CarerPermissions(x, pc));
                 case "GET profiles/carers/islast":
                     return J(S.Query("profiles/carers", x.Scope).Count <= 1);
                 case "GET profiles/displaysetupcode":
@@ -654,6 +656,33 @@ namespace Backend
             if (write && p != null)
                 names.AddRange(new[] { "SetupDevice", "ModifyEventStatus" });
             return new JsonArray(names.Select(n => (JsonNode)n).ToArray());
+        }
+
+        /// <summary>
+        /// One carer of a profile with what the signed-in user may see and change about them
+        /// (CarerPermissionsContract), by the rules of the app's LocalDBService.GetCarerAsync.
+        /// </summary>
+        JsonObject CarerPermissions(Req x, Item pc)
+        {
+            var c = (JsonObject)pc.Body.DeepClone();
+            bool Is(JsonObject o, string k) => Store.Str(o, k) == "true";
+            var viewerOrg = !string.IsNullOrEmpty(Store.Str(OrganizationOf(x.Me, null), "OrganizationName"));
+            var carerOrg = Is(c, "OrganizationUser");
+            var self = Store.Str(c, "CarerId") == x.Me.ToString();
+            var unowned = string.IsNullOrEmpty(Store.Str(S.Get("profiles", x.Scope)?.Body, "OrganizationName"));
+            var modify = Permissions(x.Session, x.Scope).Any(p => p.ToString() == "Modify_FamilyCarers");
+            var admin = Store.Prop(S.Get("userinfo", x.Me.ToString())?.Body, "GlobalPermissions") is JsonArray g && g.Any(p => p.ToString() == "UserAdministration");
+            var privateSettings = self || (viewerOrg && carerOrg && admin) || (viewerOrg && !carerOrg && modify && !Is(c, "Registered"));
+            c["AccessLevelVisible"] = !viewerOrg && !carerOrg && !Is(c, "Guest");
+            c["AccessLevelEditable"] = !viewerOrg && !carerOrg && !Is(c, "Guest") && unowned && !self;
+            c["PrivateSettingsEditable"] = privateSettings;
+            c["DeletionPermitted"] = !carerOrg && (viewerOrg ? modify : unowned || self);
+            c["NameEditable"] = Is(c, "Guest") || privateSettings;
+            c["IsSelfEditing"] = self;
+            c["CanGuestBeInvited"] = Is(c, "Guest") && (carerOrg ? admin : modify);
+            c["CanBeReinvited"] = !string.IsNullOrWhiteSpace(Store.Str(c, "Email")) && !Is(c, "Registered") && !carerOrg && !viewerOrg || (carerOrg ? admin : modify);
+            c["HasProperPermission"] = carerOrg ? admin : modify;
+            return c;
         }
 
         JsonObject ProfileConfig(Session s, string profile)
