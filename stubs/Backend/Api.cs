@@ -371,6 +371,9 @@ namespace Backend
                     var version = int.TryParse(x["version"], out var pv) ? pv : (int?)null;
                     var profiles = Store.Arr(Profiles(x.Session, version != null, version ?? -1));
                     return J(version == null ? profiles : new JsonObject { ["resultVersion"] = S.Version, ["items"] = profiles });
+                case "GET profiles/withlinkedforworksiteuser":
+                    // an organisation user's worksite: here the profiles the user is a carer of
+                    return J(Store.Arr(Profiles(x.Session, false, -1)));
                 case "POST profiles":
                 case "PUT profiles" when x.Id != null && x.Bin == null:
                     if (S.Get("profiles", x.Id ?? Store.Str(body, "Id")) == null)
