@@ -254,6 +254,7 @@ namespace AndroidHost
         {
             Entry _ => "entry",
             Editor _ => "editor",
+            SearchBar _ => "search",
             Picker _ => "picker",
             DatePicker _ => "date",
             TimePicker _ => "time",
@@ -314,6 +315,7 @@ namespace AndroidHost
                 case ImageButton imageButton: line = $"[button{id}]"; break;
                 case Entry entry: line = $"[entry{id}] {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)} ({entry.Placeholder})"; break;
                 case Editor editor: line = $"[editor{id}] {editor.Text} ({editor.Placeholder})"; break;
+                case SearchBar search: line = $"[search{id}] {search.Text} ({search.Placeholder})"; break;
                 case Switch toggle: line = $"[switch{id}] {(toggle.IsToggled ? "on" : "off")}"; break;
                 case CheckBox check: line = $"[check{id}] {(check.IsChecked ? "on" : "off")}"; break;
                 case Picker picker: line = $"[picker{id}] {picker.SelectedItem} ({picker.Title}: {string.Join(", ", Items(picker))})"; break;
@@ -327,7 +329,7 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
+                foreach (var (item, _, _) in Rows(listView)) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
             }
             foreach (var child in Children(element)) Describe(child, names, handles, lines, depth + 1);
         }
@@ -347,19 +349,25 @@ namespace AndroidHost
         static string RowText(object item, ListView list = null)
         {
             if (item == null) return "";
-            foreach (var property in new[] { "Name", "Title", "Text", "DisplayName" })
-            {
-                var value = item.GetType().GetProperty(property)?.GetValue(item);
-                if (value != null) return value.ToString();
-            }
-            // Else the row as its cell shows it: the labels of the list's template bound to the item.
+            // A cell of the list's own kind shows the row: the labels of its template bound to the item.
             var template = list?.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list?.ItemTemplate;
-            if (template?.CreateContent() is ViewCell cell)
-            {
-                cell.BindingContext = item;
-                return string.Join(" | ", Descendants(cell.View, true).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
-            }
+            var content = template?.CreateContent();
+            if (content is ViewCell own && own.GetType() != typeof(ViewCell))
+                return CellText(own, item);
+            if (Named(item) is string name) return name;
+            // Else the row as its cell shows it: the labels of the list's template bound to the item.
+            if (content is ViewCell cell)
+                return CellText(cell, item);
             return item.ToString();
+        }
+
+        static string Named(object item) => new[] { "Name", "Title", "Text", "DisplayName" }
+            .Select(property => item.GetType().GetProperty(property)?.GetValue(item)).FirstOrDefault(value => value != null)?.ToString();
+
+        static string CellText(ViewCell cell, object item)
+        {
+            cell.BindingContext = item;
+            return string.Join(" | ", Descendants(cell.View, true).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
         }
 
         /// <summary>
@@ -432,6 +440,7 @@ namespace AndroidHost
                         else if (verb == "row" && target is ListView list) SelectRow(list, value);
                         else throw new InvalidOperationException($"cannot {verb} {args[0]}");
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
+                        if (verb == "type" && target is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
                         break;
                     case "toggle":
                         var element = Find(page, rest);
@@ -488,6 +497,7 @@ namespace AndroidHost
             Label label => label.Text,
             Entry entry => entry.Placeholder,
             Editor editor => editor.Placeholder,
+            SearchBar search => search.Placeholder,
             ToolbarItem item => string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text,
             _ => null
         };
@@ -534,10 +544,19 @@ namespace AndroidHost
 
         static void SelectRow(ListView list, string value)
         {
-            var items = list.ItemsSource.Cast<object>().ToList();
-            var item = int.TryParse(value, out var index) ? items[index] : items.First(i => RowText(i, list) == value);
-            list.SelectedItem = item;
-            list.NotifyRowTapped(0, items.IndexOf(item), null);
+            var rows = Rows(list).ToList();
+            var row = int.TryParse(value, out var index) ? rows[index] : rows.First(r => RowText(r.Item, list) == value || r.Item != null && Named(r.Item) == value);
+            list.SelectedItem = row.Item;
+            list.NotifyRowTapped(row.Group, row.Index, null);
+        }
+
+        /// <summary>
+        /// A list's rows with their group and place in it; a grouped list shows the items of each group.
+        /// </summary>
+        static IEnumerable<(object Item, int Group, int Index)> Rows(ListView list)
+        {
+            var groups = list.IsGroupingEnabled ? list.ItemsSource.Cast<IEnumerable>() : new[] { list.ItemsSource };
+            return groups.SelectMany((g, gi) => (g ?? new object[0]).Cast<object>().Select((item, i) => (item, gi, i)));
         }
     }
 }

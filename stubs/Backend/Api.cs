@@ -496,6 +496,20 @@ namespace Backend
                     return J(Store.Arr(S.Query("profileeventinfos", x.Scope, x.Q)));
                 case "GET eventimages/previewconflicts":
                     return J(S.Query("eventschedules", null).Any(i => Eq(Store.Str(i.Body, "EventImageId"), x.Id)));
+                case "GET communicationlog" when x.Id == null:
+                    // The journal's filters and pages as the app asks for them, newest first, one entry past the page
+                    // telling that more follow; each entry with the name of the carer who wrote it.
+                    int.TryParse(x["pageNo"], out var page);
+                    var size = int.TryParse(x["pageSize"], out var ps) && ps > 0 ? ps : int.MaxValue - 1;
+                    var journal = S.Query("communicationlog", x.Scope).Select(i => i.Body).Where(e =>
+                        (x["tagId"] == null || (Store.Prop(e, "Tags") as JsonArray)?.Any(t => Eq(t?.ToString(), x["tagId"])) == true)
+                        && (x["remarks"] == null || Store.Str(e, "Entry")?.Contains(x["remarks"], StringComparison.OrdinalIgnoreCase) == true)
+                        && (x["isImportant"] != "True" || DateTime.TryParse(Store.Str(e, "ImportantUntil"), out var until) && until > DateTime.Now)
+                        && (x["from"] == null || When(Store.Str(e, "Time")) >= When(x["from"])) && (x["to"] == null || When(Store.Str(e, "Time")) < When(x["to"]).Date.AddDays(1)))
+                        .OrderByDescending(e => When(Store.Str(e, "Time"))).Skip(page * size).Take(size + 1).Select(e => (JsonNode)e.DeepClone()).ToArray();
+                    foreach (JsonObject e in journal)
+                        e["DisplayName"] ??= accounts.FirstOrDefault(a => Eq(a.Id.ToString(), Store.Str(e, "CarerId")))?.DisplayName;
+                    return J(new JsonArray(journal));
                 case "GET communicationlog/important":
                     var important = new JsonObject();
                     foreach (var g in S.Query("communicationlog", null).Where(i => Store.Str(i.Body, "IsImportant") == "true").GroupBy(i => Store.Str(i.Body, "ProfileId") ?? ""))
