@@ -4,7 +4,8 @@ namespace DorveRex.XForms
 {
     /// <summary>
     /// List of info cards (InfoCards of the binding context): each card's picture and Title, with
-    /// a warning mark that runs its WarningCommand; the chosen card becomes SelectedInfoCard.
+    /// a warning mark that runs its WarningCommand; the chosen card becomes SelectedInfoCard, and a
+    /// tapped card runs the carer's InfoCardSelectedCommand.
     /// </summary>
     public class InfoCardList : ContentView
     {
@@ -30,6 +31,8 @@ namespace DorveRex.XForms
             };
             list.SetBinding(ListView.ItemsSourceProperty, "InfoCards");
             list.SetBinding(ListView.SelectedItemProperty, "SelectedInfoCard", BindingMode.TwoWay);
+            // The carer's list opens the tapped card through its model's command.
+            list.ItemTapped += (s, e) => (BindingContext as Cyvimex.InfoCardsVM)?.InfoCardSelectedCommand.Execute(e.Item);
             Content = list;
         }
     }

@@ -352,8 +352,8 @@ namespace AndroidHost
             // A cell of the list's own kind shows the row: the labels of its template bound to the item.
             var template = list?.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list?.ItemTemplate;
             var content = template?.CreateContent();
-            if (content is ViewCell own && own.GetType() != typeof(ViewCell))
-                return CellText(own, item);
+            if (content is ViewCell own && own.GetType() != typeof(ViewCell) && CellText(own, item) is { Length: > 0 } shown)
+                return shown;
             if (Named(item) is string name) return name;
             // Else the row as its cell shows it: the labels of the list's template bound to the item.
             if (content is ViewCell cell)

@@ -185,6 +185,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void InfoCardList_ATappedCardOpensThroughTheCarersModel()
+        {
+            _ = AppHost.Activity;
+            var opened = AppHost.OnMain(() =>
+            {
+                var model = new InfoCardsVM(null, null, a => a()) { InfoCards = new List<InfoCardItemVM> { new InfoCardItemVM { Id = Guid.NewGuid(), Title = "Care plan" } } };
+                InfoCardModel chosen = null;
+                model.InfoCardSelected += (s, card) => chosen = card;
+                var view = (View)NewViewLoader().CreateInfoCardListView(false);
+                view.BindingContext = model;
+                Tree(view).OfType<ListView>().Single().NotifyRowTapped(0, 0, null);
+                return chosen?.Title;
+            });
+            Assert.Equal("Care plan", opened);
+        }
+
+        [Fact]
         public async Task GuestPage_TheNameTypedEnablesSave_AndTheGuestIsAdded()
         {
             var (user, profile) = await SignedInUserWithProfile();
