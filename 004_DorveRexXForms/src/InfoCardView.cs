@@ -5,7 +5,8 @@ namespace DorveRex.XForms
 {
     /// <summary>
     /// One info card: its Title above the card's picture (Source) or web content (HtmlSource),
-    /// with previous/next page buttons and the page counter when the card has pages.
+    /// its loading or not-found status (ImageStatus) while no picture shows, with previous/next page
+    /// buttons and the page counter when the card has pages.
     /// </summary>
     public class InfoCardView : Grid
     {
@@ -28,6 +29,11 @@ namespace DorveRex.XForms
             web.SetBinding(NativeWebView.HtmlSourceProperty, "HtmlSource");
             web.SetBinding(IsVisibleProperty, new Binding("HtmlSource", converter: new StringNullOrEmptyBoolConverter()));
             Children.Add(web, 0, 1);
+
+            var status = new StyledLabel { HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.Center };
+            status.SetBinding(Label.TextProperty, "ImageStatus");
+            status.SetBinding(IsVisibleProperty, "ImgStatusVisibility");
+            Children.Add(status, 0, 1);
 
             var busy = new ActivityIndicator { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
             busy.SetBinding(ActivityIndicator.IsRunningProperty, "PageBusy");

@@ -202,6 +202,19 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void InfoCardPage_ShowsTheCardsStatusWhileNoPictureShows()
+        {
+            _ = AppHost.Activity;
+            var shown = AppHost.OnMain(() =>
+            {
+                var page = (Page)NewViewLoader().CreateInfoCardPage();
+                page.BindingContext = new Cyvimex.Core.InfoCardVM(Guid.NewGuid(), null);
+                return Tree(page).OfType<Label>().Any(l => l.IsVisible && l.Text == AppResourcesDisplay.Loading);
+            });
+            Assert.True(shown);
+        }
+
+        [Fact]
         public async Task GuestPage_TheNameTypedEnablesSave_AndTheGuestIsAdded()
         {
             var (user, profile) = await SignedInUserWithProfile();
