@@ -266,6 +266,7 @@ namespace AndroidHost
         {
             Entry _ => "entry",
             Editor _ => "editor",
+            SearchBar _ => "search",
             Picker _ => "picker",
             DatePicker _ => "date",
             TimePicker _ => "time",
@@ -326,6 +327,7 @@ namespace AndroidHost
                 case ImageButton imageButton: line = $"[button{id}]"; break;
                 case Entry entry: line = $"[entry{id}] {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)} ({entry.Placeholder})"; break;
                 case Editor editor: line = $"[editor{id}] {editor.Text} ({editor.Placeholder})"; break;
+                case SearchBar search: line = $"[search{id}] {search.Text} ({search.Placeholder})"; break;
                 case Switch toggle: line = $"[switch{id}] {(toggle.IsToggled ? "on" : "off")}"; break;
                 case CheckBox check: line = $"[check{id}] {(check.IsChecked ? "on" : "off")}"; break;
                 case Picker picker: line = $"[picker{id}] {picker.SelectedItem} ({picker.Title}: {string.Join(", ", Items(picker))})"; break;
@@ -359,19 +361,25 @@ namespace AndroidHost
         static string RowText(object item, ListView list = null)
         {
             if (item == null) return "";
-            foreach (var property in new[] { "Name", "Title", "Text", "Entry", "DisplayName", "Key" })
-            {
-                var value = item.GetType().GetProperty(property)?.GetValue(item);
-                if (value != null) return value.ToString();
-            }
-            // Else the row as its cell shows it: the labels of the list's template bound to the item.
+            // A cell of the list's own kind shows the row: the labels of its template bound to the item.
             var template = list?.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list?.ItemTemplate;
-            if (template?.CreateContent() is ViewCell cell)
-            {
-                cell.BindingContext = item;
-                return string.Join(" | ", Descendants(cell.View, true).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
-            }
+            var content = template?.CreateContent();
+            if (content is ViewCell own && own.GetType() != typeof(ViewCell) && CellText(own, item) is { Length: > 0 } shown)
+                return shown;
+            if (Named(item) is string name) return name;
+            // Else the row as its cell shows it: the labels of the list's template bound to the item.
+            if (content is ViewCell cell)
+                return CellText(cell, item);
             return item.ToString();
+        }
+
+        static string Named(object item) => new[] { "Name", "Title", "Text", "Entry", "DisplayName", "Key" }
+            .Select(property => item.GetType().GetProperty(property)?.GetValue(item)).FirstOrDefault(value => value != null)?.ToString();
+
+        static string CellText(ViewCell cell, object item)
+        {
+            cell.BindingContext = item;
+            return string.Join(" | ", Descendants(cell.View, true).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
         }
 
         /// <summary>
@@ -449,6 +457,7 @@ namespace AndroidHost
                         else if (verb == "row" && target is ListView list) SelectRow(list, value);
                         else throw new InvalidOperationException($"cannot {verb} {args[0]}");
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
+                        if (verb == "type" && target is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
                         break;
                     case "toggle":
                         var element = Find(page, rest);
@@ -508,6 +517,7 @@ namespace AndroidHost
             Label label => label.Text,
             Entry entry => entry.Placeholder,
             Editor editor => editor.Placeholder,
+            SearchBar search => search.Placeholder,
             ToolbarItem item => string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text,
             _ => null
         };
@@ -555,7 +565,7 @@ namespace AndroidHost
         static void SelectRow(ListView list, string value)
         {
             var rows = Rows(list).ToList();
-            var row = int.TryParse(value, out var index) ? rows[index] : rows.First(r => RowText(r.item, list) == value);
+            var row = int.TryParse(value, out var index) ? rows[index] : rows.First(r => RowText(r.item, list) == value || r.item != null && Named(r.item) == value);
             list.SelectedItem = row.item;
             list.NotifyRowTapped(row.group, row.index, null);
         }
