@@ -31,7 +31,7 @@ namespace DorveRex.Tests
         /// Sign-up, sign-in (LoginVM's call), the profile as CreateProfileVM stores it, then the
         /// profile opened and synced as ApplicationController does before showing its screens.
         /// </summary>
-        async Task SignInWithProfile()
+        async Task SignInWithProfile(bool held = true)
         {
             _ = AppHost.Activity;
             var email = $"screens-{Guid.NewGuid():N}@example.test";
@@ -42,8 +42,8 @@ namespace DorveRex.Tests
             await user.CreateProfileForCurrentUser(created, "Carer", "en");
             await user.SelectProfile(created.Id).InsertProfileViewAsync(ProfileViewModel.CreateDefault(created.Id, null, "en-gb"));
             service = user.SelectProfile(new SingleProfileID(created.Id));
-            ProfileModel model = null;
-            for (var until = DateTime.UtcNow.AddSeconds(15); model?.LastSynced == null; await Task.Delay(50))
+            ProfileModel model = held ? null : created;
+            for (var until = DateTime.UtcNow.AddSeconds(15); held && model?.LastSynced == null; await Task.Delay(50))
             {
                 Assert.True(DateTime.UtcNow < until, "the profile was not synced");
                 await ((IDBSynchronizable)service).ForceSync();
@@ -131,6 +131,21 @@ namespace DorveRex.Tests
             Saved(opened, () => opened.EventTitle = "Optician");
 
             Assert.Equal("Optician", EventsOn(day).Single().Title);
+        }
+
+        /// <summary>
+        /// The carer's app opens a profile it does not keep in sync: the event comes from the web
+        /// API, without tasks.
+        /// </summary>
+        [Fact]
+        public async Task AnEventWithoutTasksOpensWithItsTitleFromTheWebApi()
+        {
+            await SignInWithProfile(held: false);
+            var day = DateTime.Today.AddDays(1);
+            AddEvent(day, "Dentist");
+
+            var opened = EventDetails(EventsOn(day).Single(), day);
+            AppHost.WaitFor(() => opened.EventTitle == "Dentist");
         }
 
         [Fact]

@@ -553,7 +553,7 @@ namespace Cyvimex
                 ProfileId = Profile.Id,
                 EventScheduleId = dbModel.Id,
 				EventTime = dbModel.FirstOccurrence.Date,
-                HasNoTasksOrAllDone = !dbModel.Tasks.Any()
+                HasNoTasksOrAllDone = dbModel.Tasks?.Any() != true
             };
             return dbService.GetEventInfo(eventScheduleId, date);
         }
