@@ -434,7 +434,19 @@ namespace AndroidHost
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
                         break;
                     case "toggle":
-                        var element = Find(page, rest);
+                        // a check box in a list's row (toggle LIST ROW): in the row's cell as the list makes it from its template
+                        var rowArgs = rest.Split(' ', 2);
+                        Element element = null;
+                        try { element = rowArgs.Length > 1 ? Find(page, rowArgs[0], input: true) : null; } catch (InvalidOperationException) { }
+                        if (element is ListView rowList)
+                        {
+                            var items = rowList.ItemsSource.Cast<object>().ToList();
+                            var item = int.TryParse(rowArgs[1], out var at) ? items[at] : items.First(i => RowText(i, rowList) == rowArgs[1]);
+                            var cell = (ViewCell)(rowList.ItemTemplate is DataTemplateSelector rows ? rows.SelectTemplate(item, rowList) : rowList.ItemTemplate).CreateContent();
+                            cell.BindingContext = item;
+                            element = cell.View;
+                        }
+                        else element = Find(page, rest);
                         // A switch without a name is found by the label beside it.
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does

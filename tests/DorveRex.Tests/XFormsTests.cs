@@ -105,6 +105,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task EventDetailsPage_TheRecurrenceLineOpensTheRecurrencePage()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            AppHost.OnMain(() =>
+            {
+                var loader = NewViewLoader();
+                new DorveRex.Core.EventDetailsVCCompact(loader, user.SelectProfile(profile.Id)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
+                var page = Assert.IsType<EventDetailsPageCompact>(loader.GetCurrentPage());
+                var model = Assert.IsType<ProfileEventDetailsVM>(page.BindingContext);
+                Tree(page).OfType<LinkLabel>().Single(l => l.Text == model.RecurrenceTypeLabel).TappedCommand.Execute(null);
+                Assert.IsType<EventRecurrencePageCompact>(loader.GetCurrentPage());
+                return true;
+            });
+            await user.Logout();
+        }
+
+        [Fact]
         public async Task ProfileCalendarPage_ShowsTheCalendarModel_AndItsHintWhenTheDayIsEmpty()
         {
             var (user, profile) = await SignedInUserWithProfile();
