@@ -438,10 +438,10 @@ namespace AndroidHost
                         var rowArgs = rest.Split(' ', 2);
                         Element element = null;
                         try { element = rowArgs.Length > 1 ? Find(page, rowArgs[0], input: true) : null; } catch (InvalidOperationException) { }
-                        if (element is ListView rowList)
+                        var items = (element as ListView)?.ItemsSource?.Cast<object>().ToList();
+                        var item = items?.FirstOrDefault(i => RowText(i, (ListView)element) == rowArgs[1] || items.IndexOf(i).ToString() == rowArgs[1]);
+                        if (element is ListView rowList && item != null)
                         {
-                            var items = rowList.ItemsSource.Cast<object>().ToList();
-                            var item = int.TryParse(rowArgs[1], out var at) ? items[at] : items.First(i => RowText(i, rowList) == rowArgs[1]);
                             var cell = (ViewCell)(rowList.ItemTemplate is DataTemplateSelector rows ? rows.SelectTemplate(item, rowList) : rowList.ItemTemplate).CreateContent();
                             cell.BindingContext = item;
                             element = cell.View;
