@@ -3,9 +3,9 @@ using Xamarin.Forms;
 namespace DorveRex.XForms
 {
     /// <summary>
-    /// Sets the status of several events at once: the events (Events, each with Title and a
-    /// Selected check), Select all, and Done / Not done for the selected ones (DoneCommand,
-    /// NotDoneCommand). Cancel runs CancelCommand.
+    /// Cancels several events at once: the events (Events, each with Title and a Selected check),
+    /// Select all / Deselect all (SelectAllCommand, DeselectAllCommand), and Cancel all for the
+    /// selected ones (SaveCommand). Cancel runs CancelCommand.
     /// </summary>
     public class EventBulkStatusChangePage : ContentPage
     {
@@ -17,8 +17,10 @@ namespace DorveRex.XForms
             cancel.SetBinding(MenuItem.CommandProperty, "CancelCommand");
             ToolbarItems.Add(cancel);
 
-            var selectAll = new CheckBoxView { DefaultText = ProfileSetupStepTwoSetPhoto.Translate("SelectAll") };
-            selectAll.SetBinding(CheckBoxView.CheckedProperty, "AllSelected");
+            var selectAll = new StyledButton { Text = ProfileSetupStepTwoSetPhoto.Translate("SelectAll"), HorizontalOptions = LayoutOptions.FillAndExpand };
+            selectAll.SetBinding(Button.CommandProperty, "SelectAllCommand");
+            var deselectAll = new StyledButton { Text = ProfileSetupStepTwoSetPhoto.Translate("DeselectAll"), HorizontalOptions = LayoutOptions.FillAndExpand };
+            deselectAll.SetBinding(Button.CommandProperty, "DeselectAllCommand");
             var events = new StyledListView
             {
                 ItemTemplate = new DataTemplate(() =>
@@ -31,15 +33,13 @@ namespace DorveRex.XForms
             };
             events.SetBinding(ListView.ItemsSourceProperty, "Events");
 
-            var done = new StyledButton { Text = ProfileSetupStepTwoSetPhoto.Translate("Done"), HorizontalOptions = LayoutOptions.FillAndExpand };
-            done.SetBinding(Button.CommandProperty, "DoneCommand");
-            var notDone = new StyledButton { Text = ProfileSetupStepTwoSetPhoto.Translate("NotDone"), HorizontalOptions = LayoutOptions.FillAndExpand };
-            notDone.SetBinding(Button.CommandProperty, "NotDoneCommand");
+            var cancelAll = new StyledButton { Text = ProfileSetupStepTwoSetPhoto.Translate("CancellAll") };
+            cancelAll.SetBinding(Button.CommandProperty, "SaveCommand");
 
             Content = new StackLayout
             {
                 Padding = 6,
-                Children = { selectAll, events, new StackLayout { Orientation = StackOrientation.Horizontal, Children = { done, notDone } } }
+                Children = { new StackLayout { Orientation = StackOrientation.Horizontal, Children = { selectAll, deselectAll } }, events, cancelAll }
             };
         }
     }

@@ -105,6 +105,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void EventBulkStatusChangePage_SelectsAllAndCancelsTheSelectedEvents()
+        {
+            _ = AppHost.Activity;
+            AppHost.OnMain(() =>
+            {
+                var events = new List<DorveRex.Core.ViewModels.HelperModels.ProfileEventInfoBaseListVM> { new DorveRex.Core.ViewModels.HelperModels.ProfileEventInfoBaseListVM() };
+                var model = new DorveRex.Core.ViewModels.CalendarEvents.EventBulkStatusChangeVM(null, Guid.NewGuid(), "Anna", events, null);
+                var page = new EventBulkStatusChangePage { BindingContext = model };
+                var buttons = Tree(page).OfType<Button>().ToList();
+                buttons.Single(b => b.Text == "Select all").Command.Execute(null);
+                Assert.True(events.Single().Selected);
+                Assert.Same(model.SaveCommand, buttons.Single(b => b.Text == "Cancel all").Command);
+                return true;
+            });
+        }
+
+        [Fact]
         public async Task EventDetailsPage_TheRecurrenceLineOpensTheRecurrencePage()
         {
             var (user, profile) = await SignedInUserWithProfile();
