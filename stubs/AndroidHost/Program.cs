@@ -460,7 +460,19 @@ namespace AndroidHost
                         if (verb == "type" && target is SearchBar search) ((ISearchBarController)search).OnSearchButtonPressed();
                         break;
                     case "toggle":
-                        var element = Find(page, rest);
+                        // a check box in a list's row (toggle LIST ROW): in the row's cell as the list makes it from its template
+                        var rowArgs = rest.Split(' ', 2);
+                        Element element = null;
+                        try { element = rowArgs.Length > 1 ? Find(page, rowArgs[0], input: true) : null; } catch (InvalidOperationException) { }
+                        var items = (element as ListView)?.ItemsSource?.Cast<object>().ToList();
+                        var item = items?.FirstOrDefault(i => RowText(i, (ListView)element) == rowArgs[1] || items.IndexOf(i).ToString() == rowArgs[1]);
+                        if (element is ListView rowList && item != null)
+                        {
+                            var cell = (ViewCell)(rowList.ItemTemplate is DataTemplateSelector rows ? rows.SelectTemplate(item, rowList) : rowList.ItemTemplate).CreateContent();
+                            cell.BindingContext = item;
+                            element = cell.View;
+                        }
+                        else element = Find(page, rest);
                         // A switch without a name is found by the label beside it.
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
