@@ -164,6 +164,15 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task AnEventOnTheDisplayOffersEditInItsPopup()
+        {
+            await SignInWithProfile();
+            AddEvent(DateTime.Today, "Dentist");
+            var display = Display();
+            Assert.True(AppHost.OnMain(() => display.Events.Single().EditBtnVisible));
+        }
+
+        [Fact]
         public async Task AnEventUndoneInTheDisplaysPopupAfterASyncReloadedTheDayIsShownUndoneThere()
         {
             await SignInWithProfile();

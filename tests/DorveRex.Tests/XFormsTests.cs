@@ -151,6 +151,39 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task EventDetailsPage_RecurrenceAndReminderOpenTheirPages()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            AppHost.OnMain(() =>
+            {
+                var loader = NewViewLoader();
+                var page = (EventDetailsPageCompact)new EventDetailsVCCompact(loader, user.SelectProfile(profile)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
+                page.Content.FindByName<StyledButton>("RecurrenceBtn").SendClicked();
+                Assert.IsType<EventRecurrencePageCompact>(loader.GetCurrentPage());
+                page.Content.FindByName<StyledButton>("ReminderBtn").SendClicked();
+                Assert.IsType<ReminderPage>(loader.GetCurrentPage());
+                return true;
+            });
+            await user.Logout();
+        }
+
+        [Fact]
+        public void EventPopup_ListsTheEventsTasks()
+        {
+            _ = AppHost.Activity;
+            var titles = AppHost.OnMain(() =>
+            {
+                var view = new EventSummaryView();
+                view.BindingContext = new Cyvimex.Core.EventVMList { TasksVisible = true };
+                var ev = (Cyvimex.Core.EventVMList)view.BindingContext;
+                ev.Tasks = new[] { new JaltaLin.Contracts.EventInfoTaskContract { Title = "Shoes on" } };
+                ev.NotifyPropertyChanged(nameof(ev.Tasks));
+                return Tree(view).OfType<Label>().Select(l => l.Text).ToList();
+            });
+            Assert.Contains("Shoes on", titles);
+        }
+
+        [Fact]
         public void VideoCallChooserPage_CloseLeavesForTheCalendar()
         {
             _ = AppHost.Activity;

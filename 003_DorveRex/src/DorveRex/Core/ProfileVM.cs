@@ -341,6 +341,7 @@ namespace DorveRex.Core
                 GroupingEvent = item.GroupingEvent,
                 IsGroupingAllowed = ProfileModel?.GroupedEvents ?? false,
                 Readonly = item.Readonly,
+                EditBtnVisible = !item.IsVisit,
                 Special = item.Special,
                 InfoCardId = item.InfoCardId,
                 InfoVisible = item.InfoCardId != null,
