@@ -314,7 +314,15 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var item in listView.ItemsSource) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
+                foreach (var item in listView.ItemsSource)
+                {
+                    if (!listView.IsGroupingEnabled) { lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}"); continue; }
+                    // A grouped list shows each group's header, then its rows; rows are numbered across the groups.
+                    var header = listView.GroupHeaderTemplate?.CreateContent() as Cell;
+                    if (header != null) header.BindingContext = item;
+                    lines.Add(new string(' ', depth * 2 + 2) + $"[group] {(header is TextCell text ? text.Text : RowText(item))}");
+                    foreach (var sub in (System.Collections.IEnumerable)item) lines.Add(new string(' ', depth * 2 + 4) + $"[row {row++}] {RowText(sub, listView)}");
+                }
             }
             foreach (var child in Children(element)) Describe(child, names, handles, lines, depth + 1);
         }
@@ -410,7 +418,9 @@ namespace AndroidHost
                         if (verb == "type" && target is Entry completed) completed.SendCompleted();
                         break;
                     case "toggle":
-                        var element = Find(page, rest);
+                        var listRow = rest.Split(" ", 2);
+                        // toggle LIST N: the check or switch in that row's cell, bound to its item as on the device.
+                        var element = listRow.Length == 2 && int.TryParse(listRow[1], out _) && Find(page, listRow[0], input: true) is ListView rows ? RowCheck(rows, listRow[1]) : Find(page, rest);
                         // A switch without a name is found by the label beside it.
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
@@ -500,12 +510,31 @@ namespace AndroidHost
             throw new InvalidOperationException("nothing to tap there");
         }
 
+        static Element RowCheck(ListView list, string value)
+        {
+            var items = Rows(list);
+            var item = items[int.Parse(value)];
+            var cell = (ViewCell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            return Descendants(cell.View, true).FirstOrDefault(e => e is CheckBox || e is Switch);
+        }
+
         static void SelectRow(ListView list, string value)
         {
-            var items = list.ItemsSource.Cast<object>().ToList();
+            var items = Rows(list);
             var item = int.TryParse(value, out var index) ? items[index] : items.First(i => RowText(i, list) == value);
             list.SelectedItem = item;
-            list.NotifyRowTapped(0, items.IndexOf(item), null);
+            if (!list.IsGroupingEnabled) { list.NotifyRowTapped(0, items.IndexOf(item), null); return; }
+            var groups = list.ItemsSource.Cast<System.Collections.IEnumerable>().Select(g => g.Cast<object>().ToList()).ToList();
+            var group = groups.FindIndex(g => g.Contains(item));
+            list.NotifyRowTapped(group, groups[group].IndexOf(item), null);
         }
+
+        /// <summary>
+        /// The list's rows: its items, or for a grouped list the items of all its groups in order.
+        /// </summary>
+        static List<object> Rows(ListView list) => list.IsGroupingEnabled
+            ? list.ItemsSource.Cast<System.Collections.IEnumerable>().SelectMany(g => g.Cast<object>()).ToList()
+            : list.ItemsSource.Cast<object>().ToList();
     }
 }

@@ -151,19 +151,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
-        public async Task EventDetailsPage_RecurrenceAndReminderOpenTheirPages()
+        public async Task EventDetailsPage_RecurrenceAndReminderOpenTheirPages_AndTheRemindersDoneComesBack()
         {
             var (user, profile) = await SignedInUserWithProfile();
-            AppHost.OnMain(() =>
+            var (loader, page) = AppHost.OnMain(() =>
             {
-                var loader = NewViewLoader();
-                var page = (EventDetailsPageCompact)new EventDetailsVCCompact(loader, user.SelectProfile(profile)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
-                page.Content.FindByName<StyledButton>("RecurrenceBtn").SendClicked();
-                Assert.IsType<EventRecurrencePageCompact>(loader.GetCurrentPage());
-                page.Content.FindByName<StyledButton>("ReminderBtn").SendClicked();
-                Assert.IsType<ReminderPage>(loader.GetCurrentPage());
-                return true;
+                var shown = NewViewLoader();
+                return (shown, (EventDetailsPageCompact)new EventDetailsVCCompact(shown, user.SelectProfile(profile)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today));
             });
+            AppHost.WaitFor(() => !loader.Navigating);
+            AppHost.OnMain(() => { page.Content.FindByName<StyledButton>("RecurrenceBtn").SendClicked(); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() is EventRecurrencePageCompact && !loader.Navigating);
+            AppHost.OnMain(() => { ((ProfileEventDetailsVM)page.BindingContext).DoneCommand.Execute(null); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() == page && !loader.Navigating);
+            AppHost.OnMain(() => { page.Content.FindByName<StyledButton>("ReminderBtn").SendClicked(); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() is ReminderPage && !loader.Navigating);
+            AppHost.OnMain(() => { ((ReminderPage)loader.GetCurrentPage()).ToolbarItems.Single().Command.Execute(null); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() == page);
             await user.Logout();
         }
 
