@@ -341,7 +341,15 @@ namespace AndroidHost
             if (element is ListView listView && listView.ItemsSource != null)
             {
                 int row = 0;
-                foreach (var (item, _, _) in Rows(listView)) lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}");
+                foreach (var item in listView.ItemsSource)
+                {
+                    if (!listView.IsGroupingEnabled) { lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}"); continue; }
+                    // A grouped list shows each group's header, then its rows; rows are numbered across the groups.
+                    var header = listView.GroupHeaderTemplate?.CreateContent() as Cell;
+                    if (header != null) header.BindingContext = item;
+                    lines.Add(new string(' ', depth * 2 + 2) + $"[group] {(header is TextCell text ? text.Text : RowText(item))}");
+                    foreach (var sub in (System.Collections.IEnumerable)item) lines.Add(new string(' ', depth * 2 + 4) + $"[row {row++}] {RowText(sub, listView)}");
+                }
             }
             foreach (var child in Children(element)) Describe(child, names, handles, lines, depth + 1);
         }

@@ -175,23 +175,6 @@ namespace DorveRex.Tests
         }
 
         [Fact]
-        public async Task EventDetailsPage_TheRecurrenceLineOpensTheRecurrencePage()
-        {
-            var (user, profile) = await SignedInUserWithProfile();
-            AppHost.OnMain(() =>
-            {
-                var loader = NewViewLoader();
-                new DorveRex.Core.EventDetailsVCCompact(loader, user.SelectProfile(profile.Id)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
-                var page = Assert.IsType<EventDetailsPageCompact>(loader.GetCurrentPage());
-                var model = Assert.IsType<ProfileEventDetailsVM>(page.BindingContext);
-                Tree(page).OfType<LinkLabel>().Single(l => l.Text == model.RecurrenceTypeLabel).TappedCommand.Execute(null);
-                Assert.IsType<EventRecurrencePageCompact>(loader.GetCurrentPage());
-                return true;
-            });
-            await user.Logout();
-        }
-
-        [Fact]
         public async Task ProfileCalendarPage_ShowsTheCalendarModel_AndItsHintWhenTheDayIsEmpty()
         {
             var (user, profile) = await SignedInUserWithProfile();
@@ -235,6 +218,48 @@ namespace DorveRex.Tests
                 return true;
             });
             await user.Logout();
+        }
+
+        [Fact]
+        public async Task EventDetailsPage_RecurrenceAndReminderOpenTheirPages_AndTheRemindersDoneComesBack()
+        {
+            var (user, profile) = await SignedInUserWithProfile();
+            var (loader, page) = AppHost.OnMain(() =>
+            {
+                var shown = NewViewLoader();
+                return (shown, (EventDetailsPageCompact)new EventDetailsVCCompact(shown, user.SelectProfile(profile)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today));
+            });
+            AppHost.WaitFor(() => !loader.Navigating);
+            void Tap(Func<ProfileEventDetailsVM, string> line) => AppHost.OnMain(() =>
+            {
+                Tree(page).OfType<LinkLabel>().Single(l => l.IsVisible && l.Text == line((ProfileEventDetailsVM)page.BindingContext)).TappedCommand.Execute(null);
+                return 0;
+            });
+            Tap(model => model.RecurrenceTypeLabel);
+            AppHost.WaitFor(() => loader.GetCurrentPage() is EventRecurrencePageCompact && !loader.Navigating);
+            AppHost.OnMain(() => { ((ProfileEventDetailsVM)page.BindingContext).DoneCommand.Execute(null); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() == page && !loader.Navigating);
+            Tap(model => model.ReminderTypeLabel);
+            AppHost.WaitFor(() => loader.GetCurrentPage() is ReminderPage && !loader.Navigating);
+            AppHost.OnMain(() => { ((ReminderPage)loader.GetCurrentPage()).ToolbarItems.Single().Command.Execute(null); return 0; });
+            AppHost.WaitFor(() => loader.GetCurrentPage() == page);
+            await user.Logout();
+        }
+
+        [Fact]
+        public void EventPopup_ListsTheEventsTasks()
+        {
+            _ = AppHost.Activity;
+            var titles = AppHost.OnMain(() =>
+            {
+                var view = new EventSummaryView();
+                view.BindingContext = new Cyvimex.Core.EventVMList { TasksVisible = true };
+                var ev = (Cyvimex.Core.EventVMList)view.BindingContext;
+                ev.Tasks = new[] { new JaltaLin.Contracts.EventInfoTaskContract { Title = "Shoes on" } };
+                ev.NotifyPropertyChanged(nameof(ev.Tasks));
+                return Tree(view).OfType<Label>().Select(l => l.Text).ToList();
+            });
+            Assert.Contains("Shoes on", titles);
         }
 
         [Fact]
