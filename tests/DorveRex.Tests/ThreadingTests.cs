@@ -183,5 +183,18 @@ namespace DorveRex.Tests
             Func<int, Task> none = null;
             Assert.True(none.InvokeAsync(3).IsCompletedSuccessfully);
         }
+
+        [Fact]
+        public void StateLock_ActionsPostponedByTwoChangesRunOneAfterTheOther()
+        {
+            // As the video service's connect on entering Connecting and its disconnect on entering Disconnecting.
+            var stateLock = new DorveRex.Core.Utility.StateLock();
+            var ran = new ConcurrentQueue<string>();
+            var done = new CountdownEvent(2);
+            stateLock.ChangeState(() => stateLock.Postpone(() => { Thread.Sleep(300); ran.Enqueue("connect"); done.Signal(); }));
+            stateLock.ChangeState(() => stateLock.Postpone(() => { ran.Enqueue("disconnect"); done.Signal(); }));
+            Assert.True(done.Wait(Wait));
+            Assert.Equal(new[] { "connect", "disconnect" }, ran);
+        }
     }
 }

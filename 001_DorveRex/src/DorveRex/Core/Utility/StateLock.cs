@@ -22,6 +22,7 @@ namespace DorveRex.Core.Utility
         /// at a time and in the order they were queued.
         /// </summary>
         private readonly Queue<Action> postponedActions = new Queue<Action>();
+        private bool draining;
         
 
         public StateLock(Action<Exception> backgroundErrorHandler = null)
@@ -79,6 +80,13 @@ namespace DorveRex.Core.Utility
 
         private void ExecutePostponed()
         {            
+            // One drain at a time: a second one would run the next action beside the current one.
+            lock (stateLock)
+            {
+                if (draining)
+                    return;
+                draining = true;
+            }
             Task.Run(() =>
             {
                 var tryExecuting = true;
@@ -93,6 +101,10 @@ namespace DorveRex.Core.Utility
                         if (postponedActions.Count > 0)
                         {
                             nextAction = postponedActions.Dequeue();
+                        }
+                        else
+                        {
+                            draining = false;
                         }
                     }
 
@@ -110,6 +122,7 @@ namespace DorveRex.Core.Utility
                         }
                         else
                         {
+                            lock (stateLock) { draining = false; }
                             throw;
                         }
                     }
