@@ -178,10 +178,16 @@ namespace DorveRex.Tests
         public async Task EventDetailsPage_TheRecurrenceLineOpensTheRecurrencePage()
         {
             var (user, profile) = await SignedInUserWithProfile();
+            var loader = AppHost.OnMain(() =>
+            {
+                var shown = NewViewLoader();
+                new DorveRex.Core.EventDetailsVCCompact(shown, user.SelectProfile(profile.Id)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
+                return shown;
+            });
+            // The push's continuation clears Navigating on the thread pool; a tap before that is ignored.
+            AppHost.WaitFor(() => !loader.Navigating);
             AppHost.OnMain(() =>
             {
-                var loader = NewViewLoader();
-                new DorveRex.Core.EventDetailsVCCompact(loader, user.SelectProfile(profile.Id)).InitializeScreen(profile, new Cyvimex.Core.EventVM { ID = Guid.Empty }, DateTime.Today);
                 var page = Assert.IsType<EventDetailsPageCompact>(loader.GetCurrentPage());
                 var model = Assert.IsType<ProfileEventDetailsVM>(page.BindingContext);
                 Tree(page).OfType<LinkLabel>().Single(l => l.Text == model.RecurrenceTypeLabel).TappedCommand.Execute(null);
