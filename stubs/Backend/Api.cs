@@ -111,7 +111,7 @@ namespace Backend
             return new JsonObject
             {
                 ["access_token"] = access, ["refresh_token"] = s.Refresh, ["token_type"] = "bearer", ["expires_in"] = 3600,
-                ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = a.Language,
+                ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = Store.Str(S.Get("userinfo", a.Id.ToString())?.Body, "PreferredLanguage") ?? a.Language,
                 ["videoAccount"] = a.VideoAccount, ["organizationUser"] = organization ? "true" : "false",
                 ["organizationName"] = Store.Str(org, "OrganizationName"), ["onlySecureDeviceAllowed"] = false,
                 ["extendedLoginSession"] = "false", ["profileId"] = profileId

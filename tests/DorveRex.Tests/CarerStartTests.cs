@@ -74,5 +74,25 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => signUp.StatucSuccess);
             Assert.Contains(AppHost.BackendOutput, l => l.Contains("Mail to " + email) && l.Contains("confirmRegistration"));
         }
+
+        [Fact]
+        public async Task MyDetailsSavesTheLanguagePickedOnTheBackendAndForTheNextStart()
+        {
+            var (user, email) = await AppRun.SignUpCarer();
+            await AppRun.CreateProfile(user, "Rose");
+            await ((SynchronizedDataService)user).ForceSync();
+            var settings = AppHost.OnMain(() => new SettingsVM(user));
+            settings.RefreshModel();
+            AppHost.WaitFor(() => settings.DisplayName == "Carer");
+            Assert.Equal("English", settings.SelectedLanguageItem);
+            AppHost.OnMain(() => settings.SelectedLanguageItem = "Dansk");
+            Assert.True(settings.SaveCommand.CanExecute(null));
+            settings.SaveCommand.Execute(null);
+            AppHost.WaitFor(() => Configuration.Current.UserPreferredLanguage == "da-DK");
+            var web = (WebAPIService)await new WebAPIService().AuthenticateUserAsync(email, AppRun.Password, null, null);
+            for (var i = 0; i < 40 && (await web.GetUserConfig()).PreferredLanguage != "da"; i++)
+                await ((SynchronizedDataService)user).ForceSync();
+            Assert.Equal("da", (await web.GetUserConfig()).PreferredLanguage);
+        }
     }
 }

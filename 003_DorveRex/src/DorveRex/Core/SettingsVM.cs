@@ -138,7 +138,7 @@ namespace DorveRex.Core
         public string PhoneCountryCode { get => _PhoneCountryCode; set { _PhoneCountryCode = value; NotifyPropertyChanged(nameof(PhoneCountryCode)); } }
 
         string _SelectedLanguageItem;
-        public string SelectedLanguageItem { get => _SelectedLanguageItem; set { _SelectedLanguageItem = value; NotifyPropertyChanged(nameof(SelectedLanguageItem)); } }
+        public string SelectedLanguageItem { get => _SelectedLanguageItem; set { _SelectedLanguageItem = value; NotifyPropertyChanged(nameof(SelectedLanguageItem), alsoFullUpdate: true); } }
 
         bool _EnableDevicePINLogin;
         public bool EnableDevicePINLogin { get => _EnableDevicePINLogin; set { _EnableDevicePINLogin = value; NotifyPropertyChanged(nameof(EnableDevicePINLogin), false); } }
@@ -170,7 +170,7 @@ namespace DorveRex.Core
                     _Email = user.Email;
                     _PhoneNumber = user.PhoneNumber;
                     _PhoneCountryCode = user.PhoneNumberCountryCode;
-                    _SelectedLanguageItem = Configuration.Current.GetUserLogin(dbService.UserId)?.Language;
+                    _SelectedLanguageItem = CultureSettings.GetLanguageNameByCode(Configuration.Current.UserPreferredLanguage);
                     _EnableDevicePINLogin = Configuration.Current.CurrentUserHasPINLogin(dbService.UserId);
                     Photo = hasImage ? ImageUtility.GlobalInstance.ImageSourceFromStream(() => dbService.GetCurrentUserImage().Result) : null;
                     UserProfileNames = names.Select(CreateProfileName).ToList();
@@ -269,7 +269,10 @@ namespace DorveRex.Core
                 if (newPhoto != null)
                     await dbService.SetUserImageDataAsync(newPhoto);
                 if (!string.IsNullOrEmpty(SelectedLanguageItem))
-                    await dbService.SetCurrentUserLanguage(SelectedLanguageItem);
+                {
+                    await dbService.SetCurrentUserLanguage(CultureSettings.GetLanguageCodeByName(SelectedLanguageItem));
+                    Configuration.Current.UserPreferredLanguage = CultureSettings.GetLanguageCodeByName(SelectedLanguageItem);
+                }
                 Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
                     PageBusy = false;
