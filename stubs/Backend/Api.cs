@@ -114,7 +114,9 @@ namespace Backend
                 ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = Store.Str(S.Get("userinfo", a.Id.ToString())?.Body, "PreferredLanguage") ?? a.Language,
                 ["videoAccount"] = a.VideoAccount, ["organizationUser"] = organization ? "true" : "false",
                 ["organizationName"] = Store.Str(org, "OrganizationName"), ["onlySecureDeviceAllowed"] = false,
-                ["extendedLoginSession"] = "false", ["profileId"] = profileId
+                // A user who set a PIN and has a PIN device in use keeps PIN login on that device after signing out.
+                ["extendedLoginSession"] = a.Pin != null && S.Query("pindevices", null).Any(d => d.Owner == a.Id && Store.Str(d.Body, "Active") != "false") ? "true" : "false",
+                ["profileId"] = profileId
             };
         }
 

@@ -94,5 +94,27 @@ namespace DorveRex.Tests
                 await ((SynchronizedDataService)user).ForceSync();
             Assert.Equal("da", (await web.GetUserConfig()).PreferredLanguage);
         }
+
+        [Fact]
+        public async Task SigningOutKeepsThePINLoginThisDeviceWasSetUpFor()
+        {
+            _ = AppHost.Activity;
+            // The carer build signs in with DisplayOnly off, so the login is stored as there.
+            Configuration.Current.DisplayOnly = false;
+            try
+            {
+                var (user, _) = await AppRun.SignUpCarer();
+                var userId = user.UserId;
+                await user.SetPIN(AppRun.Password, "1234");
+                await user.SetupPINDevice();
+                Configuration.Current.AddPINUser("Carer", user);
+                await AppHost.OnMain(() => ApplicationController.Instance.Logout(user, false, false));
+                Assert.True(Configuration.Current.CurrentUserHasPINLogin(userId));
+            }
+            finally
+            {
+                Configuration.Current.DisplayOnly = true;
+            }
+        }
     }
 }

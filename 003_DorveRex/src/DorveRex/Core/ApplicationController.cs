@@ -819,6 +819,8 @@ namespace DorveRex.Core
 
 					await Dependentor.NotificationService.GlobalInstance.SignOut(dbService);
 					await dbService.Logout(deleteLocalDBFile);
+					// The PIN users this device still has on the server stay, and the next start offers them.
+					await new DBWrappper.WebAPIService().UpdatePINUsers();
 
 					Configuration.Current.Clear();
 					if (navigateToLogin)
