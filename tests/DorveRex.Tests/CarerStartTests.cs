@@ -89,6 +89,8 @@ namespace DorveRex.Tests
             Assert.True(settings.SaveCommand.CanExecute(null));
             settings.SaveCommand.Execute(null);
             AppHost.WaitFor(() => Configuration.Current.UserPreferredLanguage == "da-DK");
+            // The display tests after this one run in the device's language.
+            Configuration.Current.UserPreferredLanguage = null;
             var web = (WebAPIService)await new WebAPIService().AuthenticateUserAsync(email, AppRun.Password, null, null);
             for (var i = 0; i < 40 && (await web.GetUserConfig()).PreferredLanguage != "da"; i++)
                 await ((SynchronizedDataService)user).ForceSync();
