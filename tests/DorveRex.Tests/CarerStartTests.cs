@@ -95,6 +95,7 @@ namespace DorveRex.Tests
             for (var i = 0; i < 40 && (await web.GetUserConfig()).PreferredLanguage != "da"; i++)
                 await ((SynchronizedDataService)user).ForceSync();
             Assert.Equal("da", (await web.GetUserConfig()).PreferredLanguage);
+            await user.Logout(false);
         }
 
         [Fact]
