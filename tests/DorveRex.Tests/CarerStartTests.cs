@@ -74,5 +74,50 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => signUp.StatucSuccess);
             Assert.Contains(AppHost.BackendOutput, l => l.Contains("Mail to " + email) && l.Contains("confirmRegistration"));
         }
+
+        [Fact]
+        public async Task MyDetailsSavesTheLanguagePickedOnTheBackendAndForTheNextStart()
+        {
+            var (user, email) = await AppRun.SignUpCarer();
+            await AppRun.CreateProfile(user, "Rose");
+            await ((SynchronizedDataService)user).ForceSync();
+            var settings = AppHost.OnMain(() => new SettingsVM(user));
+            settings.RefreshModel();
+            AppHost.WaitFor(() => settings.DisplayName == "Carer");
+            Assert.Equal("English", settings.SelectedLanguageItem);
+            AppHost.OnMain(() => settings.SelectedLanguageItem = "Dansk");
+            Assert.True(settings.SaveCommand.CanExecute(null));
+            settings.SaveCommand.Execute(null);
+            AppHost.WaitFor(() => Configuration.Current.UserPreferredLanguage == "da-DK");
+            // The display tests after this one run in the device's language.
+            Configuration.Current.UserPreferredLanguage = null;
+            var web = (WebAPIService)await new WebAPIService().AuthenticateUserAsync(email, AppRun.Password, null, null);
+            for (var i = 0; i < 40 && (await web.GetUserConfig()).PreferredLanguage != "da"; i++)
+                await ((SynchronizedDataService)user).ForceSync();
+            Assert.Equal("da", (await web.GetUserConfig()).PreferredLanguage);
+            await user.Logout(false);
+        }
+
+        [Fact]
+        public async Task SigningOutKeepsThePINLoginThisDeviceWasSetUpFor()
+        {
+            _ = AppHost.Activity;
+            // The carer build signs in with DisplayOnly off, so the login is stored as there.
+            Configuration.Current.DisplayOnly = false;
+            try
+            {
+                var (user, _) = await AppRun.SignUpCarer();
+                var userId = user.UserId;
+                await user.SetPIN(AppRun.Password, "1234");
+                await user.SetupPINDevice();
+                Configuration.Current.AddPINUser("Carer", user);
+                await AppHost.OnMain(() => ApplicationController.Instance.Logout(user, false, false));
+                Assert.True(Configuration.Current.CurrentUserHasPINLogin(userId));
+            }
+            finally
+            {
+                Configuration.Current.DisplayOnly = true;
+            }
+        }
     }
 }
