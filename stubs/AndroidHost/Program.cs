@@ -346,6 +346,12 @@ namespace AndroidHost
                     if (!listView.IsGroupingEnabled) { lines.Add(new string(' ', depth * 2 + 2) + $"[row {row++}] {RowText(item, listView)}"); continue; }
                     // A grouped list shows each group's header, then its rows; rows are numbered across the groups.
                     var header = listView.GroupHeaderTemplate?.CreateContent() as Cell;
+                    // without a header template the list shows a group by its GroupDisplayBinding, in a text cell
+                    if (header == null && listView.GroupDisplayBinding is Binding display)
+                    {
+                        header = new TextCell();
+                        header.SetBinding(TextCell.TextProperty, new Binding(display.Path));
+                    }
                     if (header != null) header.BindingContext = item;
                     lines.Add(new string(' ', depth * 2 + 2) + $"[group] {(header is TextCell text ? text.Text : RowText(item))}");
                     foreach (var sub in (System.Collections.IEnumerable)item) lines.Add(new string(' ', depth * 2 + 4) + $"[row {row++}] {RowText(sub, listView)}");
@@ -483,6 +489,8 @@ namespace AndroidHost
                         else element = Find(page, rest);
                         // A switch without a name is found by the label beside it.
                         if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
+                        // in a grid, the switch in the label's row, in a cell of its own
+                        if (element is Label && element.Parent is Grid grid) element = grid.Children.Where(c => Grid.GetRow(c) == Grid.GetRow(element)).SelectMany(c => Descendants(c, true)).OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
                         element = new[] { element, Below(element) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? element;
                         // a disabled switch or box, or one inside a disabled view, does not take the touch
@@ -559,6 +567,8 @@ namespace AndroidHost
                 element = layout.Children.OfType<IButtonController>().FirstOrDefault() as Element ?? Below(element) ?? element;
             if (element is IButtonController button)
             {
+                // a disabled button does not take the touch
+                if (element is VisualElement { IsEnabled: false }) throw new InvalidOperationException("that item is disabled");
                 button.SendPressed();
                 button.SendReleased();
                 button.SendClicked();
