@@ -596,7 +596,7 @@ namespace Backend
             }
             if (x.Method == "POST" && x.Key.StartsWith("videosignals/"))
                 return Video(x, x.Key.Substring("videosignals/".Length), x["toVideoAccount"] ?? x["videoAccount"]);
-            return null;
+            return Attendance(x) ?? ToDo(x);
         }
 
         Item EventInfo(Req x, JsonObject info)
