@@ -494,5 +494,42 @@ namespace DorveRex.Tests
                 OnMain(() => page.Navigation.RemovePage(page));
             }
         }
+    
+        [Fact]
+        public async Task APersonMarkedArrivedOnTheAttendancePageIsArrivedOnTheWebApi()
+        {
+            await SignInWithProfile(held: false);
+            // The organisation plans the profile's presence for today; it has no units.
+            var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            await http.PostAsync(AppHost.ApiPath + "presences?profileId=" + profile.Id, new System.Net.Http.StringContent(
+                $"{{\"Id\":\"{Guid.NewGuid()}\",\"ProfileId\":\"{profile.Id}\",\"Start\":\"{DateTime.Today:yyyy-MM-dd}T06:00:00\",\"End\":\"{DateTime.Today:yyyy-MM-dd}T18:00:00\",\"Type\":1,\"Interval\":1,\"RepetitionEnd\":\"{DateTime.Today.AddDays(2):yyyy-MM-dd}\"}}",
+                System.Text.Encoding.UTF8, "application/json"));
+            await AppHost.OnMain(() => new AttendanceVCCompact(ApplicationController.viewLoader, user).InitializeScreen());
+            var page = AppHost.OnMain(() => (Xamarin.Forms.ContentPage)ApplicationController.viewLoader.GetCurrentPage());
+            try
+            {
+                var attendance = (AttendanceVM)page.BindingContext;
+                Run(attendance.ArrivingSelectedCommand);
+                AppHost.WaitFor(() => attendance.ArrivingMenuButtonSelected && attendance.SelectedRecordGroups.SelectMany(g => g).Any(r => r.Record.ProfileId == profile.Id));
+                var arrive = AppHost.OnMain(() =>
+                {
+                    attendance.SelectedRecord = attendance.SelectedRecordGroups.SelectMany(g => g).First(r => r.Record.ProfileId == profile.Id);
+                    return ((Xamarin.Forms.Grid)((Xamarin.Forms.ContentView)page.Content).Content).Children.OfType<Xamarin.Forms.StackLayout>().Single().Children
+                        .OfType<Xamarin.Forms.Button>().Single(b => b.Command == attendance.ArriveCommand && b.IsVisible);
+                });
+                OnMain(((Xamarin.Forms.IButtonController)arrive).SendClicked);
+                AppHost.WaitFor(() => attendance.ArrivedCount == 1);
+
+                var arrived = await user.GetAttendance(DateTime.Now, null, 1);
+                Assert.NotNull(arrived.RecordGroups.Single(r => r.ProfileId == profile.Id).Arrival);
+            }
+            finally
+            {
+                OnMain(() => page.Navigation.RemovePage(page));
+            }
+        }
     }
 }

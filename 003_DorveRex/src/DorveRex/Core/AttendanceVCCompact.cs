@@ -127,7 +127,7 @@ namespace DorveRex.Core
 						catch (WebException e)
 						{
 							await Dependentor.UserDialogs.GlobalInstance.AlertAsync(AppResources.StatusIsNotActual, AppResources.Attendance);
-							await GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 0);
+							await GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 0);
 						}
 					}
 					finally
@@ -152,7 +152,7 @@ namespace DorveRex.Core
 						catch (WebException e)
 						{
 							await Dependentor.UserDialogs.GlobalInstance.AlertAsync(AppResources.StatusIsNotActual, AppResources.Attendance);
-							await GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 0);
+							await GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 0);
 						}
 					}
 					finally
@@ -179,7 +179,7 @@ namespace DorveRex.Core
 							await Dependentor.UserDialogs.GlobalInstance.AlertAsync(AppResources.StatusIsNotActual, AppResources.Attendance);
 							// Leave is offered from the due-to-leave tab, so that list (type 3) is
 							// the one reloaded.
-							await GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 3);
+							await GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 3);
 						}
 					}
 					finally
@@ -199,7 +199,7 @@ namespace DorveRex.Core
 			this.attendanceVM.ArrivingSelectedCommand = new Command(
 				async x =>
 				{
-					await GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 0);
+					await GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 0);
 					SetDesiredButtonsOnRecordClick(arriveButtonVisible: true, leaveButtonVisible: false, notComeButtonVisible: true, undoButtonVisible: false, seenButtonVisible: false);
 					attendanceVM.SelectedRecord = null;
 					attendanceVM.ArrivingMenuButtonSelected = true;
@@ -214,7 +214,7 @@ namespace DorveRex.Core
 				async x =>
 				{
 					// Null means all locations, used when the placeholder entry is chosen.
-					var locationId = unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id;
+					var locationId = unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id;
 					// Only the arrived list asks for last-seen information to be shown.
 					await GetRecords(DateTime.Now, locationId, 1, true);
 					SetDesiredButtonsOnRecordClick(arriveButtonVisible: false, leaveButtonVisible: false, notComeButtonVisible: false, undoButtonVisible: true, seenButtonVisible: true);
@@ -255,7 +255,7 @@ namespace DorveRex.Core
 			this.attendanceVM.LeavingSelectedCommand = new Command(
 				async x =>
 				{
-					await GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 3);
+					await GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 3);
 					SetDesiredButtonsOnRecordClick(arriveButtonVisible: false, leaveButtonVisible: true, notComeButtonVisible: false, undoButtonVisible: false, seenButtonVisible: false);
 					this.attendanceVM.SelectedRecord = null;
 					attendanceVM.ArrivingMenuButtonSelected = false;
@@ -269,7 +269,7 @@ namespace DorveRex.Core
 			this.attendanceVM.LeftSelectedCommand = new Command(
 				async x =>
 				{
-					var locationId = unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id;
+					var locationId = unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id;
 					await GetRecords(DateTime.Now, locationId, 4);
 					SetDesiredButtonsOnRecordClick(false, false, false, true, false);
 					this.attendanceVM.SelectedRecord = null;
@@ -306,7 +306,7 @@ namespace DorveRex.Core
 			this.attendanceVM.NotComingSelectedCommand = new Command(
 				async x =>
 				{
-					var locationId = unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id;
+					var locationId = unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id;
 					await GetRecords(DateTime.Now, locationId, 2);
 					SetDesiredButtonsOnRecordClick(false, false, false, true, false);
 					this.attendanceVM.SelectedRecord = null;
@@ -371,7 +371,7 @@ namespace DorveRex.Core
 
 			// The first load shows the expected tab (type 0) for the current location. Menu
 			// buttons are enabled only after this load.
-			await this.GetRecords(DateTime.Now, unitsVM.SelectedUnit.Id == unitsVM.allUnitsPlaceholderId ? null : (Guid?)unitsVM.SelectedUnit.Id, 0);
+			await this.GetRecords(DateTime.Now, unitsVM.SelectedUnit?.Id == unitsVM.allUnitsPlaceholderId ? null : unitsVM.SelectedUnit?.Id, 0);
 
 			this.attendanceVM.MenuButtonsEnabled = true;
 		}
