@@ -450,7 +450,12 @@ namespace AndroidHost
                             .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
                         break;
                     case "tap":
-                        Tap(Find(page, rest));
+                        var tapped = Find(page, rest);
+                        // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label
+                        var shown = Descendants(page, shownOnly: true).ToList();
+                        bool Touchable(Element e) => e != null && (e.GestureRecognizers().Any() || e.GetType().Namespace == "MR.Gestures" || Touchable(e.Parent));
+                        if (tapped is Label && !Touchable(tapped)) tapped = shown.Skip(shown.IndexOf(tapped) + 1).OfType<Button>().FirstOrDefault() ?? tapped;
+                        Tap(tapped);
                         break;
                     case "type":
                     case "pick":
