@@ -170,12 +170,17 @@ namespace Xamarin.Forms.Platform.Android
 			// The window shows the main page: it appears, and the one it replaces disappears.
 			application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
 			application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
+			// Each web view gets its renderer as it comes into the app's pages.
+			application.DescendantAdded += (s, e) => WebViewRenderer.Attach(e.Element);
+			application.ModalPushing += (s, e) => WebViewRenderer.Attach(e.Modal);
 			Show(application.MainPage);
 		}
 
 		/// <summary>Shows a page; in a navigation page the page on top appears as pushes and pops bring it up, and the one it covers disappears.</summary>
 		static void Show(Page page)
 		{
+			if (page != null)
+				WebViewRenderer.Attach(page);
 			if (page is NavigationPage navigation)
 			{
 				navigation.Pushed += (s, e) =>

@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Process = System.Diagnostics.Process;
 using Switch = Xamarin.Forms.Switch;
 
@@ -335,6 +336,7 @@ namespace AndroidHost
                 case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
                 case Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()): line = $"[label{id}] {label.Text ?? label.FormattedText?.ToString()}"; break;
                 case ListView list: line = $"[list{id}]"; break;
+                case WebView web: line = $"[web{id}] " + string.Join(" ", ((web.GetRenderer() as WebViewRenderer)?.Targets ?? new List<(string, string)>()).Select(t => $"[{t.text}]")); break;
             }
             if (line == null && element.GestureRecognizers().OfType<TapGestureRecognizer>().Any()) line = $"[tap{id}]";
             if (line != null) lines.Add(new string(' ', depth * 2) + line);
@@ -444,7 +446,10 @@ namespace AndroidHost
                             .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
                         break;
                     case "tap":
-                        Tap(Find(page, rest));
+                        // a touch on a web page's element (its text as the web view line shows it)
+                        var web = Descendants(page, shownOnly: true).OfType<WebView>().Select(w => w.GetRenderer() as WebViewRenderer).FirstOrDefault(r => r?.Targets.Any(t => t.text == rest) == true);
+                        if (web != null) web.Click(rest);
+                        else Tap(Find(page, rest));
                         break;
                     case "type":
                     case "pick":

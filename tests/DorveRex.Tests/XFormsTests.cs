@@ -109,6 +109,59 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task AGamePlayedAndClosedGetsItsStateBackWhenOpenedAgain()
+        {
+            _ = AppHost.Activity;
+            var email = $"game-{Guid.NewGuid():N}@example.com";
+            var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
+            await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
+            var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
+            await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
+            var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
+            var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var id = Guid.NewGuid();
+            var code = "<html><body><button onclick=\"pairs++\">Turn</button><script>var pairs = 0;"
+                + "function mmxGetGameState() { return { pairs: pairs }; } function mmxLoadGameState(s) { pairs = JSON.parse(s).pairs; }</script></body></html>";
+            await http.PostAsync(AppHost.ApiPath + "games?profileId=" + profile.ID.SingleId, new System.Net.Http.StringContent(
+                Newtonsoft.Json.JsonConvert.SerializeObject(new { Id = id, Name = "Memory", Code = code, Selected = true }), System.Text.Encoding.UTF8, "application/json"));
+            var service = user.SelectProfile(profile.ID);
+            var loader = AppHost.OnMain(() => NewViewLoader());
+            var overview = AppHost.OnMain(() => (Page)new ProfileGamesOverviewVC(loader, service).InitializeScreen(profile, new ProfileScreenModulesBarVM()));
+            AppHost.WaitFor(() => ((ProfileGamesOverviewVM)overview.BindingContext).Games?.Count == 1);
+            // A web view gets its renderer as its page is pushed, as the platform does in the app's window.
+            AppHost.OnMain(() =>
+            {
+                ((Element)overview.Parent).DescendantAdded += (s, e) =>
+                    { if (e.Element is WebView view) new Xamarin.Forms.Platform.Android.WebViewRenderer(Android.App.Application.Context).SetElement(view); };
+                return true;
+            });
+            // Opens the game as a tap does; a touch on the page, then Close.
+            async Task<string> Play(string before, string after)
+            {
+                var game = ((ProfileGamesOverviewVM)overview.BindingContext).Games.Single();
+                AppHost.OnMain(() => { game.GameTappedCommand.Execute(null); return true; });
+                AppHost.WaitFor(() => loader.GetCurrentPage() is ProfileGamePage);
+                var page = AppHost.OnMain(() => (Page)loader.GetCurrentPage());
+                var web = Tree(page).OfType<Cyvimex.Common.VideoRendererCustom.NativeWebView>().Single();
+                var renderer = (Xamarin.Forms.Platform.Android.WebViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(web);
+                for (var i = 0; i < 100 && await web.EvaluateJavaScriptAsync("pairs") != before; i++)
+                    await Task.Delay(100);
+                renderer.Click("Turn");
+                AppHost.OnMain(() => { ((IButtonController)Tree(page).OfType<Button>().Single(b => b.Text == "Close")).SendClicked(); return true; });
+                AppHost.WaitFor(() => loader.GetCurrentPage() == overview);
+                for (var i = 0; i < 100 && await service.GetGameStateAsync(id) != after; i++)
+                    await Task.Delay(100);
+                return await service.GetGameStateAsync(id);
+            }
+            Assert.Equal("{\"pairs\":1}", await Play(null, "{\"pairs\":1}"));
+            Assert.Equal("{\"pairs\":2}", await Play("1", "{\"pairs\":2}"));
+            await user.Logout();
+        }
+
+        [Fact]
         public void MainApplicationResources_AreFoundByKey()
         {
             _ = AppHost.Activity;

@@ -12,7 +12,8 @@ namespace Cyvimex.Common.VideoRendererCustom
     /// Web view of the login, video-call and stream pages. HtmlSource shows inline HTML; after each
     /// page load Url and Cookies ("name=value" strings of that address) are handed out. The view
     /// gives CallJSCommand: a function name, or a (name, argument) tuple, is called in the page and
-    /// its answer passed to CallJSResultCommand.
+    /// its answer, when it gives one, passed to CallJSResultCommand (a call that gives nothing, such
+    /// as a game's mmxLoadGameState, answers null, which is no state).
     /// </summary>
     public class NativeWebView : WebView
     {
@@ -120,7 +121,7 @@ namespace Cyvimex.Common.VideoRendererCustom
                 ? call.Item1 + "(" + JsonConvert.SerializeObject(call.Item2) + ")"
                 : parameter + "()";
             string result = await EvaluateJavaScriptAsync(script);
-            if (CallJSResultCommand != null && CallJSResultCommand.CanExecute(result))
+            if (result != null && CallJSResultCommand != null && CallJSResultCommand.CanExecute(result))
                 CallJSResultCommand.Execute(result);
         }
     }
