@@ -13,7 +13,7 @@ namespace Acr.UserDialogs
         public static IUserDialogs Instance { get; set; } = new UserDialogsImpl();
 
         /// <summary>
-        /// Answers a shown dialog; null answers mean Cancel. Alert and Confirm: any non-null is OK.
+        /// Answers a shown dialog; null answers mean Cancel. Alert: any non-null is OK; Confirm: OK unless the cancel text.
         /// Prompt: the entered text. Login: login and password on two lines. ActionSheet: the
         /// chosen button's text. When unset, every dialog answers OK with its first choice.
         /// </summary>

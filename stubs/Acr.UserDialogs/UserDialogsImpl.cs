@@ -14,7 +14,8 @@ namespace Acr.UserDialogs
             Ask(new Dialog { Kind = DialogKind.Alert, Message = message, Title = title, OkText = okText ?? "OK" }, "", cancelToken);
 
         public async Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null) =>
-            await Ask(new Dialog { Kind = DialogKind.Confirm, Message = message, Title = title, OkText = okText ?? "OK", CancelText = cancelText ?? "Cancel" }, "", cancelToken) != null;
+            await Ask(new Dialog { Kind = DialogKind.Confirm, Message = message, Title = title, OkText = okText ?? "OK", CancelText = cancelText ?? "Cancel" }, "", cancelToken) is string answer
+                && !answer.Equals(cancelText ?? "Cancel", StringComparison.OrdinalIgnoreCase);
 
         public async Task<PromptResult> PromptAsync(string message, string title = null, string okText = null, string cancelText = null, string placeholder = "", string text = null, CancellationToken? cancelToken = null)
         {

@@ -130,6 +130,8 @@ namespace Android.Content
 		public string Type { get; private set; }
 		public ActivityFlags Flags { get; private set; }
 		public Type Component { get; }
+		/// <summary>The app the intent goes to, as a launch intent for another package names it.</summary>
+		public string Package { get; private set; }
 		public IList<string> Categories { get; } = new List<string>();
 		/// <summary>Null until an extra is put, as on Android.</summary>
 		public Bundle Extras { get; private set; }
@@ -139,6 +141,7 @@ namespace Android.Content
 		public Intent SetType(string type) { Type = type; return this; }
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 		public Intent AddCategory(string category) { Categories.Add(category); return this; }
+		public Intent SetPackage(string packageName) { Package = packageName; return this; }
 
 		Bundle Put(string name, object value) { (Extras ??= new Bundle()).Put(name, value); return Extras; }
 		public Intent PutExtra(string name, string value) { Put(name, value); return this; }
@@ -233,6 +236,32 @@ namespace Android.Content
 				observers.Add((uri, observer));
 		}
 
+		/// <summary>Another app's reads and writes of this app's provider (content://AUTHORITY): its provider class answers; permissions are not checked.</summary>
+		public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) =>
+			Provider(uri).Query(uri, projection, selection, selectionArgs, sortOrder);
+
+		public int Update(Android.Net.Uri uri, ContentValues values, string selection, string[] selectionArgs) =>
+			Provider(uri).Update(uri, values, selection, selectionArgs);
+
+		readonly Dictionary<string, ContentProvider> providers = new Dictionary<string, ContentProvider>();
+
+		/// <summary>The provider of the uri's authority, made and created once, as the system does on first use.</summary>
+		ContentProvider Provider(Android.Net.Uri uri)
+		{
+			var authority = uri.Host;
+			lock (providers)
+			{
+				if (!providers.TryGetValue(authority, out var provider))
+				{
+					var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetExportedTypes())
+						.First(t => (Attribute.GetCustomAttribute(t, typeof(ContentProviderAttribute)) as ContentProviderAttribute)?.Authorities.Contains(authority) == true);
+					providers[authority] = provider = (ContentProvider)Activator.CreateInstance(type);
+					provider.OnCreate();
+				}
+				return provider;
+			}
+		}
+
 		public void UnregisterContentObserver(Android.Database.ContentObserver observer)
 		{
 			lock (observers)
@@ -310,9 +339,20 @@ namespace Android.Content.PM
 
 	public class ResolveInfo : Java.Lang.Object { }
 
-	/// <summary>Knows only this app: no other package is installed here.</summary>
+	/// <summary>Knows this app and the packages installed from the store (Install): each gives its launch intent.</summary>
 	public class PackageManager : Java.Lang.Object
 	{
+		static string InstalledFile => Path.Combine(Application.DataFolder, "packages.txt");
+
+		/// <summary>Installs another app, as the store does; it stays installed across runs.</summary>
+		public static void Install(string packageName)
+		{
+			Directory.CreateDirectory(Application.DataFolder);
+			File.AppendAllLines(InstalledFile, new[] { packageName });
+		}
+
+		static bool Installed(string packageName) => packageName != null && File.Exists(InstalledFile) && File.ReadAllLines(InstalledFile).Contains(packageName);
+
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
 		{
 			if (packageName != Application.PackageName)
@@ -320,9 +360,11 @@ namespace Android.Content.PM
 			return new PackageInfo { PackageName = packageName, VersionName = Application.VersionName, LongVersionCode = Application.VersionCode };
 		}
 
-		public Intent GetLaunchIntentForPackage(string packageName) => null;
+		public Intent GetLaunchIntentForPackage(string packageName) =>
+			Installed(packageName) ? new Intent(Intent.ActionMain).AddCategory("android.intent.category.LAUNCHER").SetPackage(packageName) : null;
 
-		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
+			Installed(intent.Package) ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
 
 		public class NameNotFoundException : Java.Lang.Exception { }
 	}

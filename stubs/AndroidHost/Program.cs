@@ -68,6 +68,21 @@ namespace AndroidHost
                         path == null ? null : new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path)))));
                 });
             };
+            // The store installs the Lock app a link asks for; an installed Lock app's launch intent starts it.
+            Android.App.Activity.ActivityRequested += (s, e) =>
+            {
+                if (e.Intent.Data?.ToString().EndsWith("details?id=" + LockApp.Package) == true)
+                {
+                    e.Handled = true;
+                    Android.Content.PM.PackageManager.Install(LockApp.Package);
+                    Console.WriteLine($"host: store: {LockApp.Package} installed");
+                }
+                else if (e.Intent.Package == LockApp.Package && activity.PackageManager.GetLaunchIntentForPackage(LockApp.Package) != null)
+                {
+                    e.Handled = true;
+                    LockApp.Start(e.Intent, activity);
+                }
+            };
             var looper = Looper.MainLooper;
             looper.Post(() =>
             {
@@ -414,9 +429,15 @@ namespace AndroidHost
                 {
                     case "home":
                         Console.WriteLine("host: home: MainActivity.OnPause, OnStop");
+                        activity.MoveTaskToBack(true);
                         activity.PerformPause();
                         activity.PerformStop();
-                        return;
+                        // the app moved its task back to the front (a locked display): Android starts it again
+                        if (activity.IsInBackground) return;
+                        Console.WriteLine("host: MainActivity back in front: OnRestart, OnStart, OnResume");
+                        activity.PerformRestart();
+                        activity.PerformResume();
+                        break;
                     case "resume":
                         if (!activity.IsStopped) throw new InvalidOperationException("the app is showing already");
                         Console.WriteLine("host: MainActivity.OnRestart, OnStart, OnResume");

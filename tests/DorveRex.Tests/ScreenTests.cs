@@ -494,5 +494,39 @@ namespace DorveRex.Tests
                 OnMain(() => page.Navigation.RemovePage(page));
             }
         }
+
+        [Fact]
+        public async Task TheModulesPageRefreshedAfterTheLockAppLockedTheDisplayTellsHowToUnlockIt()
+        {
+            await SignInWithProfile();
+            var modules = AppHost.OnMain(() => new ModulesVM(service, profile));
+            var settings = Android.Net.Uri.Parse("content://com.cyvimex.display.settings");
+            var locked = new Android.Content.ContentValues();
+            locked.Put("LockTheDisplay", true);
+            try
+            {
+                // the Lock app's write to the display's settings, then what the display does as it
+                // resumes and as the lock switch completes (ModulesVCLarge.SwitchLockMode)
+                Android.App.Application.Context.ContentResolver.Update(settings, locked, "LockTheDisplay", null);
+                var hintChanged = AppHost.OnMain(() =>
+                {
+                    Configuration.Current.RefreshLockValue();
+                    var changed = false;
+                    System.ComponentModel.PropertyChangedEventHandler note = (s, e) => changed |= e.PropertyName == nameof(ModulesVM.LockedDisplayHint);
+                    modules.PropertyChanged += note;
+                    modules.RefreshModel();
+                    modules.PropertyChanged -= note;
+                    return changed;
+                });
+                Assert.True(hintChanged);
+                Assert.EndsWith(AppResourcesDisplay.ToUnlockDisplay, modules.LockedDisplayHint);
+            }
+            finally
+            {
+                locked.Put("LockTheDisplay", false);
+                Android.App.Application.Context.ContentResolver.Update(settings, locked, "LockTheDisplay", null);
+                OnMain(Configuration.Current.RefreshLockValue);
+            }
+        }
     }
 }

@@ -86,6 +86,7 @@ namespace Cyvimex
         {
             NotifyPropertyChanged("BannerText");
             NotifyPropertyChanged("ShowBanner");
+            NotifyPropertyChanged(nameof(LockedDisplayHint));
 
             CanNavigate = true;
 
