@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Process = System.Diagnostics.Process;
 using Switch = Xamarin.Forms.Switch;
 
@@ -66,6 +67,21 @@ namespace AndroidHost
                     Looper.MainLooper.Post(() => caller.PerformActivityResult(e.RequestCode, path == null ? Android.App.Result.Canceled : Android.App.Result.Ok,
                         path == null ? null : new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path)))));
                 });
+            };
+            // The store installs the Lock app a link asks for; an installed Lock app's launch intent starts it.
+            Android.App.Activity.ActivityRequested += (s, e) =>
+            {
+                if (e.Intent.Data?.ToString().EndsWith("details?id=" + LockApp.Package) == true)
+                {
+                    e.Handled = true;
+                    Android.Content.PM.PackageManager.Install(LockApp.Package);
+                    Console.WriteLine($"host: store: {LockApp.Package} installed");
+                }
+                else if (e.Intent.Package == LockApp.Package && activity.PackageManager.GetLaunchIntentForPackage(LockApp.Package) != null)
+                {
+                    e.Handled = true;
+                    LockApp.Start(e.Intent, activity);
+                }
             };
             var looper = Looper.MainLooper;
             looper.Post(() =>
@@ -335,6 +351,7 @@ namespace AndroidHost
                 case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
                 case Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()): line = $"[label{id}] {label.Text ?? label.FormattedText?.ToString()}"; break;
                 case ListView list: line = $"[list{id}]"; break;
+                case WebView web: line = $"[web{id}] " + string.Join(" ", ((web.GetRenderer() as WebViewRenderer)?.Targets ?? new List<(string, string)>()).Select(t => $"[{t.text}]")); break;
             }
             if (line == null && element.GestureRecognizers().OfType<TapGestureRecognizer>().Any()) line = $"[tap{id}]";
             if (line != null) lines.Add(new string(' ', depth * 2) + line);
@@ -418,9 +435,15 @@ namespace AndroidHost
                 {
                     case "home":
                         Console.WriteLine("host: home: MainActivity.OnPause, OnStop");
+                        activity.MoveTaskToBack(true);
                         activity.PerformPause();
                         activity.PerformStop();
-                        return;
+                        // the app moved its task back to the front (a locked display): Android starts it again
+                        if (activity.IsInBackground) return;
+                        Console.WriteLine("host: MainActivity back in front: OnRestart, OnStart, OnResume");
+                        activity.PerformRestart();
+                        activity.PerformResume();
+                        break;
                     case "resume":
                         if (!activity.IsStopped) throw new InvalidOperationException("the app is showing already");
                         Console.WriteLine("host: MainActivity.OnRestart, OnStart, OnResume");
@@ -450,6 +473,9 @@ namespace AndroidHost
                             .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
                         break;
                     case "tap":
+                        // a touch on a web page's element (its text as the web view line shows it)
+                        var web = Descendants(page, shownOnly: true).OfType<WebView>().Select(w => w.GetRenderer() as WebViewRenderer).FirstOrDefault(r => r?.Targets.Any(t => t.text == rest) == true);
+                        if (web != null) { web.Click(rest); break; }
                         var tapped = Find(page, rest);
                         // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label
                         var shown = Descendants(page, shownOnly: true).ToList();
