@@ -524,19 +524,27 @@ namespace Backend
                     body["DisplayName"] ??= x.Account?.DisplayName;
                     return PushJournal(x, Generic(x));
                 case "GET communicationlog" when x.Id == null:
+                case "GET organizationcommunicationlog":
                     // The journal's filters and pages as the app asks for them, newest first, one entry past the page
-                    // telling that more follow; each entry with the name of the carer who wrote it.
+                    // telling that more follow; each entry with the name of the carer who wrote it (and for the
+                    // organisation's journal, of all its profiles the user may see, with the profile's name).
                     int.TryParse(x["pageNo"], out var page);
                     var size = int.TryParse(x["pageSize"], out var ps) && ps > 0 ? ps : int.MaxValue - 1;
-                    var journal = S.Query("communicationlog", x.Scope).Select(i => i.Body).Where(e =>
+                    var journal = (x.Key == "communicationlog" ? S.Query(x.Key, x.Scope) : OrgJournal(x)).Select(i => i.Body).Where(e =>
                         (x["tagId"] == null || (Store.Prop(e, "Tags") as JsonArray)?.Any(t => Eq(t?.ToString(), x["tagId"])) == true)
                         && (x["remarks"] == null || Store.Str(e, "Entry")?.Contains(x["remarks"], StringComparison.OrdinalIgnoreCase) == true)
-                        && (x["isImportant"] != "True" || DateTime.TryParse(Store.Str(e, "ImportantUntil"), out var until) && until > DateTime.Now)
+                        && (x["isImportant"] == null || (DateTime.TryParse(Store.Str(e, "ImportantUntil"), out var until) && until > DateTime.Now) == (x["isImportant"] == "True"))
                         && (x["from"] == null || When(Store.Str(e, "Time")) >= When(x["from"])) && (x["to"] == null || When(Store.Str(e, "Time")) < When(x["to"]).Date.AddDays(1)))
                         .OrderByDescending(e => When(Store.Str(e, "Time"))).Skip(page * size).Take(size + 1).Select(e => (JsonNode)e.DeepClone()).ToArray();
                     foreach (JsonObject e in journal)
+                    {
                         e["DisplayName"] ??= accounts.FirstOrDefault(a => Eq(a.Id.ToString(), Store.Str(e, "CarerId")))?.DisplayName;
+                        e["ProfileShortName"] ??= Store.Str(S.Get("profiles", Norm(Store.Str(e, "ProfileId")))?.Body, "ShortName");
+                    }
                     return J(new JsonArray(journal));
+                case "GET locations/forpermission":
+                case "GET locations/userrolelocations":
+                    return J(Store.Arr(Locations(x.Me, x["permission"])));
                 case "GET communicationlog/important":
                     var important = new JsonObject();
                     foreach (var g in S.Query("communicationlog", null).Where(i => Store.Str(i.Body, "IsImportant") == "true").GroupBy(i => Store.Str(i.Body, "ProfileId") ?? ""))

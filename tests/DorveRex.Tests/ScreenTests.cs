@@ -8,6 +8,7 @@ using Cyvimex.Core;
 using DorveRex.Core;
 using DorveRex.Core.DBWrappper;
 using DorveRex.Core.LocalModel;
+using DorveRex.Core.ViewModels;
 using JaltaLin.Contracts;
 using Xunit;
 
@@ -280,6 +281,34 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => AppRun.Top().BindingContext is CommunicationLogVM log
                 && log.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well") == true);
             AppHost.OnMain(() => AppRun.Top().Navigation.PopAsync());
+        }
+
+        /// <summary>
+        /// The organisation sets up a unit, a role with View_Journal held there by its user and the
+        /// profile in that unit: the user's overview offers the journal, which lists the profile's entry.
+        /// </summary>
+        [Fact]
+        public async Task AnOrganisationUserWithTheJournalInAUnitSeesItsProfilesEntriesInTheOrganisationsJournal()
+        {
+            var email = await ServiceAccounts.SignUp();
+            var token = (await AuthService.GetAuthentication(email, ServiceAccounts.Password, null, null)).AccessToken;
+            await ServiceAccounts.Send(System.Net.Http.HttpMethod.Put, "userinfo", token, new { UserDisplayName = "Oscar", OrganizationName = "Sunrise Care" });
+            var org = await new SynchronizedDataService(new WebAPIService(), new LocalDBService()).AuthenticateUserAsync(email, ServiceAccounts.Password, null, null);
+            var created = ProfileModel.CreateDefault("Olga", false, null);
+            await org.CreateProfileForCurrentUser(created, "Oscar", "en");
+            string unit = Guid.NewGuid().ToString(), role = Guid.NewGuid().ToString();
+            await ServiceAccounts.Send(System.Net.Http.HttpMethod.Post, "locations", token, new { Id = unit, Name = "North wing" });
+            await ServiceAccounts.Send(System.Net.Http.HttpMethod.Post, "roles", token, new { Id = role, Name = "Nurse", Permissions = new[] { "View_Journal" } });
+            await ServiceAccounts.Send(System.Net.Http.HttpMethod.Post, "organizationUsers", token, new { Id = org.UserId, Roles = new[] { new { Id = role, LocationId = unit } } });
+            await ServiceAccounts.Send(System.Net.Http.HttpMethod.Put, "profiles/" + created.Id, token, new { LocationIds = new[] { unit } });
+            await org.SelectProfile(created.Id).InsertCommunicationLog(new CommunicationLogModel { Id = Guid.NewGuid(), ProfileId = created.Id, Time = DateTime.Now, Entry = "Slept well" });
+
+            var overview = new ControlOverviewVM(org);
+            await overview.Initialize();
+            AppHost.WaitFor(() => overview.JournalEnabled);
+            var journal = AppHost.OnMain(() => new OrgCommunicationLogVM(org));
+            OnMain(journal.Initialize);
+            AppHost.WaitFor(() => journal.CommLogEntries?.SelectMany(g => g).Any(e => e.Entry == "Slept well" && e.ProfileName == "Olga") == true);
         }
 
         [Fact]
