@@ -21,8 +21,6 @@ namespace Backend
         {
             switch (x.Method + " " + x.Key)
             {
-                case "GET locations/userrolelocations":
-                    // the units the organisation user has a role in: here every unit
                 case "GET inout" when x.Id == null:
                     return J(Store.Arr(S.Query("locations", null)));
                 case "PUT inout" when x.Id != null:
