@@ -594,6 +594,8 @@ namespace Backend
                 case "POST videostatus/profile":
                     return J(Statuses(new[] { x["profileVideoAccount"] }));
             }
+            if (x.Key == "infofields/sets/history" || x.Key.StartsWith("profileinfovalues/progress"))
+                return Progress(x);
             if (x.Method == "POST" && x.Key.StartsWith("videosignals/"))
                 return Video(x, x.Key.Substring("videosignals/".Length), x["toVideoAccount"] ?? x["videoAccount"]);
             return null;
