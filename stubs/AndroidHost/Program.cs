@@ -330,6 +330,7 @@ namespace AndroidHost
                 case SearchBar search: line = $"[search{id}] {search.Text} ({search.Placeholder})"; break;
                 case Switch toggle: line = $"[switch{id}] {(toggle.IsToggled ? "on" : "off")}"; break;
                 case CheckBox check: line = $"[check{id}] {(check.IsChecked ? "on" : "off")}"; break;
+                case RadioButton radio: line = $"[radio{id}] {radio.Content} {(radio.IsChecked ? "on" : "off")}"; break;
                 case Picker picker: line = $"[picker{id}] {picker.SelectedItem} ({picker.Title}: {string.Join(", ", Items(picker))})"; break;
                 case DatePicker date: line = $"[date{id}] {date.Date:yyyy-MM-dd}"; break;
                 case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
@@ -490,6 +491,7 @@ namespace AndroidHost
                             if (e is VisualElement { IsEnabled: false }) throw new InvalidOperationException("that item is disabled");
                         if (element is Switch toggle) toggle.IsToggled = !toggle.IsToggled;
                         else if (element is CheckBox check) check.IsChecked = !check.IsChecked;
+                        else if (element is RadioButton radio) radio.IsChecked = true;
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
@@ -534,6 +536,7 @@ namespace AndroidHost
         static string Text(Element element) => element switch
         {
             Button button => button.Text,
+            RadioButton radio => radio.Content?.ToString(),
             Label label => label.Text,
             Entry entry => entry.Placeholder,
             Editor editor => editor.Placeholder,
@@ -559,6 +562,8 @@ namespace AndroidHost
                 element = layout.Children.OfType<IButtonController>().FirstOrDefault() as Element ?? Below(element) ?? element;
             if (element is IButtonController button)
             {
+                // a disabled button shows greyed and takes no touch
+                if (element is VisualElement { IsEnabled: false }) throw new InvalidOperationException("that item is disabled");
                 button.SendPressed();
                 button.SendReleased();
                 button.SendClicked();
