@@ -297,6 +297,20 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void LifeStoryAndIndividualPlanPagesLarge_GoToSectionShowsTheSectionsToPick()
+        {
+            _ = AppHost.Activity;
+            var loader = AppHost.OnMain(NewViewLoader);
+            foreach (var create in new Func<object>[] { loader.CreateLifeStoryPageLarge, loader.CreateIndividualPlanPageLarge })
+            {
+                var model = new LifeStoryVM(null, null, false) { Sections = new[] { new InfoFieldValue { Name = "Childhood" }, new InfoFieldValue { Name = "Working life" } } };
+                var page = AppHost.OnMain(() => (Page)create());
+                AppHost.OnMain(() => { page.BindingContext = model; model.GotoSectionCommand.Execute(null); return true; });
+                AppHost.WaitFor(() => Tree(page).OfType<LifeStoryADlSectionsListView>().Any(v => v.IsVisible && Tree(v).OfType<ListView>().Single().ItemsSource == model.Sections));
+            }
+        }
+
+        [Fact]
         public void InfoCardPage_ShowsTheCardsStatusWhileNoPictureShows()
         {
             _ = AppHost.Activity;
