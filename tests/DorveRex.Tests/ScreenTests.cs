@@ -494,5 +494,38 @@ namespace DorveRex.Tests
                 OnMain(() => page.Navigation.RemovePage(page));
             }
         }
+
+        [Fact]
+        public async Task AProgressEntrySavedForAQuestionnaireIsListedAndOpensWithItsAnswer()
+        {
+            await SignInWithProfile();
+            var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var setId = new Random().Next(1000, 1000000);
+            await http.PostAsync(AppHost.ApiPath + "infoFields/sets", new System.Net.Http.StringContent($"{{\"Id\":{setId},\"Name\":\"Mood\",\"InfoType\":3,\"ProfileInfoFields\":[{{\"Id\":\"{Guid.NewGuid()}\",\"Name\":\"How is the mood\",\"FieldType\":0,\"Order\":1}}]}}", System.Text.Encoding.UTF8, "application/json"));
+            var db = service.SelectProfile(profile);
+            ProgressQuestionnaireVM Opened(QuestionnaireItemVM entry)
+            {
+                var questionnaire = AppHost.OnMain(() => new ProgressQuestionnaireVM(profile, db, false, entry));
+                OnMain(questionnaire.RefreshModel);
+                AppHost.WaitFor(() => questionnaire.Fields?.Count == 1);
+                return questionnaire;
+            }
+            var started = Opened(new QuestionnaireItemVM { SetId = setId, Title = "Mood" });
+            var saved = false;
+            started.OnQuestionnaireSaved = () => saved = true;
+            OnMain(() => started.Fields[0].Value = "Cheerful");
+            Run(started.SaveCommand);
+            AppHost.WaitFor(() => saved);
+            var progress = AppHost.OnMain(() => new ProgressVM(profile, db, false) { SelectedQuestionnaire = new QuestionnaireVM { Id = setId, Name = "Mood" } });
+            AppHost.WaitFor(() => progress.QuestionnaireList?.Any() == true);
+            var listed = AppHost.OnMain(() => progress.QuestionnaireList.Single());
+            Assert.False(listed.Locked);
+            Assert.False(AppHost.OnMain(() => progress.StartQuestionnaireCommand.CanExecute(null)));
+            var reopened = Opened(listed);
+            Assert.Equal("Cheerful", AppHost.OnMain(() => reopened.Fields[0].Value));
+        }
     }
 }
