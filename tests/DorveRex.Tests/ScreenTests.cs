@@ -496,7 +496,7 @@ namespace DorveRex.Tests
         }
 
         [Fact]
-        public async Task AProgressEntrySavedForAQuestionnaireIsListedAndOpensWithItsAnswer()
+        public async Task AProgressEntrySavedForAQuestionnaireIsListedOpensWithItsAnswerAndOnceLockedCannotBeSaved()
         {
             await SignInWithProfile();
             var http = new System.Net.Http.HttpClient();
@@ -526,6 +526,12 @@ namespace DorveRex.Tests
             Assert.False(AppHost.OnMain(() => progress.StartQuestionnaireCommand.CanExecute(null)));
             var reopened = Opened(listed);
             Assert.Equal("Cheerful", AppHost.OnMain(() => reopened.Fields[0].Value));
+            // Locked, the entry's Save button is turned off.
+            var save = AppHost.OnMain(() => new Xamarin.Forms.ToolbarItem { Command = reopened.SaveCommand });
+            reopened.OnLockQuestionnaire = (lockIt, modified) => lockIt();
+            Run(reopened.LockCommand);
+            AppHost.WaitFor(() => reopened.IsReadOnly && !reopened.IsLoading);
+            Assert.False(AppHost.OnMain(() => save.IsEnabled));
         }
     }
 }

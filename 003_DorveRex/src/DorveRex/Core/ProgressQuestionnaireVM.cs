@@ -361,6 +361,9 @@ namespace DorveRex.Core
                                 // After the lock succeeds the fields are re-announced, so the view
                                 // can bind them read-only.
                                 IsReadOnly = true;
+                                // Save and Lock read IsReadOnly, so they are re-checked now.
+                                ((Cyvimex.Command)SaveCommand).CanActionInvalid();
+                                ((Cyvimex.Command)LockCommand).CanActionInvalid();
                                 NotifyPropertyChanged("IsReadOnly", false);
                                 NotifyPropertyChanged("Fields", false);
                                 OnQuestionnaireLocked?.Invoke();
