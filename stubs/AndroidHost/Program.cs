@@ -481,8 +481,8 @@ namespace AndroidHost
                             element = cell.View;
                         }
                         else element = Find(page, rest);
-                        // A switch without a name is found by the label beside it.
-                        if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
+                        // A switch without a name is found by the label or button beside it.
+                        if ((element is Label || element is Button) && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
                         element = new[] { element, Below(element) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? element;
                         // a disabled switch or box, or one inside a disabled view, does not take the touch

@@ -46,6 +46,14 @@ namespace DorveRex.Core
             model.DeleteCommand = new Command(async p => await Delete(), p => !model.DeleteHidden);
             model.GamesCommand = new Command(async p => await ShowChoices(true));
             model.StreamsCommand = new Command(async p => await ShowChoices(false));
+            model.LicencesCommand = new Command(p =>
+            {
+                if (viewLoader.Navigating)
+                    return;
+                var payment = new PaymentVC(viewLoader, dbService);
+                payment.LicenceModified += (s, modified) => viewLoader.DissmisCurrentPage();
+                payment.InitializeScreen();
+            });
 
             var page = viewLoader.CreateProfileSettingsScreen();
             viewLoader.BindModel(page, model);
@@ -161,6 +169,8 @@ namespace DorveRex.Core
             public bool ShowOnlineStatus { get => View?.ShowOnlineStatus ?? false; set { if (View != null) View.ShowOnlineStatus = value; } }
             public bool ShowWeatherInfoOnMainScreen { get => View?.ShowWeatherInfoOnMainScreen ?? false; set { if (View != null) View.ShowWeatherInfoOnMainScreen = value; } }
             public string WeatherCityName => View?.WeatherCityName;
+            public bool GamesButtonVisible { get => View?.ModulesBarGamesButtonVisible ?? false; set { if (View != null) View.ModulesBarGamesButtonVisible = value; } }
+            public bool AVStreamsButtonVisible { get => View?.ModulesBarAVStreamsButtonVisible ?? false; set { if (View != null) View.ModulesBarAVStreamsButtonVisible = value; } }
 
             /// <summary>
             /// Only users with full access delete a profile, and never an organisation's.
@@ -176,6 +186,7 @@ namespace DorveRex.Core
             public ICommand DeleteCommand { get; set; }
             public ICommand GamesCommand { get; set; }
             public ICommand StreamsCommand { get; set; }
+            public ICommand LicencesCommand { get; set; }
 
             public void Load(ProfileModel profile, ProfileViewModel view)
             {
