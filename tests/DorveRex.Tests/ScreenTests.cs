@@ -241,6 +241,34 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task TheDisplaySettingsSaveTheGamesButtonSwitchAndOpenTheLicenceSetup()
+        {
+            await SignInWithProfile();
+            var db = service.SelectProfile(profile.Id);
+            var stored = await db.GetProfileAsync(profile.Id);
+            stored.HasGames = true;
+            await db.UpdateProfile(stored);
+            OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, db).InitializeScreen(false));
+            Xamarin.Forms.Page page = null;
+            Xamarin.Forms.Switch games = null;
+            // The Games module's switch sits beside its choices button, shown once the profile has games.
+            AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage
+                && EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Button>().FirstOrDefault(b => b.Text == "Games")?.Parent is Xamarin.Forms.Layout<Xamarin.Forms.View> row
+                && row.IsVisible && (games = row.Children.OfType<Xamarin.Forms.Switch>().Single()) != null);
+            OnMain(() => ((Xamarin.Forms.IButtonController)EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Licence setup")).SendClicked());
+            AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileSettingsLicencePage { BindingContext: PaymentVM });
+            OnMain(() => ((PaymentVM)AppRun.Top().BindingContext).CloseCommand.Execute(null));
+            AppHost.WaitFor(() => AppRun.Top() == page);
+            OnMain(() =>
+            {
+                games.IsToggled = true;
+                ((Xamarin.Forms.IMenuItemController)page.ToolbarItems.First()).Activate();
+            });
+            AppHost.WaitFor(() => AppRun.Top() != page);
+            Assert.True((await service.GetProfileViewsAsync()).Single().ModulesBarGamesButtonVisible);
+        }
+
+        [Fact]
         public async Task TheDisplaysQuickAddMessageTileOpensANewMessageForTheProfile()
         {
             await SignInWithProfile();
