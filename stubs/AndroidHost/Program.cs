@@ -519,8 +519,8 @@ namespace AndroidHost
                             element = cell.View;
                         }
                         else element = Find(page, rest);
-                        // A switch without a name is found by the label beside it.
-                        if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
+                        // A switch without a name is found by the label or button beside it.
+                        if ((element is Label || element is Button) && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
                         // in a grid, the switch in the label's row, in a cell of its own
                         if (element is Label && element.Parent is Grid grid) element = grid.Children.Where(c => Grid.GetRow(c) == Grid.GetRow(element)).SelectMany(c => Descendants(c, true)).OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
