@@ -169,6 +169,28 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
+        /// The carer's app marks an event of a profile it does not keep in sync: the occurrence has no
+        /// event info on the web API yet.
+        /// </summary>
+        [Fact]
+        public async Task AnEventMarkedDoneInThePopupOnTheWebApiIsListedAsDone()
+        {
+            await SignInWithProfile(held: false);
+            var day = DateTime.Today.AddDays(1);
+            AddEvent(day, "Dentist");
+
+            var calendar = Calendar(day);
+            OnMain(() =>
+            {
+                var listed = calendar.Events.Single();
+                calendar.EventClickedCommand.Execute(listed);
+                listed.DoneCommand.Execute(null);
+            });
+            AppHost.WaitFor(() => !calendar.PopupVisible);
+            Assert.Equal(EventDoneStatus.Done, EventsOn(day).Single().Done);
+        }
+
+        /// <summary>
         /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
         /// </summary>
         ProfileVM Display()

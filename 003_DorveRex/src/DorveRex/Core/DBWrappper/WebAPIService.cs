@@ -862,7 +862,8 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<EventInfoModel> GetEventInfo(Guid eventScheduleId, DateTime eventDate)
         {
-            return await new WebResource(authorisation, "profileEventInfos", new { profileId = profileId.Value, eventScheduleId, eventDate }).Get<ProfileEventInfoContract, EventInfoModel>(eic => EventInfoModel.FromContract(eic));
+            // An occurrence without an event info yet is answered with null, as the local database answers it.
+            return await new WebResource(authorisation, "profileEventInfos", new { profileId = profileId.Value, eventScheduleId, eventDate }).Get<ProfileEventInfoContract, EventInfoModel>(eic => eic == null ? null : EventInfoModel.FromContract(eic));
         }
 
 		public async Task<IEnumerable<EventInfoModel>> GetEventInfos(Guid eventScheduleId, DateTime from, DateTime to,
