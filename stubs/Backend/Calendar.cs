@@ -120,6 +120,18 @@ namespace Backend
                     e["HasTasks"] = (Store.Prop(s, "Tasks") as JsonArray)?.Count > 0;
                     var info = infos.LastOrDefault(i => string.Equals(Store.Str(i, "EventScheduleId"), id, StringComparison.OrdinalIgnoreCase)
                         && (Time(i, "EventDate") ?? Time(i, "EventTime"))?.Date == time.Date);
+                    // The schedule's tasks, each as the occurrence's event info marks it (the app reads HasTasks from these).
+                    var marks = (Store.Prop(info, "EventInfoTasks") as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
+                    e["Tasks"] = new JsonArray((Store.Prop(s, "Tasks") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(t =>
+                    {
+                        var mark = marks.FirstOrDefault(m => string.Equals(Store.Str(m, "EventScheduleTaskId"), Store.Str(t, "Id"), StringComparison.OrdinalIgnoreCase));
+                        return (JsonNode)new JsonObject
+                        {
+                            ["EventInfoId"] = Store.IdNode(Store.Str(info, "Id") ?? Guid.Empty.ToString()), ["EventScheduleTaskId"] = Store.IdNode(Store.Str(t, "Id")),
+                            ["Title"] = Store.Str(t, "Title"), ["SortOrder"] = Store.Prop(t, "SortOrder")?.DeepClone() ?? 0, ["InfoCardId"] = Store.Prop(t, "InfoCardId")?.DeepClone(),
+                            ["Done"] = Store.Str(mark, "Done") == "true", ["Checked"] = Store.Str(mark, "Checked") == "true"
+                        };
+                    }).ToArray());
                     e["Confirmed"] = Store.Prop(info, "ConfirmedAt")?.DeepClone();
                     e["Cancelled"] = Store.Prop(info, "CancelledAt")?.DeepClone();
                     e["Remarks"] = Store.Prop(info, "Remarks")?.DeepClone();
