@@ -559,6 +559,8 @@ namespace AndroidHost
                 element = layout.Children.OfType<IButtonController>().FirstOrDefault() as Element ?? Below(element) ?? element;
             if (element is IButtonController button)
             {
+                // a disabled button (its command can't run) does not take the touch
+                if (element is VisualElement { IsEnabled: false }) throw new InvalidOperationException("that item is disabled");
                 button.SendPressed();
                 button.SendReleased();
                 button.SendClicked();
