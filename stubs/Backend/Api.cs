@@ -510,6 +510,20 @@ namespace Backend
                     return J(EventInfo(x, body).Body);
                 case "GET events":
                     return J(new JsonArray(Calendar.Events(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])).ToArray()));
+                case "GET organizationevents":
+                    // The organisation user's calendar: the occurrences of the profiles the user is a carer of, one per
+                    // schedule and time, with the profiles it is for and their status.
+                    var orgEvents = new List<JsonObject>();
+                    foreach (var p in Profiles(x.Session))
+                        foreach (var e in Calendar.Events(S, p.Id, When(x["from"]), When(x["to"])))
+                        {
+                            var same = orgEvents.FirstOrDefault(o => Eq(Store.Str(o, "EventScheduleId"), Store.Str(e, "EventScheduleId")) && Store.Str(o, "Time") == Store.Str(e, "Time"));
+                            if (same == null)
+                                orgEvents.Add(same = e);
+                            (same["Profiles"] ??= new JsonArray()).AsArray().Add(new JsonObject { ["Id"] = Store.IdNode(p.Id), ["Name"] = Store.Str(p.Body, "ShortName"),
+                                ["Confirmed"] = e["Confirmed"] != null, ["Cancelled"] = e["Cancelled"] != null });
+                        }
+                    return J(new JsonArray(orgEvents.OrderBy(e => (DateTime)e["Time"]).ToArray()));
                 case "GET guestbook":
                     return J(Calendar.Visits(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])));
                 case "GET guestbook/count":
