@@ -191,6 +191,23 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
+        /// The organisation's Upcoming page closes an option page (here the profiles) once a pick is made
+        /// there; Clear filter, beside the list on a tablet, closes nothing.
+        /// </summary>
+        [Fact]
+        public void UpcomingClosesAFilterOptionPageOnAPickButNotOnClearFilter()
+        {
+            _ = AppHost.Activity;
+            var upcoming = new UpcomingVM(null);
+            var closed = 0;
+            upcoming.OnFilterApplied += (s, e) => closed++;
+            upcoming.FiltersVM.ClearFiltersCommand.Execute(null);
+            Assert.Equal(0, closed);
+            upcoming.FiltersVM.ProfileNameSelectedCommand.Execute(upcoming.FiltersVM.ProfilesList.First());
+            Assert.Equal(1, closed);
+        }
+
+        /// <summary>
         /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
         /// </summary>
         ProfileVM Display()

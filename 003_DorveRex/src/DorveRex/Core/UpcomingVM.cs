@@ -46,7 +46,8 @@ namespace DorveRex.Core
             FiltersVM.OnFiltersChanged += changed =>
             {
                 NotifyPropertyChanged(nameof(FilterSelected));
-                if (changed.AllFilters)
+                // A pick on an option page (tag, carer, profile, location) closes that page; clearing the filters closes nothing.
+                if (changed.AssistingUserFilter || changed.ProfileNameFilter || changed.LocationFilter || (changed as EventFilterChangedType)?.TagFilter == true)
                     OnFilterApplied?.Invoke(this, EventArgs.Empty);
                 ApplyFilters();
             };
