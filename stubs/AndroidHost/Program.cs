@@ -482,7 +482,9 @@ namespace AndroidHost
                         }
                         else element = Find(page, rest);
                         // A switch without a name is found by the label beside it.
-                        if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault() ?? element;
+                        // In a grid the switch sits in its own layout laid out just after the label.
+                        if (element is Label && element.Parent is Layout<View> row) element = row.Children.OfType<Switch>().FirstOrDefault()
+                            ?? row.Children.SkipWhile(c => c != element).Skip(1).Take(1).SelectMany(c => Descendants(c, true)).OfType<Switch>().FirstOrDefault() ?? element;
                         // a check box's label or view toggles the box in it or just before it, as a touch beside it does
                         element = new[] { element, Below(element) }.Where(e => e != null).SelectMany(e => Descendants(e, true).Prepend(e)).FirstOrDefault(e => e is Switch || e is CheckBox) ?? element;
                         // a disabled switch or box, or one inside a disabled view, does not take the touch
