@@ -31,6 +31,18 @@ namespace DorveRex.Tests
 
         public static DorveRex.Droid.MainActivity Activity => activity.Value;
 
+        /// <summary>
+        /// A client of the backend stand-in signed in as the user, as the organisation's web page is.
+        /// </summary>
+        public static async Task<System.Net.Http.HttpClient> SignedIn(string email, string password)
+        {
+            var http = new System.Net.Http.HttpClient();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+                { ["grant_type"] = "password", ["username"] = email, ["password"] = password }))).Content.ReadAsStringAsync())["access_token"];
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            return http;
+        }
+
         private static DorveRex.Droid.MainActivity Launch()
         {
             Android.App.Application.DataFolder = Path.Combine(Path.GetTempPath(), "dorverex-tests-" + Guid.NewGuid().ToString("N"));

@@ -596,10 +596,7 @@ namespace DorveRex.Tests
         {
             await SignInWithProfile(held: false);
             // The organisation plans the profile's presence for today; it has no units.
-            var http = new System.Net.Http.HttpClient();
-            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
-                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
-            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var http = await AppHost.SignedIn(email, Password);
             await http.PostAsync(AppHost.ApiPath + "presences?profileId=" + profile.Id, new System.Net.Http.StringContent(
                 $"{{\"Id\":\"{Guid.NewGuid()}\",\"ProfileId\":\"{profile.Id}\",\"Start\":\"{DateTime.Today:yyyy-MM-dd}T06:00:00\",\"End\":\"{DateTime.Today:yyyy-MM-dd}T18:00:00\",\"Type\":1,\"Interval\":1,\"RepetitionEnd\":\"{DateTime.Today.AddDays(2):yyyy-MM-dd}\"}}",
                 System.Text.Encoding.UTF8, "application/json"));
@@ -666,10 +663,7 @@ namespace DorveRex.Tests
         public async Task AProgressEntrySavedForAQuestionnaireIsListedOpensWithItsAnswerAndOnceLockedCannotBeSaved()
         {
             await SignInWithProfile();
-            var http = new System.Net.Http.HttpClient();
-            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
-                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
-            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var http = await AppHost.SignedIn(email, Password);
             var setId = new Random().Next(1000, 1000000);
             await http.PostAsync(AppHost.ApiPath + "infoFields/sets", new System.Net.Http.StringContent($"{{\"Id\":{setId},\"Name\":\"Mood\",\"InfoType\":3,\"ProfileInfoFields\":[{{\"Id\":\"{Guid.NewGuid()}\",\"Name\":\"How is the mood\",\"FieldType\":0,\"Order\":1}}]}}", System.Text.Encoding.UTF8, "application/json"));
             var db = service.SelectProfile(profile);

@@ -83,10 +83,7 @@ namespace DorveRex.Tests
             var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
             await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
             var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
-            var http = new System.Net.Http.HttpClient();
-            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
-                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
-            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var http = await AppHost.SignedIn(email, Password);
             var games = AppHost.ApiPath + "games?profileId=" + profile.ID.SingleId;
             foreach (var name in new[] { "Memory", "Puzzle" })
                 await http.PostAsync(games, new System.Net.Http.StringContent($"{{\"Id\":\"{Guid.NewGuid()}\",\"Name\":\"{name}\",\"Code\":\"x\",\"Selected\":true}}", System.Text.Encoding.UTF8, "application/json"));
@@ -118,10 +115,7 @@ namespace DorveRex.Tests
             var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
             await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
             var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
-            var http = new System.Net.Http.HttpClient();
-            var token = Newtonsoft.Json.Linq.JObject.Parse(await (await http.PostAsync(AppHost.ApiPath + "Token", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
-                { ["grant_type"] = "password", ["username"] = email, ["password"] = Password }))).Content.ReadAsStringAsync())["access_token"];
-            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            var http = await AppHost.SignedIn(email, Password);
             var id = Guid.NewGuid();
             var code = "<html><body><button onclick=\"pairs++\">Turn</button><script>var pairs = 0;"
                 + "function mmxGetGameState() { return { pairs: pairs }; } function mmxLoadGameState(s) { pairs = JSON.parse(s).pairs; }</script></body></html>";
