@@ -25,10 +25,10 @@ namespace DorveRex.Tests
         /// <summary>
         /// A new account on the backend stand-in, signed in as the login screen does, with one new profile.
         /// </summary>
-        private static async Task<(IDBUserService User, SingleProfile Profile)> SignedInUserWithProfile()
+        private static async Task<(IDBUserService User, SingleProfile Profile)> SignedInUserWithProfile(string email = null)
         {
             _ = AppHost.Activity;
-            var email = $"xforms-{Guid.NewGuid():N}@example.com";
+            email ??= $"xforms-{Guid.NewGuid():N}@example.com";
             var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
             await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
             var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
@@ -76,13 +76,8 @@ namespace DorveRex.Tests
         [Fact]
         public async Task ProfileSettings_Games_ATapDropsAGameForTheProfile_ButNotTheLastOne()
         {
-            _ = AppHost.Activity;
             var email = $"games-{Guid.NewGuid():N}@example.com";
-            var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
-            await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
-            var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
-            await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
-            var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
+            var (user, profile) = await SignedInUserWithProfile(email);
             var http = await AppHost.SignedIn(email, Password);
             var games = AppHost.ApiPath + "games?profileId=" + profile.ID.SingleId;
             foreach (var name in new[] { "Memory", "Puzzle" })
@@ -108,13 +103,8 @@ namespace DorveRex.Tests
         [Fact]
         public async Task AGamePlayedAndClosedGetsItsStateBackWhenOpenedAgain()
         {
-            _ = AppHost.Activity;
             var email = $"game-{Guid.NewGuid():N}@example.com";
-            var loginDB = new SynchronizedDataService(new WebAPIService(), new LocalDBService());
-            await loginDB.RegisterUser(email, Password, "Carer", "", "en", null);
-            var user = await loginDB.AuthenticateUserAsync(email, Password, null, null);
-            await user.CreateProfileForCurrentUser(ProfileModel.CreateDefault("Anna", false, null), "Carer", "en");
-            var profile = new SingleProfile((await user.GetProfilesAsync()).Single());
+            var (user, profile) = await SignedInUserWithProfile(email);
             var http = await AppHost.SignedIn(email, Password);
             var id = Guid.NewGuid();
             var code = "<html><body><button onclick=\"pairs++\">Turn</button><script>var pairs = 0;"
