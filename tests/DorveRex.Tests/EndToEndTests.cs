@@ -141,6 +141,30 @@ namespace DorveRex.Tests
             Assert.Equal(start, read.FirstOccurrence);
         }
 
+        [Fact]
+        public void AnEmptyDisplayCodeIsRefusedAsAWrongCodeIs()
+        {
+            _ = AppHost.Activity;
+            AppHost.WaitFor(() => AppRun.Top() is XForms.DisplayLoginPage);
+            Acr.UserDialogs.Dialog alert = null;
+            try
+            {
+                Acr.UserDialogs.UserDialogs.Answer = d => { alert = d; return "ok"; };
+                AppHost.OnMain(() =>
+                {
+                    AppRun.Top().FindByName<Entry>("CodeEntry").Text = "";
+                    AppRun.Top().FindByName<Button>("SetDesktopBtn").SendClicked();
+                    return 0;
+                });
+                AppHost.WaitFor(() => alert != null);
+            }
+            finally
+            {
+                Acr.UserDialogs.UserDialogs.Answer = null;
+            }
+            Assert.Equal((AppResources.NoPermission, AppResources.TheDisplaySetupCodeIsIncorrect), (alert.Title, alert.Message));
+        }
+
         internal static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]

@@ -73,7 +73,7 @@ namespace DorveRex.Core
             {
                 if (string.IsNullOrWhiteSpace(SetupDisplayCode))
                 {
-                    Status = AppResources.TheDisplaySetupCodeIsIncorrect;
+                    UserDialogs.GlobalInstance.AlertAsync(AppResources.TheDisplaySetupCodeIsIncorrect, AppResources.NoPermission, AppResourcesDisplay._OK);
                     return;
                 }
                 Status = string.Empty;
