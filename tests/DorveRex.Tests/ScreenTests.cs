@@ -261,6 +261,21 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ASyncedProfileViewWithAnotherScreenAsksTheMonthViewToRebuild()
+        {
+            await SignInWithProfile();
+            var month = AppHost.OnMain(() => new MonthlyProfileVM(service, OnMainThread, null));
+            AppHost.WaitFor(() => month.ProfileModel != null);
+            var changed = false;
+            month.ScreenConfigurationChanged += (s, e) => changed = true;
+            var view = (await service.GetProfileViewsAsync()).Single();
+            view.ProfileScreen = ProfileViewContract.Screen.Clock;
+            await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
+            OnMain(month.RefreshModel);
+            AppHost.WaitFor(() => changed);
+        }
+
+        [Fact]
         public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
         {
             await SignInWithProfile();

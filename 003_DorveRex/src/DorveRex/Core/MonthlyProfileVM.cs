@@ -35,8 +35,8 @@ namespace DorveRex.Core
 
             CalendarViewScale = 1;
 
-            // This calls the base implementation directly. The override below only loads today's
-            // screen messages.
+            // This calls the base implementation directly. The override below reads the profile
+            // (and so a change of its screen) and today's screen messages, not the month's events.
             base.RefreshModel();
         }
 
@@ -44,7 +44,7 @@ namespace DorveRex.Core
         {
             Status = AppResourcesDisplay.Loading;
             // The range covers exactly today, from midnight to the next midnight.
-            dbService.GetScreenMessagesAsync(DateTime.Now.Date, DateTime.Now.Date.AddDays(1)).ContinueWith(t => srvc_GetScreenMessagesCompleted(t));
+            LoadProfile().ContinueWith(p => dbService.GetScreenMessagesAsync(DateTime.Now.Date, DateTime.Now.Date.AddDays(1)).ContinueWith(t => srvc_GetScreenMessagesCompleted(t)));
         }
 
         private IList<DayEventsVM> _CalendarEvents;

@@ -244,7 +244,7 @@ namespace DorveRex.Core
             });
         }
 
-        async Task LoadProfile()
+        protected async Task LoadProfile()
         {
             try
             {
