@@ -275,6 +275,30 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => changed);
         }
 
+        /// <summary>
+        /// The display's clock (its timer's tick) closes an event's popup once the display has had
+        /// no touch for a minute.
+        /// </summary>
+        [Fact]
+        public async Task AnEventPopupOnTheDisplayClosesAMinuteAfterTheLastTouch()
+        {
+            await SignInWithProfile();
+            AddEvent(DateTime.Today, "Dentist");
+            var display = Display();
+            var tick = typeof(ProfileVM).GetMethod("UpdateTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            OnMain(() =>
+            {
+                new ProfileEventVC(display, ApplicationController.viewLoader).ShowEventInPopUpWindow(display.Events.Single());
+                AppRun.Running.OnUserInteraction();
+                tick.Invoke(display, null);
+            });
+            Assert.True(AppHost.OnMain(() => display.ReminderVisible));
+            // The touch noted a minute ago.
+            typeof(Core.Utility.WindowTimeoutController).GetProperty("LastUserInteraction").SetValue(Core.Utility.WindowTimeoutController.Current, DateTime.Now.AddMinutes(-1));
+            OnMain(() => tick.Invoke(display, null));
+            AppHost.WaitFor(() => !display.ReminderVisible);
+        }
+
         [Fact]
         public async Task TheDisplaySettingsShowTheStoredScreenSettingsAndSaveAChange()
         {

@@ -460,7 +460,7 @@ namespace DorveRex.Core
                 UpdateClock(now);
                 if (now.Date != today)
                     UpdateDateInfo();
-                var inactive = (now - (Configuration.Current.LastUserInteraction ?? now)).TotalSeconds >= InactivitySeconds;
+                var inactive = (now - (Utility.WindowTimeoutController.Current.LastUserInteraction ?? now)).TotalSeconds >= InactivitySeconds;
                 if (inactive && !NoTouchFromUser)
                     OnUserInactivity(DateTimeOffset.Now);
                 NoTouchFromUser = inactive;

@@ -52,13 +52,21 @@ namespace DorveRex.Core.Utility
         }
 
         /// <summary>
-        /// Starts the newest window's countdown again, unless its time is fixed.
+        /// When the user last touched the display; null before the first touch.
+        /// </summary>
+        public DateTime? LastUserInteraction { get; private set; }
+
+        /// <summary>
+        /// Notes the touch and starts the newest window's countdown again, unless its time is fixed.
         /// </summary>
         public void NoteUserInteraction()
         {
             lock (sync)
+            {
+                LastUserInteraction = DateTime.Now;
                 if (windows.Count > 0 && !windows[windows.Count - 1].Timeout.PreventExpiration)
                     windows[windows.Count - 1].Start = DateTime.Now;
+            }
         }
 
         /// <summary>
