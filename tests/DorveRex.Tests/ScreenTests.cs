@@ -347,6 +347,37 @@ namespace DorveRex.Tests
             Assert.True((await service.GetProfileViewsAsync()).Single().ModulesBarGamesButtonVisible);
         }
 
+        /// <summary>
+        /// On the display (its modules window open under the settings, as ProfileScreenVC opens it)
+        /// the system back from the games list returns to the settings page.
+        /// </summary>
+        [Fact]
+        public async Task TheSystemBackOnTheDisplaySettingsGamesListReturnsToTheSettings()
+        {
+            await SignInWithProfile();
+            var desktop = Configuration.Current.DesktopView;
+            var modulesClosed = false;
+            Xamarin.Forms.Page page = null;
+            try
+            {
+                Configuration.Current.DesktopView = true;
+                Core.Utility.WindowTimeoutController.Current.AddTimeout(new Core.Utility.Timeout(TimeSpan.Zero, () => modulesClosed = true));
+                OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, service.SelectProfile(profile.Id)).InitializeScreen(false));
+                AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage);
+                OnMain(() => ((Xamarin.Forms.IButtonController)EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Games")).SendClicked());
+                AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileSettingsTemplatePage { Title: "Games" });
+                OnMain(AppRun.Running.OnBackPressed);
+                AppHost.WaitFor(() => AppRun.Top() == page);
+                Assert.False(modulesClosed);
+            }
+            finally
+            {
+                Core.Utility.WindowTimeoutController.Current.ExpireAll();
+                Configuration.Current.DesktopView = desktop;
+                OnMain(() => page?.Navigation.RemovePage(page));
+            }
+        }
+
         [Fact]
         public async Task TheDisplaysQuickAddMessageTileOpensANewMessageForTheProfile()
         {

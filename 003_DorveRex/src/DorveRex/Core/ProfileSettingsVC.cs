@@ -106,7 +106,19 @@ namespace DorveRex.Core
                 else
                     selected.SetValue(p, !(bool)selected.GetValue(p));
             });
-            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => viewLoader.NavigateTo(games ? viewLoader.CreateProfileSettingsGamesScreen(choices) : viewLoader.CreateProfileSettingsStreamsScreen(choices)));
+            Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+            {
+                var page = games ? viewLoader.CreateProfileSettingsGamesScreen(choices) : viewLoader.CreateProfileSettingsStreamsScreen(choices);
+                // On the display the system back closes the newest window over its profile screen
+                // (MainActivity.OnBackPressed): the list is one, so back returns to these settings.
+                if (Configuration.Current.DesktopView)
+                {
+                    var window = new Utility.Timeout(TimeSpan.FromSeconds(Configuration.Current.DismissWindowTimeOutSeconds), () => viewLoader.PopToPage(page, true));
+                    Utility.WindowTimeoutController.Current.AddTimeout(window);
+                    ((INotifyPageStateChanged)page).Disappearing += (s, e) => Utility.WindowTimeoutController.Current.ExpireTill(window);
+                }
+                viewLoader.NavigateTo(page);
+            });
         }
 
         static T Choice<T>(T item, Func<bool, Task> store) where T : class
