@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -243,6 +244,27 @@ namespace DorveRex.Tests
                 Assert.True((await ServiceAccounts.Send(HttpMethod.Put, "screenMessages/" + id, token, new { Message = "Dinner at six" })).IsSuccessStatusCode);
                 Assert.Equal("Lunch at noon", (await service.GetScreenMessageDetailsAsync(id)).Message);
                 await SyncUntil(service, async () => (await service.GetScreenMessageDetailsAsync(id))?.Message == "Dinner at six");
+            }
+            finally
+            {
+                await service.Logout();
+            }
+        }
+
+        [Fact]
+        public async Task EventSoundsStayInTheLocalDatabaseWhenOneIsRenamedOnTheServer()
+        {
+            var (service, profileId, token) = await SignedInWithProfile();
+            try
+            {
+                var bell = Guid.NewGuid();
+                foreach (var (id, name) in new[] { (bell, "Bell"), (Guid.NewGuid(), "Chime") })
+                    Assert.True((await ServiceAccounts.Send(HttpMethod.Post, "eventsounds?profileId=" + profileId, token, new { Id = id, Name = name, ProfileId = profileId })).IsSuccessStatusCode);
+                await SyncUntil(service, async () => (await service.GetEventSoundsAsync(profileId)).Count() == 2);
+
+                Assert.True((await ServiceAccounts.Send(HttpMethod.Put, "eventsounds/" + bell, token, new { Name = "Gong" })).IsSuccessStatusCode);
+                await SyncUntil(service, async () => (await service.GetEventSoundsAsync(profileId)).Any(s => s.Name == "Gong"));
+                Assert.Equal(2, (await service.GetEventSoundsAsync(profileId)).Count());
             }
             finally
             {

@@ -459,7 +459,7 @@ namespace DorveRex.Core.DBWrappper
                     // images, which skip storing a null.
                     var newSounds = remoteSounds.Where(sound => !localSounds.Any(local => local.Id == sound.Id)).Select(ec => EventSoundModel.FromContract(ec));
                     var modifiedSounds = remoteSounds.Where(sound => localSounds.Any(local => local.Id == sound.Id)).Select(ec => EventSoundModel.FromContract(ec));
-                    var removedSounds = remoteSounds.Where(sound => localSounds.Any(local => local.Id == sound.Id));
+                    var removedSounds = localSounds.Where(local => !remoteSounds.Any(sound => sound.Id == local.Id));
 
 
                     foreach (var sound in newSounds)
