@@ -150,6 +150,28 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => opened.EventTitle == "Dentist");
         }
 
+        /// <summary>
+        /// A daily event as the app saves it (no exceptions), read back from the web API; Delete takes
+        /// the action sheet's first choice, only this event.
+        /// </summary>
+        [Fact]
+        public async Task OneDayOfADailyEventDeletedInItsDetailsIsNoLongerListed()
+        {
+            await SignInWithProfile(held: false);
+            var day = DateTime.Today.AddDays(1);
+            var ev = new EventScheduleSegment { Id = Guid.NewGuid(), Title = "Swim", ProfileEvent = true, IntervalType = IntervalTypes.Daily, Interval = 1,
+                FirstOccurrence = day.AddHours(18), SeriesStart = day.AddHours(18), LeaveTime = day.AddHours(19), ValidTo = day.AddDays(3) };
+            ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profile.Id, EventScheduleId = ev.Id } };
+            await service.SelectProfile(profile).InsertEventSchedule(ev);
+
+            var opened = EventDetails(EventsOn(day.AddDays(1)).Single(), day.AddDays(1));
+            AppHost.WaitFor(() => opened.EventTitle == "Swim");
+            Run(opened.DeleteCommand);
+            for (var until = DateTime.UtcNow.AddSeconds(15); EventsOn(day.AddDays(1)).Any(); await Task.Delay(200))
+                Assert.True(DateTime.UtcNow < until, "the deleted day is still listed");
+            Assert.Equal("Swim", EventsOn(day.AddDays(2)).Single().Title);
+        }
+
         [Fact]
         public async Task AnEventMarkedDoneInTheCalendarsPopupIsListedAsDone()
         {

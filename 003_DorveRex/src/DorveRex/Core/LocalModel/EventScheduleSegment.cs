@@ -33,7 +33,7 @@ namespace DorveRex.Core.LocalModel
             // Exceptions and Tasks are replaced here even when propertiesToUpdate limits the
             // simple copy.
             this.EventScheduleMasterId = contract.SeriesId;
-            this.Exceptions = contract.Exceptions;
+            this.Exceptions = contract.Exceptions ?? new List<DateTime>();
             // Unlike the base class, tasks here do not get EventScheduleId set.
             this.Tasks = contract.Tasks?.Select(c => EventScheduleTaskModel.FromContract(c)).ToList();
             this.ProfileEventSchedules = contract.ProfileEventSchedules?.Select(c =>
