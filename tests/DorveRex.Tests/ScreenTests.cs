@@ -231,6 +231,22 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
+        /// The same for the organisation's To-do page: Clear filter, beside the list on a tablet, closes nothing.
+        /// </summary>
+        [Fact]
+        public async Task ToDoTasksCloseAFilterOptionPageOnAPickButNotOnClearFilter()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var toDo = new Core.ViewModels.ToDoTasks.ToDoTasksVM(user);
+            var closed = 0;
+            toDo.OnFilterApplied += (s, e) => closed++;
+            toDo.FiltersVM.ClearFiltersCommand.Execute(null);
+            Assert.Equal(0, closed);
+            toDo.FiltersVM.LocationSelectedCommand.Execute(toDo.FiltersVM.Locations.First());
+            Assert.Equal(1, closed);
+        }
+
+        /// <summary>
         /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
         /// </summary>
         ProfileVM Display()

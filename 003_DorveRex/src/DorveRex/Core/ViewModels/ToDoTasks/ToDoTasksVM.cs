@@ -38,7 +38,8 @@ namespace DorveRex.Core.ViewModels.ToDoTasks
             FiltersVM.OnFiltersChanged += changed =>
             {
                 NotifyPropertyChanged(nameof(FilterSelected));
-                if (changed.AllFilters)
+                // A pick on an option page (user, profile, location) closes that page; clearing the filters closes nothing.
+                if (changed.AssistingUserFilter || changed.ProfileNameFilter || changed.LocationFilter)
                     OnFilterApplied?.Invoke(this, EventArgs.Empty);
                 RefreshModel();
             };
