@@ -173,6 +173,28 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ANewEventSharedWithTheCarersOtherProfileIsListedForThatProfile()
+        {
+            await SignInWithProfile(held: false);
+            var other = await AppRun.CreateProfile(user, "Rose");
+            var day = DateTime.Today.AddDays(1);
+            var details = EventDetails(new EventVM { ID = Guid.Empty }, day);
+            ProfileSharedListVM shared = null;
+            details.ShowShareWithScreen += (s, e) => shared = e.SharedProfModel;
+            Run(details.ShareEventCommand);
+            AppHost.WaitFor(() => shared?.VisibleProfiles.Count == 2);
+            Saved(details, () =>
+            {
+                details.EventTitle = "Picnic";
+                details.StartTime = new TimeSpan(10, 0, 0);
+                shared.VisibleProfiles.Single(p => p.ProfDisplayName == "Rose").ProfSelected = true;
+            });
+
+            var listed = await user.SelectProfile(new SingleProfileID(other)).GetAllCalendarOccurrencesAsync(day, day.AddDays(1));
+            Assert.Equal("Picnic", listed.Single().Item.Title);
+        }
+
+        [Fact]
         public async Task AnEventMarkedDoneInTheCalendarsPopupIsListedAsDone()
         {
             await SignInWithProfile();

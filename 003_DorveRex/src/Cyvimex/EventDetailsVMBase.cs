@@ -1999,7 +1999,7 @@ namespace Cyvimex
 			NotifyPropertyChanged(nameof(SoundList));
 		}
 
-		private void GetProfilesCompleted(Task<IEnumerable<ProfileModel>> task)
+		protected void GetProfilesCompleted(Task<IEnumerable<ProfileModel>> task)
 		{
 			if (sharedProfiles != null)
 			{

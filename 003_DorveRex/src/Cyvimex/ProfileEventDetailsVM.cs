@@ -1507,6 +1507,9 @@ namespace Cyvimex
                 {
                     sharedProfiles = new ProfileSharedListVM(Profile.Id, ProfileAccessModules.Calendar, dbService);
                 }
+                // A new event has not loaded the profiles it can be shared with yet.
+                if (sharedProfiles.Profiles == null)
+                    GetProfilesAsync().ContinueWith(GetProfilesCompleted);
 
                 ShowShareWithScreen?.Invoke(this, new ShowShareWithScreenEventArgs() { SharedProfModel = sharedProfiles });
             }
