@@ -508,6 +508,24 @@ namespace Backend
                             && Store.Str(i.Body, "EventDate") == Store.Str(body, "EventDate")) is Item occurrence)
                         body["Id"] = Store.IdNode(occurrence.Id);
                     return J(EventInfo(x, body).Body);
+                case "PUT organizationeventinfo":
+                    // The occurrence's status kept as each profile's event info of that day: with updateStatus for every profile
+                    // of the schedule, else as each sent profile's info says.
+                    var at = (JsonNode)DateTime.UtcNow;
+                    var marked = x["updateStatus"] is string all
+                        ? (Store.Prop(S.Get("eventschedules", Store.Str(body, "EventScheduleId"))?.Body, "ProfileEventSchedules") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                            .Select(p => new JsonObject { ["ProfileId"] = Store.Prop(p, "ProfileId")?.DeepClone(), ["ConfirmedAt"] = all == "Done" ? at.DeepClone() : null, ["CancelledAt"] = all == "Cancelled" ? at.DeepClone() : null })
+                        : (Store.Prop(body, "EventInfoProfiles") as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                            .Select(p => new JsonObject { ["ProfileId"] = Store.Prop(p, "ProfileId")?.DeepClone(), ["ConfirmedAt"] = Store.Prop(p, "ConfirmedAt")?.DeepClone(), ["CancelledAt"] = Store.Prop(p, "CancelledAt")?.DeepClone() });
+                    foreach (var m in marked.ToList())
+                    {
+                        m["EventScheduleId"] = Store.Prop(body, "EventScheduleId")?.DeepClone();
+                        m["EventDate"] = Store.Prop(body, "EventDate")?.DeepClone();
+                        var day = S.Query("profileeventinfos", Store.Str(m, "ProfileId")).LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), Store.Str(m, "EventScheduleId"))
+                            && Store.Str(i.Body, "EventDate") == Store.Str(m, "EventDate"));
+                        S.Upsert("profileeventinfos", day?.Id, m, Store.Str(m, "ProfileId"), x.Me);
+                    }
+                    return Generic(x);
                 case "GET events":
                     return J(new JsonArray(Calendar.Events(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])).ToArray()));
                 case "GET organizationevents":
