@@ -269,6 +269,40 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
+        /// Mark as done in the Upcoming page's popup opens the status page (as EventStatusVC makes it) with the
+        /// event's profiles; Mark all as done and Save store it, and the reloaded list shows the event done.
+        /// </summary>
+        [Fact]
+        public async Task AnEventMarkedDoneForItsProfilesFromUpcomingIsListedAsDone()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var profileId = await AppRun.CreateProfile(user, "Rose");
+            await AppRun.AddEvent(user, profileId, "Lunch", DateTime.Today.AddDays(1).AddHours(12));
+            var upcoming = AppHost.OnMain(() => new UpcomingVM(user));
+            OrganizationEventVMList changing = null;
+            upcoming.onChangeEventStatus += (s, e) => changing = e;
+            OnMain(upcoming.RefreshModel);
+            AppHost.WaitFor(() => upcoming.Events?.Count == 1);
+            OnMain(() =>
+            {
+                var listed = upcoming.Events.Single().Single();
+                upcoming.EventClickedCommand.Execute(listed);
+                listed.DoneCommand.Execute(null);
+            });
+
+            var status = AppHost.OnMain(() => new ProfilesEventStatusVM(user, changing));
+            var saved = false;
+            status.OnStatusChangeDone += (s, success) => saved = success;
+            Assert.Equal("Rose", status.EventStatuses.Single().Name);
+            Run(status.SelectAllCommand);
+            Run(status.DoneCommand);
+            AppHost.WaitFor(() => saved);
+            OnMain(upcoming.RefreshModel);
+            AppHost.WaitFor(() => upcoming.Events.Single().Single() != changing);
+            Assert.Equal(EventDoneStatus.Done, AppHost.OnMain(() => upcoming.Events.Single().Single().Done));
+        }
+
+        /// <summary>
         /// The display's home screen model as ProfileScreenVC makes it, once its page has appeared.
         /// </summary>
         ProfileVM Display()

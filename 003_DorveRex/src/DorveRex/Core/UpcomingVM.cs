@@ -257,6 +257,13 @@ namespace DorveRex.Core
                 return;
             }
             CloseEventPopup();
+            // One row a profile, as the web API reports it, with the user's permission checked as the calendar's popup does.
+            ev.ProfilesEventStatus = ev.ProfilesEventStatus ?? ev.Profiles.Select(p => new ProfileEventStatusVM
+            {
+                Id = p.Id, Name = p.Name, Confirmed = p.Confirmed, Cancelled = p.Cancelled,
+                UserModifiedProfileDoneStatus = p.Confirmed, UserModifiedProfileCancelledStatus = p.Cancelled,
+                HasModifyEventStatusPermission = dbService.PermissionRepository.HasEventPermission(p.Id, ev.OrganizationEvent, JaltaLin.Contracts.ProfileAdditionalPermissions.ModifyEventStatus)
+            }).ToList();
             onChangeEventStatus?.Invoke(this, ev);
         }
 
