@@ -150,6 +150,50 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => opened.EventTitle == "Dentist");
         }
 
+        /// <summary>
+        /// A daily event as the app saves it (no exceptions), read back from the web API; Delete takes
+        /// the action sheet's first choice, only this event.
+        /// </summary>
+        [Fact]
+        public async Task OneDayOfADailyEventDeletedInItsDetailsIsNoLongerListed()
+        {
+            await SignInWithProfile(held: false);
+            var day = DateTime.Today.AddDays(1);
+            var ev = new EventScheduleSegment { Id = Guid.NewGuid(), Title = "Swim", ProfileEvent = true, IntervalType = IntervalTypes.Daily, Interval = 1,
+                FirstOccurrence = day.AddHours(18), SeriesStart = day.AddHours(18), LeaveTime = day.AddHours(19), ValidTo = day.AddDays(3) };
+            ev.ProfileEventSchedules = new List<ProfileEventScheduleModel> { new ProfileEventScheduleModel { ProfileId = profile.Id, EventScheduleId = ev.Id } };
+            await service.SelectProfile(profile).InsertEventSchedule(ev);
+
+            var opened = EventDetails(EventsOn(day.AddDays(1)).Single(), day.AddDays(1));
+            AppHost.WaitFor(() => opened.EventTitle == "Swim");
+            Run(opened.DeleteCommand);
+            for (var until = DateTime.UtcNow.AddSeconds(15); EventsOn(day.AddDays(1)).Any(); await Task.Delay(200))
+                Assert.True(DateTime.UtcNow < until, "the deleted day is still listed");
+            Assert.Equal("Swim", EventsOn(day.AddDays(2)).Single().Title);
+        }
+
+        [Fact]
+        public async Task ANewEventSharedWithTheCarersOtherProfileIsListedForThatProfile()
+        {
+            await SignInWithProfile(held: false);
+            var other = await AppRun.CreateProfile(user, "Rose");
+            var day = DateTime.Today.AddDays(1);
+            var details = EventDetails(new EventVM { ID = Guid.Empty }, day);
+            ProfileSharedListVM shared = null;
+            details.ShowShareWithScreen += (s, e) => shared = e.SharedProfModel;
+            Run(details.ShareEventCommand);
+            AppHost.WaitFor(() => shared?.VisibleProfiles.Count == 2);
+            Saved(details, () =>
+            {
+                details.EventTitle = "Picnic";
+                details.StartTime = new TimeSpan(10, 0, 0);
+                shared.VisibleProfiles.Single(p => p.ProfDisplayName == "Rose").ProfSelected = true;
+            });
+
+            var listed = await user.SelectProfile(new SingleProfileID(other)).GetAllCalendarOccurrencesAsync(day, day.AddDays(1));
+            Assert.Equal("Picnic", listed.Single().Item.Title);
+        }
+
         [Fact]
         public async Task AnEventMarkedDoneInTheCalendarsPopupIsListedAsDone()
         {
@@ -206,6 +250,56 @@ namespace DorveRex.Tests
             Assert.Equal(0, closed);
             upcoming.FiltersVM.ProfileNameSelectedCommand.Execute(upcoming.FiltersVM.ProfilesList.First());
             Assert.Equal(1, closed);
+        }
+
+        /// <summary>
+        /// The same for the organisation's To-do page: Clear filter, beside the list on a tablet, closes nothing.
+        /// </summary>
+        [Fact]
+        public async Task ToDoTasksCloseAFilterOptionPageOnAPickButNotOnClearFilter()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var toDo = new Core.ViewModels.ToDoTasks.ToDoTasksVM(user);
+            var closed = 0;
+            toDo.OnFilterApplied += (s, e) => closed++;
+            toDo.FiltersVM.ClearFiltersCommand.Execute(null);
+            Assert.Equal(0, closed);
+            toDo.FiltersVM.LocationSelectedCommand.Execute(toDo.FiltersVM.Locations.First());
+            Assert.Equal(1, closed);
+        }
+
+        /// <summary>
+        /// Mark as done in the Upcoming page's popup opens the status page (as EventStatusVC makes it) with the
+        /// event's profiles; Mark all as done and Save store it, and the reloaded list shows the event done.
+        /// </summary>
+        [Fact]
+        public async Task AnEventMarkedDoneForItsProfilesFromUpcomingIsListedAsDone()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var profileId = await AppRun.CreateProfile(user, "Rose");
+            await AppRun.AddEvent(user, profileId, "Lunch", DateTime.Today.AddDays(1).AddHours(12));
+            var upcoming = AppHost.OnMain(() => new UpcomingVM(user));
+            OrganizationEventVMList changing = null;
+            upcoming.onChangeEventStatus += (s, e) => changing = e;
+            OnMain(upcoming.RefreshModel);
+            AppHost.WaitFor(() => upcoming.Events?.Count == 1);
+            OnMain(() =>
+            {
+                var listed = upcoming.Events.Single().Single();
+                upcoming.EventClickedCommand.Execute(listed);
+                listed.DoneCommand.Execute(null);
+            });
+
+            var status = AppHost.OnMain(() => new ProfilesEventStatusVM(user, changing));
+            var saved = false;
+            status.OnStatusChangeDone += (s, success) => saved = success;
+            Assert.Equal("Rose", status.EventStatuses.Single().Name);
+            Run(status.SelectAllCommand);
+            Run(status.DoneCommand);
+            AppHost.WaitFor(() => saved);
+            OnMain(upcoming.RefreshModel);
+            AppHost.WaitFor(() => upcoming.Events.Single().Single() != changing);
+            Assert.Equal(EventDoneStatus.Done, AppHost.OnMain(() => upcoming.Events.Single().Single().Done));
         }
 
         /// <summary>
