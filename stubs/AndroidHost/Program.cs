@@ -234,6 +234,7 @@ namespace AndroidHost
             var handles = Handles(page, names);
             foreach (var item in ToolbarItems(page))
                 lines.Add($"  [toolbar{Id(item, names, handles)}] {(string.IsNullOrEmpty(item.Text) ? $"({(item.IconImageSource as FileImageSource)?.File})" : item.Text)}");
+            foreach (var bar in NavigationBar(page)) Describe(bar, names, handles, lines, 1);
             Describe(page, names, handles, lines, 0);
             var screen = $"== {page.GetType().Name}: {page.Title}\n" + string.Join("\n", lines);
             if (always || screen != lastScreen)
@@ -268,7 +269,7 @@ namespace AndroidHost
         {
             var handles = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
             var counts = new Dictionary<string, int>();
-            foreach (var element in Descendants(page, shownOnly: true).Concat(ToolbarItems(page)))
+            foreach (var element in Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)))
             {
                 var kind = Kind(element);
                 if (kind == null) continue;
@@ -307,6 +308,22 @@ namespace AndroidHost
             for (var current = page; current != null; current = current.Parent as Page)
                 foreach (var item in current.ToolbarItems) yield return item;
         }
+
+        /// <summary>
+        /// The navigation bar over a page in a navigation page, unless the page hides the bar: the back arrow
+        /// (NavigateUp) when the page keeps it and a page lies beneath, which pops the page as the bar's
+        /// navigation click does, then the page's title view.
+        /// </summary>
+        static IEnumerable<View> NavigationBar(Page page)
+        {
+            if (!(page.Parent is NavigationPage navigation) || !NavigationPage.GetHasNavigationBar(page)) yield break;
+            if (NavigationPage.GetHasBackButton(page) && navigation.Navigation.NavigationStack.Count > 1)
+                yield return new ImageButton { AutomationId = "NavigateUp", Command = new Command(() => navigation.PopAsync()) };
+            if (NavigationPage.GetTitleView(page) is View title) yield return title;
+        }
+
+        /// <summary>What the navigation bar shows; its unnamed items get handles after the page's.</summary>
+        static IEnumerable<Element> Bar(Page page) => NavigationBar(page).SelectMany(v => Descendants(v, true).Prepend(v)).Where(e => !(e is VisualElement { IsVisible: false }));
 
         /// <summary>
         /// All elements under the given one; shownOnly leaves out hidden ones and what they hold.
@@ -561,7 +578,7 @@ namespace AndroidHost
             var names = Names(page);
             var handles = Handles(page, names);
             // Only what is shown can be touched: nothing inside a hidden parent.
-            var all = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).ToList();
+            var all = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)).ToList();
             var found = all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => handles.TryGetValue(e, out var h) && (h == key || "@" + h == key))
