@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace DorveRex.XForms
 {
     /// <summary>
-    /// Page with tomorrow's events of the display profile, in the layout of the today view.
+    /// Page with tomorrow's events of the display profile, in the layout of the today view; Close runs CloseCmd.
     /// </summary>
     public class TomorrowViewPage : NotifyContentPage
     {
@@ -11,7 +11,9 @@ namespace DorveRex.XForms
         {
             NavigationPage.SetHasNavigationBar(this, false);
             BackgroundColor = FormsParams.ProfileScreenPrimaryBackgroundColor;
-            Content = new EventListTodayView();
+            var close = new ProfileScreenButton { Text = (string)new UsingResxLocalization.TranslateExtension { Text = "Close" }.ProvideValue(null), HorizontalOptions = LayoutOptions.End };
+            close.SetBinding(Button.CommandProperty, "CloseCmd");
+            Content = new StackLayout { Spacing = 0, Children = { close, new EventListTodayView() } };
         }
     }
 }

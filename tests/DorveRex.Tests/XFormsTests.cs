@@ -316,6 +316,22 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public void TomorrowPage_CloseLeavesForTheProfileScreen()
+        {
+            _ = AppHost.Activity;
+            var left = AppHost.OnMain(() =>
+            {
+                var model = new ProfileTomorrowViewVM(null, a => a());
+                var closed = false;
+                model.CloseView += (s, e) => closed = true;
+                var page = new TomorrowViewPage { BindingContext = model };
+                Tree(page).OfType<Button>().First(b => b.Text == "Close").SendClicked();
+                return closed;
+            });
+            Assert.True(left);
+        }
+
+        [Fact]
         public void GalleryPage_ShowsTheCurrentPhotosTitle_AndCloseLeavesForTheCalendar()
         {
             _ = AppHost.Activity;
