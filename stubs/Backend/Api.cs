@@ -504,9 +504,6 @@ namespace Backend
                 case "PUT organizationeventinfo/tasks":
                     // Kept as the occurrence's one event info for the profile, its tasks as the sync hands them on.
                     body["EventInfoTasks"] = Store.Prop(body, "Tasks")?.DeepClone();
-                    if (S.Query("profileeventinfos", x.Scope).LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), Store.Str(body, "EventScheduleId"))
-                            && Store.Str(i.Body, "EventDate") == Store.Str(body, "EventDate")) is Item occurrence)
-                        body["Id"] = Store.IdNode(occurrence.Id);
                     return J(EventInfo(x, body).Body);
                 case "GET events":
                     return J(new JsonArray(Calendar.Events(S, x.Scope, When(x["timeFrom"]), When(x["timeTo"])).ToArray()));
@@ -623,9 +620,19 @@ namespace Backend
             return Attendance(x) ?? ToDo(x);
         }
 
+        /// <summary>
+        /// One occurrence keeps one event info for a profile: a write for an occurrence that has one already
+        /// (the same schedule and day, as the app's local database matches them) updates that one.
+        /// </summary>
         Item EventInfo(Req x, JsonObject info)
         {
-            var item = S.Upsert("profileeventinfos", x.Key == "profileeventinfos" ? x.Id : null, info, x.Scope, x.Me);
+            DateTime? Day(JsonObject o) => (Calendar.Time(o, "EventDate") ?? Calendar.Time(o, "EventTime"))?.Date;
+            var profile = x.Scope ?? Norm(Store.Str(info, "ProfileId"));
+            var occurrence = profile == null || Store.Str(info, "EventScheduleId") is not string schedule ? null : S.Query("profileeventinfos", profile)
+                .LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), schedule) && Day(i.Body) == Day(info));
+            if (occurrence != null)
+                info["Id"] = Store.IdNode(occurrence.Id);
+            var item = S.Upsert("profileeventinfos", occurrence?.Id ?? (x.Key == "profileeventinfos" ? x.Id : null), info, x.Scope, x.Me);
             item.Body["EventInfoTasks"] ??= new JsonArray();
             return item;
         }

@@ -7,7 +7,7 @@ namespace Backend
 {
     static class Calendar
     {
-        static DateTime? Time(JsonObject o, string name) => DateTime.TryParse(Store.Str(o, name), null, System.Globalization.DateTimeStyles.RoundtripKind, out var t)
+        public static DateTime? Time(JsonObject o, string name) => DateTime.TryParse(Store.Str(o, name), null, System.Globalization.DateTimeStyles.RoundtripKind, out var t)
             ? new DateTime(t.Ticks, DateTimeKind.Unspecified) : null;
 
         static int? Int(JsonObject o, string name) => int.TryParse(Store.Str(o, name), out var i) ? i : null;
