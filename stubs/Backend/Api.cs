@@ -240,12 +240,17 @@ namespace Backend
             S.Query("profiles", null, null, withDeleted, since).Where(i => i.Owner == s.UserId || s.ProfileId?.ToString() == i.Id
                 || S.Get("profiles/carers", s.UserId.ToString(), i.Id) is Item c && !c.Deleted);
 
-        /// <summary>The profile as its carer reads it: whether this user may call it (UserAllowVideo) is the carer's AllowVideo.</summary>
+        /// <summary>
+        /// The profile as its carer reads it: whether this user may call it (UserAllowVideo) is the carer's AllowVideo;
+        /// the profile's own display may use the profile's video calls.
+        /// </summary>
         JsonObject ForCarer(Session s, Item profile)
         {
             var body = (JsonObject)profile.Body.DeepClone();
             if (S.Get("profiles/carers", s.UserId.ToString(), profile.Id) is Item carer && !carer.Deleted)
                 body["UserAllowVideo"] = Store.Str(carer.Body, "AllowVideo") == "true";
+            else if (s.ProfileId?.ToString() == profile.Id)
+                body["UserAllowVideo"] = true;
             return body;
         }
 
