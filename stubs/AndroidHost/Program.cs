@@ -495,10 +495,11 @@ namespace AndroidHost
                         var web = Descendants(page, shownOnly: true).OfType<WebView>().Select(w => w.GetRenderer() as WebViewRenderer).FirstOrDefault(r => r?.Targets.Any(t => t.text == rest) == true);
                         if (web != null) { web.Click(rest); break; }
                         var tapped = Find(page, rest);
-                        // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label
+                        // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label;
+                        // one laid over a button (input-transparent) names that button, which Tap passes the touch to (tap Decline)
                         var shown = Descendants(page, shownOnly: true).ToList();
                         bool Touchable(Element e) => e != null && (e.GestureRecognizers().Any() || e.GetType().Namespace == "MR.Gestures" || Touchable(e.Parent));
-                        if (tapped is Label && !Touchable(tapped)) tapped = shown.Skip(shown.IndexOf(tapped) + 1).OfType<Button>().FirstOrDefault() ?? tapped;
+                        if (tapped is Label { InputTransparent: false } && !Touchable(tapped)) tapped = shown.Skip(shown.IndexOf(tapped) + 1).OfType<Button>().FirstOrDefault() ?? tapped;
                         Tap(tapped);
                         break;
                     case "type":
