@@ -262,17 +262,20 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item
-        /// and button without text: its kind and place among the shown ones of that kind (entry1, list2).
+        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item,
+        /// button without text and label that takes a tap (a link) whose text another shown item also has:
+        /// its kind and place among the shown ones of that kind (entry1, list2, link1).
         /// </summary>
         static Dictionary<object, string> Handles(Page page, Dictionary<object, string> names)
         {
             var handles = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
             var counts = new Dictionary<string, int>();
-            foreach (var element in Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)))
+            var shown = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)).ToList();
+            foreach (var element in shown)
             {
                 var kind = Kind(element);
-                if (kind == null) continue;
+                // a link whose text names it alone needs no handle, as a button with text needs none
+                if (kind == null || kind == "link" && shown.Count(e => Text(e) == Text(element)) < 2) continue;
                 counts[kind] = counts.GetValueOrDefault(kind) + 1;
                 if (!names.ContainsKey(element) && element.AutomationId == null) handles[element] = kind + counts[kind];
             }
@@ -291,6 +294,7 @@ namespace AndroidHost
             ToolbarItem _ => "toolbar",
             Button button when string.IsNullOrEmpty(button.Text) => "button",
             ImageButton _ => "button",
+            Label label when label.GestureRecognizers.Any() => "link",
             _ => null
         };
 
