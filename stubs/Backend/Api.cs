@@ -113,7 +113,7 @@ namespace Backend
                 ["access_token"] = access, ["refresh_token"] = s.Refresh, ["token_type"] = "bearer", ["expires_in"] = 3600,
                 ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = Store.Str(S.Get("userinfo", a.Id.ToString())?.Body, "PreferredLanguage") ?? a.Language,
                 ["videoAccount"] = a.VideoAccount, ["organizationUser"] = organization ? "true" : "false",
-                ["organizationName"] = Store.Str(org, "OrganizationName"), ["onlySecureDeviceAllowed"] = false,
+                ["organizationName"] = Store.Str(org, "OrganizationName"), ["organizationId"] = Store.Prop(org, "OrganizationId")?.DeepClone(), ["onlySecureDeviceAllowed"] = false,
                 // A user who set a PIN and has a PIN device in use keeps PIN login on that device after signing out.
                 ["extendedLoginSession"] = a.Pin != null && S.Query("pindevices", null).Any(d => d.Owner == a.Id && Store.Str(d.Body, "Active") != "false") ? "true" : "false",
                 ["profileId"] = profileId
@@ -175,8 +175,15 @@ namespace Backend
                         if (!a.Device)
                             return Grant("invalid_grant", wrong);
                         break;
+                    case "codepin":
+                        // The card code and PIN the organisation set for one of its users (POST organizationUsers {Id, QrCode, Pin}).
+                        a = string.IsNullOrEmpty(f["code"]) ? null : accounts.FirstOrDefault(u => S.Get("organizationusers", u.Id.ToString()) is Item ou
+                            && Store.Str(ou.Body, "QrCode") == f["code"] && Store.Str(ou.Body, "Pin") == f["pin"]);
+                        if (a == null)
+                            return Grant("invalid_grant", wrong);
+                        break;
                     default:
-                        // authorization_code(m) and codepin need an external sign-in provider, which this stand-in has not.
+                        // authorization_code(m) needs an external sign-in provider, which this stand-in has not.
                         return Grant("invalid_grant", wrong);
                 }
                 return J(Issue(a, profile));
