@@ -373,6 +373,7 @@ namespace AndroidHost
                 case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
                 case Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()): line = $"[label{id}] {label.Text ?? label.FormattedText?.ToString()}"; break;
                 case ListView list: line = $"[list{id}]"; break;
+                case ZXing.Net.Mobile.Forms.ZXingScannerView _: line = "[scanner]"; break;
                 case WebView web: line = $"[web{id}] " + string.Join(" ", ((web.GetRenderer() as WebViewRenderer)?.Targets ?? new List<(string, string)>()).Select(t => $"[{t.text}]")); break;
             }
             if (line == null && element.GestureRecognizers().OfType<TapGestureRecognizer>().Any()) line = $"[tap{id}]";
@@ -437,7 +438,7 @@ namespace AndroidHost
 
         /// <summary>
         /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show,
-        /// home, resume, notification N, intent ACTION URL, share FILE.
+        /// home, resume, notification N, intent ACTION URL, share FILE, scan FILE.
         /// </summary>
         static void Execute(string line)
         {
@@ -493,6 +494,13 @@ namespace AndroidHost
                         var file = Path.GetFullPath(rest);
                         activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType("image/" + Path.GetExtension(file).TrimStart('.').Replace("jpg", "jpeg"))
                             .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                        break;
+                    case "scan":
+                        // the camera of the showing code scanner sees the picture in FILE: a grey frame, as its camera hands it on (scan FILE)
+                        var scanner = Descendants(page, shownOnly: true).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault() ?? throw new InvalidOperationException("no code scanner is showing");
+                        using (var picture = SkiaSharp.SKBitmap.Decode(Path.GetFullPath(rest)) ?? throw new InvalidOperationException($"cannot read the picture {rest}"))
+                            if (scanner.ProcessFrame(picture.Pixels.Select(c => (byte)((c.Red * 299 + c.Green * 587 + c.Blue * 114) / 1000)).ToArray(), picture.Width, picture.Height) == null)
+                                Console.WriteLine("host: the scanner read no code");
                         break;
                     case "tap":
                         // a touch on a web page's element (its text as the web view line shows it)
@@ -557,7 +565,7 @@ namespace AndroidHost
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
-                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification, intent, share");
+                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification, intent, share, scan");
                         return;
                 }
             }
