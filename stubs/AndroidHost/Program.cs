@@ -234,6 +234,7 @@ namespace AndroidHost
             var handles = Handles(page, names);
             foreach (var item in ToolbarItems(page))
                 lines.Add($"  [toolbar{Id(item, names, handles)}] {(string.IsNullOrEmpty(item.Text) ? $"({(item.IconImageSource as FileImageSource)?.File})" : item.Text)}");
+            foreach (var bar in NavigationBar(page)) Describe(bar, names, handles, lines, 1);
             Describe(page, names, handles, lines, 0);
             var screen = $"== {page.GetType().Name}: {page.Title}\n" + string.Join("\n", lines);
             if (always || screen != lastScreen)
@@ -261,17 +262,20 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item
-        /// and button without text: its kind and place among the shown ones of that kind (entry1, list2).
+        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item,
+        /// button without text and label that takes a tap (a link) whose text another shown item also has:
+        /// its kind and place among the shown ones of that kind (entry1, list2, link1).
         /// </summary>
         static Dictionary<object, string> Handles(Page page, Dictionary<object, string> names)
         {
             var handles = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
             var counts = new Dictionary<string, int>();
-            foreach (var element in Descendants(page, shownOnly: true).Concat(ToolbarItems(page)))
+            var shown = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)).ToList();
+            foreach (var element in shown)
             {
                 var kind = Kind(element);
-                if (kind == null) continue;
+                // a link whose text names it alone needs no handle, as a button with text needs none
+                if (kind == null || kind == "link" && shown.Count(e => Text(e) == Text(element)) < 2) continue;
                 counts[kind] = counts.GetValueOrDefault(kind) + 1;
                 if (!names.ContainsKey(element) && element.AutomationId == null) handles[element] = kind + counts[kind];
             }
@@ -290,6 +294,7 @@ namespace AndroidHost
             ToolbarItem _ => "toolbar",
             Button button when string.IsNullOrEmpty(button.Text) => "button",
             ImageButton _ => "button",
+            Label label when label.GestureRecognizers.Any() => "link",
             _ => null
         };
 
@@ -307,6 +312,22 @@ namespace AndroidHost
             for (var current = page; current != null; current = current.Parent as Page)
                 foreach (var item in current.ToolbarItems) yield return item;
         }
+
+        /// <summary>
+        /// The navigation bar over a page in a navigation page, unless the page hides the bar: the back arrow
+        /// (NavigateUp) when the page keeps it and a page lies beneath, which pops the page as the bar's
+        /// navigation click does, then the page's title view.
+        /// </summary>
+        static IEnumerable<View> NavigationBar(Page page)
+        {
+            if (!(page.Parent is NavigationPage navigation) || !NavigationPage.GetHasNavigationBar(page)) yield break;
+            if (NavigationPage.GetHasBackButton(page) && navigation.Navigation.NavigationStack.Count > 1)
+                yield return new ImageButton { AutomationId = "NavigateUp", Command = new Command(() => navigation.PopAsync()) };
+            if (NavigationPage.GetTitleView(page) is View title) yield return title;
+        }
+
+        /// <summary>What the navigation bar shows; its unnamed items get handles after the page's.</summary>
+        static IEnumerable<Element> Bar(Page page) => NavigationBar(page).SelectMany(v => Descendants(v, true).Prepend(v)).Where(e => !(e is VisualElement { IsVisible: false }));
 
         /// <summary>
         /// All elements under the given one; shownOnly leaves out hidden ones and what they hold.
@@ -352,6 +373,7 @@ namespace AndroidHost
                 case TimePicker time: line = $"[time{id}] {time.Time:hh\\:mm}"; break;
                 case Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()): line = $"[label{id}] {label.Text ?? label.FormattedText?.ToString()}"; break;
                 case ListView list: line = $"[list{id}]"; break;
+                case ZXing.Net.Mobile.Forms.ZXingScannerView _: line = "[scanner]"; break;
                 case WebView web: line = $"[web{id}] " + string.Join(" ", ((web.GetRenderer() as WebViewRenderer)?.Targets ?? new List<(string, string)>()).Select(t => $"[{t.text}]")); break;
             }
             if (line == null && element.GestureRecognizers().OfType<TapGestureRecognizer>().Any()) line = $"[tap{id}]";
@@ -416,7 +438,7 @@ namespace AndroidHost
 
         /// <summary>
         /// tap NAME|TEXT, type NAME TEXT, pick NAME ITEM, row LIST INDEX|TEXT, toggle NAME, back, show,
-        /// home, resume, notification N, intent ACTION URL, share FILE.
+        /// home, resume, notification N, intent ACTION URL, share FILE, scan FILE.
         /// </summary>
         static void Execute(string line)
         {
@@ -473,15 +495,23 @@ namespace AndroidHost
                         activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType("image/" + Path.GetExtension(file).TrimStart('.').Replace("jpg", "jpeg"))
                             .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
                         break;
+                    case "scan":
+                        // the camera of the showing code scanner sees the picture in FILE: a grey frame, as its camera hands it on (scan FILE)
+                        var scanner = Descendants(page, shownOnly: true).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault() ?? throw new InvalidOperationException("no code scanner is showing");
+                        using (var picture = SkiaSharp.SKBitmap.Decode(Path.GetFullPath(rest)) ?? throw new InvalidOperationException($"cannot read the picture {rest}"))
+                            if (scanner.ProcessFrame(picture.Pixels.Select(c => (byte)((c.Red * 299 + c.Green * 587 + c.Blue * 114) / 1000)).ToArray(), picture.Width, picture.Height) == null)
+                                Console.WriteLine("host: the scanner read no code");
+                        break;
                     case "tap":
                         // a touch on a web page's element (its text as the web view line shows it)
                         var web = Descendants(page, shownOnly: true).OfType<WebView>().Select(w => w.GetRenderer() as WebViewRenderer).FirstOrDefault(r => r?.Targets.Any(t => t.text == rest) == true);
                         if (web != null) { web.Click(rest); break; }
                         var tapped = Find(page, rest);
-                        // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label
+                        // a label that takes no touch names the button after it (tap Assigned user), as type and pick take a label;
+                        // one laid over a button (input-transparent) names that button, which Tap passes the touch to (tap Decline)
                         var shown = Descendants(page, shownOnly: true).ToList();
                         bool Touchable(Element e) => e != null && (e.GestureRecognizers().Any() || e.GetType().Namespace == "MR.Gestures" || Touchable(e.Parent));
-                        if (tapped is Label && !Touchable(tapped)) tapped = shown.Skip(shown.IndexOf(tapped) + 1).OfType<Button>().FirstOrDefault() ?? tapped;
+                        if (tapped is Label { InputTransparent: false } && !Touchable(tapped)) tapped = shown.Skip(shown.IndexOf(tapped) + 1).OfType<Button>().FirstOrDefault() ?? tapped;
                         Tap(tapped);
                         break;
                     case "type":
@@ -535,7 +565,7 @@ namespace AndroidHost
                         else throw new InvalidOperationException($"cannot toggle {rest}");
                         break;
                     default:
-                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification, intent, share");
+                        Console.WriteLine("host: commands are tap, type, pick, row, toggle, back, show, home, resume, notification, intent, share, scan");
                         return;
                 }
             }
@@ -561,7 +591,7 @@ namespace AndroidHost
             var names = Names(page);
             var handles = Handles(page, names);
             // Only what is shown can be touched: nothing inside a hidden parent.
-            var all = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).ToList();
+            var all = Descendants(page, shownOnly: true).Concat(ToolbarItems(page)).Concat(Bar(page)).ToList();
             var found = all.FirstOrDefault(e => names.TryGetValue(e, out var n) && n == key)
                 ?? all.FirstOrDefault(e => e.AutomationId == key)
                 ?? all.FirstOrDefault(e => handles.TryGetValue(e, out var h) && (h == key || "@" + h == key))

@@ -113,7 +113,7 @@ namespace Backend
                 ["access_token"] = access, ["refresh_token"] = s.Refresh, ["token_type"] = "bearer", ["expires_in"] = 3600,
                 ["userId"] = a.Id, ["userName"] = a.Login, ["displayName"] = a.DisplayName, ["preferredLanguage"] = Store.Str(S.Get("userinfo", a.Id.ToString())?.Body, "PreferredLanguage") ?? a.Language,
                 ["videoAccount"] = a.VideoAccount, ["organizationUser"] = organization ? "true" : "false",
-                ["organizationName"] = Store.Str(org, "OrganizationName"), ["onlySecureDeviceAllowed"] = false,
+                ["organizationName"] = Store.Str(org, "OrganizationName"), ["organizationId"] = Store.Prop(org, "OrganizationId")?.DeepClone(), ["onlySecureDeviceAllowed"] = false,
                 // A user who set a PIN and has a PIN device in use keeps PIN login on that device after signing out.
                 ["extendedLoginSession"] = a.Pin != null && S.Query("pindevices", null).Any(d => d.Owner == a.Id && Store.Str(d.Body, "Active") != "false") ? "true" : "false",
                 ["profileId"] = profileId
@@ -175,8 +175,15 @@ namespace Backend
                         if (!a.Device)
                             return Grant("invalid_grant", wrong);
                         break;
+                    case "codepin":
+                        // The card code and PIN the organisation set for one of its users (POST organizationUsers {Id, QrCode, Pin}).
+                        a = string.IsNullOrEmpty(f["code"]) ? null : accounts.FirstOrDefault(u => S.Get("organizationusers", u.Id.ToString()) is Item ou
+                            && Store.Str(ou.Body, "QrCode") == f["code"] && Store.Str(ou.Body, "Pin") == f["pin"]);
+                        if (a == null)
+                            return Grant("invalid_grant", wrong);
+                        break;
                     default:
-                        // authorization_code(m) and codepin need an external sign-in provider, which this stand-in has not.
+                        // authorization_code(m) needs an external sign-in provider, which this stand-in has not.
                         return Grant("invalid_grant", wrong);
                 }
                 return J(Issue(a, profile));
@@ -240,12 +247,17 @@ namespace Backend
             S.Query("profiles", null, null, withDeleted, since).Where(i => i.Owner == s.UserId || s.ProfileId?.ToString() == i.Id
                 || S.Get("profiles/carers", s.UserId.ToString(), i.Id) is Item c && !c.Deleted);
 
-        /// <summary>The profile as its carer reads it: whether this user may call it (UserAllowVideo) is the carer's AllowVideo.</summary>
+        /// <summary>
+        /// The profile as its carer reads it: whether this user may call it (UserAllowVideo) is the carer's AllowVideo;
+        /// the profile's own display may use the profile's video calls.
+        /// </summary>
         JsonObject ForCarer(Session s, Item profile)
         {
             var body = (JsonObject)profile.Body.DeepClone();
             if (S.Get("profiles/carers", s.UserId.ToString(), profile.Id) is Item carer && !carer.Deleted)
                 body["UserAllowVideo"] = Store.Str(carer.Body, "AllowVideo") == "true";
+            else if (s.ProfileId?.ToString() == profile.Id)
+                body["UserAllowVideo"] = true;
             return body;
         }
 
@@ -504,9 +516,6 @@ namespace Backend
                 case "PUT organizationeventinfo/tasks":
                     // Kept as the occurrence's one event info for the profile, its tasks as the sync hands them on.
                     body["EventInfoTasks"] = Store.Prop(body, "Tasks")?.DeepClone();
-                    if (S.Query("profileeventinfos", x.Scope).LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), Store.Str(body, "EventScheduleId"))
-                            && Store.Str(i.Body, "EventDate") == Store.Str(body, "EventDate")) is Item occurrence)
-                        body["Id"] = Store.IdNode(occurrence.Id);
                     return J(EventInfo(x, body).Body);
                 case "PUT organizationeventinfo":
                     // The occurrence's status kept as each profile's event info of that day: with updateStatus for every profile
@@ -641,9 +650,19 @@ namespace Backend
             return Attendance(x) ?? ToDo(x);
         }
 
+        /// <summary>
+        /// One occurrence keeps one event info for a profile: a write for an occurrence that has one already
+        /// (the same schedule and day, as the app's local database matches them) updates that one.
+        /// </summary>
         Item EventInfo(Req x, JsonObject info)
         {
-            var item = S.Upsert("profileeventinfos", x.Key == "profileeventinfos" ? x.Id : null, info, x.Scope, x.Me);
+            DateTime? Day(JsonObject o) => (Calendar.Time(o, "EventDate") ?? Calendar.Time(o, "EventTime"))?.Date;
+            var profile = x.Scope ?? Norm(Store.Str(info, "ProfileId"));
+            var occurrence = profile == null || Store.Str(info, "EventScheduleId") is not string schedule ? null : S.Query("profileeventinfos", profile)
+                .LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), schedule) && Day(i.Body) == Day(info));
+            if (occurrence != null)
+                info["Id"] = Store.IdNode(occurrence.Id);
+            var item = S.Upsert("profileeventinfos", occurrence?.Id ?? (x.Key == "profileeventinfos" ? x.Id : null), info, x.Scope, x.Me);
             item.Body["EventInfoTasks"] ??= new JsonArray();
             return item;
         }
