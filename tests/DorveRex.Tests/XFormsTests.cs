@@ -316,6 +316,25 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ToDoFilters_ClearFilterShowsTheDefaultImportanceAndSortOrderAgain()
+        {
+            var (user, _) = await SignedInUserWithProfile();
+            var picked = AppHost.OnMain(() =>
+            {
+                var filters = new Core.ViewModels.ToDoTasks.ToDoTasksVM(user).FiltersVM;
+                var view = new ToDoTasksFilterView { BindingContext = filters };
+                filters.SelectedImportanceTypeItem = filters.Importance.Last();
+                filters.SelectedSortOrderTypeItem = filters.SortOrder.Last();
+                filters.ClearFiltersCommand.Execute(null);
+                return (view.FindByName<Picker>("ImportancePicker").SelectedItem, view.FindByName<Picker>("SortOrderTypePicker").SelectedItem,
+                    filters.Importance.First(), filters.SortOrder.First());
+            });
+            Assert.Equal(picked.Item3, picked.Item1);
+            Assert.Equal(picked.Item4, picked.Item2);
+            await user.Logout();
+        }
+
+        [Fact]
         public void TomorrowPage_CloseLeavesForTheProfileScreen()
         {
             _ = AppHost.Activity;

@@ -185,8 +185,8 @@ namespace DorveRex.Core.ViewModels.ToDoTasks
             this.SetDefaultFilters();
             OnFiltersChanged?.Invoke(new EventFilterChangedType { AllFilters = true });
             base.ClearAllFilters();
-            NotifyPropertyChanged(nameof(this.SelectedImportanceFilter));
-            NotifyPropertyChanged(nameof(this.SelectedSortOrderFilter));
+            NotifyPropertyChanged(nameof(this.SelectedImportanceTypeItem));
+            NotifyPropertyChanged(nameof(this.SelectedSortOrderTypeItem));
             NotifyPropertyChanged(nameof(this.ShowNotDoneOnly));
         }
         /// <summary>
