@@ -527,7 +527,7 @@ namespace AndroidHost
                         var value = args.Length > 1 ? args[1] : "";
                         if (verb == "type" && target is InputView input) input.Text = value;
                         else if (verb == "type" && target is Entry entry) entry.Text = value;
-                        else if (verb == "pick" && target is Picker picker) picker.SelectedIndex = Items(picker).ToList().FindIndex(i => i == value);
+                        else if (verb == "pick" && target is Picker picker) picker.SelectedIndex = Items(picker).ToList().FindIndex(i => i == value) is int index && index >= 0 ? index : throw new InvalidOperationException($"{args[0]} has no item {value}");
                         else if (verb == "pick" && target is DatePicker date) date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture);
                         else if (verb == "pick" && target is TimePicker time) time.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
                         else if (verb == "row" && target is ListView list) SelectRow(list, value);
