@@ -99,6 +99,29 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task MyDetailsShowAndSaveTheAccountOfACarerWithNoProfile()
+        {
+            var (user, email) = await AppRun.SignUpCarer();
+            // My details read the local database once the first sync is done.
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(Dependentor.FileSystem.GlobalInstance.GetDeviceStorageDirectory(), user.UserId.ToString("N") + ".db3")))
+                for (var until = DateTime.UtcNow.AddSeconds(15); db.Table<DorveRex.Core.LocalModel.ConfigModel>().FirstOrDefault()?.LastSynced == null; await Task.Delay(50))
+                {
+                    Assert.True(DateTime.UtcNow < until, "the first sync did not finish");
+                    await ((SynchronizedDataService)user).ForceSync();
+                }
+            var settings = AppHost.OnMain(() => new SettingsVM(user));
+            settings.RefreshModel();
+            AppHost.WaitFor(() => settings.DisplayName == "Carer" && settings.Email == email);
+            AppHost.OnMain(() => settings.DisplayName = "Carer Nopro");
+            settings.SaveCommand.Execute(null);
+            var web = (WebAPIService)await new WebAPIService().AuthenticateUserAsync(email, AppRun.Password, null, null);
+            for (var i = 0; i < 40 && (await web.GetUserConfig()).UserDisplayName != "Carer Nopro"; i++)
+                await ((SynchronizedDataService)user).ForceSync();
+            Assert.Equal("Carer Nopro", (await web.GetUserConfig()).UserDisplayName);
+            await user.Logout(false);
+        }
+
+        [Fact]
         public async Task SigningOutKeepsThePINLoginThisDeviceWasSetUpFor()
         {
             _ = AppHost.Activity;

@@ -189,7 +189,7 @@ namespace DorveRex.Core
 
         public async Task UpdateCurrentUser(CarerModel carer)
         {
-            dbService.Update(carer);
+            dbService.InsertOrReplace(carer);
         }
 
         public async Task<Stream> GetCurrentUserImage()

@@ -189,19 +189,15 @@ namespace DorveRex.Core.DBWrappper
                         foreach (var p in newGlobalPermissions) await localDB.InsertUserGlobalPermissionsAsync(p, userConfigRemote.Id);
                         foreach (var p in removedGlobalPermissions) await localDB.DeleteUserGlobalPermissionAsync(p, userConfigRemote.Id);
 
-                        CarerModel currentCarer = await localDB.GetCurrentUser();
-                        // With no current carer stored locally, the profile fields from the server
-                        // are not applied.
-                        if (currentCarer != null)
-                        {
-                            currentCarer.HasImage = userConfigRemote.HasImage;
-                            currentCarer.Name = userConfigRemote.UserDisplayName;
-                            currentCarer.PhoneNumber = userConfigRemote.PhoneNumber;
-                            currentCarer.PhoneNumberCountryCode = userConfigRemote.PhoneNumberCountryCode;
-                            currentCarer.EnablePINOrQrCodeLogins = userConfigRemote.EnablePINOrQrCodeLogins;
-                            currentCarer.EnablePINLogins = userConfigRemote.EnablePINLogins;
-                            await localDB.UpdateCurrentUser(currentCarer);
-                        }
+                        // A user who is no profile's carer yet gets the local carer record from the user config.
+                        CarerModel currentCarer = await localDB.GetCurrentUser() ?? CarerModel.FromContract(userConfigRemote, userConfigRemote.Id, remoteDB.UserData.VideoAccount);
+                        currentCarer.HasImage = userConfigRemote.HasImage;
+                        currentCarer.Name = userConfigRemote.UserDisplayName;
+                        currentCarer.PhoneNumber = userConfigRemote.PhoneNumber;
+                        currentCarer.PhoneNumberCountryCode = userConfigRemote.PhoneNumberCountryCode;
+                        currentCarer.EnablePINOrQrCodeLogins = userConfigRemote.EnablePINOrQrCodeLogins;
+                        currentCarer.EnablePINLogins = userConfigRemote.EnablePINLogins;
+                        await localDB.UpdateCurrentUser(currentCarer);
 
                         if (remoteDB.UserData.OrganizationUser)
                         {
