@@ -122,6 +122,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ChangePasswordIsOfferedAgainOnceTheRefusedOldPasswordIsRetyped()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var change = new Cyvimex.ChangePasswordVM(user, a => a(), new JaltaLin.API.Business.PasswordValidationRules());
+            // A button takes its state from CanExecute when the command says it changed.
+            var enabled = false;
+            change.ChangePasswordCommand.CanExecuteChanged += (s, e) => enabled = change.ChangePasswordCommand.CanExecute(null);
+            change.OldPassword = "Wrong12!";
+            change.Password = change.Password2 = "Secret34!";
+            change.ChangePasswordCommand.Execute(null);
+            AppHost.WaitFor(() => !change.Pending && !change.IsValidStatus);
+            change.OldPassword = AppRun.Password;
+            Assert.True(enabled);
+            await user.Logout(false);
+        }
+
+        [Fact]
         public async Task SigningOutKeepsThePINLoginThisDeviceWasSetUpFor()
         {
             _ = AppHost.Activity;

@@ -248,10 +248,9 @@ namespace Cyvimex
             get { return _IsValidStatus; }
             set
             {
-                // No change check here, and CanChangePassword isn't notified. Callers rely on a
-                // Status change or CheckPasswords to refresh the command.
                 _IsValidStatus = value;
                 NotifyPropertyChanged("IsValidStatus");
+                ((Command)ChangePasswordCommand).CanActionInvalid();
             }
         }
 
