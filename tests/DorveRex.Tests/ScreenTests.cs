@@ -281,6 +281,13 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task AProfileViewReadFromTheWebAPIKeepsItsProfileForTheSave()
+        {
+            await SignInWithProfile(held: false);
+            Assert.Equal(profile.Id, (await service.GetProfileViewsAsync()).Single().ProfileId);
+        }
+
+        [Fact]
         public async Task TheDisplaySettingsSaveTheGamesButtonSwitchAndOpenTheLicenceSetup()
         {
             await SignInWithProfile();

@@ -1048,8 +1048,15 @@ namespace DorveRex.Core.DBWrappper
 		
         public async Task<IEnumerable<ProfileViewModel>> GetProfileViewsAsync()
         {
-            // SingleId is only meaningful for a single-profile selection, not a linked group.
-            return await new WebResource(authorisation, "profileView", new { profileId = this.ProfileID.SingleId }).Get<IEnumerable<ProfileViewContract>, IEnumerable<ProfileViewModel>>(cs => cs.Select(c => ProfileViewModel.FromContract(c)));
+            // SingleId is only meaningful for a single-profile selection, not a linked group. The
+            // contract has no ProfileId, so each view gets the profile's, as the sync gives it.
+            var profileId = this.ProfileID.SingleId;
+            return await new WebResource(authorisation, "profileView", new { profileId }).Get<IEnumerable<ProfileViewContract>, IEnumerable<ProfileViewModel>>(cs => cs.Select(c =>
+            {
+                var view = ProfileViewModel.FromContract(c);
+                view.ProfileId = profileId;
+                return view;
+            }));
         }
 
         public async Task InsertProfileViewAsync(ProfileViewModel profileViewModel)
