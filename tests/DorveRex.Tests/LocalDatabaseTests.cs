@@ -93,6 +93,15 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task TheOnlyCarerWithWriteAccessIsTheLastOneBesideAReadOnlyCarer()
+        {
+            var (db, anna) = await NewUserWithProfile();
+            await anna.InsertCarerAsync(new ProfileCarerModel { ProfileId = anna.ProfileId, CarerId = db.UserId, Name = "Me", WriteAccess = true });
+            await anna.InsertCarerAsync(new ProfileCarerModel { ProfileId = anna.ProfileId, CarerId = Guid.NewGuid(), Name = "Reader" });
+            Assert.True(await anna.IsLastCarer());
+        }
+
+        [Fact]
         public async Task AnEditedScheduleReplacesItsExceptionsAndANullListKeepsThem()
         {
             var (_, anna) = await NewUserWithProfile();

@@ -522,7 +522,9 @@ namespace DorveRex.Core
 
         public async Task<bool> IsLastCarer()
         {
-            return await CountCarersAsync() <= 1;
+            // The last carer with full access: no other carer of the profile has write access.
+            var pId = profileId.Value;
+            return !dbService.Table<ProfileCarerModel>().Where(c => c.ProfileId == pId && !c.Deleted && c.WriteAccess).ToList().Any(c => c.CarerId != UserId);
         }
 
         public async Task<Stream> GetCarerImageDataAsync(Guid carerId)
