@@ -428,7 +428,8 @@ namespace Backend
                 case "GET profiles/carers" when x.Id != null && x.Blob == null && S.Get("profiles/carers", x.Id, x.Scope) is Item pc:
                     return J(CarerPermissions(x, pc));
                 case "GET profiles/carers/islast":
-                    return J(S.Query("profiles/carers", x.Scope).Count <= 1);
+                    // The last carer with full access: no other carer of the profile has write access.
+                    return J(!S.Query("profiles/carers", x.Scope).Any(i => Store.Str(i.Body, "WriteAccess") == "true" && !Eq(Store.Str(i.Body, "CarerId"), x.Me.ToString())));
                 case "GET profiles/displaysetupcode":
                     var setup = Random.Shared.Next(100000, 1000000).ToString();
                     setupCodes[setup] = Guid.Parse(x.Scope);
