@@ -107,13 +107,16 @@ namespace Backend
                 foreach (var time in Occurrences(s, timeFrom, timeTo).Where(t => t < timeTo))
                 {
                     var e = new JsonObject();
-                    foreach (var name in new[] { "Title", "Description", "Color", "EventImageId", "EventSoundId", "InfoCardId", "AutoShowInfoCard", "EventTypeValue",
-                        "FullDay", "GroupingEvent", "ServiceEvent", "IsVisit", "ProfileEvent", "ConfirmationRequired", "HideTime", "HideOnCalendar", "DisableModification",
-                        "Readonly", "Special", "JournalEntryRequiredOnDone", "AssistanceNeeded", "SpecialAssistanceNeeded", "CarerId", "CarerPositionId" })
+                    foreach (var name in new[] { "Title", "Description", "Color", "EventImageId", "EventSoundId", "InfoCardId", "CarerId", "CarerPositionId" })
                         e[name] = Store.Prop(s, name)?.DeepClone();
+                    // The contract's flags and numbers (EventContract), false and 0 when the schedule leaves one out.
+                    e["EventTypeValue"] = Store.Prop(s, "EventTypeValue")?.DeepClone() ?? 0;
+                    foreach (var name in new[] { "AutoShowInfoCard", "FullDay", "GroupingEvent", "ServiceEvent", "IsVisit", "ProfileEvent", "ConfirmationRequired", "HideTime",
+                        "HideOnCalendar", "DisableModification", "Readonly", "Special", "JournalEntryRequiredOnDone", "AssistanceNeeded", "SpecialAssistanceNeeded" })
+                        e[name] = Flag(s, name);
                     e["EventScheduleId"] = Store.IdNode(id);
                     e["ProfileEventScheduleId"] = Store.Prop(link, "Id")?.DeepClone();
-                    e["EventAction"] = Store.Prop(s, "ActionValue")?.DeepClone();
+                    e["EventAction"] = Store.Prop(s, "ActionValue")?.DeepClone() ?? 0;
                     e["OrganizationEvent"] = Flag(s, "IsOrganizationEvent");
                     e["Time"] = time;
                     e["LeaveTime"] = leave != null && leave != first ? time + (leave.Value - first.Value) : null;
