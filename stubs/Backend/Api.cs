@@ -255,6 +255,9 @@ namespace Backend
             switch (x.Method + " " + x.Key)
             {
                 case "POST account/register":
+                    // An invitation link that was used already (or never made) names no invitation any more.
+                    if (Store.Str(body, "Token") is string used && !invitations.ContainsKey(used))
+                        return Error("ItemDoesNotExist");
                     var email = Store.Str(body, "Email");
                     if (string.IsNullOrWhiteSpace(email) || string.IsNullOrEmpty(Store.Str(body, "Password")) || Find(email) != null
                         || Store.Str(body, "Password") != Store.Str(body, "ConfirmPassword"))
@@ -360,6 +363,8 @@ namespace Backend
                     info["ResultVersion"] = S.Version;
                     return J(info);
                 case "PUT userinfo" when x.Bin == null:
+                    // The user's video account is the server's: the app's record leaves it out (null).
+                    body["VideoAccount"] = x.Account.VideoAccount;
                     S.Upsert("userinfo", x.Me.ToString(), body, null, x.Me);
                     x.Account.DisplayName = Store.Str(body, "UserDisplayName") ?? x.Account.DisplayName;
                     return Results.Ok();
@@ -790,8 +795,8 @@ namespace Backend
                 if (int.TryParse(x["version"], out var since))
                     return J(new JsonObject { ["resultVersion"] = S.Version, ["items"] = Store.Arr(S.Query(key, x.Scope, x.Q, true, since)) });
                 var items = S.Query(key, x.Scope, x.Q);
-                // A user with no organisation settings stored gets empty ones, not nothing.
-                return singles.Contains(key) ? J(items.LastOrDefault()?.Body ?? (key == "userdeviceconfig/orgconfig" ? new JsonObject() : null)) : J(Store.Arr(items));
+                // A user with no device or organisation settings stored gets empty ones, not nothing.
+                return singles.Contains(key) ? J(items.LastOrDefault()?.Body ?? (key.StartsWith("userdeviceconfig") ? new JsonObject() : null)) : J(Store.Arr(items));
             }
             if (x.Method == "DELETE")
                 return x.Id != null && S.Delete(key, x.Id, x.Scope) ? Results.Ok() : Error("ItemDoesNotExist", 404);
