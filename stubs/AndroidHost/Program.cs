@@ -261,8 +261,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item
-        /// and button without text: its kind and place among the shown ones of that kind (entry1, list2).
+        /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item,
+        /// button without text and image that takes a tap: its kind and place among the shown ones of that kind (entry1, list2).
         /// </summary>
         static Dictionary<object, string> Handles(Page page, Dictionary<object, string> names)
         {
@@ -290,6 +290,7 @@ namespace AndroidHost
             ToolbarItem _ => "toolbar",
             Button button when string.IsNullOrEmpty(button.Text) => "button",
             ImageButton _ => "button",
+            Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any() => "image",
             _ => null
         };
 
