@@ -529,9 +529,15 @@ namespace Cyvimex
             return dbService.AsMultiProfile().GetCarersAsync();
         }
 
-        protected override Task<IEnumerable<EventSoundModel>> GetEventSoundsAsync()
+        protected override async Task<IEnumerable<EventSoundModel>> GetEventSoundsAsync()
         {
-            return dbService.GetEventSoundsAsync();
+            var sounds = await dbService.GetEventSoundsAsync();
+            // The sound page lists and plays the sounds kept on this device: one not kept yet is
+            // fetched (the local copy, else the web API's) and kept where the page looks for it.
+            var storage = FileStorage.GetInstance();
+            foreach (var sound in sounds.Where(s => !storage.SoundFileExists(s.Id + MediaFileExtension.Mp3)))
+                await storage.StoreSoundFile(await dbService.GetEventSoundDataAsync(sound.Id), sound.Id + MediaFileExtension.Mp3);
+            return sounds;
         }
 
         protected override Task<IEnumerable<CarerPositionModel>> GetCarerPositionsAsync()
