@@ -263,8 +263,8 @@ namespace AndroidHost
 
         /// <summary>
         /// A handle for each unnamed entry, editor, picker, date or time picker, list, toolbar item,
-        /// button without text and label that takes a tap (a link) whose text another shown item also has:
-        /// its kind and place among the shown ones of that kind (entry1, list2, link1).
+        /// button without text, image that takes a tap and label that takes a tap (a link) whose text another shown
+        /// item also has: its kind and place among the shown ones of that kind (entry1, list2, image1, link1).
         /// </summary>
         static Dictionary<object, string> Handles(Page page, Dictionary<object, string> names)
         {
@@ -295,6 +295,7 @@ namespace AndroidHost
             Button button when string.IsNullOrEmpty(button.Text) => "button",
             ImageButton _ => "button",
             Label label when label.GestureRecognizers.Any() => "link",
+            Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any() => "image",
             _ => null
         };
 

@@ -267,6 +267,9 @@ namespace Backend
             switch (x.Method + " " + x.Key)
             {
                 case "POST account/register":
+                    // An invitation link that was used already (or never made) names no invitation any more.
+                    if (Store.Str(body, "Token") is string used && !invitations.ContainsKey(used))
+                        return Error("ItemDoesNotExist");
                     var email = Store.Str(body, "Email");
                     if (string.IsNullOrWhiteSpace(email) || string.IsNullOrEmpty(Store.Str(body, "Password")) || Find(email) != null
                         || Store.Str(body, "Password") != Store.Str(body, "ConfirmPassword"))
@@ -372,6 +375,8 @@ namespace Backend
                     info["ResultVersion"] = S.Version;
                     return J(info);
                 case "PUT userinfo" when x.Bin == null:
+                    // The user's video account is the server's: the app's record leaves it out (null).
+                    body["VideoAccount"] = x.Account.VideoAccount;
                     S.Upsert("userinfo", x.Me.ToString(), body, null, x.Me);
                     x.Account.DisplayName = Store.Str(body, "UserDisplayName") ?? x.Account.DisplayName;
                     return Results.Ok();
@@ -440,7 +445,8 @@ namespace Backend
                 case "GET profiles/carers" when x.Id != null && x.Blob == null && S.Get("profiles/carers", x.Id, x.Scope) is Item pc:
                     return J(CarerPermissions(x, pc));
                 case "GET profiles/carers/islast":
-                    return J(S.Query("profiles/carers", x.Scope).Count <= 1);
+                    // The last carer with full access: no other carer of the profile has write access.
+                    return J(!S.Query("profiles/carers", x.Scope).Any(i => Store.Str(i.Body, "WriteAccess") == "true" && !Eq(Store.Str(i.Body, "CarerId"), x.Me.ToString())));
                 case "GET profiles/displaysetupcode":
                     var setup = Random.Shared.Next(100000, 1000000).ToString();
                     setupCodes[setup] = Guid.Parse(x.Scope);
@@ -826,8 +832,8 @@ namespace Backend
                 if (int.TryParse(x["version"], out var since))
                     return J(new JsonObject { ["resultVersion"] = S.Version, ["items"] = Store.Arr(S.Query(key, x.Scope, x.Q, true, since)) });
                 var items = S.Query(key, x.Scope, x.Q);
-                // A user with no organisation settings stored gets empty ones, not nothing.
-                return singles.Contains(key) ? J(items.LastOrDefault()?.Body ?? (key == "userdeviceconfig/orgconfig" ? new JsonObject() : null)) : J(Store.Arr(items));
+                // A user with no device or organisation settings stored gets empty ones, not nothing.
+                return singles.Contains(key) ? J(items.LastOrDefault()?.Body ?? (key.StartsWith("userdeviceconfig") ? new JsonObject() : null)) : J(Store.Arr(items));
             }
             if (x.Method == "DELETE")
                 return x.Id != null && S.Delete(key, x.Id, x.Scope) ? Results.Ok() : Error("ItemDoesNotExist", 404);
