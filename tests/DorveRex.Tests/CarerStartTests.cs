@@ -122,6 +122,20 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task DeletingTheAccountWithAWrongPasswordSaysThePasswordIsIncorrect()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var settings = AppHost.OnMain(() => new SettingsVM(user));
+            string shown = null;
+            settings.ShowInfoDialog += (s, e) => shown = e.Message;
+            settings.DeletePassword = "Wrong12!";
+            settings.ConfirmDeleteAccountCommand.Execute(null);
+            AppHost.WaitFor(() => shown != null);
+            Assert.Equal(AppResources.ThePasswordIsIncorrect, shown);
+            await user.Logout(false);
+        }
+
+        [Fact]
         public async Task ChangePasswordIsOfferedAgainOnceTheRefusedOldPasswordIsRetyped()
         {
             var (user, _) = await AppRun.SignUpCarer();

@@ -79,7 +79,10 @@ namespace DorveRex.Core
                 }
                 catch (Exception e)
                 {
-                    ShowInfoDialog?.Invoke(this, new ShowInfoDialogEventArgs { Title = AppResources.DeleteAccount, Message = e.GetBaseException().Message, OkBtnText = AppResourcesDisplay._OK });
+                    // A 400 answer names the password's fault, as for a change of password.
+                    var message = e.GetBaseException() is WebExceptionWithStatus we && we.StatusCode == System.Net.HttpStatusCode.BadRequest
+                        ? Utility.PasswordValidationHelper.GetPasswordValidationErrorMessage(we.ErrorData) : e.GetBaseException().Message;
+                    ShowInfoDialog?.Invoke(this, new ShowInfoDialogEventArgs { Title = AppResources.DeleteAccount, Message = message, OkBtnText = AppResourcesDisplay._OK });
                 }
             }, p => ExternalAccount || DeletePasswordValid);
         }
