@@ -271,6 +271,26 @@ namespace DorveRex.Tests
                 await service.Logout();
             }
         }
+
+        [Fact]
+        public async Task ASyncedEventSoundIsKeptWhereTheEventPageLooksForIt()
+        {
+            var (service, profileId, token) = await SignedInWithProfile();
+            try
+            {
+                var bell = Guid.NewGuid();
+                Assert.True((await ServiceAccounts.Send(HttpMethod.Post, "eventsounds?profileId=" + profileId, token, new { Id = bell, Name = "Bell", ProfileId = profileId })).IsSuccessStatusCode);
+                var upload = new HttpRequestMessage(HttpMethod.Put, AppHost.ApiPath + "eventsounds/" + bell + "/sound") { Content = new ByteArrayContent(new byte[] { 1, 2, 3 }) };
+                upload.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                Assert.True((await new HttpClient().SendAsync(upload)).IsSuccessStatusCode);
+                // The event page lists and plays the sounds whose file is kept as ID.mp3.
+                await SyncUntil(service, () => Task.FromResult(FileStorage.GetInstance().SoundFileExists(bell + MediaFileExtension.Mp3)));
+            }
+            finally
+            {
+                await service.Logout();
+            }
+        }
     }
 
     public class ServiceConfigurationTests

@@ -545,7 +545,7 @@ namespace DorveRex.Core
 
         public async Task<Stream> GetEventSoundDataAsync(Guid id)
         {
-            return await FileStorage.GetInstance().GetSoundFile(id.ToString());
+            return await FileStorage.GetInstance().GetSoundFile(id + MediaFileExtension.Mp3);
         }
 
         public async Task InsertEventSoundAsync(EventSoundModel soundModel)
@@ -560,14 +560,14 @@ namespace DorveRex.Core
 
         public async Task SetEventSoundDataAsync(Guid id, Stream stream)
         {
-            await FileStorage.GetInstance().StoreSoundFile(stream, id.ToString());
+            await FileStorage.GetInstance().StoreSoundFile(stream, id + MediaFileExtension.Mp3);
         }
 
         public async Task DeleteEventSoundAsync(Guid id)
         {
             dbService.Delete<EventSoundModel>(id);
-            if (FileStorage.GetInstance().SoundFileExists(id.ToString()))
-                FileStorage.GetInstance().DeleteFile(FileStorage.GetInstance().CreateSoundFilePath(id.ToString()));
+            if (FileStorage.GetInstance().SoundFileExists(id + MediaFileExtension.Mp3))
+                FileStorage.GetInstance().DeleteFile(FileStorage.GetInstance().CreateSoundFilePath(id + MediaFileExtension.Mp3));
         }
 
         public async Task UpdateProfileGameAsync(ProfileGameModel profilegameModel)
