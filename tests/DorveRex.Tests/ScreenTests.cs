@@ -340,33 +340,26 @@ namespace DorveRex.Tests
             AppHost.WaitFor(() => shown.Done != EventDoneStatus.Done && display.Events.Single().Done != EventDoneStatus.Done);
         }
 
+        /// <summary>
+        /// A synced view with another screen asks the display to rebuild, from the clock and list
+        /// screen as from the month view (whose refresh is its own).
+        /// </summary>
         [Fact]
-        public async Task ASyncedProfileViewWithAnotherScreenAsksTheDisplayToRebuild()
-        {
-            await SignInWithProfile();
-            var display = Display();
-            var changed = false;
-            display.ScreenConfigurationChanged += (s, e) => changed = true;
-            var view = (await service.GetProfileViewsAsync()).Single();
-            view.ProfileScreen = ProfileViewContract.Screen.Week;
-            await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
-            OnMain(display.RefreshModel);
-            AppHost.WaitFor(() => changed);
-        }
-
-        [Fact]
-        public async Task ASyncedProfileViewWithAnotherScreenAsksTheMonthViewToRebuild()
+        public async Task ASyncedProfileViewWithAnotherScreenAsksTheDisplayAndTheMonthViewToRebuild()
         {
             await SignInWithProfile();
             var month = AppHost.OnMain(() => new MonthlyProfileVM(service, OnMainThread, null));
             AppHost.WaitFor(() => month.ProfileModel != null);
-            var changed = false;
-            month.ScreenConfigurationChanged += (s, e) => changed = true;
-            var view = (await service.GetProfileViewsAsync()).Single();
-            view.ProfileScreen = ProfileViewContract.Screen.Clock;
-            await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
-            OnMain(month.RefreshModel);
-            AppHost.WaitFor(() => changed);
+            foreach (var (screen, next) in new (ProfileVM, ProfileViewContract.Screen)[] { (Display(), ProfileViewContract.Screen.Week), (month, ProfileViewContract.Screen.Clock) })
+            {
+                var changed = false;
+                screen.ScreenConfigurationChanged += (s, e) => changed = true;
+                var view = (await service.GetProfileViewsAsync()).Single();
+                view.ProfileScreen = next;
+                await service.SelectProfile(profile.Id).UpdateProfileViewAsync(view);
+                OnMain(screen.RefreshModel);
+                AppHost.WaitFor(() => changed);
+            }
         }
 
         /// <summary>
