@@ -536,9 +536,7 @@ namespace Backend
                     {
                         m["EventScheduleId"] = Store.Prop(body, "EventScheduleId")?.DeepClone();
                         m["EventDate"] = Store.Prop(body, "EventDate")?.DeepClone();
-                        var day = S.Query("profileeventinfos", Store.Str(m, "ProfileId")).LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), Store.Str(m, "EventScheduleId"))
-                            && Store.Str(i.Body, "EventDate") == Store.Str(m, "EventDate"));
-                        S.Upsert("profileeventinfos", day?.Id, m, Store.Str(m, "ProfileId"), x.Me);
+                        EventInfo(x, m);
                     }
                     return Generic(x);
                 case "GET events":
@@ -668,7 +666,7 @@ namespace Backend
                 .LastOrDefault(i => Eq(Store.Str(i.Body, "EventScheduleId"), schedule) && Day(i.Body) == Day(info));
             if (occurrence != null)
                 info["Id"] = Store.IdNode(occurrence.Id);
-            var item = S.Upsert("profileeventinfos", occurrence?.Id ?? (x.Key == "profileeventinfos" ? x.Id : null), info, x.Scope, x.Me);
+            var item = S.Upsert("profileeventinfos", occurrence?.Id ?? (x.Key == "profileeventinfos" ? x.Id : null), info, profile, x.Me);
             item.Body["EventInfoTasks"] ??= new JsonArray();
             return item;
         }
