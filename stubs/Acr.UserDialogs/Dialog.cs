@@ -21,6 +21,7 @@ namespace Acr.UserDialogs
         public string[] Buttons { get; set; }
 
         public override string ToString() =>
-            $"[{Kind}] {Title}: {Message}" + (Buttons != null && Buttons.Length > 0 ? " {" + string.Join(" | ", Buttons) + "}" : "");
+            $"[{Kind}] {Title}: {Message}" + (Buttons != null && Buttons.Length > 0 ? " {" + string.Join(" | ", Buttons) + "}"
+                : Kind == DialogKind.Confirm ? " {" + OkText + " | " + CancelText + "}" : "");
     }
 }

@@ -43,9 +43,11 @@ namespace AndroidHost
             Console.WriteLine($"host: data folder {Android.App.Application.DataFolder}, backend {url}");
 
             Acr.UserDialogs.UserDialogs.Answer = AnswerDialog;
-            // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen)
+            // Page.DisplayAlert: sent to the platform once the page is shown (IsPlatformEnabled, set in ShowScreen);
+            // the cancel button's text or an empty line cancels, as the dialogs' ConfirmAsync does.
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(dialogGate, Page.AlertSignalName, (page, alert) => Task.Run(() =>
-                alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) != null)));
+                alert.SetResult(AnswerDialog(new Acr.UserDialogs.Dialog { Title = alert.Title, Message = alert.Message, Buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null).ToArray() }) is string answer
+                    && !answer.Equals(alert.Cancel, StringComparison.OrdinalIgnoreCase))));
             // Page.DisplayActionSheet: the answer is the button with the typed text; an empty line is Cancel.
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(dialogGate, Page.ActionSheetSignalName, (page, sheet) => Task.Run(() =>
             {
