@@ -391,12 +391,22 @@ namespace DorveRex.Tests
         {
             await SignInWithProfile();
             var db = service.SelectProfile(profile.Id);
-            OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, db).InitializeScreen(false));
             Xamarin.Forms.Page page = null;
             Xamarin.Forms.Switch[] switches = null;
-            // The default view: screen kept on, not dimmed, photo and online status shown, no weather.
-            AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage
-                && (switches = EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Switch>().Take(4).ToArray()).Select(t => t.IsToggled).SequenceEqual(new[] { true, false, true, true }));
+            // On the carer's phone (DisplayOnly off) a carer with full access is offered the profile's deletion.
+            Configuration.Current.DisplayOnly = false;
+            try
+            {
+                OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, db).InitializeScreen(false));
+                // The default view: screen kept on, not dimmed, photo and online status shown, no weather.
+                AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage
+                    && (switches = EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Switch>().Take(4).ToArray()).Select(t => t.IsToggled).SequenceEqual(new[] { true, false, true, true }));
+            }
+            finally
+            {
+                Configuration.Current.DisplayOnly = true;
+            }
+            Assert.Contains("Delete", page.ToolbarItems.Select(t => t.Text));
             OnMain(() =>
             {
                 switches[1].IsToggled = true;

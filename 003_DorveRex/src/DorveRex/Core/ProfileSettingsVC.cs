@@ -43,7 +43,7 @@ namespace DorveRex.Core
                 else
                     viewLoader.DissmisCurrentPage();
             });
-            model.DeleteCommand = new Command(async p => await Delete(), p => !model.DeleteHidden);
+            model.DeleteCommand = new Command(async p => await Delete(), p => model.Profile != null && !model.DeleteHidden);
             model.GamesCommand = new Command(async p => await ShowChoices(true));
             model.StreamsCommand = new Command(async p => await ShowChoices(false));
             model.LicencesCommand = new Command(p =>
@@ -185,9 +185,11 @@ namespace DorveRex.Core
             public bool AVStreamsButtonVisible { get => View?.ModulesBarAVStreamsButtonVisible ?? false; set { if (View != null) View.ModulesBarAVStreamsButtonVisible = value; } }
 
             /// <summary>
-            /// Only users with full access delete a profile, and never an organisation's.
+            /// Only users with full access delete a profile, and never an organisation's; the display gives up
+            /// its profile with Stop using display profile instead. The page removes its Delete button for good
+            /// once this is true, so it stays false until the profile is read.
             /// </summary>
-            public bool DeleteHidden => Profile == null || !Profile.WriteAccess || Profile.InstitutionProfile;
+            public bool DeleteHidden => Profile != null && (Configuration.Current.DisplayOnly || !Profile.WriteAccess || Profile.InstitutionProfile);
 
             public bool ShowWeather { get; set; } = true;
 
