@@ -91,7 +91,7 @@ namespace DorveRex.Core
             this.backgroundErrorHandler = backgroundErrorHandler ?? new Action<Exception>((e) => 
             {
                 Trace.WriteLine($"Signalling background error: {e.Message}, stack: {e.StackTrace}");
-                (currentCallDescriptor?.CallLogger ?? this.logger).LogError($"Signalling background error: {e.Message}, at {e.StackTrace.Split('\n').FirstOrDefault()}");
+                (currentCallDescriptor?.CallLogger ?? this.logger).LogError($"Signalling background error: {e.Message}, at {e.StackTrace?.Split('\n').FirstOrDefault()}");
                 Fire(Signal.UIEndCall);
             });
             // The lock is built after the handler has been resolved, so errors in postponed work
@@ -1144,19 +1144,18 @@ namespace DorveRex.Core
 
         private void StopCallingOutRinging()
         {
-            // This check runs on the calling thread. The player is released and cleared on the
-            // main thread.
-            if (ringbackPlayer != null)
+            // The check runs on the main thread, where the player is also released and cleared.
+            executeOnMainThread(() =>
             {
-                executeOnMainThread(() =>
+                if (ringbackPlayer != null)
                 {
                     Trace.WriteLine($"{nameof(SignallingVideoService)}: +{nameof(StopCallingOutRinging)}()");
                     ringbackPlayer.Stop();
                     ringbackPlayer.Release();
                     ringbackPlayer = null;
                     Trace.WriteLine($"{nameof(SignallingVideoService)}: -{nameof(StopCallingOutRinging)}()");
-                });
-            }
+                }
+            });
         }
         protected virtual void StartIncomingCallRinging()
         {
