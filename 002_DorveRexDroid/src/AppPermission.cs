@@ -204,7 +204,7 @@ namespace DorveRex.Droid
         }
         /// <summary>
         /// Reverse of GetPermissionNameByType for names from the system result; unknown, null or
-        /// blank names give None, and fine location is not mapped back.
+        /// blank names give None.
         /// </summary>
         public static AppPermissionType GetPermissionTypeByName(string name)
         {
@@ -226,6 +226,10 @@ namespace DorveRex.Droid
                 else if (name == Android.Manifest.Permission.WriteExternalStorage)
                 {
                     appPermsissionType = AppPermissionType.Storage;
+                }
+                else if (name == Android.Manifest.Permission.AccessFineLocation)
+                {
+                    appPermsissionType = AppPermissionType.CyvimexHandoverGeoLocation;
                 }
             }
             return appPermsissionType;
