@@ -46,12 +46,11 @@ namespace DorveRex.Droid
 
             if (e.NewElement != null)
             {
-                // The native control is created once and kept across element changes.
-                if (this.Control == null)
-                {
-                    this.nativeCameraPreview = new CameraPreview(this.Context);
-                    this.SetNativeControl(nativeCameraPreview);
-                }
+                // A native control is made for each element; the camera opened for the previous
+                // element is released with its control before a new one is opened.
+                this.Control?.Release();
+                this.nativeCameraPreview = new CameraPreview(this.Context);
+                this.SetNativeControl(nativeCameraPreview);
 
                 // Declared outside the try so the failure log can report it.
                 int numberOfCameras = 0; 
