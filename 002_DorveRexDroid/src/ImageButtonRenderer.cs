@@ -60,11 +60,11 @@ namespace DorveRex.Droid
             }
 
             button.Click += (s, ev) => {
-                // With a CommandParameter set, Command is not checked for null before CanExecute
+                // With a CommandParameter set, Command is checked for null before CanExecute
                 // is called.
                 if (((Xamarin.Forms.Button)Element).CommandParameter != null)
                 {
-                    if (((Xamarin.Forms.Button)Element).Command.CanExecute(((Xamarin.Forms.Button)Element).CommandParameter))
+                    if (((Xamarin.Forms.Button)Element).Command != null && ((Xamarin.Forms.Button)Element).Command.CanExecute(((Xamarin.Forms.Button)Element).CommandParameter))
                     {
                         ((Xamarin.Forms.Button)Element).Command.Execute(((Xamarin.Forms.Button)Element).CommandParameter);
                     }
