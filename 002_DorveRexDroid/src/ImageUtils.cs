@@ -335,6 +335,12 @@ namespace DorveRex.Droid
 			{
 				// Cannot store bitmap after getting thumbnail: need to ensure retrieval of all rotated bitmap has been extracted: much cheaper 
 				bitmap = await LoadAndResizeBitmap(inputStream, size, size, maxSize, true);
+				if (bitmap == null)
+				{
+					// Images already within size and unrotated are not decoded by the loader
+					inputStream.Position = 0;
+					bitmap = await BitmapFactory.DecodeStreamAsync(inputStream);
+				}
 				if (bitmap != null)
 					thumbnail = await ThumbnailUtils.ExtractThumbnailAsync(bitmap, size, size);
 			}

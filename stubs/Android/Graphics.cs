@@ -155,6 +155,8 @@ namespace Android.Graphics
 			return bitmap;
 		}
 
+		public static Task<Bitmap> DecodeStreamAsync(Stream input) => Task.Run(() => DecodeStream(input, null, null));
+
 		public static Bitmap DecodeFile(string pathName, Options opts)
 		{
 			using (var stream = File.OpenRead(pathName))

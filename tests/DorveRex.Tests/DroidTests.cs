@@ -70,6 +70,12 @@ namespace DorveRex.Tests
                 AppHost.WaitFor(() => picked != null);
                 Assert.Null(picked.Error);
                 Assert.NotNull(picked.MediaStream);
+
+                // A square thumbnail of the same picture, as a profile picture is picked.
+                picked = null;
+                AppHost.OnMain(() => { picker.SelectGalleryImageAsync(256, true); return 0; });
+                AppHost.WaitFor(() => picked != null);
+                Assert.Null(picked.Error);
             }
             finally
             {
