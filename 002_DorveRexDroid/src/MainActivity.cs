@@ -260,6 +260,16 @@ namespace DorveRex.Droid
 			}
 		}
 
+		private bool IsForeignContentUri(Android.Net.Uri uri)
+		{
+			if (uri.Scheme != Android.Content.ContentResolver.SchemeContent || string.IsNullOrEmpty(uri.Authority))
+			{
+				return false;
+			}
+			var provider = PackageManager.ResolveContentProvider(uri.Authority, 0);
+			return provider != null && provider.PackageName != PackageName;
+		}
+
 		private void ProcessIntentData(Intent intent)
 		{
 			var videoIdata = intent.GetStringExtra("video");
@@ -370,7 +380,7 @@ namespace DorveRex.Droid
 						try
 						{
 							var imageUri = (Android.Net.Uri)intent.GetParcelableExtra(Intent.ExtraStream);
-							if (imageUri != null)
+							if (imageUri != null && IsForeignContentUri(imageUri))
 							{
 								var content = ContentResolver.OpenInputStream(imageUri);
 
@@ -405,7 +415,7 @@ namespace DorveRex.Droid
 								var images = new List<Stream>();
 								foreach (var uri in imageUri)
 								{
-									if (uri != null)
+									if (uri != null && IsForeignContentUri((Android.Net.Uri)uri))
 									{
 										images.Add(this.ContentResolver.OpenInputStream((Android.Net.Uri)uri));
 									}

@@ -226,6 +226,7 @@ namespace Android.Content
 	public class ContentResolver : Java.Lang.Object
 	{
 		internal static readonly ContentResolver Instance = new ContentResolver();
+		public const string SchemeContent = "content";
 		readonly List<(Android.Net.Uri uri, Android.Database.ContentObserver observer)> observers = new List<(Android.Net.Uri, Android.Database.ContentObserver)>();
 
 		public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(AndroidX.Core.Content.FileProvider.PathOf(uri));
@@ -339,6 +340,11 @@ namespace Android.Content.PM
 
 	public class ResolveInfo : Java.Lang.Object { }
 
+	public class ProviderInfo : Java.Lang.Object
+	{
+		public string PackageName { get; internal set; }
+	}
+
 	/// <summary>Knows this app and the packages installed from the store (Install): each gives its launch intent.</summary>
 	public class PackageManager : Java.Lang.Object
 	{
@@ -365,6 +371,12 @@ namespace Android.Content.PM
 
 		public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
 			Installed(intent.Package) ? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
+
+		/// <summary>Other apps' content providers by authority, and their packages (the gallery the host shares pictures from).</summary>
+		public static readonly Dictionary<string, string> ProviderPackages = new Dictionary<string, string>();
+
+		public ProviderInfo ResolveContentProvider(string name, PackageInfoFlags flags) =>
+			ProviderPackages.TryGetValue(name, out var package) ? new ProviderInfo { PackageName = package } : null;
 
 		public class NameNotFoundException : Java.Lang.Exception { }
 	}

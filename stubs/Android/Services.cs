@@ -26,6 +26,7 @@ namespace Android.Net
 
 		public string Scheme => uri?.Scheme;
 		public string Host => uri?.Host;
+		public string Authority => uri?.Authority;
 		public string Path => uri == null ? null : System.Uri.UnescapeDataString(uri.AbsolutePath);
 		public string LastPathSegment => Path?.Split('/').LastOrDefault(s => s.Length > 0);
 

@@ -493,10 +493,11 @@ namespace AndroidHost
                         activity.PerformNewIntent(new Android.Content.Intent("android.intent.action." + link[0].ToUpperInvariant(), Android.Net.Uri.Parse(link[1])));
                         break;
                     case "share":
-                        // an image shared into the app (share FILE)
+                        // an image shared into the app from the gallery, through the gallery's file provider (share FILE)
                         var file = Path.GetFullPath(rest);
+                        Android.Content.PM.PackageManager.ProviderPackages["com.android.gallery.files"] = "com.android.gallery";
                         activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType("image/" + Path.GetExtension(file).TrimStart('.').Replace("jpg", "jpeg"))
-                            .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.FromFile(new Java.IO.File(file))));
+                            .PutExtra(Android.Content.Intent.ExtraStream, Android.Net.Uri.Parse("content://com.android.gallery.files/root" + new Uri(file).AbsolutePath)));
                         break;
                     case "scan":
                         // the camera of the showing code scanner sees the picture in FILE: a grey frame, as its camera hands it on (scan FILE)
