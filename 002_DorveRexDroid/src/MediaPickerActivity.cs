@@ -222,17 +222,17 @@ namespace DorveRex.Droid
                     {
                         ret = new MemoryStream();
                         inputStream.CopyTo(ret);
+                        ret.Position = 0;
                     }
                 }
 				catch (FileNotFoundException)
 				{
 					error = DorveRex.Core.AppResources.ImageFileNotFound;
 				}
-				catch (Java.IO.IOException)
+				catch (Exception ex) when (ex is Java.IO.IOException || ex is IOException)
                 {
-                    // An IOException while online yields an empty error, so the caller sees no
-                    // error.
-                    error = Dependentor.NetworkControl.GlobalInstance.Connected() ? string.Empty : DorveRex.Core.AppResources.PleaseSwitchOnInternetConnection;
+                    // An IOException while online yields a generic error.
+                    error = Dependentor.NetworkControl.GlobalInstance.Connected() ? "Failed" : DorveRex.Core.AppResources.PleaseSwitchOnInternetConnection;
                 }
                 catch (Exception)
                 {
