@@ -210,9 +210,9 @@ namespace DorveRex.Droid
 
         public void NavigateToApplicationSettings()
         {
-            // No package URI is set on this intent, so which screen opens depends on the system's
-            // handling of it.
+            // The package URI on this intent selects this application's details screen.
             global::Android.Content.Intent intent = new global::Android.Content.Intent(global::Android.Provider.Settings.ActionApplicationDetailsSettings);
+            intent.SetData(global::Android.Net.Uri.FromParts("package", global::Android.App.Application.Context.PackageName, null));
             intent.SetFlags(ActivityFlags.NewTask);
             try
             {

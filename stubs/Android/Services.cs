@@ -23,6 +23,7 @@ namespace Android.Net
 
 		public static Uri Parse(string uriString) => new Uri(uriString);
 		public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
+		public static Uri FromParts(string scheme, string ssp, string fragment) => new Uri(scheme + ":" + System.Uri.EscapeDataString(ssp) + (fragment == null ? "" : "#" + System.Uri.EscapeDataString(fragment)));
 
 		public string Scheme => uri?.Scheme;
 		public string Host => uri?.Host;
