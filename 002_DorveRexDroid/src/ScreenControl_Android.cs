@@ -58,6 +58,8 @@ namespace DorveRex.Droid
         {
             lock (this)
             {
+                if (wakeLock != null)
+                    Device.BeginInvokeOnMainThread(() => mainActivity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn));
                 if (wakeLock != null && wakeLock.IsHeld)
                     wakeLock.Release();
                 wakeLock = null;
@@ -82,6 +84,8 @@ namespace DorveRex.Droid
                     {
                         // Full together with AcquireCausesWakeup turns the screen on as the lock
                         // is taken; OnAfterRelease keeps it on briefly after release.
+                        if (wakeLock != null && wakeLock.IsHeld)
+                            wakeLock.Release();
                         wakeLock = powerManager.NewWakeLock(WakeLockFlags.Full | WakeLockFlags.OnAfterRelease | WakeLockFlags.AcquireCausesWakeup, "Cyvimex");
                         wakeLock.Acquire();
                     }
@@ -257,6 +261,8 @@ namespace DorveRex.Droid
         private void LaunchCyvimexLocker()
         {
             Intent launchIntent = mainActivity.PackageManager.GetLaunchIntentForPackage(cyvimexLockerApp);
+            if (launchIntent == null)
+                return;
             // This custom action asks the locker app to act at once rather than just open.
             launchIntent.SetAction("com.cyvimex.locker.force");
             mainActivity.StartActivity(launchIntent);
