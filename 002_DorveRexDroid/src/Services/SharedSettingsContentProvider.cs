@@ -99,7 +99,7 @@ namespace DorveRex.Droid.Services
                 {
                     return rc;
                 }
-                finally
+
                 {
                     if (selection == RUN_IN_TESTMODE_SETTING)
                     {
