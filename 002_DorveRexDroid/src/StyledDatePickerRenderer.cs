@@ -29,7 +29,7 @@ namespace DorveRex.Droid
             // DatePicker throws here.
             StyledDatePicker styledDatePicker = (StyledDatePicker)this.Element;
 
-            if (Control != null)
+            if (Control != null && styledDatePicker != null)
             {
                 if (styledDatePicker.IsInBackgroundColor) Control.SetBackgroundResource(Resource.Drawable.background_style);
                 this.SetFontFormalizedSize(styledDatePicker);
@@ -38,7 +38,7 @@ namespace DorveRex.Droid
         protected override void OnDetachedFromWindow()
         {
             // Drops focus on the Forms element before the native view leaves the window.
-            Element.Unfocus();
+            Element?.Unfocus();
             base.OnDetachedFromWindow();
         }
 
