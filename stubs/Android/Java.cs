@@ -111,6 +111,8 @@ namespace Java.Util
 	{
 		readonly string language, country;
 		public Locale(string language, string country) { this.language = language; this.country = country; }
+		public string Language => language;
+		public string Country => country;
 		public static Locale Default { get; set; } = FromCulture(System.Globalization.CultureInfo.CurrentUICulture);
 		internal static Locale FromCulture(System.Globalization.CultureInfo culture)
 		{

@@ -31,7 +31,7 @@ namespace UsingResxLocalization.Android
 
                 // Android writes locales with an underscore and .NET cultures with a hyphen, so
                 // "en_GB" becomes "en-GB".
-                var netLanguage = androidLocale.ToString().Replace("_", "-");
+                var netLanguage = string.IsNullOrEmpty(androidLocale.Country) ? androidLocale.Language : androidLocale.Language + "-" + androidLocale.Country;
 
                 var ci = new CultureInfo(netLanguage);
 
@@ -54,7 +54,7 @@ namespace UsingResxLocalization.Android
             System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;
             System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo;
 
-            var country = new RegionInfo(cultureInfo.LCID).TwoLetterISORegionName;
+            var country = cultureInfo.IsNeutralCulture ? "" : new RegionInfo(cultureInfo.LCID).TwoLetterISORegionName;
             var resources = context.Resources;
 
             if (Build.VERSION.SdkInt < BuildVersionCodes.N)
