@@ -24,8 +24,8 @@ namespace DorveRex.Droid.Utils
         [Export, JavascriptInterface]
         public void result(Java.Lang.String data)
         {
-            // data is dereferenced without a null check.
-            var str = data.ToString();
+            // A null data value is treated as an empty result.
+            var str = data?.ToString();
 
             // Empty results and the literal string "undefined" are dropped, so the callback only
             // sees real values.
