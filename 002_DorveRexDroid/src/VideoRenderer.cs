@@ -1,3 +1,4 @@
+using System;
 using Android.Util;
 using DorveRex.Droid;
 
@@ -28,6 +29,8 @@ namespace DorveRex.Droid
 
         private Android.Views.Window win;
 
+        private Action unsubscribeElement;
+
         protected override void OnElementChanged(ElementChangedEventArgs<VideoWindow> e)
         {
             base.OnElementChanged(e);
@@ -52,7 +55,7 @@ namespace DorveRex.Droid
             View attachedView = null;
 
 
-            e.NewElement.SubViewSet += (object view) =>
+            void OnSubViewSet(object view)
             {
                 // Skips setting the view already shown, which would otherwise detach and re-add
                 // the current control.
@@ -71,8 +74,8 @@ namespace DorveRex.Droid
 
                     this.SetNativeControl(attachedView);
                 }
-            };
-            e.NewElement.SubViewUnSet += () =>
+            }
+            void OnSubViewUnSet()
             {
                 if (attachedView != null)
                 {
@@ -85,7 +88,27 @@ namespace DorveRex.Droid
 
                     this.SetNativeControl(vLayout);
                 }
+            }
+
+            var element = e.NewElement;
+            element.SubViewSet += OnSubViewSet;
+            element.SubViewUnSet += OnSubViewUnSet;
+            this.unsubscribeElement = () =>
+            {
+                element.SubViewSet -= OnSubViewSet;
+                element.SubViewUnSet -= OnSubViewUnSet;
             };
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.unsubscribeElement?.Invoke();
+                this.unsubscribeElement = null;
+            }
+
+            base.Dispose(disposing);
         }
     }
 }
