@@ -97,7 +97,7 @@ namespace DorveRex.Droid.Views
 		{
 			if (Dependentor.DeviceDisplay.GlobalInstance.isTablet() || Configuration.Current.DisplayOnly)
 				Dependentor.ScreenControl.GlobalInstance.SetLandscapeOrientation();
-			if (Preview != null)
+			if (Preview != null && !released)
 			{
 				if (faceDetectionSupported)
 				{
