@@ -413,6 +413,7 @@ namespace DorveRex.Tests
                 var save = (IMenuItemController)page.ToolbarItems.First(i => i.Text == "Save");
                 Assert.False(save.IsEnabled);
                 Tree(page).OfType<StyledEntry>().First(e => e.Placeholder == "Name").Text = "Bob Guest";
+                Tree(page).OfType<StyledEntry>().First(e => e.Placeholder == "Email").Text = "bob@example.org";
                 Assert.True(save.IsEnabled);
                 save.Activate();
                 return true;
@@ -420,6 +421,7 @@ namespace DorveRex.Tests
             for (var i = 0; i < 100 && await profileDB.CountCarersAsync() == carers; i++)
                 await Task.Delay(100);
             Assert.Equal(carers + 1, await profileDB.CountCarersAsync());
+            Assert.Contains(await profileDB.AsMultiProfile().GetCarersAsync(profile.Id), c => c.Email == "bob@example.org");
             await user.Logout();
         }
     }

@@ -57,8 +57,8 @@ namespace Cyvimex
                      profileCarer = t.Result;
 
                      WriteAccess = profileCarer.WriteAccess;
-                     // Email is kept in its own field and only mirrored from the model here, so
-                     // later edits to Email do not reach profileCarer.
+                     // Email is kept in its own field, mirrored from the model here; later edits
+                     // to Email are written back to profileCarer.
                      Email = profileCarer.Email;
                   
                      if (t.Result.HasImage)
@@ -322,7 +322,7 @@ namespace Cyvimex
                      UserDialogs.GlobalInstance.AlertAsync(AppResources.YouAreTheLastCarerWithFullAccessToTheDisplayProfileYouCannotRemoveYourAccessRights, null, null);
                  }
                  else
-                     SaveConfirmed();
+                     MainThread.BeginInvokeOnMainThread(SaveConfirmed);
              });
          }
          else
@@ -473,6 +473,7 @@ namespace Cyvimex
              if (_Email != value)
              {
                  _Email = value;
+                 profileCarer.Email = value;
 
                  Status = string.Empty;
                  NotifyPropertyChanged("Email");
