@@ -18,8 +18,8 @@ namespace Cyvimex.Core
             {
                 // Names are sorted descending and each next name is put in front, so the joined
                 // text reads ascending, e.g. "Carl", "Anna" gives "Anna, Carl". A profile list
-                // with no non-blank names makes Aggregate throw on an empty sequence.
-                return Profiles?.Any() == true ? Profiles.Where(p => !string.IsNullOrWhiteSpace(p.Name)).OrderByDescending(c => c.Name).Select(c => c.Name).Aggregate((current, next) => next + ", " + current) : null;
+                // with no non-blank names gives null.
+                return Profiles?.Any() == true ? Profiles.Where(p => !string.IsNullOrWhiteSpace(p.Name)).OrderByDescending(c => c.Name).Select(c => c.Name).DefaultIfEmpty().Aggregate((current, next) => next + ", " + current) : null;
             }
         }
         
