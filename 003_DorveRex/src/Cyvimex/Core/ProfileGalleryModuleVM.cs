@@ -220,7 +220,7 @@ namespace Cyvimex.Core
 
         private void srvc_GetGalleryImagesCompleted(Task<IEnumerable<GalleryImageModel>> task)
         {
-            this.srvc_GetGalleryImagesCompleted(task, task.Result, i => new GalleryImage
+            this.srvc_GetGalleryImagesCompleted(task, task.Status == TaskStatus.RanToCompletion ? task.Result : null, i => new GalleryImage
             {
                 Id = i.Id,
                 Title = i.Title,
@@ -234,7 +234,7 @@ namespace Cyvimex.Core
             // only when both ends are set, compared by calendar date inclusive: a photo available
             // from the 3rd to the 5th shows all day on the 3rd, 4th and 5th. If either end is
             // missing the photo has no date limit.
-            var availableImages = task.Result != null ? task.Result.Where(t => t.FileConverted.HasValue ? t.FileConverted.Value && (t.AvailableFrom.HasValue && t.AvailableTo.HasValue ? t.AvailableFrom.Value.Date <= DateTime.Now.Date && t.AvailableTo.Value.Date >= DateTime.Now.Date : true) : false) : Enumerable.Empty<OrganizationGalleryImageModel>();
+            var availableImages = task.Status == TaskStatus.RanToCompletion && task.Result != null ? task.Result.Where(t => t.FileConverted.HasValue ? t.FileConverted.Value && (t.AvailableFrom.HasValue && t.AvailableTo.HasValue ? t.AvailableFrom.Value.Date <= DateTime.Now.Date && t.AvailableTo.Value.Date >= DateTime.Now.Date : true) : false) : Enumerable.Empty<OrganizationGalleryImageModel>();
 
             this.srvc_GetGalleryImagesCompleted(task, availableImages, i => new GalleryImage
             {
@@ -505,14 +505,13 @@ namespace Cyvimex.Core
                 {
                     var ex = task.Exception;
                 }
-            });
 
-            // This check runs right after queuing the main-thread work above, so it may see the
-            // flag before that work has set it.
-            if (!slideShowRestartInProgress)
-            {
-                GetImages();
-            }
+                // This check runs on the main thread after the flag has been set above.
+                if (!slideShowRestartInProgress)
+                {
+                    GetImages();
+                }
+            });
         }
 
         private void GetImages()
