@@ -284,6 +284,8 @@ namespace Cyvimex
                 {
                     ParentConsentVerificationViewVisible = true;
                     ProfileConsentViewVisible = false;
+                    if (parentalConsentConfirmationTimer == null)
+                        parentalConsentConfirmationTimer = new DorveRex.Core.Timer();
                     parentalConsentConfirmationTimer.StartTimer(TimeSpan.FromSeconds( 10 ), OnParentalConformationTimerElapsed);
                 }
             });
@@ -305,7 +307,7 @@ namespace Cyvimex
                         Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread( () =>
                         {
                             if( t.Status != TaskStatus.RanToCompletion || !t.Result )
-                                parentalConsentConfirmationTimer.StartTimer(
+                                parentalConsentConfirmationTimer?.StartTimer(
                                     TimeSpan.FromSeconds( 10 ),
                                     OnParentalConformationTimerElapsed );
                             else
@@ -540,6 +542,8 @@ namespace Cyvimex
                 this.uiThreadRunner.Invoke(() =>
                 {
                     Dependentor.UserDialogs.GlobalInstance.HideLoading();
+                    SavePending = false;
+                    Status = string.Empty;
                     Status = task.Exception?.Message;
                     Exception baseException = task.Exception?.GetBaseException();
                     if (baseException is WebExceptionWithStatus webExceptionWithStatus &&
@@ -554,8 +558,6 @@ namespace Cyvimex
                             });
 
                 });
-                SavePending = false;
-                Status = string.Empty;
             }
             else                                                                                                        // noerror: Add profile view data
             {
@@ -1188,7 +1190,7 @@ namespace Cyvimex
                 // Only profiles that are not missing a location are listed.
                 string[] profiles = (from p in task.Result where p.MissingLocation == false select p.ShortName).ToArray();
                 // The names are joined in reverse order: ["A", "B", "C"] gives "C, B, A".
-                Profiles = profiles.Aggregate((current, next) => next + ", " + current);
+                Profiles = profiles.DefaultIfEmpty().Aggregate((current, next) => next + ", " + current);
                 NotifyPropertyChanged("Profiles");
 
             }
