@@ -1962,7 +1962,8 @@ namespace Cyvimex
 				Task.Run(() =>
 				{
 					var storage = FileStorage.GetInstance();
-					((List<EventSoundVM>)SoundList).AddRange(task.Result.OrderBy(s => s.Name)
+					var sounds = new List<EventSoundVM>(SoundList);
+					sounds.AddRange(task.Result.OrderBy(s => s.Name)
 															.Where(s => storage.SoundFileExists(s.Id + MediaFileExtension.Mp3))
 															.Select(s =>
 						{
@@ -1973,17 +1974,20 @@ namespace Cyvimex
 
 							return newSnd;
 						}).ToList());
+					return sounds;
 				}).ContinueWith(t =>
 				{
-					foreach (EventSoundVM item in SoundList)
+					var sounds = t.Status == TaskStatus.RanToCompletion ? t.Result : SoundList;
+					foreach (EventSoundVM item in sounds)
 					{
 						// Commands are created after the list is filled so each one captures its
 						// own item; the empty entry can never play.
 						item.PlaySoundCommand = new Command(p => PlayEventSound(item.Id), (p) => item.Id != null);
 					}
-					var evs = SoundList.FirstOrDefault(snd => snd.Selected);
+					var evs = sounds.FirstOrDefault(snd => snd.Selected);
 					Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
 					{
+						SoundList = sounds;
 						if (evs != null)
 						{
 							EventSoundLabel = evs.Name;
