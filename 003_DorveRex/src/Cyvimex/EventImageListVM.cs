@@ -154,6 +154,7 @@ namespace Cyvimex
                         {
                          
                             Loading = true,
+                            ProfileID = this.dbService.ProfileId,
                             ID = el.Id,
                             ImageSelectedCommand = new Command((p) =>
                             {
