@@ -600,6 +600,12 @@ namespace DorveRex.Tests
             Saved(details, () => details.MessageContent = "Lunch with Anna");
 
             Assert.Equal("Lunch with Anna", Messages().Single().Message);
+
+            // A message from 08:00 with no leave time is listed with its start time alone.
+            var walk = new ScreenMessageModel { Message = "Walk", ValidFrom = DateTime.Today.AddHours(8), Type = MessageType.Normal, ModifiedAt = DateTime.UtcNow };
+            walk.ProfileScreenMessages = new List<ProfileScreenMessageModel> { new ProfileScreenMessageModel { ProfileId = profile.Id, ScreenMessageId = walk.Id } };
+            await service.SelectProfile(profile.Id).InsertScreenMessageAsync(walk);
+            Assert.EndsWith("08:00", Messages().Single(m => m.Message == "Walk").TimeText);
         }
 
         [Fact]

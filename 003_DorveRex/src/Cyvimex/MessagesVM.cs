@@ -96,7 +96,7 @@ namespace Cyvimex
 		    // 08:00 to 17:30 shows " 08:00 - 17:30" in the chosen 12h or 24h format.
 		    var timeText = m.FullDay || ((!m.LeaveTime.HasValue || m.LeaveTime.Value.TimeOfDay >= new TimeSpan(23, 59, 0)) && m.ValidFrom.TimeOfDay <= new TimeSpan(0, 0, 0))
 			    ? AppResources.WholeDay
-			    : " " + m.ValidFrom.ToString(timeFormat) + " - " + m.LeaveTime.Value.ToString(timeFormat);
+			    : " " + m.ValidFrom.ToString(timeFormat) + (m.LeaveTime.HasValue ? " - " + m.LeaveTime.Value.ToString(timeFormat) : "");
 
 			var dateString = m.OccurrenceTime.ToString("d");
 
@@ -134,9 +134,16 @@ namespace Cyvimex
             {
 	            // FilteredMessages first takes the full list and is then replaced by the filtered
 	            // copy, so the list is only shown filtered once the filter has run.
-	            Messages = await MessageVMsFromScreenMessageModels(task.Result);
-                FilteredMessages = Messages;
-                UpdateFilteredList();
+                try
+                {
+	                Messages = await MessageVMsFromScreenMessageModels(task.Result);
+                    FilteredMessages = Messages;
+                    UpdateFilteredList();
+                }
+                catch (Exception ex)
+                {
+                    Status = ex.Message;
+                }
             }
             else
             {
