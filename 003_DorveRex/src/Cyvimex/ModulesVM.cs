@@ -221,7 +221,7 @@ namespace Cyvimex
                 {
                     Dependentor.InteractiveProfileSelector.GlobalInstance.RunOnSelectedProfile(Profile, selectedProfile =>
                     {
-                        ShowEventImagesClicked?.Invoke(this, new ProfileEventArgs { Profile = Profile });
+                        ShowEventImagesClicked?.Invoke(this, new ProfileEventArgs { Profile = selectedProfile });
                     });
                 }
             });
@@ -746,7 +746,7 @@ namespace Cyvimex
 			if (videoCallStatus == null && VideoCallScreen != null && Profile != null)
 			{
                 // No interactive profile selector: not available in Settings section
-                dbService.CanVideoCall(Profile.DefaultSingleProfile.Id).ContinueWith(task => {
+                dbService.CanVideoCall(Profile.DefaultSingleProfile.Id).ContinueWith(task => Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() => {
                     // A faulted or cancelled limit check is reported as a failed call, not as a
                     // reached limit.
                     if (task.Status == TaskStatus.RanToCompletion)
@@ -766,7 +766,7 @@ namespace Cyvimex
                         UserDialogs.GlobalInstance.InfoToast(AppResources.VideoCallRejectedOrFailed, 4000);
                         CanNavigate = true;
                     }
-                });
+                }));
 			}
             else
             {
