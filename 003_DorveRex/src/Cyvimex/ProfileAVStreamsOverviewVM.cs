@@ -54,6 +54,9 @@ namespace Cyvimex
                 PageBusy = false;
                 NotifyPropertyChanged(nameof(PageBusy), true);
 
+                if (task.Status != TaskStatus.RanToCompletion)
+                    return;
+
                 // Only streams with Selected set are shown; the owning profile id is kept
                 // alongside so the image can be fetched from the right profile.
                 var stream_vms = task.Result.Where(ps => ps.Item.Selected).Select(ps => new
