@@ -237,6 +237,7 @@ namespace Cyvimex
         }
 
         List<EventInfoTaskModel> tasks = new List<EventInfoTaskModel>();
+        bool isGoingBack = false;
 
         public ProfileEventDetailsVM(SingleProfile profile, Action<Action> uiThreadRunner, EventVM existingEvent, DateTime initialDate,
             IDBSingleProfileService dbService, IViewLoader viewLoader) : base(dbService, uiThreadRunner, viewLoader)
@@ -307,7 +308,18 @@ namespace Cyvimex
 
             DeleteCommand = new Command((param) =>
             {
-                DeleteEvent().ConfigureAwait(false);
+                DeleteEvent().ContinueWith(t =>
+                {
+                    if (t.Exception != null)
+                    {
+                        DisplayErrorToast(AppResources.Failed);
+                        uiThreadRunner(() =>
+                        {
+                            ButtonsEnabled = true;
+                            DeleteEnabled = true;
+                        });
+                    }
+                });
             }, (param) => DeleteEnabled);
 
             RecurrenceTappedCommand = new Command((p) =>
@@ -436,7 +448,7 @@ namespace Cyvimex
 
             eventRecurrenceVM.DoneCommand = DoneCommand;
             // Guards the back navigation so repeated cancel taps dismiss only one page.
-            bool isGoingBack = false;
+            isGoingBack = false;
             eventRecurrenceVM.CancelCommand = new Command((p) =>
             {
                 if (!isGoingBack) {
@@ -1488,6 +1500,7 @@ namespace Cyvimex
                 var baseDate = (dbModel.EventScheduleMasterId.HasValue ? dbModel.SeriesStart : dbModel.FirstOccurrence).Date;
                 eventRecurrenceVM.StartDate = baseDate == originalOccurrenceDate.Date ? OccurrenceDate.Date : baseDate;
                 eventRecurrenceVM.RefreshModel();
+                isGoingBack = false;
 
                 this.ShowEventRecurrenceOptScreen(this, new ShowEventRecurrenceOptScreenEventArgs() { EventRecccurenceModel = eventRecurrenceVM });
             }
