@@ -46,6 +46,9 @@ namespace Cyvimex
                 PageBusy = false;
                 NotifyPropertyChanged(nameof(PageBusy), true);
 
+                if (task.Status != TaskStatus.RanToCompletion)
+                    return;
+
                 // Only games with Selected set are listed, each paired with its owning profile id
                 // for the image lookup.
                 var game_vms = task.Result.Where(pg => pg.Item.Selected).Select(pg => new
