@@ -533,6 +533,10 @@ namespace Cyvimex
         private void FilterProfiles()
         {
             IEnumerable<DorveRex.Core.Profile> profilesToShow = this.BackedProfiles;
+            if (profilesToShow == null)
+            {
+                return;
+            }
 
             if (!string.IsNullOrWhiteSpace(this.SearchFilterText))
             {
@@ -659,7 +663,7 @@ namespace Cyvimex
                     var openEvents = prof.NotDoneEvents.Count(ev => ev.LeaveTime < DateTime.Now);
                     if (openEvents == 1)
                     {
-                        var first = prof.NotDoneEvents.First();
+                        var first = prof.NotDoneEvents.First(ev => ev.LeaveTime < DateTime.Now);
                         // The query window is 24 hours, so an event not dated today is from
                         // yesterday.
                         prof.NotDoneEventLabel = first.ValidFrom.Date == DateTime.Today
