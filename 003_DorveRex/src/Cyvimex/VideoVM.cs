@@ -79,7 +79,7 @@ namespace Cyvimex
 
 		/// <summary>
 		/// Subscribes to the global video service. Most handlers are removed only when the call
-		/// ends, so until then the service keeps this instance alive.
+		/// ends or an outgoing call does not start, so until then the service keeps this instance alive.
 		/// </summary>
 		public VideoVM(IDBUserService dbService, bool incomingCall, Guid myVideoUserId, string contactVideoAccount, string contactName, Guid? organizationUserId, DorveRex.Core.Interfaces.ILogger extLogger = null, VideoAuthenticationLevels? expectedRemoteVideoAuthenticationLevel = null)
 		{
@@ -616,9 +616,14 @@ namespace Cyvimex
 
 						videoService.StartCall(dbService, contactId, null, organizationUserId);
 					}
+					else
+					{
+						DetachFromVideoService();
+					}
 				}
 				else
 				{
+					DetachFromVideoService();
 					Cancel();
 
 					// Popup chooser for cam and mic permission settings only if accidently no permission was given before
@@ -631,6 +636,21 @@ namespace Cyvimex
 						});
 					}
 				}
+			}
+		}
+
+		private void DetachFromVideoService()
+		{
+			videoService.CallStarted -= HandleCallStarted;
+			videoService.CallEnded -= HandleCallEnded;
+			videoService.CallConnected -= HandleCallConnected;
+			videoService.AuthenticateRemoteRequired -= VideoService_AuthenticateRemoteRequired;
+			videoService.RemoteParticipantStartedAuthenticating -= HandleRemoteParticipantStartedAuthenticating;
+			videoService.AuthenticationRequired -= OnAuthenticationRequired;
+
+			if (Configuration.Current.RunInTestMode || ApplicationInfo.GlobalInstance.GetBuildConfig() == BuildConfig.Debug)
+			{
+				videoService.VideoEngine.DebugInfo -= VideoEngine_DebugInfo;
 			}
 		}
 
