@@ -907,7 +907,7 @@ namespace DorveRex.Core
 				{
 					Dependentor.UserDialogs.GlobalInstance.ShowLoading(AppResourcesDisplay.Loading);
 					Configuration.Current.DesktopView = true;
-					await DoUserActionNow(dbService, Actions.Home, new Dictionary<string, object>());
+					await LoadProfileScreen(dbService);
 					Dependentor.UserDialogs.GlobalInstance.HideLoading();
 					viewLoader.RemoveAllButCurrent();
 				}
