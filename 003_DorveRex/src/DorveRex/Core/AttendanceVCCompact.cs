@@ -65,7 +65,7 @@ namespace DorveRex.Core
 					if (!this.infoFields.ContainsKey(r.Record.ProfileId))
 					{
 						var ifields = await this.GetInfoFields(r.Record.ProfileId);
-						this.infoFields.Add(r.Record.ProfileId, ifields);
+						this.infoFields[r.Record.ProfileId] = ifields;
 					}
 					this.attendanceVM.CanShowDetails = this.infoFields[r.Record.ProfileId].Any();
 				}
