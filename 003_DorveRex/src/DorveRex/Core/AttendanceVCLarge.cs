@@ -63,7 +63,7 @@ namespace DorveRex.Core
                     if (!infoFields.ContainsKey(r.Record.ProfileId)) //Lazy loading
                     {
                         var result = await GetInfoFields(r.Record.ProfileId);
-                        infoFields.Add(r.Record.ProfileId, result);
+                        infoFields[r.Record.ProfileId] = result;
                     }
 
                     // An empty list is turned into null, so the view treats a person with no
