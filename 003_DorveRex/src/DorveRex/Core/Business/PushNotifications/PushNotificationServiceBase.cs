@@ -51,7 +51,7 @@ namespace DorveRex.Core.Business.PushNotifications
                 await dbService.PNClearRegistrations(token, platform).LogExceptions();
             }
 
-            UpdateTokenForUserInternal(dbService, token, platform, voip);
+            await UpdateTokenForUserInternal(dbService, token, platform, voip);
         }
 
         /// <summary>
