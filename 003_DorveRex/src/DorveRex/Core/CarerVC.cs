@@ -129,9 +129,8 @@ namespace DorveRex.Core
         {
             if (viewLoader.Navigating)
                 return;
-            // Option order decides the meaning of the result: for organisation users only
-            // read-only is listed, so options[0] is read-only there and the full-access branch
-            // below opens with full access.
+            // The chosen text decides the meaning of the result: for organisation users only
+            // read-only is listed, so the full-access branch below is never taken there.
             var options = new List<string>();
             
             if (!dbService.OrganizationUser)
@@ -147,7 +146,7 @@ namespace DorveRex.Core
 
             await res;
             // A cancelled sheet returns text matching neither option, so nothing happens.
-            if (res.Result == options[0])
+            if (res.Result == AppResources.UserWithFullAccess)
             {
                 var controller = new UserInviteVC(this.viewLoader, dbService);
                 
@@ -156,7 +155,7 @@ namespace DorveRex.Core
                 this.viewLoader.DissmisCurrentPage();
                 controller.InitializeScreen(this.profileName, e, true);
             }
-            else if (res.Result == options[1])
+            else if (res.Result == AppResources.UserWithReadOnlyAccess)
             {
                 this.viewLoader.DissmisCurrentPage();
                 var controller = new UserInviteVC(this.viewLoader, dbService);
