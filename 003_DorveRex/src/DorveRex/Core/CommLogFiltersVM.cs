@@ -50,7 +50,7 @@ namespace DorveRex.Core
         public bool ShowProfileTagFilter
         {
             // Profile tags are hidden on the profile filter itself.
-            get => !isProfileFilter && TagVM.TagsEnabled(organizationConfig, TagType.ProfileTag, tagFilterVM?.TagList, isOrganizationUser);
+            get => !isProfileFilter && TagVM.TagsEnabled(organizationConfig, TagType.ProfileTag, profileTagFilterVM?.TagList, isOrganizationUser);
         }
 
 
