@@ -249,6 +249,8 @@ namespace DorveRex.Core
         /// </summary>
         public async void NewEntryClicked(object sender, EventArgs e)
         {
+            try
+            {
             if (quickTexts == null && model.CurrentUser.OrganizationUser)
             {
                 await LoadCommLogQuickTextsAsync();
@@ -272,6 +274,11 @@ namespace DorveRex.Core
 
 
             LoadDetailScreen(entryModel);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex?.Message);
+            }
         }
 
         protected void EntryModel_SaveCompleted(object sender, EventArgs e)
