@@ -246,8 +246,8 @@ namespace DorveRex.Core
             {
                 //Generate key
                 Dependentor.SecureStorage.GlobalInstance.GenerateKey(keyStoreKeyAlias);
-                //Read as plain text
-                _DeviceSecret = storage.GetValue("DeviceSecret");
+                //Read as plain text and store it encrypted
+                DeviceSecret = storage.GetValue("DeviceSecret");
             }
             else
             {
