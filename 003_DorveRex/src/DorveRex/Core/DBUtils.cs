@@ -476,9 +476,9 @@ namespace DorveRex.Core
             {
                 if (message.IntervalType == IntervalTypes.WeekDays && timeFrom != null)
                 {
-                    var date = timeFrom.Value.Date;
-                    // Moves to the first selected weekday on or after timeFrom, but not past
-                    // stopDate.
+                    var date = timeFrom.Value.Date > message.ValidFrom.Date ? timeFrom.Value.Date : message.ValidFrom.Date;
+                    // Moves to the first selected weekday on or after the later of timeFrom and
+                    // ValidFrom, but not past stopDate.
                     while (!IsInSchedule(message.WeekDays, date.DayOfWeek) && date <= stopDate)
                     {
                         date = date.AddDays(1);
