@@ -242,7 +242,7 @@ namespace DorveRex.Core.DBWrappper
                     HttpResponseMessage s = await resource.HttpClient
                         .PostAsync(resource.RequestUri,
                             new StringContent(
-                                $"grant_type=refresh_token&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&refresh_token={authorisation.RefreshAccessToken}&deviceDescription={DeviceInfo.GetDeviceDescription()}",
+                                $"grant_type=refresh_token&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&refresh_token={WebUtility.UrlEncode(authorisation.RefreshAccessToken)}&deviceDescription={DeviceInfo.GetDeviceDescription()}",
                                 Encoding.UTF8, "application/x-www-form-urlencoded"));
 
 
@@ -382,7 +382,7 @@ namespace DorveRex.Core.DBWrappper
 
             string clientID = Configuration.Current.WebAccessClientId;
             string deviceId = Dependentor.Platform.GlobalInstance.GetDeviceID();
-            string urlParams = $"grant_type=authorization_codem&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&code={code}&deviceDescription={DeviceInfo.GetDeviceDescription()}&devicesecret={Configuration.Current.DeviceSecret}";
+            string urlParams = $"grant_type=authorization_codem&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&code={WebUtility.UrlEncode(code)}&deviceDescription={DeviceInfo.GetDeviceDescription()}&devicesecret={Configuration.Current.DeviceSecret}";
 
             if (organizationId.HasValue)
                 urlParams+=$"&organizationId={organizationId.Value.ToString()}";
@@ -542,7 +542,7 @@ namespace DorveRex.Core.DBWrappper
                 string deviceId = Dependentor.Platform.GlobalInstance.GetDeviceID();
 
                 string urlParams =
-                    $"grant_type=authorization_codem&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&code={externalToken}&organizationId={ authorisation.OrganizationId.Value.ToString()}&deviceDescription={DeviceInfo.GetDeviceDescription()}";
+                    $"grant_type=authorization_codem&client_id={clientID}&deviceId={WebUtility.UrlEncode(deviceId)}&code={WebUtility.UrlEncode(externalToken)}&organizationId={ authorisation.OrganizationId.Value.ToString()}&deviceDescription={DeviceInfo.GetDeviceDescription()}";
                 var result = await PostAdHocAuthentication(this, urlParams);
 
                 return result;
