@@ -269,7 +269,7 @@ namespace DorveRex.Core.DBWrappper
 
         /// <summary>
         /// Full sync query. Each version is the last one the client saw for that area, so the
-        /// server can return only what changed since then. The client's local clock time goes along
+        /// server can return only what changed since then. The client's current UTC time goes along
         /// with it.
         /// </summary>
         internal async Task<ChangesContract> GetChanges(Guid profileId, int userConfigVersion, int profileConfigVersion,
@@ -286,7 +286,7 @@ namespace DorveRex.Core.DBWrappper
                     eventInfoVersion,
                     galleryImagesVersion,
                     infoCardsVersion,
-                    clientUtcTime = DateTime.Now,
+                    clientUtcTime = DateTime.UtcNow,
                     organizationGalleryImageVersion}).Get<ChangesContract>();
         }
         
@@ -1143,7 +1143,7 @@ namespace DorveRex.Core.DBWrappper
                 return await new WebResource(authorisation, "streamSources", new { profileId = pId }).Get<IEnumerable<StreamSourceContract>, IEnumerable<WithProfileId<ProfileStreamSourceModel>>>(cs => cs.Select(c => new WithProfileId<ProfileStreamSourceModel>
                 {
                     ForProfileId = pId,
-                    Item = ProfileStreamSourceModel.FromContract(c, profileId.Value)
+                    Item = ProfileStreamSourceModel.FromContract(c, pId)
                 }));
             });
         }
@@ -2053,7 +2053,7 @@ namespace DorveRex.Core.DBWrappper
 
         public async Task<string> GetDisplaySetupCode(Guid profileId)
         {
-            return await new WebResource(authorisation, $"profiles/{ProfileId}/displaySetupCode", new {profileId}).Get<string>();
+            return await new WebResource(authorisation, $"profiles/{profileId}/displaySetupCode", new {profileId}).Get<string>();
         }
 
 
