@@ -126,6 +126,16 @@ namespace DorveRex.Core.DBWrappper
             return refreshed;
         }
 
+        static HttpContent CopyContent(byte[] body, HttpContent source)
+        {
+            var copy = new ByteArrayContent(body);
+            foreach (var header in source.Headers)
+            {
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            return copy;
+        }
+
         public Task<T> Get<T>()
         {
             return Get<T, T>((t) => t);
@@ -297,7 +307,8 @@ namespace DorveRex.Core.DBWrappper
         async Task<string> Post(HttpContent httpContent, bool retrying)
         {
             Dependentor.Log("WebResource: Post:" + uri);
-            var task = HttpClient.PostAsync(uri, httpContent);
+            var body = await httpContent.ReadAsByteArrayAsync().ConfigureAwait(false);
+            var task = HttpClient.PostAsync(uri, CopyContent(body, httpContent));
             try
             {
                 await task.ConfigureAwait(false);
@@ -382,7 +393,8 @@ namespace DorveRex.Core.DBWrappper
         public async Task Put(HttpContent httpContent, bool retrying)
         {
             Dependentor.Log("WebResource: Put:" + uri);
-            var task = this.HttpClient.PutAsync(uri, httpContent);
+            var body = await httpContent.ReadAsByteArrayAsync().ConfigureAwait(false);
+            var task = this.HttpClient.PutAsync(uri, CopyContent(body, httpContent));
             try
             {
                 await task;
