@@ -309,8 +309,8 @@ namespace DorveRex.Core
             // per field. The caller raises notifications once afterwards.
             _SelectedAssistanceTypeItem = AssistanceMapper.First().Value;
             SelectedAssistanceNeededFilter = AssistanceMapper.FirstOrDefault(a => a.Value == _SelectedAssistanceTypeItem).Key;
-            // This uses whatever event type label is currently stored. At construction that label
-            // is the "All" entry, which maps to a null event type.
+            // The event type label goes back to the "All" entry, which maps to a null event type.
+            _SelectedEventTypeItem = EventTypesDict.First().Key;
             SelectedEventTypeFilter = EventTypesDict.FirstOrDefault(a => a.Key == _SelectedEventTypeItem).Value;
             // These First() calls need TagList and Locations to hold their default entry. TagList
             // gets it in the constructor before this is called.
@@ -333,6 +333,7 @@ namespace DorveRex.Core
             NotifyPropertyChanged(nameof(SelectedTagFilterOptionName));
             NotifyPropertyChanged(nameof(ShowProfileEvents));
             NotifyPropertyChanged(nameof(SelectedAssistanceTypeItem));
+            NotifyPropertyChanged(nameof(SelectedEventTypeItem));
             NotifyPropertyChanged(nameof(OnlySpecialAssistanceNeededEvents));
             NotifyPropertyChanged(nameof(HideCancelledEvents));
         }
@@ -451,7 +452,7 @@ namespace DorveRex.Core
                 return base.FilterSelected
                     || SelectedAssistanceTypeItem != AssistanceMapper.First().Value
                     || SelectedAssistanceNeededFilter != AssistanceMapper.FirstOrDefault(a => a.Value == _SelectedAssistanceTypeItem).Key
-                    || SelectedEventTypeFilter != EventTypesDict.FirstOrDefault(a => a.Key == _SelectedEventTypeItem).Value
+                    || SelectedEventTypeFilter != EventTypesDict.First().Value
                     || SelectedTagFilter != TagList.First()
                     || SelectedLocationFilter != Locations.First()
                     || !ShowProfileEvents
