@@ -79,6 +79,11 @@ namespace DorveRex.Core
 					Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
 					{
 						UserDialogs.GlobalInstance.HideLoading();
+						if (x.Exception != null)
+						{
+							UserDialogs.GlobalInstance.ErrorToast(AppResources.FailedSaveEvent, 3000);
+							return;
+						}
 						// Runs only when a single task was being edited; a plain save of the list
 						// skips this block.
 						if (eventTasksVM.SelectedTask is {})
