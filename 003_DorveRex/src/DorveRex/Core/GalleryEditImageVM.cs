@@ -49,7 +49,7 @@ namespace DorveRex.Core
             this.dbService = dbService;
 
             // This runs later on the main thread. Until it does, cameraAvailability holds the enum
-            // default, and TakePhoto skips the display lock step.
+            // default; TakePhoto refreshes it before use.
             Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 this.cameraAvailability = MediaUtility.CheckCameraAccessibility(Configuration.Current.LockTheDisplay);
@@ -80,6 +80,7 @@ namespace DorveRex.Core
 
                     // Reaching the next check after awaiting lockTask means it completed. A
                     // faulted or cancelled lock throws into the catch instead.
+                    this.cameraAvailability = MediaUtility.CheckCameraAccessibility(Configuration.Current.LockTheDisplay);
                     if (Configuration.Current.LockTheDisplay && this.cameraAvailability == MediaAvailability.AvailableButDisplayLocked)
                     {
                         lockTask = Dependentor.ScreenControl.GlobalInstance.LockDevice(false, false);
@@ -252,7 +253,7 @@ namespace DorveRex.Core
             };
             // The continuation runs on success, fault and cancellation alike. EditedPhotoSaved is
             // raised in every case.
-            dbService.UpdateGalleryImageAsync(image).ContinueWith((Task task) =>
+            dbService.UpdateGalleryImageAsync(image).ContinueWith((Task task) => Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
                 if (task.Status == TaskStatus.RanToCompletion)
                 {
@@ -278,7 +279,7 @@ namespace DorveRex.Core
                 EditedImage.Loading = false;
 
                 EditedPhotoSaved?.Invoke(this, EditedImage);
-            });
+            }));
         }
 
         /// <summary>
@@ -291,7 +292,15 @@ namespace DorveRex.Core
 
             // Resizing happens off the main thread. If the resize yields null, the original stream
             // is shown instead.
-            Stream resizedStream = taskSucceeded ? await Dependentor.ImageUtility.Create().ResizeImageAsStream(t.Result, screenWidth, screenHeight, false) ?? t.Result : null;
+            Stream resizedStream = null;
+            try
+            {
+                resizedStream = taskSucceeded ? await Dependentor.ImageUtility.Create().ResizeImageAsStream(t.Result, screenWidth, screenHeight, false) ?? t.Result : null;
+            }
+            catch (Exception)
+            {
+                taskSucceeded = false;
+            }
 
             Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
             {
@@ -424,7 +433,14 @@ namespace DorveRex.Core
                     newImage.OrigStream.Position = 0;
                     result = dbService.SetGalleryImageDataAsync(image.Id, newImage.OrigStream);
 
-                    await result;
+                    try
+                    {
+                        await result;
+                    }
+                    catch (Exception)
+                    {
+                        // Handled below through the task status.
+                    }
 
                     if (result.Status == TaskStatus.RanToCompletion)
                     {
