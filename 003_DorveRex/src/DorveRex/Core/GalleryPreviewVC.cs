@@ -44,7 +44,7 @@ namespace DorveRex.Core
 				{
 					model.CancelInfoScreenCommand.Execute(p);
 				}
-				else if (!goingBack)
+				else if (!goingBack && !viewLoader.Navigating)
 				{
 					goingBack = true;
 					CloseCurrentPage();
@@ -55,7 +55,7 @@ namespace DorveRex.Core
 			//Info screen model cancel commad (different from the base screen, if the info screen is visible and cancel is triggered)
 			model.CancelInfoScreenCommand = new Cyvimex.Command(p =>
 			{
-				if (!goingBackFromInfoScreen)
+				if (!goingBackFromInfoScreen && !viewLoader.Navigating)
 				{
 					goingBackFromInfoScreen = true;
 					infoScreenVisible = false;
@@ -152,7 +152,10 @@ namespace DorveRex.Core
 				{
 					if (t.Result && e.OkAction is {})
 					{
-						e.OkAction.Invoke();
+						Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+						{
+							e.OkAction.Invoke();
+						});
 					}
 				});
 			}
@@ -173,6 +176,8 @@ namespace DorveRex.Core
 			// Opening the info screen resets both back guards so later cancels work again.
 			goingBack = false;
 			goingBackFromInfoScreen = false;
+			model?.CancelCommand?.CanActionInvalid();
+			model?.CancelInfoScreenCommand?.CanActionInvalid();
 			infoScreenVisible = true;
 
 			var screen = viewLoader.CreateGalleryInfoView();
