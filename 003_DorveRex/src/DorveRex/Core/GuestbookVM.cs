@@ -90,6 +90,8 @@ namespace DorveRex.Core
 						infoScreenVisible = true;
 						goingBackFromInfoScreen = false;
 						goingBack = false;
+						CancelCommand?.CanActionInvalid();
+						CancelInfoScreenCommand?.CanActionInvalid();
 						PageTitle = AppResources.InfoGuestbookTitle;
 						InfoScreen.Invoke(this, EventArgs.Empty);
 					}
@@ -102,7 +104,7 @@ namespace DorveRex.Core
 					}
 					// The goingBack flag makes a second tap raise the back event at most once
 					// until InfoCommand runs again.
-					if (!goingBack)
+					else if (!goingBack)
 					{
 						goingBack = true;
 						// Re-queries can-execute so the bound button turns disabled while the page
