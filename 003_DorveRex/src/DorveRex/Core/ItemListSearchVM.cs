@@ -15,7 +15,7 @@ namespace DorveRex.Core
         string searchString;
         List<string> itemsList;
 
-        public ItemListSearchVM(string pageTitle)
+        public ItemListSearchVM(string pageTitle) : this()
         {
             PageTitle = pageTitle;
         }
