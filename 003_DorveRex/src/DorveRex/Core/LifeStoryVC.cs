@@ -162,7 +162,10 @@ namespace DorveRex.Core
             {
                 // Title is set after navigation finishes, so the sections title is not overwritten
                 // while the page appears.
-                viewModel.PageTitle = AppResourcesDisplay.Sections;
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                {
+                    viewModel.PageTitle = AppResourcesDisplay.Sections;
+                });
             });
         }
 
