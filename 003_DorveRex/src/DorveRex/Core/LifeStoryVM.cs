@@ -89,6 +89,12 @@ namespace DorveRex.Core
                 ApplicationController.viewLoader.DissmisCurrentPage();
                 Dependentor.UserDialogs.GlobalInstance.ErrorToast(Core.AppResources.Error404Message, 3000);
             }
+            else
+            {
+                MainThread.BeginInvokeOnMainThread(() => IsLoading = false);
+                ApplicationController.viewLoader.DissmisCurrentPage();
+                Dependentor.UserDialogs.GlobalInstance.ErrorToast(Core.AppResources.Failed, 3000);
+            }
         }
 
         private void GetOrganizationConfigCompleted(Task<OrganizationConfigModel> orgSettingsResult, Task<IEnumerable<ProfileInfoFieldValue>> task)
