@@ -118,6 +118,12 @@ namespace DorveRex.Tests
             Assert.Equal(new[] { 4, 11, 25 }, await Days(anna));
             Assert.Equal("Pool", (await anna.GetEventScheduleDetailsAsync(schedule.Id)).Title);
 
+            // An exception at the event's time stays on each later save of the schedule.
+            schedule.Exceptions = new List<DateTime> { new DateTime(2024, 3, 11, 9, 30, 0) };
+            await anna.UpdateEventSchedule(schedule);
+            await anna.UpdateEventSchedule(schedule);
+            Assert.Equal(new[] { 4, 18, 25 }, await Days(anna));
+
             await anna.DeleteEventSchedule(schedule.Id);
             Assert.Empty(await Days(anna));
         }

@@ -149,9 +149,8 @@ namespace DorveRex.Core
                     //Update exceptions
                     var existingExceptions = dbService.Table<EventScheduleExceptionModel>().Where(se => se.EventScheduleId == eventScheduleModel.Id).ToList();
 
-                    // Exceptions are stored as new rows keyed by date. Matching on the insert side
-                    // uses DateTimeDB, but the delete side compares against DateTime, so the two
-                    // properties must agree for dates to match.
+                    // Exceptions are stored as new rows keyed by date. Matching on both the insert
+                    // and delete sides compares the date part against DateTimeDB.
                     foreach (var exception in eventScheduleModel.Exceptions)
                     {
                         //Insert new ones
@@ -163,7 +162,7 @@ namespace DorveRex.Core
                         }
                     }
                     //Remove obsolete ones
-                    foreach (var existing in existingExceptions.Where(existing => !eventScheduleModel.Exceptions.Any(current => current == existing.DateTime)).ToList())
+                    foreach (var existing in existingExceptions.Where(existing => !eventScheduleModel.Exceptions.Any(current => current.Date == existing.DateTimeDB)).ToList())
                     {
                         dbService.Delete(existing);
                     }
