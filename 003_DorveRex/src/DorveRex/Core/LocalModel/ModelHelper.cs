@@ -69,8 +69,8 @@ namespace DorveRex.Core.LocalModel
                             // arguments would make MakeGenericMethod throw.
                             equalsMethod = equalsMethod.MakeGenericMethod(genArguments);
                             // SequenceEqual throws when sourceVal is null, so a null source list
-                            // against a filled destination list is not reported as a difference.
-                            var listResult = equalsMethod.Invoke(null, new object[] { destVal, sourceVal });
+                            // against a filled destination list is reported as a difference directly.
+                            var listResult = sourceVal == null ? (object)false : equalsMethod.Invoke(null, new object[] { destVal, sourceVal });
                             if (listResult is bool && !(bool)listResult)
                             {
                                 differences.Add(prop.Name);
