@@ -51,9 +51,8 @@ namespace DorveRex.Core
             if (!permState.Granted.HasValue || (!permState.Granted.Value && !Configuration.Current.PermissionCameraAsked))
             {
                 var permissionRes = await AppPermission.Create().RequestPermission(new List<AppPermissionType> { permState.PermissionType });
-                // The asked flag is set only when the result is missing or not granted; a granted
-                // camera leaves the flag unchanged.
-                Configuration.Current.PermissionCameraAsked = permissionRes.FirstOrDefault() == null || permissionRes.FirstOrDefault().Granted != true;
+                // The asked flag is set once the request has been made, whatever the result.
+                Configuration.Current.PermissionCameraAsked = true;
                 permState = permissionRes.FirstOrDefault();
             }
 
