@@ -141,7 +141,8 @@ namespace DorveRex.Core
             // EventsStartDate and EventsEndDate.
             _Month = _Month.AddMonths(1);
             setEventsDateRange(_Month);
-            dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => srvc_GetAllCalendarOccurrencesCompleted(t));
+            var request = ++_occurrencesRequest;
+            dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => { if (request == _occurrencesRequest) srvc_GetAllCalendarOccurrencesCompleted(t); });
             OnPropertyChanged(nameof(Month));
         }
 
@@ -150,7 +151,8 @@ namespace DorveRex.Core
             ViewBusy = true;
             _Month = _Month.AddMonths(-1);
             setEventsDateRange(_Month);
-            dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => srvc_GetAllCalendarOccurrencesCompleted(t));
+            var request = ++_occurrencesRequest;
+            dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => { if (request == _occurrencesRequest) srvc_GetAllCalendarOccurrencesCompleted(t); });
             OnPropertyChanged(nameof(Month));
         }
 
@@ -164,7 +166,8 @@ namespace DorveRex.Core
                 // to the 1st.
                 setEventsDateRange(DateTime.Now);
                 _Month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => srvc_GetAllCalendarOccurrencesCompleted(t));
+                var request = ++_occurrencesRequest;
+                dbService.GetAllCalendarOccurrencesAsync(EventsStartDate.Date, EventsEndDate.Date, true).ContinueWith(t => { if (request == _occurrencesRequest) srvc_GetAllCalendarOccurrencesCompleted(t); });
                 OnPropertyChanged(nameof(Month));
             }
         }
@@ -176,6 +179,9 @@ namespace DorveRex.Core
         public string Month { get { return _Month.ToString("MMMMM yyyy"); } private set { } }
 
         private DateTime _Month;
+
+        // Counts month queries, so only the latest one lays out the grid.
+        private volatile int _occurrencesRequest;
 
         //Clear events selections
         private void OnDaySelected(object sender, DayEventsVM.SelectedDayEventArgs args)
@@ -287,9 +293,9 @@ namespace DorveRex.Core
             // Any date in the month maps to its 1st before the week start is found.
             DateTime _date = new DateTime(date.Year, date.Month, 1);
             EventsStartDate = GetFirstDateOfWeek(_date);
-            // The end is one calendar month after the grid start, not after the 1st. For example,
-            // a start of 30 March gives an end of 30 April.
-            EventsEndDate = EventsStartDate.AddMonths(1);
+            // The end lies NUMBER_OF_CALENDAR_DAYS days after the grid start, so the range covers
+            // every cell of the grid.
+            EventsEndDate = EventsStartDate.AddDays(NUMBER_OF_CALENDAR_DAYS);
         }
 
         public ICommand NextMonthCmd { get; set; }
