@@ -153,10 +153,10 @@ namespace DorveRex.Core
                 // If no profile is available return null.
                 return null;
             }
-            else if (profileModels.Count() == 1)
+            else
             {
-                // SingleOrDefault also throws if a null model is returned.
-                var main = profileModels.SingleOrDefault(p => p.ProfileLinkDefault == true);
+                // The main profile stays the one the group was made with.
+                var main = profileModels.FirstOrDefault(p => p != null && p.Id == Id);
                 if (main == null)
                 {
                     return null;
