@@ -532,12 +532,12 @@ namespace DorveRex.Core
             {
                 // The whole result is dropped if any event falls outside the listed day, so a
                 // response for a day the user has since left never replaces the list. An event
-                // passes only if it starts on ListingDate, or starts the day before and its
-                // LeaveTime ends on ListingDate. For example, with 5 March listed, 4 March 22:00–5
+                // passes only if it starts on ListingDate, or starts earlier and its LeaveTime is
+                // on or after the start of ListingDate. For example, with 5 March listed, 4 March 22:00–5
                 // March 02:00 passes, but 4 March 09:00 with no LeaveTime rejects the batch. An
                 // empty result always passes. Returning here also skips the final block, so
                 // PageBusy stays true until a matching result arrives.
-                if(task.Result.Any(ev => ev.Item.Time.Date != ListingDate.Date && (ev.Item.Time.Date.AddDays(1) != ListingDate.Date || ev.Item.LeaveTime == null || ev.Item.LeaveTime.Value.Date != ListingDate.Date)))
+                if(task.Result.Any(ev => ev.Item.Time.Date != ListingDate.Date && (ev.Item.Time.Date > ListingDate.Date || ev.Item.LeaveTime == null || ev.Item.LeaveTime.Value < ListingDate.Date)))
                 {
                     return;
                 }
@@ -656,6 +656,10 @@ namespace DorveRex.Core
             else
             {
                 AggregateException error = task.Exception;
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                {
+                    UserDialogs.GlobalInstance.ErrorToast(AppResources.ServerError);
+                });
             }
 
             // Runs on failure as well as success, so a failed load still clears the busy state. It
@@ -846,7 +850,10 @@ namespace DorveRex.Core
                             {
                                 List<EventInfoTaskContract> tasks = task.Result != null ? task.Result.ToList() : null;
                                 eventModel.Tasks = tasks != null ? tasks.OrderBy(t => t.SortOrder).ToList() : null;
-                                DoneEventIfAllTasksDoneOrChecked(eventModel);
+                                if (eventModel.Tasks != null)
+                                {
+                                    DoneEventIfAllTasksDoneOrChecked(eventModel);
+                                }
                             });
                         }
                     });
