@@ -99,7 +99,7 @@ namespace DorveRex.Core
         {
             rootViewVisible = true;
             var profileViewTask = dbService.GetProfileViewsAsync(); //Get all profile views
-            await profileViewTask;
+            await Task.WhenAny(profileViewTask);
             ProfileViewModel profileView;
             // Checking Status guards the Result access. Only the first profile view is used, and
             // an empty list is handled the same way as a failed read.
@@ -213,6 +213,7 @@ namespace DorveRex.Core
             }
             else
             {
+                AggregateException error = profileViewTask.Exception;
                 uiThreadRunner(() =>
                 {
                    viewLoader.ShowAlertDialog(AppResourcesDisplay.NetworkError, AppResourcesDisplay.ErrorReadingData, AppResourcesDisplay._OK); 
@@ -946,7 +947,6 @@ namespace DorveRex.Core
             InitializeCommonProperties(viewModel, profileEventVC);
             viewModel.ShowInfoDialog += ShowInfoDialog;
             viewModel.CalendarEventVisible += CalendarEventVisible;
-            viewModel.ShowQuickAddCarerScreen += ShowQuickAddCarerScreen;
 
             // In a preview, quick add first closes a module that was opened from the preview,
             // which is the case when the preview is not on its calendar module.
