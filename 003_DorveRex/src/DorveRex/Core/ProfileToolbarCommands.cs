@@ -303,10 +303,10 @@ namespace DorveRex.Core
                     hasModifyCarersPermission   = await dbService.PermissionRepository.HasModifyPermissionAsync(profileId, ProfileAccessModules.FamilyCarers);
                     // Institution profiles with a communication log also need Journal modify
                     // rights. For other profiles, having a communication log is enough. This reads
-                    // the Profile property, not the profile parameter.
-                    hasModifyCommLogPermission  = Profile.InstitutionProfile && Profile.HasCommunicationLog
+                    // the profile parameter, not the Profile property.
+                    hasModifyCommLogPermission  = profile.InstitutionProfile && profile.HasCommunicationLog
                         ? await dbService.PermissionRepository.HasModifyPermissionAsync(profileId, ProfileAccessModules.Journal)
-                        : Profile.HasCommunicationLog;
+                        : profile.HasCommunicationLog;
                 }
                 // Create-profile rights depend on the location, not the profile, so this check
                 // also runs when the profile is null.
@@ -322,6 +322,8 @@ namespace DorveRex.Core
                 // old and new rights.
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
+                    if (!ReferenceEquals(profile, _Profile))
+                        return;
                     this.HasModifyCalendarPermission = hasModifyCalendarPermission;
                     this.HasModifyProfilesPermission = hasModifyProfilesPermission;
                     this.HasModifyNotesPermission    = hasModifyNotesPermission;
