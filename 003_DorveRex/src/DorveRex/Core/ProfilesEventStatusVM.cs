@@ -145,7 +145,7 @@ namespace DorveRex.Core
                     // the error path.
                     if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || (eventVM.ProfileEvent && task.Exception?.InnerException is WebExceptionWithStatus && (task.Exception?.InnerException as WebExceptionWithStatus).StatusCode == System.Net.HttpStatusCode.NotFound))
                     {
-                        var confirmTime = DateTime.UtcNow;
+                        var confirmTime = DateTime.Now; // DateTime should be in local time
                         // A null result and the tolerated 404 both fall back to a new record. That
                         // record carries a new Guid and an entry for each profile whose done flag
                         // changed.
@@ -250,7 +250,7 @@ namespace DorveRex.Core
             {
                 if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || (task.Exception?.InnerException is WebExceptionWithStatus && (task.Exception?.InnerException as WebExceptionWithStatus).StatusCode == System.Net.HttpStatusCode.NotFound))
                 {
-                    // The per-profile path stamps UTC, while this single-user path uses local
+                    // Like the per-profile path, this single-user path uses local
                     // time.
                     var confirmTime = DateTime.Now; // DateTime should be in local time
                     var eventInfo = task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion && task.Result != null ? task.Result : CreateEventInfo(confirmTime, false);
