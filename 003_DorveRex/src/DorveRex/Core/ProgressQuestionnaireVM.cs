@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -231,11 +232,16 @@ namespace DorveRex.Core
             else
             {
                 // The first save creates the set id locally and inserts; later saves update the
-                // same id. The id is assigned before the insert finishes, so it stays set even if
+                // same id. The id is assigned before the insert finishes and is cleared again if
                 // that insert fails.
                 questionnaire.ProfileInfoValueSetId = Guid.NewGuid();
                 dbService.InsertQuestionnaire(ParseFields(), questionnaire.ProfileInfoValueSetId)
-                        .ContinueWith((t) => OnQuestionnaireUpserted(t, dismissPage));
+                        .ContinueWith((t) =>
+                        {
+                            if (t.Status != TaskStatus.RanToCompletion)
+                                questionnaire.ProfileInfoValueSetId = null;
+                            OnQuestionnaireUpserted(t, dismissPage);
+                        });
             }
         }
 
@@ -322,7 +328,7 @@ namespace DorveRex.Core
             {
                 // Seconds are always written as 00, so 14:05:37 is sent as 14:05:00. Text that
                 // does not parse as a date under the current culture is sent as null.
-                parsedValue = date.ToString("yyyy-MM-ddTHH:mm:00");
+                parsedValue = date.ToString("yyyy-MM-ddTHH:mm:00", CultureInfo.InvariantCulture);
             }
             return parsedValue;
         }
