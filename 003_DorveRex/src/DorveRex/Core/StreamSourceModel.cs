@@ -175,7 +175,7 @@ namespace DorveRex.Core
                 <style>{css}</style>
                     <meta http-equiv='X-UA-Compatible' content='IE=edge'>
                     <body>
-                        <div id = 'placeholder' style='position: fixed; top: 0; right: 0; bottom: 0; left: 0; overflow: hidden; z-index: -100;></div>
+                        <div id = 'placeholder' style='position: fixed; top: 0; right: 0; bottom: 0; left: 0; overflow: hidden; z-index: -100;'></div>
                          <div id ='loading' style='position:fixed;left:50%;top:50%;transform: translate(-50%, -50%);'>
                           <div class='lds-default'><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>
                         </div>
