@@ -133,7 +133,7 @@ namespace DorveRex.Core.Utility
         {
             Configuration.Current.AppLockActive = false;
             ScreenControl.GlobalInstance.UnRegisterForSystemScreenEvents();
-            SetLockTimeout(null, lockWhenTheDeviceIsLockedByUser, viewLoader);
+            SetLockTimeout(null, false, viewLoader);
             Configuration.Current.LastUserInteraction = null;
 
             UnlockApplication(removeLockView);
@@ -246,8 +246,8 @@ namespace DorveRex.Core.Utility
                         SignUpAllowed = false,
                         PINLoginExpanded = pinLoginEnabled,
                         EmailLoginExpanded = !pinLoginEnabled,
-                        IslandLoginExpanded = !pinLoginEnabled && userLogin.ExternalUser,
-                        UserName = userLogin.ExternalUser ? externalUserName : userLogin.UserIdentityName,
+                        IslandLoginExpanded = !pinLoginEnabled && userLogin?.ExternalUser == true,
+                        UserName = userLogin?.ExternalUser == true ? externalUserName : userLogin?.UserIdentityName,
                         OrganizationId = userLogin?.OrganizationId
                     };
 
