@@ -369,6 +369,7 @@ namespace DorveRex.Core.Utility
         /// </summary>
         async Task<bool> RefreshPermissions(Guid profileId)
         {
+            bool profileLoaded = true;
             try
             {
 				var profile = await dbService.GetProfileAsync(profileId);
@@ -378,12 +379,14 @@ namespace DorveRex.Core.Utility
             }
             catch (Exception e)
             {
+                profileLoaded = false;
                 // A profile deleted on the server closes the current page and shows a 404 toast,
                 // except in display-only mode. The flags keep their previous values and the method
                 // carries on to the permission load.
                 if(e is WebExceptionWithStatus && 
                    (e as WebExceptionWithStatus).ErrorData == ResponseErrorUserData.ProfileDoesNotExist)
                 {
+                    profileLoaded = true;
                     if (!Configuration.Current.DisplayOnly)
                     {
                         ApplicationController.viewLoader.DissmisCurrentPage();
@@ -392,6 +395,9 @@ namespace DorveRex.Core.Utility
                     
                 }
             }
+
+            if (!profileLoaded)
+                return false;
 
             try
             {
