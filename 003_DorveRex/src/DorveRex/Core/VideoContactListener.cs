@@ -51,6 +51,8 @@ namespace DorveRex.Core
 
 		private volatile Timer pingTimer = null;
 
+		private volatile bool monitoring = false;
+
 		private readonly int refreshSecondsWhenActive = 30;
 
 		private readonly int refreshSecondswhenSleeping = 90;
@@ -98,6 +100,7 @@ namespace DorveRex.Core
 			var existing = System.Threading.Interlocked.Exchange(ref pingTimer, null);
 			existing?.StopTimer();
 
+			monitoring = true;
 			MonitorContactTime();
 		}
 
@@ -105,6 +108,7 @@ namespace DorveRex.Core
 		{
 			// Offline is posted only when a timer was active, so a second Logout call does
 			// nothing.
+			monitoring = false;
 			var existingPingTimer = System.Threading.Interlocked.Exchange(ref pingTimer, null);
 			if (existingPingTimer != null) {
 				existingPingTimer.StopTimer();
@@ -125,6 +129,9 @@ namespace DorveRex.Core
 		{
 			// The poll interval is 30 seconds in the foreground and 90 in the background, fixed
 			// when the timer is created.
+			if (!monitoring) {
+				return;
+			}
 			var newPingTimer = new Timer();
 			newPingTimer.StartTimer(
 				TimeSpan.FromSeconds(Dependentor.Platform.GlobalInstance.IsAppActive ? refreshSecondsWhenActive : refreshSecondswhenSleeping),
@@ -164,6 +171,9 @@ namespace DorveRex.Core
 							}
 
 						} else {
+							if (!once) {
+								ScheduleNextPing();
+							}
 							var checker = new ExceptionChecker();
 							checker.CheckSocketException(t.Exception);
 						}
