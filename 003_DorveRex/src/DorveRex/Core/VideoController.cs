@@ -40,9 +40,8 @@ namespace DorveRex.Core
 				using (videoService.PauseProcessing()) {
 					// With autoAnswer the IncomingCall check is skipped entirely.
 					if (autoAnswer || (videoService.IncomingCall(dbService, incomingCallParams) == IncomingCallResult.NewIncomingCall)) {
-						// ConfigureAwait(false) means the rest of this handler may continue off
-						// the main thread.
-						string callerName = incomingCallParams.FromUserName ?? await dbService.GetCallerNameAsync(incomingCallParams.ToUserId, incomingCallParams.FromVideoAccount).ConfigureAwait(false);
+						// The rest of this handler continues on the main thread after the await.
+						string callerName = incomingCallParams.FromUserName ?? await dbService.GetCallerNameAsync(incomingCallParams.ToUserId, incomingCallParams.FromVideoAccount);
 
 						var logger = Logger.Current.CreateSubLogger(EventLogName.VideoCall, incomingCallParams.ConferenceId, incomingCallParams.FromVideoAccount);
 
@@ -116,7 +115,7 @@ namespace DorveRex.Core
 			if (!videoService.HaveCall()) {
 				Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(async () => {
 
-					string calleeName = await dbService.GetCallerNameAsync(myVideoUserId, contactId).ConfigureAwait(false);
+					string calleeName = await dbService.GetCallerNameAsync(myVideoUserId, contactId);
 					
 					VideoVC videoVC = new VideoVC(viewLoader, dbService);
 
