@@ -114,7 +114,7 @@ namespace DorveRex.Core
             },
             (p) => NavigationEnabled);
 
-            if (DateTime.Now.Date < startDate.Date && DateTime.Now.Date > startDate.Date.AddDays(DAYS_IN_WEEK - 1))
+            if (DateTime.Now.Date < startDate.Date || DateTime.Now.Date > startDate.Date.AddDays(DAYS_IN_WEEK - 1))
             {
                  SelectedDay = startDate;
                  EventsStartDate = startDate.Date;
@@ -215,12 +215,14 @@ namespace DorveRex.Core
             {
                 if (_NavigationEnabled != value)
                 {
-                    // Both commands' CanExecute depends on this flag, so they are told to re-query
+                    // These commands' CanExecute depends on this flag, so they are told to re-query
                     // it.
                     _NavigationEnabled = value;
 
                     ((Command)BackTodayCmd).CanActionInvalid();
                     ((Command)CloseCmd).CanActionInvalid();
+                    ((Command)NextWeekCmd).CanActionInvalid();
+                    ((Command)PrevWeekCmd).CanActionInvalid();
 
                     OnPropertyChanged("NavigationEnabled");
                 }
@@ -528,6 +530,7 @@ namespace DorveRex.Core
         {
             // At day change, the move back to today is skipped while navigation is busy or today
             // is already selected.
+            TodayCmdEnabled = SelectedDay.Date != DateTime.Today;
             if (BackTodayCmd !=null && BackTodayCmd.CanExecute(null) )
             {
                 BackTodayCmd.Execute(null);
