@@ -1051,9 +1051,9 @@ namespace DorveRex
                     Navigating = false;
                     return Task.CompletedTask;
                 }
-                // Unlike DissmisCurrentPage, this path does not clear Navigating when the pop
-                // finishes. The caller gets the pop task to await.
-                return navi.PopAsync();
+                // Like DissmisCurrentPage, this path clears Navigating when the pop finishes.
+                // The caller gets the pop task to await.
+                return navi.PopAsync().ContinueWith(t => { Navigating = false; return t; }).Unwrap();
             }
             else
             {
