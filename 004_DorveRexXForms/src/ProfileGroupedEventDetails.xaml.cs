@@ -205,6 +205,7 @@ namespace DorveRex.XForms
                 // The no-sub-events text shows when the list is null or empty. Count() enumerates
                 // the whole sequence.
                 detailPart.SubEventsLabel.IsVisible = (newvalue == null || newvalue.Count() < 1);
+                detailPart.SetEventStatus(detailPart.EventDone);
             }
         }
 
@@ -229,7 +230,7 @@ namespace DorveRex.XForms
                 // boolean null
                 default:
                     // The Done button depends on the items present right now. It is only
-                    // recomputed when the status changes, not when GroupedEvents changes later.
+                    // recomputed when the status changes and when GroupedEvents changes.
                     var events = GroupedList.ItemsSource as IEnumerable<object>;
                     DoneButton.IsVisible = (events != null && events.Count() > 0);
                     // This overrides the no-sub-events label set by OnGroupedEventsChanged,
