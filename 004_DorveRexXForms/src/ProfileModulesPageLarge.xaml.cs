@@ -178,9 +178,9 @@ namespace DorveRex.XForms
 
         protected override bool OnBackButtonPressed()
         {
-            // This runs before the quick-add check, so a back press that only closes the menu
-            // still stops listening.
-            if (!Configuration.Current.DesktopView)
+            // This runs before the quick-add check, but a back press that only closes the menu
+            // does not stop listening.
+            if (!Configuration.Current.DesktopView && !QuickAddActionViewVisible)
             {
                 VideoContactListener.Instance.StopListening();
             }
