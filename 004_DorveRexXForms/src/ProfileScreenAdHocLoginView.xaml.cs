@@ -138,7 +138,8 @@ namespace DorveRex.XForms
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Analysis is turned off before the command runs so the one-second continuous scan
-                // does not raise the same code again. Nothing in this view turns it back on.
+                // does not raise the same code again. SetScanningState turns it back on when scanning
+                // is started again.
                 zxing.IsAnalyzing = false;
 
                 //call the QRCodeFoundCommand on the VM
@@ -203,6 +204,7 @@ namespace DorveRex.XForms
             // state as it was.
             if (IsScanning && QRCodeEnabled)
             {
+                zxing.IsAnalyzing = true;
                 if (!zxing.IsScanning)
                 {
                     zxing.IsScanning = true;
