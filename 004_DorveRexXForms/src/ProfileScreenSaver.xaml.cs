@@ -145,8 +145,8 @@ namespace DorveRex.XForms
                 ClockView.IsVisible = false;
 				NightIcon.IsVisible = false; 
 				NightNote.IsVisible = false;
-                // Already hidden means no fade-out is queued, so hiding stays true until a later
-                // hide completes.
+                // Already hidden means no fade-out is queued, so hiding is cleared straight away
+                // instead of by a fade-out.
                 if (IsVisible)
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -163,6 +163,10 @@ namespace DorveRex.XForms
                             });
                         });
                     });
+                }
+                else
+                {
+                    hiding = false;
                 }
             }
         }
