@@ -157,13 +157,10 @@ namespace DorveRex.XForms
                 {
                     DisplayAlert(AppResourcesDisplay.Videocall, AppResourcesDisplay.DoYouWantToStopVideoCall, AppResourcesDisplay.HangUp, AppResourcesDisplay.Continue).ContinueWith(t =>
                     {
+                        // Continue keeps the call and the page; only hang up is acted on, on the UI thread.
                         if (t.Result)
                         {
-                            ExecuteCommand("EndCallCommand");
-                        }
-                        else
-                        {
-                            base.OnBackButtonPressed();
+                            Device.BeginInvokeOnMainThread(() => ExecuteCommand("EndCallCommand"));
                         }
                     });
                     // The dialog is asynchronous, so the back press is consumed here and the
