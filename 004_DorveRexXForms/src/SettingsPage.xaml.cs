@@ -50,6 +50,7 @@ namespace DorveRex.XForms {
 
 						int rowIndex = 0;
 						KnownAsGrid.Children.Clear ();
+						KnownAsGrid.RowDefinitions.Clear ();
 						foreach (object p in profileNames) {
 							KnownAsGrid.RowDefinitions.Add (new RowDefinition () { Height = new GridLength (height) });
 
