@@ -17,11 +17,10 @@ namespace DorveRex.XForms
         }
 
         /// <summary>
-        /// Registered under the name of FontNormalizedSize, not its own property name, so bindings
-        /// by name resolve to that string.
+        /// Registered under its own property name, so change notifications carry that name.
         /// </summary>
         public static readonly BindableProperty AutoSizeMinimuFontFormalizedSizeProperty =
-            BindableProperty.Create(nameof(FontNormalizedSize), typeof(float), typeof(StyledLabel), (float)0);
+            BindableProperty.Create(nameof(AutoSizeMinimuFontFormalizedSize), typeof(float), typeof(StyledLabel), (float)0);
 
         public float AutoSizeMinimuFontFormalizedSize
         {
