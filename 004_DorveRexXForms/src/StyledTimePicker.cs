@@ -29,14 +29,16 @@ namespace DorveRex.XForms
 
         public bool Is24HFormat { get; private set; }
 
+        private Color _enabledTextColor = Color.Default;
+
         /// <summary>
         /// The time setting is read once at construction; later changes to it are not picked up.
         /// </summary>
         public StyledTimePicker() : base()
         {
             Is24HFormat = DateTimeSettings.GlobalInstance.Is24HTimeFormat();
-            // The 12-hour format has no AM/PM marker, so 14:30 shows as 02:30.
-            Format = Is24HFormat ? "HH:mm" : "hh:mm";
+            // The 12-hour format carries an AM/PM marker, so 14:30 shows as 02:30 PM.
+            Format = Is24HFormat ? "HH:mm" : "hh:mm tt";
         }
 
         protected override void OnPropertyChanged(string property)
@@ -47,9 +49,17 @@ namespace DorveRex.XForms
             {
                 // Disabled pickers draw at 60% opacity.
                 Opacity = IsEnabled ? 1 : 0.6;
-                // TextColor becomes grey on every enabled change and is never restored on
-                // re-enable, overwriting any colour set earlier.
-                TextColor = Color.FromHex("#acacac");
+                // TextColor turns grey when disabled and the earlier colour is restored on
+                // re-enable.
+                if (!IsEnabled)
+                {
+                    _enabledTextColor = TextColor;
+                    TextColor = Color.FromHex("#acacac");
+                }
+                else
+                {
+                    TextColor = _enabledTextColor;
+                }
             }
         }
     }
