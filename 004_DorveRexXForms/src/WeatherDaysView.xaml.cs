@@ -161,9 +161,11 @@ namespace DorveRex.XForms
                     // earlier count has enlarged or moved one.
                     AbsoluteLayout.SetLayoutFlags(DayZero, AbsoluteLayoutFlags.All);
                     AbsoluteLayout.SetLayoutBounds(DayZero, new Rectangle(0.02, 0, 0.16, 0.98));
+                    DayZero.IsResized = false;
 
                     AbsoluteLayout.SetLayoutFlags(DayOne, AbsoluteLayoutFlags.All);
                     AbsoluteLayout.SetLayoutBounds(DayOne, new Rectangle(0.21, 0, 0.16, 0.98));
+                    DayOne.IsResized = false;
 
                     AbsoluteLayout.SetLayoutFlags(DayTwo, AbsoluteLayoutFlags.All);
                     AbsoluteLayout.SetLayoutBounds(DayTwo, new Rectangle(0.42, 0, 0.16, 0.98));
