@@ -40,7 +40,7 @@ namespace DorveRex.Droid
             // read.
             var entry = (StyledEditor)this.Element;
 
-            if (Control != null)
+            if (Control != null && entry != null)
             {
                 this.Control.SetCursorVisible(true);
                 if (entry.IsInBackgroundColor) Control.SetBackgroundResource(Resource.Drawable.background_style);
