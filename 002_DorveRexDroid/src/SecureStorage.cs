@@ -148,7 +148,8 @@ namespace DorveRex.Droid
 		public bool EncryptAndStore(string keyAlias, string entryKey, string data = null)
 		{
 			var success = false;
-			var key = GetKey(keyAlias, true);
+			// From 6.0 the symmetric key encrypts; before that the public RSA key wraps the AES key.
+			var key = GetKey(keyAlias, (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M);
 
 			if (key != null)
 			{
@@ -167,24 +168,14 @@ namespace DorveRex.Droid
 					{
 						byte[] encryptedByteArray = null;
 
-						// First encryption of an entry lets the cipher create the IV and saves it;
-						// later encryptions reuse that saved IV with the same key.
-						var initializationVector = storage.GetValue((entryKey ?? keyAlias) + InitVectorStorageKeyNameSuffix);
+						// Each encryption lets the cipher create a fresh IV and saves it beside the
+						// entry: GCM must never use an IV twice with the same key.
+						cipher.Init(CipherMode.EncryptMode, key);
+						encryptedByteArray = cipher.DoFinal(new Java.Lang.String(data).GetBytes());
 
-						if (initializationVector == null)
-						{
-							cipher.Init(CipherMode.EncryptMode, key);
-							encryptedByteArray = cipher.DoFinal(new Java.Lang.String(data).GetBytes());
+						var initializationVectorBase64Encoded = Base64.EncodeToString(cipher.GetIV(), Base64Flags.None);
 
-							var initializationVectorBase64Encoded = Base64.EncodeToString(cipher.GetIV(), Base64Flags.None);
-
-							storage.PutValue((entryKey ?? keyAlias) + InitVectorStorageKeyNameSuffix, initializationVectorBase64Encoded);
-						}
-						else
-						{
-							cipher.Init(CipherMode.EncryptMode, key, GetCipherAlgorithmSpec(initializationVector));
-							encryptedByteArray = cipher.DoFinal(new Java.Lang.String(data).GetBytes());
-						}
+						storage.PutValue((entryKey ?? keyAlias) + InitVectorStorageKeyNameSuffix, initializationVectorBase64Encoded);
 
 						encryptedBase64Encoded = Base64.EncodeToString(encryptedByteArray, Base64Flags.None);
 					}
@@ -246,7 +237,7 @@ namespace DorveRex.Droid
 			string data = null;
 			// From 6.0 the symmetric key is read with GetKey; before that the private RSA key is
 			// also read that way to unwrap the AES key.
-			var key = GetKey(keyAlias, (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M);
+			var key = GetKey(keyAlias, true);
 			if (key != null)
 			{
 				try
@@ -262,18 +253,18 @@ namespace DorveRex.Droid
 
 						if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
 						{
-							var encyptedData = Base64.Decode(base64Encoded, Base64Flags.None);
-
 							var initializationVector = storage.GetValue((entryKey ?? keyAlias) + InitVectorStorageKeyNameSuffix);
 							if (initializationVector == null)
 							{
 								// GCM decryption needs the IV saved at encryption time; without it
-								// the data cannot be read.
+								// the data cannot be read. A value that was never encrypted has none.
 								throw new SecureStorageException("Decrypt: no initialization vector found for the key: " + entryKey)
 								{
 									Reasaon = SecureStorageExceptionReason.NoInitializationVectorFound
 								};
 							}
+
+							var encyptedData = Base64.Decode(base64Encoded, Base64Flags.None);
 
 							cipher.Init(CipherMode.DecryptMode, key, GetCipherAlgorithmSpec(initializationVector));
 							decodedData = cipher.DoFinal(encyptedData);

@@ -66,10 +66,24 @@ namespace DorveRex.Tests
             var auth = await AuthService.GetNewDeviceAuthentication("device-" + Guid.NewGuid().ToString("N"));
             try
             {
+                // The tokens are kept encrypted, each time under a new IV.
+                var settings = Dependentor.SettingsStorage.GlobalInstance;
+                string Key(string name) => name + "_" + Enumerable.Range(0, int.Parse(settings.GetValue("UserIdscount")))
+                    .Single(i => settings.GetValue("UserIds_" + i) == auth.UserId.ToString());
+                string Setting(string name, string suffix = "") => settings.GetValue(Key(name) + suffix);
+                var firstIV = Setting("RefreshAccessTokens", "IVKey");
                 Assert.True(await auth.RefreshToken());
                 var stored = ServiceConfigurationTests.Reload().GetUserLogin(auth.UserId);
                 Assert.Equal(auth.UserData.RefreshAccessToken, stored.RefreshAccessToken);
                 Assert.Equal(auth.AccessToken, stored.AuthorizationAccessToken);
+                Assert.DoesNotContain(auth.AccessToken, Setting("AuthorizationAccessTokens"));
+                Assert.NotEqual(auth.UserData.RefreshAccessToken, Setting("RefreshAccessTokens"));
+                Assert.NotEqual(firstIV, Setting("RefreshAccessTokens", "IVKey"));
+
+                // A token saved before tokens were encrypted is still read.
+                settings.PutValue(Key("RefreshAccessTokens"), "plain");
+                settings.PutValue(Key("RefreshAccessTokens") + "IVKey", null);
+                Assert.Equal("plain", ServiceConfigurationTests.Reload().GetUserLogin(auth.UserId).RefreshAccessToken);
             }
             finally
             {

@@ -515,10 +515,10 @@ namespace DorveRex.Core
             var organizationNames = StorageGetCollection("OrganizationNames", u => u);
             var organizationUsers = StorageGetCollection("OrganizationUsers", u => u == true.ToString());
             var videoAccounts = StorageGetCollection("VideoAccounts", u => u);
-            var videoPasswords = StorageGetCollection("VideoPasswords", u => u);
+            var videoPasswords = StorageGetSecureCollection("VideoPasswords", u => u);
             var authorizationAccessTokens = StorageGetSecureCollection("AuthorizationAccessTokens", u => u);
             var authorizationAccessTokenExpirations = StorageGetSecureCollection("AuthorizationAccessTokenExpirations", u => GetDateTime(u));
-            var refreshAccessTokens = StorageGetCollection("RefreshAccessTokens", u => u);
+            var refreshAccessTokens = StorageGetSecureCollection("RefreshAccessTokens", u => u);
             var externalUsers = StorageGetCollection("ExternalUsers", u => u == true.ToString());
             var pnRegistrations = StorageGetCollection("PNRegistrations", u => u);
             var voipPNRegistrations = StorageGetCollection("VOIPPNRegistrations", u => u);
@@ -708,15 +708,15 @@ namespace DorveRex.Core
             StoragePutCollection(data.Select(d => d.VideoAccount),
                 "VideoAccounts", u => u);
             StoragePutCollection(data.Select(d => d.VideoPassword),
-                "VideoPasswords", u => u);
+                "VideoPasswords", u => u, PutSecureValue);
             StoragePutCollection(data.Select(d => d.AuthorizationAccessToken),
-                "AuthorizationAccessTokens", u => u);
+                "AuthorizationAccessTokens", u => u, PutSecureValue);
             // "s" is the sortable ISO form, for example 2024-03-05T14:30:00, which
             // DateTime.TryParse reads back.
             StoragePutCollection(data.Select(d => d.AuthorizationAccessTokenExpiration),
-                "AuthorizationAccessTokenExpirations", u => u.ToString("s"));
+                "AuthorizationAccessTokenExpirations", u => u.ToString("s"), PutSecureValue);
             StoragePutCollection(data.Select(d => d.RefreshAccessToken),
-                "RefreshAccessTokens", u => u);
+                "RefreshAccessTokens", u => u, PutSecureValue);
             StoragePutCollection(data.Select(d => d.ExternalUser),
                 "ExternalUsers", u => u.ToString());
             StoragePutCollection(data.Select(d => d.PNRegistration),
@@ -1408,22 +1408,40 @@ namespace DorveRex.Core
         /// <summary>
         /// Writes "&lt;key&gt;count" and then "&lt;key&gt;_0", "&lt;key&gt;_1" and so on. The
         /// sequence is enumerated twice, once to count and once to write, so it must yield the same
-        /// items both times.
+        /// items both times. The elements go through storagePutter when one is given (the count
+        /// stays plain).
         /// </summary>
-        private void StoragePutCollection<T>(IEnumerable<T> collection, string key, Func<T, string> elementString)
+        private void StoragePutCollection<T>(IEnumerable<T> collection, string key, Func<T, string> elementString, Action<string, string> storagePutter = null)
         {
             storage.PutValue(key + "count", collection.Count().ToString());
             int i = 0;
             foreach (var item in collection)
             {
-                storage.PutValue(key + "_" + (i++), elementString(item));
+                (storagePutter ?? storage.PutValue)(key + "_" + (i++), elementString(item));
             }
         }
 
+        /// <summary>
+        /// Reads elements saved with PutSecureValue. As in GetSecureValues, they are plain text
+        /// without secure storage or its key; an element saved before it was encrypted has no IV
+        /// and is read as plain text until the logins are saved again.
+        /// </summary>
         private List<T> StorageGetSecureCollection<T>(string key, Func<string, T> elementType)
         {
             var keyStoreKeyAlias = "secures";
-            return StorageGetCollection(key, elementType, k => Dependentor.SecureStorage.GlobalInstance.Decrypt(keyStoreKeyAlias, k));
+            return StorageGetCollection(key, elementType, k =>
+            {
+                if (!Dependentor.SecureStorage.GlobalInstance.IsSecureStorageSupported() || !Dependentor.SecureStorage.GlobalInstance.KeyExists(keyStoreKeyAlias))
+                    return storage.GetValue(k);
+                try
+                {
+                    return Dependentor.SecureStorage.GlobalInstance.Decrypt(keyStoreKeyAlias, k);
+                }
+                catch (SecureStorageException e) when (e.Reasaon == SecureStorageExceptionReason.NoInitializationVectorFound)
+                {
+                    return storage.GetValue(k);
+                }
+            });
         }
 
         private List<T> StorageGetCollection<T>(string key, Func<string, T> elementType)
@@ -1445,7 +1463,7 @@ namespace DorveRex.Core
             }
             for (var i = 0; i < count; i++)
             {
-                var value = storage.GetValue(key + "_" + i);
+                var value = storageGetter(key + "_" + i);
                 list.Add(elementType(value));
             }
             return list;
