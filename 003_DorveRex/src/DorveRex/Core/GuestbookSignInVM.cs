@@ -699,9 +699,12 @@ namespace DorveRex.Core
             }
             else
             {
-                ApplicationController.viewLoader.DissmisCurrentPage();
-                ApplicationController.viewLoader.DissmisCurrentPage();
-                UserDialogs.GlobalInstance.ErrorToast(AppResources.Error404Message);
+                Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                {
+                    ApplicationController.viewLoader.DissmisCurrentPage();
+                    ApplicationController.viewLoader.DissmisCurrentPage();
+                    UserDialogs.GlobalInstance.ErrorToast(AppResources.Error404Message);
+                });
             }
         }
 
@@ -793,7 +796,8 @@ namespace DorveRex.Core
                 };
 
                 var res = dbService.InsertCarerAsync(profileCarer);
-                await res;
+                // A failed insert is shown by its status below rather than thrown here.
+                await res.ContinueWith(t => { });
 
                 Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
                 {
@@ -896,8 +900,11 @@ namespace DorveRex.Core
                 if (task.Exception?.InnerExceptions?.Any(ex =>
                                                          (ex as WebExceptionWithStatus)?.ErrorData == ResponseErrorUserData.ProfileDoesNotExist) == true)
                 {
-                    ApplicationController.viewLoader.PopToProfilesList();
-                    UserDialogs.GlobalInstance.ErrorToast(AppResources.Error404Message);
+                    Dependentor.Platform.GlobalInstance.BeginInvokeOnMainThread(() =>
+                    {
+                        ApplicationController.viewLoader.PopToProfilesList();
+                        UserDialogs.GlobalInstance.ErrorToast(AppResources.Error404Message);
+                    });
                 }
 
             }
