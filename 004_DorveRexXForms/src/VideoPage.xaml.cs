@@ -157,14 +157,11 @@ namespace DorveRex.XForms
                         AppResourcesDisplay.HangUp, AppResourcesDisplay.Continue).ContinueWith(t =>
                         {
                             // ContinueWith runs on a worker thread once the alert closes; t.Result
-                            // is true when the HangUp button was chosen and false for Continue.
+                            // is true when the HangUp button was chosen, and Continue keeps the call
+                            // and the page.
                             if (t.Result)
                             {
-                                ExecuteCommand("EndCallCommand");
-                            }
-                            else
-                            {
-                                base.OnBackButtonPressed();
+                                Device.BeginInvokeOnMainThread(() => ExecuteCommand("EndCallCommand"));
                             }
                         });
 

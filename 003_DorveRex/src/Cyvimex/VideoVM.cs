@@ -320,9 +320,7 @@ namespace Cyvimex
 			{
 				IncomingCall = false;
 				Connecting = false;
-				// Writes the field, not the property, so no CallStarted change is raised from
-				// here.
-				_CallStarted = false;
+				CallStarted = false;
 
 				var isAppActive = Platform.GlobalInstance.IsAppActive;
 
