@@ -295,10 +295,10 @@ namespace DorveRex.Core.DBWrappper
                     // current connection.
                     return;
                 }
-                else
+                else if (orgResult.Result != MergeResultEnum.Success)
                 {
-                    // Any result other than Failure or UsingOtherOrganisation is passed on as a
-                    // setup error carrying the server's message.
+                    // Any other result that is not a success is passed on as a setup error
+                    // carrying the server's message.
                     await DependencyService.Get<ISynchronizer>().DeviceSetupError(new DeviceSetupException(orgResult.Message, false));
                 }
             }

@@ -96,7 +96,7 @@ namespace DorveRex.Core.DBWrappper
                         }
                     }
                 }
-                else if (currentVersion <= Configuration.Current.AppDisplayVersionCode)
+                else if (displayVersion <= Configuration.Current.AppDisplayVersionCode)
                 {
                     Configuration.Current.ObsoleteNotificationSent = null;
                     Configuration.Current.ObsoleteDisplayVersionSince = null;
@@ -339,7 +339,10 @@ namespace DorveRex.Core.DBWrappper
                 }
 
                 // Every profile-scoped section below requires a selected profile. They depend on
-                // localCache having been loaded for it.
+                // localCache having been loaded for it; with no local row its versions count as
+                // zero, as they were sent to GetChanges.
+                if (currentProfileId.HasValue && localCache == null)
+                    localCache = new ProfileModel { Id = currentProfileId.Value };
                 if (currentProfileId.HasValue && changes.ProfileConfigChanges)
                 {
                     //Make sure profile is loaded
