@@ -142,6 +142,23 @@ namespace DorveRex.Tests
         }
 
         [Fact]
+        public async Task ASelectedProfileWithNoLocalRowIsStillSynced()
+        {
+            var (user, _) = await AppRun.SignUpCarer();
+            var profileId = await AppRun.CreateProfile(user, "Gran");
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var session = typeof(SynchronizedDataService).GetField("shared", flags).GetValue(user);
+            var local = (LocalDBService)session.GetType().GetField("Local").GetValue(session);
+            Synchronizer NewSynchronizer() => (Synchronizer)Activator.CreateInstance(typeof(Synchronizer), flags, null,
+                new[] { session.GetType().GetField("State").GetValue(session), local, session.GetType().GetField("Remote").GetValue(session) }, null);
+            await NewSynchronizer().SyncNow(profileId, await local.GetConfig());
+
+            // The user's config is up to date, so the profile's row does not come with it.
+            ((SQLite.SQLiteConnection)session.GetType().GetField("Connection").GetValue(session)).Execute("delete from ProfileModel where Id = ?", profileId);
+            Assert.True(await NewSynchronizer().SyncNow(profileId, await local.GetConfig()));
+        }
+
+        [Fact]
         public void AnEmptyDisplayCodeIsRefusedAsAWrongCodeIs()
         {
             _ = AppHost.Activity;
