@@ -151,11 +151,19 @@ namespace DorveRex.Tests
             var local = (LocalDBService)session.GetType().GetField("Local").GetValue(session);
             Synchronizer NewSynchronizer() => (Synchronizer)Activator.CreateInstance(typeof(Synchronizer), flags, null,
                 new[] { session.GetType().GetField("State").GetValue(session), local, session.GetType().GetField("Remote").GetValue(session) }, null);
-            await NewSynchronizer().SyncNow(profileId, await local.GetConfig());
+            try
+            {
+                await NewSynchronizer().SyncNow(profileId, await local.GetConfig());
 
-            // The user's config is up to date, so the profile's row does not come with it.
-            ((SQLite.SQLiteConnection)session.GetType().GetField("Connection").GetValue(session)).Execute("delete from ProfileModel where Id = ?", profileId);
-            Assert.True(await NewSynchronizer().SyncNow(profileId, await local.GetConfig()));
+                // The user's config is up to date, so the profile's row does not come with it.
+                ((SQLite.SQLiteConnection)session.GetType().GetField("Connection").GetValue(session)).Execute("delete from ProfileModel where Id = ?", profileId);
+                Assert.True(await NewSynchronizer().SyncNow(profileId, await local.GetConfig()));
+            }
+            finally
+            {
+                // Signed out, the synchronizers no longer answer the refresh pushes of other tests.
+                await user.Logout(false);
+            }
         }
 
         [Fact]
