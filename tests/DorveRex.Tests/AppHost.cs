@@ -87,12 +87,13 @@ namespace DorveRex.Tests
         }
 
         /// <summary>
-        /// Waits, letting the main thread run, until the condition (checked on it) holds.
+        /// Waits, letting the main thread run, until the condition (checked on it) holds and no
+        /// navigation is under way: the app ignores a tap while its view loader is navigating.
         /// </summary>
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!OnMain(condition))
+            while (!OnMain(() => condition() && DorveRex.Core.ApplicationController.viewLoader?.Navigating != true))
             {
                 if (DateTime.UtcNow > until) throw new TimeoutException("condition not met");
                 Thread.Sleep(50);

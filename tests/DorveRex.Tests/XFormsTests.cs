@@ -114,7 +114,7 @@ namespace DorveRex.Tests
             var service = user.SelectProfile(profile.ID);
             var loader = AppHost.OnMain(() => NewViewLoader());
             var overview = AppHost.OnMain(() => (Page)new ProfileGamesOverviewVC(loader, service).InitializeScreen(profile, new ProfileScreenModulesBarVM()));
-            AppHost.WaitFor(() => ((ProfileGamesOverviewVM)overview.BindingContext).Games?.Count == 1);
+            AppHost.WaitFor(() => ((ProfileGamesOverviewVM)overview.BindingContext).Games?.Count == 1 && !loader.Navigating);
             // A web view gets its renderer as its page is pushed, as the platform does in the app's window.
             AppHost.OnMain(() =>
             {
@@ -135,7 +135,7 @@ namespace DorveRex.Tests
                     await Task.Delay(100);
                 renderer.Click("Turn");
                 AppHost.OnMain(() => { ((IButtonController)Tree(page).OfType<Button>().Single(b => b.Text == "Close")).SendClicked(); return true; });
-                AppHost.WaitFor(() => loader.GetCurrentPage() == overview);
+                AppHost.WaitFor(() => loader.GetCurrentPage() == overview && !loader.Navigating);
                 for (var i = 0; i < 100 && await service.GetGameStateAsync(id) != after; i++)
                     await Task.Delay(100);
                 return await service.GetGameStateAsync(id);
