@@ -115,6 +115,10 @@ namespace DorveRex.Tests
         /// </summary>
         public static async Task SignOut()
         {
+            // The sign-in's push registration is awaited by nothing: one that ends after the
+            // sign-out would leave its id, and the next test's wait for a registration would pass
+            // on it.
+            AppHost.WaitFor(() => Configuration.Current.PNRegistration != null);
             await AppHost.OnMain(() => ApplicationController.Instance.LogoutAll());
             AppHost.WaitFor(() => Top() is XForms.DisplayLoginPage);
             // Sign-out clears the settings but must keep the server the app is pointed at.
@@ -207,6 +211,10 @@ namespace DorveRex.Tests
                 ListView Day() => Descendants(AppRun.Top()).OfType<ListView>()
                     .FirstOrDefault(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true);
                 AppHost.WaitFor(() => Day() != null && Descendants(AppRun.Top()).OfType<Label>().Any(l => l.Text == "Lunch at noon"), 75);
+                // Until its first sync has ended the display writes to the backend, and its local
+                // database, read below, gets the change only at its next sync.
+                for (var until = DateTime.UtcNow.AddSeconds(20); (await ApplicationController.Instance.DBService.GetProfileAsync(profileId))?.LastSynced == null; await Task.Delay(50))
+                    if (DateTime.UtcNow > until) throw new TimeoutException("display not synced");
                 // The list builds the tapped row from its template, as the screen does.
                 AppHost.OnMain(() => { Day().NotifyRowTapped(0, 0, null); return 0; });
                 var popup = AppHost.OnMain(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single());
