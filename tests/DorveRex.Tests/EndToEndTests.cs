@@ -202,6 +202,10 @@ namespace DorveRex.Tests
             var (user, profileId) = await AppRun.SetUpDisplayFor();
             try
             {
+                // Until its first sync has ended the display writes to the backend, and its local
+                // database, read below, gets the change only at its next sync.
+                for (var until = DateTime.UtcNow.AddSeconds(20); (await ApplicationController.Instance.DBService.GetProfileAsync(profileId))?.LastSynced == null; await Task.Delay(50))
+                    if (DateTime.UtcNow > until) throw new TimeoutException("display not synced");
                 var ev = await AppRun.AddEvent(user, profileId, "Dentist", DateTime.Today.AddHours(23));
                 var message = new ScreenMessageModel { Message = "Lunch at noon", ValidFrom = DateTime.Today, Type = MessageType.Normal, ModifiedAt = DateTime.UtcNow };
                 message.ProfileScreenMessages = new List<ProfileScreenMessageModel> { new ProfileScreenMessageModel { ProfileId = profileId, ScreenMessageId = message.Id } };
@@ -211,10 +215,6 @@ namespace DorveRex.Tests
                 ListView Day() => Descendants(AppRun.Top()).OfType<ListView>()
                     .FirstOrDefault(l => l.ItemsSource?.OfType<ProfileVM.EventVM>().Any(e => e.Title == "Dentist") == true);
                 AppHost.WaitFor(() => Day() != null && Descendants(AppRun.Top()).OfType<Label>().Any(l => l.Text == "Lunch at noon"), 75);
-                // Until its first sync has ended the display writes to the backend, and its local
-                // database, read below, gets the change only at its next sync.
-                for (var until = DateTime.UtcNow.AddSeconds(20); (await ApplicationController.Instance.DBService.GetProfileAsync(profileId))?.LastSynced == null; await Task.Delay(50))
-                    if (DateTime.UtcNow > until) throw new TimeoutException("display not synced");
                 // The list builds the tapped row from its template, as the screen does.
                 AppHost.OnMain(() => { Day().NotifyRowTapped(0, 0, null); return 0; });
                 var popup = AppHost.OnMain(() => Descendants(AppRun.Top()).OfType<XForms.ProfileEventDetails>().Single());
