@@ -468,9 +468,20 @@ namespace DorveRex.Tests
                 Core.Utility.WindowTimeoutController.Current.AddTimeout(new Core.Utility.Timeout(TimeSpan.Zero, () => modulesClosed = true));
                 OnMain(() => new ProfileSettingsVC(ApplicationController.viewLoader, service.SelectProfile(profile.Id)).InitializeScreen(false));
                 AppHost.WaitFor(() => (page = AppRun.Top()) is XForms.ProfileSettingsTemplatePage);
-                OnMain(() => ((Xamarin.Forms.IButtonController)EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Games")).SendClicked());
+                // The tap and the back key are user interactions first, as on the device: a display
+                // screen left open by an earlier test, inactive since a stale last touch, would
+                // otherwise close its popup and expire the newest window, the list's.
+                OnMain(() =>
+                {
+                    AppRun.Running.OnUserInteraction();
+                    ((Xamarin.Forms.IButtonController)EndToEndTests.Descendants(page).OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Games")).SendClicked();
+                });
                 AppHost.WaitFor(() => AppRun.Top() is XForms.ProfileSettingsTemplatePage { Title: "Games" });
-                OnMain(AppRun.Running.OnBackPressed);
+                OnMain(() =>
+                {
+                    AppRun.Running.OnUserInteraction();
+                    AppRun.Running.OnBackPressed();
+                });
                 AppHost.WaitFor(() => AppRun.Top() == page);
                 Assert.False(modulesClosed);
             }
